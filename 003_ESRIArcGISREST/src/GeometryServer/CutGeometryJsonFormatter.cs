@@ -1,0 +1,52 @@
+using System.Net;
+
+using ESRI.ArcGIS.ADF.ArcGISServer;
+
+namespace ESRI.ArcGIS.REST.GeometryServer
+{
+    class CutGeometryJsonFormatter : JsonFormatter
+    {
+        private CutGeometryRequestHandler handler;
+
+        public CutGeometryJsonFormatter(CutGeometryRequestHandler handler)
+            : base(handler)
+        {
+            this.handler = handler;
+        }
+
+        /// <summary>
+        /// Writes the cut pieces and, with them, the index pairs that link each piece back to its
+        /// input geometry.
+        /// </summary>
+        protected override void WriteJsonResponse()
+        {
+            if (handler.Errors.Count == 0)
+            {
+                Geometry[] results = handler.Results;
+
+                using (JsonWriter json = GetJsonWriter())
+                {
+                    json.StartObject();
+                    // write geometries
+                    if (results != null)
+                    {
+                        // GeometryType.Value throws if the type is unset, so cutting requires a
+                        // geometry type whenever there are results.
+                        json.WriteGeometryArrayProperty("geometries", results, handler.GeometryType.Value, true);
+                        // addSeparator because the indexes array is a second property
+                        json.AddSeparator();
+                        // The indexes return as an array of a tuple - [secondGeometryIndex, firstResultIndex]
+                        json.WriteArrayProperty<int>("cutIndexes", handler.CutIndexResults, false);
+                    }
+                    json.EndObjectIndented();
+                }
+            }
+            else
+            {
+                // return a web exception with the first message
+                throw new RestException(handler.Errors[0], null, HttpStatusCode.InternalServerError);
+            }
+        }
+
+    } // class CutGeometryJsonFormatter
+} // namespace ESRI.ArcGIS.REST.GeometryServer
