@@ -10,6 +10,7 @@ using ESRI.ArcGIS.REST.MapServer;
 
 namespace ESRI.ArcGIS.REST
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
 	/// <summary>
 	/// A low-level class to write JSON data to a Stream, specialized for REST strings
 	/// </summary>

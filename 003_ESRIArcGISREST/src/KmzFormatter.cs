@@ -10,6 +10,7 @@ using Path = ESRI.ArcGIS.ADF.ArcGISServer.Path;
 
 namespace ESRI.ArcGIS.REST
 {
+    using ZipForge = ComponentAce.Compression.ZipForge.ZipForge;
     /// <summary>
     /// Abstract implementation of IHtmlFormatter. To be used by request handlers and output
     /// kml content as kmz.

@@ -193,7 +193,7 @@ namespace ESRI.ArcGIS.REST
         public bool IsGZipSupported()
         {
 
-            REST.Configuration config = RestUtils.GetRestAppConfig(Context);
+            RestAppConfig config = RestUtils.GetRestAppConfig(Context);
             if (config.RestConfig.Compression.Enabled)
             {
                 // Any Accept-Encoding value containing "gzip" counts, with no check of quality

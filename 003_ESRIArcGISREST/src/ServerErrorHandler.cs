@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Net;
-using ESRI.ArcGIS.REST.Folder;
 using ESRI.ArcGIS.ADF;
 
 namespace ESRI.ArcGIS.REST

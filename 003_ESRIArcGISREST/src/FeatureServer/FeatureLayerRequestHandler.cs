@@ -10,6 +10,7 @@ using System.Web.Script.Serialization;
 
 namespace ESRI.ArcGIS.REST.FeatureServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     /// <summary>
     /// Handler for one layer or table of a feature service, identified by its table ID. It resolves
     /// the table description once at construction and exposes its capabilities to the formatters.

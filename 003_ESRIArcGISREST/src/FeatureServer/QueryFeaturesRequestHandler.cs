@@ -4,6 +4,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.FeatureServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
   internal class QueryFeaturesRequestHandler : FeatureLayerRequestHandler
   {
     internal string inObjectIdsStr;

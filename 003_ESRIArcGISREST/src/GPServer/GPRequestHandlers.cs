@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using ESRI.ArcGIS.ADF;
 using ESRI.ArcGIS.ADF.ArcGISServer;
-using ESRI.ArcGIS.REST.Folder;
 using ESRI.ArcGIS.Server;
 using System.Net;
 

@@ -5,6 +5,7 @@ using ESRI.ArcGIS.REST.GeometryServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     internal class AutoCompleteGeometryHtmlFormatter : GeometryServerHtmlFormatter
     {
         AutoCompleteGeometryRequestHandler handler;

@@ -6,6 +6,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     /// <summary>
     /// Writes auto-complete results as JSON polygons.
     /// </summary>

@@ -4,6 +4,7 @@ using System.Net;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
   /// <summary>
   /// JSON formatter for the convex hull of the specified geometries
   /// </summary>

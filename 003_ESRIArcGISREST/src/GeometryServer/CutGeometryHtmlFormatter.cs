@@ -3,6 +3,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     class CutGeometryHtmlFormatter : GeometryServerHtmlFormatter
     {
         private CutGeometryRequestHandler handler;

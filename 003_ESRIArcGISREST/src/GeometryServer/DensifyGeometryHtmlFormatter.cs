@@ -4,6 +4,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     /// <summary>
     /// Renders the densify form and lists the densified geometries beneath it.
     /// </summary>

@@ -4,6 +4,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
   /// <summary>
   /// Densifies geometries so that no segment exceeds maxSegmentLength, planar or geodesic.
   /// </summary>

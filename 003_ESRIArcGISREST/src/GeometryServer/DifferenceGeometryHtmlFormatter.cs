@@ -2,6 +2,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
   internal class DifferenceGeometryHtmlFormatter : GeometryServerHtmlFormatter
   {
     private DifferenceGeometryRequestHandler handler;

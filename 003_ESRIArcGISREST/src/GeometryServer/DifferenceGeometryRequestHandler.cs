@@ -6,6 +6,7 @@ using System.Web;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
   /// <summary>
   /// Subtracts one geometry from each geometry in a list. Both geometry inputs and sr must parse
   /// before Results calls the server.

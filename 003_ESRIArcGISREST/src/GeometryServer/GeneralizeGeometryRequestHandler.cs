@@ -5,6 +5,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     /// <summary>
     /// Handles the Generalize operation: reads sr, geometries, maxDeviation and deviationUnit from
     /// the query, then calls the geometry service once when Results is first read.

@@ -4,6 +4,7 @@ using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     internal class GeometryServerJsonFormatter : JsonFormatter
     {
         private GeometryServerRequestHandler handler;

@@ -2,6 +2,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
   /// <summary>
   /// Renders the offset form with the submitted values echoed back, followed by the results when
   /// there are any.

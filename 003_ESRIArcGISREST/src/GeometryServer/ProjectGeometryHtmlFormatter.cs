@@ -3,6 +3,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     class ProjectGeometryHtmlFormatter : GeometryServerHtmlFormatter
     {
         private ProjectGeometryRequestHandler handler;

@@ -8,6 +8,7 @@ using ESRI.ArcGIS.ADF.Connection.Local;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     /// <summary>
     /// ReshapeGeometryRequestHandler implements the REST functionality
     /// for Reshape operation on a Geometry Service.

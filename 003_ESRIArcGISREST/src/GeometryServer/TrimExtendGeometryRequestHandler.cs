@@ -6,6 +6,7 @@ using ESRI.ArcGIS.ADF;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     /// <summary>
     /// Handles the TrimExtend operation: parses sr, polylines, trimExtendTo and extendHow, then
     /// runs the operation once on first read of Results.

@@ -4,6 +4,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.GeometryServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
 	internal class UnionGeometryRequestHandler : GeometryServerRequestHandler
 	{
 		#region Members

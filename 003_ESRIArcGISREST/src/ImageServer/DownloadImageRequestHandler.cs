@@ -10,6 +10,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.ImageServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
   /// <summary>
   /// Handles the image service "download" operation: collects raster IDs, an optional clip geometry
   /// and a format, then fetches download results lazily.

@@ -7,6 +7,7 @@ using System.Web.Script.Serialization;
 
 namespace ESRI.ArcGIS.REST.ImageServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     /// <summary>
     /// Handles an image service identify request: reads geometry, geometryType, mosaicRule and
     /// pixelSize from the query, then identifies pixel values at that geometry.

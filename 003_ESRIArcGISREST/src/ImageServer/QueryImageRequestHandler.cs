@@ -5,6 +5,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.ImageServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     internal class QueryImageRequestHandler : ImageServerRequestHandler
 	{
 		#region Members

@@ -8,6 +8,7 @@ using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.MapServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     class IdentifyMapRequestHandler : MapServerRequestHandler
     {
         private esriGeometryType inGeometryType;

@@ -12,6 +12,7 @@ namespace ESRI.ArcGIS.REST.MapServer
 {
     #region RequestHandler
 
+#if MAP_V10_HANDLER // the handler built is MapAttachmentRequestHandler.cs; this copy needs a base that nothing holds
     /// <summary>
     /// Handler for a single map-layer attachment. It resolves the attachment by object ID, by
     /// global ID or by attachment ID, then hands the matching AttachmentData to a formatter.
@@ -156,6 +157,7 @@ namespace ESRI.ArcGIS.REST.MapServer
             }
         }
     }
+#endif
     #endregion
 
     #region Formatter

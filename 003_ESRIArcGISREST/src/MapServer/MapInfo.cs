@@ -1,6 +1,7 @@
 namespace ESRI.ArcGIS.REST.MapServer { 
 using System;
 using System.IO;
+using Path = System.IO.Path;
 using System.Net;
 using System.Text;
 using System.Web;

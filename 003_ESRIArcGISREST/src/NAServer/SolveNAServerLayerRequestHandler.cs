@@ -10,6 +10,7 @@ using System.Globalization;
 
 namespace ESRI.ArcGIS.REST.NAServer
 {
+    using Geometry = ESRI.ArcGIS.ADF.ArcGISServer.Geometry;
     /// <summary>
     /// A subclass supplies the solver-specific parameters and decides, through CanExecuteSolve,
     /// whether a solve may run.

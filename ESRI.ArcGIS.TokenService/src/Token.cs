@@ -1,0 +1,6 @@
+namespace ESRI.ArcGIS.TokenService
+{
+    public class Token
+    {
+    }
+}
