@@ -49,8 +49,14 @@ namespace ESRI.ArcGIS.REST
                 messages.Add(message);
         }
 
+        public void Add(string message, int code)
+        {
+            Add(message, code, null);
+        }
+
         public void Add(string summary, int code, string message)
         {
+
             this.ErrorCode = code;
             this.ErrorSummary = summary;
             if (!string.IsNullOrEmpty(message))

@@ -382,7 +382,7 @@ namespace ESRI.ArcGIS.REST
         protected abstract void WriteBody();
 
 
-        public RestException RestException
+        public override RestException RestException
         {
             get { return restException; }
             set { restException = value; }

@@ -121,7 +121,7 @@ namespace ESRI.ArcGIS.REST
 			int logLevel = (int)RestUtils.GetRestAppConfig(HttpContext.Current).RestConfig.Logging.LogLevel;
 
       // No logging
-      if (logLevel == (int)LogPriority.NOLOG)
+      if (logLevel == (int)LogPriority.OFF)
       {
         return;
       }
@@ -133,5 +133,24 @@ namespace ESRI.ArcGIS.REST
         WriteLogMessage(logMessage, e);
       }
     }
+  }
+
+  /// <summary>
+  /// The request handlers' own entry to the log: each call goes to the static Logger.
+  /// </summary>
+  public class RequestLogger
+  {
+    public void Debug(string message) { Logger.Debug(message); }
+    public void Info(string message) { Logger.Info(message); }
+    public void Warn(string message) { Logger.Warn(message); }
+    public void Warn(string message, Exception e) { Logger.Warn(message, e); }
+    public void Error(string message) { Logger.Error(message); }
+    public void Error(string message, Exception e) { Logger.Error(message, e); }
+    public void Fatal(string message) { Logger.Fatal(message); }
+    public void Fatal(string message, Exception e) { Logger.Fatal(message, e); }
+    public void WriteLogMessage(string message) { Logger.WriteLogMessage(message); }
+    public void WriteLogMessage(string message, Exception e) { Logger.WriteLogMessage(message, e); }
+    public void Append(string message, LogPriority level) { Logger.Append(message, level); }
+    public void Append(string message, LogPriority level, Exception e) { Logger.Append(message, level, e); }
   }
 }

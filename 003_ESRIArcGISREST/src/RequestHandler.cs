@@ -49,6 +49,12 @@ namespace ESRI.ArcGIS.REST
         private string sslServicesFullPath;
         private string host;
         public bool SuppressETag = false;
+        private readonly RequestLogger logger = new RequestLogger();
+
+        public RequestLogger Logger
+        {
+            get { return logger; }
+        }
 
         public abstract bool CanExecute();
 

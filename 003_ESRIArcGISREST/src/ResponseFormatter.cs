@@ -20,11 +20,13 @@ namespace ESRI.ArcGIS.REST
 
         internal bool allowGzip = true;
 
+        public virtual RestException RestException { get; set; }
+
         public void WriteFormattedResponse()
         {
             // The cache stream wraps the current filter before gzip is added in WriteResponse, so
             // it sits beneath the compression layer and receives the compressed bytes.
-            if (handler.ResponseCacheMode == ResponseCacheMode.Cache)
+            if (handler.ResponseCacheMode == ResponseCacheMode.STATIC)
             {
                 cacheStream = new CacheStream(Context.Response.Filter);
                 Context.Response.Filter = cacheStream;

@@ -31,6 +31,24 @@ namespace ESRI.ArcGIS.REST
   // Common utilities shared by REST api
   internal class RestUtils
   {
+    public const string JSON_START = "{";
+    public const string XMIN_PARAM = "xmin";
+    public const string XMAX_PARAM = "xmax";
+    public const string YMIN_PARAM = "ymin";
+    public const string YMAX_PARAM = "ymax";
+    public const string SPATIAL_REF_PARAM = "spatialReference";
+    public const string HTML_FORMAT = Constants.FORMAT_HTML;
+    public const string JSON_FORMAT = Constants.FORMAT_JSON;
+    public const string PJSON_FORMAT = Constants.FORMAT_ALIAS_PJSON;
+    public const string FORMAT_PARAM = Constants.QS_FORMAT;
+    public const string GEOMETRIES_PARAM = Constants.QS_GEOMETRIES;
+    public const string IN_SR_PARAM = Constants.QS_IN_SR;
+    public const string OUT_SR_PARAM = Constants.QS_OUT_SR;
+    public const string BUFFER_SR_PARAM = Constants.QS_BUFFER_SR;
+    public const string UNIT_PARAM = Constants.QS_UNIT;
+    public const string DISTANCES_PARAM = Constants.QS_DISTANCES;
+    public const string UNION_RESULTS_PARAM = Constants.QS_UNION_RESULTS;
+
     // map between old and new code.  The map and function are currently structured to support arbitrary
     // many to one mapping.  Although, technically, other than the case we have now we don't actually need
     // a Dictionary.

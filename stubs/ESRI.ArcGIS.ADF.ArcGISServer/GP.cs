@@ -1,56 +1,198 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the geoprocessing, mobile and globe services.
 using System;
+using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
 {
     [Serializable]
     public class GPParameterInfo
     {
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public string DataType { get; set; }
+        public string Category { get; set; }
+        public esriGPParameterDirection Direction { get; set; }
+        public esriGPParameterType ParamType { get; set; }
+        public string[] ChoiceList { get; set; }
+        public GPValue Value { get; set; }
     }
 
     [Serializable]
     public class GPResult
     {
+        public GPValue[] Values { get; set; }
+        public JobMessage[] Messages { get; set; }
     }
 
     [Serializable]
     public class GPResultOptions
     {
+        public bool DensifyFeatures { get; set; }
+        public bool DensifyFeaturesSpecified { get; set; }
+        public string Format { get; set; }
+        public SpatialReference SpatialReference { get; set; }
+        public esriGDSTransportType TransportType { get; set; }
+        public bool TransportTypeSpecified { get; set; }
     }
 
     [Serializable]
-    public class GPServerProxy
+    public class GPServerProxy : IDisposable
     {
+        public static GPServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
+        {
+            throw new NotImplementedException();
+        }
+
+        public GPToolInfo[] GetTaskInfos()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GetResultMapServerName()
+        {
+            throw new NotImplementedException();
+        }
+
+        public esriExecutionType GetExecutionType()
+        {
+            throw new NotImplementedException();
+        }
+
+        public GPResult Execute(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string SubmitJob(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment)
+        {
+            throw new NotImplementedException();
+        }
+
+        public esriJobStatus GetJobStatus(string jobID)
+        {
+            throw new NotImplementedException();
+        }
+
+        public GPResult GetJobResult(string jobID, string[] parameterNames, GPResultOptions options)
+        {
+            throw new NotImplementedException();
+        }
+
+        public GPValue[] GetJobInputValues(string jobID, string[] parameterNames)
+        {
+            throw new NotImplementedException();
+        }
+
+        public JobMessage[] GetJobMessages(string jobID)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     [Serializable]
     public class GPToolInfo
     {
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public string Category { get; set; }
+        public string Help { get; set; }
+        public GPParameterInfo[] ParameterInfo { get; set; }
     }
 
     [Serializable]
     public class GlobeLayerInfo
     {
+        public int LayerID { get; set; }
+        public string Name { get; set; }
+        public string LayerType { get; set; }
+        public string Description { get; set; }
+        public string DisplayField { get; set; }
+        public string CopyrightText { get; set; }
+        public Envelope Extent { get; set; }
+        public Fields Fields { get; set; }
+        public bool IsComposite { get; set; }
+        public bool IsGroup { get; set; }
+        public int Transparency { get; set; }
+        public double MinDistance { get; set; }
+        public double MaxDistance { get; set; }
+        public esriGlobeDataType DataType { get; set; }
+        public esriGlobeImageSamplingMode SamplingMode { get; set; }
+        public int BaseID { get; set; }
+        public esriGlobeLayerBaseOption BaseOption { get; set; }
+        public esriExtrusionType ExtrusionType { get; set; }
+        public string ExtrusionExpression { get; set; }
+        public esri3DFaceCulling CullMode { get; set; }
     }
 
     [Serializable]
-    public class GlobeServerProxy
+    public class GlobeServerProxy : IDisposable
     {
+        public static GlobeServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
+        {
+            throw new NotImplementedException();
+        }
+
+        public GlobeLayerInfo[] GetLayerInfos(int parentLayerID)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     [Serializable]
     public class MobileLayerInfo
     {
+        public int LayerID { get; set; }
+        public string Name { get; set; }
+        public string LayerType { get; set; }
+        public string DataType { get; set; }
+        public string Description { get; set; }
+        public string DisplayField { get; set; }
+        public bool IsFeatureLayer { get; set; }
+        public esriGeometryType GeometryType { get; set; }
+        public string FeatureDatasetName { get; set; }
+        public string FeatureClassName { get; set; }
+        public double MinScale { get; set; }
+        public double MaxScale { get; set; }
+        public Envelope Extent { get; set; }
+        public Fields Fields { get; set; }
     }
 
     [Serializable]
     public class MobileMapInfo
     {
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public SpatialReference SpatialReference { get; set; }
+        public Envelope Extent { get; set; }
+        public Envelope FullExtent { get; set; }
+        public esriUnits Units { get; set; }
+        public MobileLayerInfo[] MobileLayerInfos { get; set; }
     }
 
     [Serializable]
-    public class MobileServerProxy
+    public class MobileServerProxy : IDisposable
     {
+        public static MobileServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
+        {
+            throw new NotImplementedException();
+        }
+
+        public MobileMapInfo GetMobileMapInfo()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     public enum esriExecutionType
@@ -61,34 +203,44 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriJobStatus
     {
-        GetName,
         esriJobExecuting,
         esriJobSubmitted,
         esriJobSucceeded,
     }
 
+    public delegate void ETagCallBackType(string etag);
+
     [Serializable]
-    public class ETagCallBackType
+    public class GPServerDcomProxy : GPServerProxy
     {
+        public GPServerDcomProxy(IServerContext serverContext, bool releaseContext)
+        {
+            throw new NotImplementedException();
+        }
     }
 
     [Serializable]
-    public class GPServerDcomProxy
+    public class GlobeServerDcomProxy : GlobeServerProxy
     {
-    }
-
-    [Serializable]
-    public class GlobeServerDcomProxy
-    {
+        public GlobeServerDcomProxy(IServerContext serverContext, bool releaseContext)
+        {
+            throw new NotImplementedException();
+        }
     }
 
     public interface IETagSupport
     {
+        void SetETagCallBack(ETagCallBackType callBack);
+        void SetETagToMatch(string etag);
     }
 
     [Serializable]
-    public class MobileServerDcomProxy
+    public class MobileServerDcomProxy : MobileServerProxy
     {
+        public MobileServerDcomProxy(IServerContext serverContext)
+        {
+            throw new NotImplementedException();
+        }
     }
 
     public enum esriGPParameterDirection
@@ -103,86 +255,115 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriJobMessageType
     {
-        GetName,
     }
 
     [Serializable]
-    public class GPBoolean
+    public class GPBoolean : GPValue
+    {
+        public bool Value { get; set; }
+    }
+
+    [Serializable]
+    public class GPDataFile : GPValue
+    {
+        public GDSData Data { get; set; }
+        public string DataType { get; set; }
+    }
+
+    [Serializable]
+    public class GPDate : GPValue
+    {
+        public DateTime Value { get; set; }
+    }
+
+    [Serializable]
+    public class GPDouble : GPValue
+    {
+        public double Value { get; set; }
+    }
+
+    [Serializable]
+    public class GPLinearUnit : GPValue
+    {
+        public esriUnits Units { get; set; }
+        public double Value { get; set; }
+    }
+
+    [Serializable]
+    public class GPLong : GPValue
+    {
+        public int Value { get; set; }
+    }
+
+    [Serializable]
+    public class GPRasterData : GPValue
+    {
+        public GDSData Data { get; set; }
+        public string Format { get; set; }
+    }
+
+    [Serializable]
+    public class GPString : GPValue
+    {
+        public string Value { get; set; }
+    }
+
+    [Serializable]
+    public abstract class GPValue
     {
     }
 
     [Serializable]
-    public class GPDataFile
+    public class GPFeatureRecordSetLayer : GPValue
     {
+        public RecordSet RecordSet { get; set; }
+        public string OIDFieldName { get; set; }
+        public string ShapeFieldName { get; set; }
+        public bool ExceededTransferLimit { get; set; }
+        public bool ExceededTransferLimitSpecified { get; set; }
+        public LayerDrawingDescription LayerDrawingDescription { get; set; }
     }
 
     [Serializable]
-    public class GPDate
+    public class GPMultiValue : GPValue
     {
+        public string MemberDataType { get; set; }
+        public GPValue[] Values { get; set; }
     }
 
     [Serializable]
-    public class GPDouble
+    public class GPRasterDataLayer : GPValue
     {
+        public GDSData Data { get; set; }
+        public string Format { get; set; }
     }
 
     [Serializable]
-    public class GPLinearUnit
+    public class GPRecordSet : GPValue
     {
-    }
-
-    [Serializable]
-    public class GPLong
-    {
-    }
-
-    [Serializable]
-    public class GPRasterData
-    {
-    }
-
-    [Serializable]
-    public class GPString
-    {
-    }
-
-    [Serializable]
-    public class GPValue
-    {
-    }
-
-    [Serializable]
-    public class GPFeatureRecordSetLayer
-    {
-    }
-
-    [Serializable]
-    public class GPMultiValue
-    {
-    }
-
-    [Serializable]
-    public class GPRasterDataLayer
-    {
-    }
-
-    [Serializable]
-    public class GPRecordSet
-    {
+        public RecordSet RecordSet { get; set; }
+        public string OIDFieldName { get; set; }
+        public bool ExceededTransferLimit { get; set; }
+        public bool ExceededTransferLimitSpecified { get; set; }
     }
 
     [Serializable]
     public class JobMessage
     {
+        public esriJobMessageType MessageType { get; set; }
+        public string MessageDesc { get; set; }
     }
 
     [Serializable]
     public class GPMessages
     {
+        public GPMessage[] GPMessages1 { get; set; }
     }
 
     [Serializable]
     public class GPMessage
     {
+        public int MessageType { get; set; }
+        public string MessageDesc { get; set; }
     }
 }

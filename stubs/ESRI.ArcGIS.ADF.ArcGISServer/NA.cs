@@ -6,71 +6,207 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     [Serializable]
     public class NAAttributeParameterValue
     {
+        public string AttributeName { get; set; }
+        public string ParameterName { get; set; }
+        public object Value { get; set; }
     }
 
     [Serializable]
     public class NACompactStreetDirections
     {
+        public int RouteID { get; set; }
+        public string RouteName { get; set; }
+        public NACompactStreetDirectionSummary Summary { get; set; }
+        public NACompactStreetDirection[] Directions { get; set; }
     }
 
     [Serializable]
-    public class NAServerClosestFacilityParams
+    public class NAServerClosestFacilityParams : NAServerSolverParams
     {
+        public NAServerLocations Facilities { get; set; }
+        public NAServerLocations Incidents { get; set; }
+        public bool ReturnDirections { get; set; }
+        public bool ReturnCompactDirections { get; set; }
+        public bool ReturnCFRoutes { get; set; }
+        public bool ReturnFacilities { get; set; }
+        public bool ReturnIncidents { get; set; }
+        public string DirectionsLanguage { get; set; }
+        public string DirectionsStyleName { get; set; }
+        public string DirectionsTimeAttributeName { get; set; }
+        public esriNetworkAttributeUnits DirectionsLengthUnits { get; set; }
+        public object DefaultCutoff { get; set; }
+        public int DefaultTargetFacilityCount { get; set; }
+        public esriNATravelDirection TravelDirection { get; set; }
+        public string HierarchyAttributeName { get; set; }
+        public int HierarchyLevelCount { get; set; }
+        public int[] HierarchyMaxValues { get; set; }
+        public int[] HierarchyNumTransitions { get; set; }
     }
 
     [Serializable]
-    public class NAServerLocations
+    public abstract class NAServerLocations
     {
+        public bool DoNotLocateOnRestrictedElements { get; set; }
+        public bool DoNotLocateOnRestrictedElementsSpecified { get; set; }
     }
 
     [Serializable]
     public class NAServerNetworkDescription
     {
+        public string Name { get; set; }
+        public NAServerNetworkAttribute[] NetworkAttributes { get; set; }
+        public NAServerNetworkSource[] NetworkSources { get; set; }
+        public NAServerNetworkDirections NetworkDirections { get; set; }
     }
 
     [Serializable]
-    public class NAServerPropertySets
+    public class NAServerNetworkDirections
     {
+        public string[] AvailableStyleNames { get; set; }
     }
 
     [Serializable]
-    public class NAServerProxy
+    public class NAServerPropertySets : NAServerLocations
     {
+        public PropertySet[] PropertySets { get; set; }
     }
 
     [Serializable]
-    public class NAServerRouteParams
+    public class NAServerProxy : IDisposable
     {
+        public static NAServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string[] GetNALayerNames(esriNAServerLayerType layerType)
+        {
+            throw new NotImplementedException();
+        }
+
+        public NAServerNetworkDescription GetNetworkDescription(string layerName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public NAServerSolverParams GetSolverParameters2(string layerName, object options, bool flag)
+        {
+            throw new NotImplementedException();
+        }
+
+        public NAServerSolverResults Solve(NAServerSolverParams solverParams)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     [Serializable]
-    public class NAServerServiceAreaParams
+    public class NAServerRouteParams : NAServerSolverParams
     {
+        public NAServerLocations Stops { get; set; }
+        public bool ReturnDirections { get; set; }
+        public bool ReturnCompactDirections { get; set; }
+        public bool ReturnRoutes { get; set; }
+        public bool ReturnStops { get; set; }
+        public string DirectionsLanguage { get; set; }
+        public string DirectionsStyleName { get; set; }
+        public string DirectionsTimeAttributeName { get; set; }
+        public esriNetworkAttributeUnits DirectionsLengthUnits { get; set; }
+        public bool FindBestSequence { get; set; }
+        public bool PreserveFirstStop { get; set; }
+        public bool PreserveLastStop { get; set; }
+        public bool UseTimeWindows { get; set; }
+        public bool UseStartTime { get; set; }
+        public DateTime StartTime { get; set; }
+        public string HierarchyAttributeName { get; set; }
+        public int HierarchyLevelCount { get; set; }
+        public int[] HierarchyMaxValues { get; set; }
+        public int[] HierarchyNumTransitions { get; set; }
     }
 
     [Serializable]
-    public class NAServerSolverParams
+    public class NAServerServiceAreaParams : NAServerSolverParams
     {
+        public NAServerLocations Facilities { get; set; }
+        public bool ReturnFacilities { get; set; }
+        public bool ReturnSALines { get; set; }
+        public bool ReturnSAPolygons { get; set; }
+        public double[] DefaultBreaks { get; set; }
+        public string[] ExcludeSourcesFromPolygons { get; set; }
+        public bool MergeSimilarPolygonRanges { get; set; }
+        public esriNAOutputPolygonType OutputPolygons { get; set; }
+        public bool OverlapLines { get; set; }
+        public bool OverlapPolygons { get; set; }
+        public bool SplitLinesAtBreaks { get; set; }
+        public bool SplitPolygonsAtBreaks { get; set; }
+        public bool IncludeSourceInformationOnLines { get; set; }
+        public esriNATravelDirection TravelDirection { get; set; }
+        public bool TrimOuterPolygon { get; set; }
+        public double TrimPolygonDistance { get; set; }
+        public esriUnits TrimPolygonDistanceUnits { get; set; }
     }
 
     [Serializable]
-    public class NAServerSolverResults
+    public abstract class NAServerSolverParams
     {
+        public MapDescription MapDescription { get; set; }
+        public ImageDescription ImageDescription { get; set; }
+        public NAClassCandidateFieldMap[] NAClassCandidateFieldMaps { get; set; }
+        public string ImpedanceAttributeName { get; set; }
+        public string[] RestrictionAttributeNames { get; set; }
+        public string[] AccumulateAttributeNames { get; set; }
+        public NAAttributeParameterValue[] AttributeParameterValues { get; set; }
+        public bool UseHierarchy { get; set; }
+        public double SnapTolerance { get; set; }
+        public double MaxSnapTolerance { get; set; }
+        public esriUnits SnapToleranceUnits { get; set; }
+        public bool IgnoreInvalidLocations { get; set; }
+        public esriNetworkForwardStarBacktrack RestrictUTurns { get; set; }
+        public SpatialReference OutputSpatialReference { get; set; }
+        public double? OutputGeometryPrecision { get; set; }
+        public esriUnits OutputGeometryPrecisionUnits { get; set; }
+        public bool OutputGeometryPrecisionUnitsSpecified { get; set; }
+        public esriNAOutputLineType OutputLines { get; set; }
+        public NAServerLocations Barriers { get; set; }
+        public NAServerLocations PolylineBarriers { get; set; }
+        public NAServerLocations PolygonBarriers { get; set; }
+        public bool ReturnBarriers { get; set; }
+        public bool ReturnPolylineBarriers { get; set; }
+        public bool ReturnPolylineBarriersSpecified { get; set; }
+        public bool ReturnPolygonBarriers { get; set; }
+        public bool ReturnPolygonBarriersSpecified { get; set; }
     }
 
+    [Serializable]
+    public abstract class NAServerSolverResults
+    {
+        public GPMessages SolveMessages { get; set; }
+        public RecordSet Barriers { get; set; }
+        public RecordSet PolylineBarriers { get; set; }
+        public RecordSet PolygonBarriers { get; set; }
+    }
+
+    // Names declared first are the ones Enum.GetName gives for the shared values.
     public enum esriNAServerLayerType
     {
-        esriNASLTClosestFacility,
-        esriNASLTRoute,
-        esriNASLTServiceArea,
-        esriNAServerClosestFacilityLayer,
         esriNAServerRouteLayer,
+        esriNAServerClosestFacilityLayer,
         esriNAServerServiceAreaLayer,
+        esriNASLTRoute = esriNAServerRouteLayer,
+        esriNASLTClosestFacility = esriNAServerClosestFacilityLayer,
+        esriNASLTServiceArea = esriNAServerServiceAreaLayer,
     }
 
     [Serializable]
-    public class NAServerServiceAreaResults
+    public class NAServerServiceAreaResults : NAServerSolverResults
     {
+        public RecordSet SAPolygons { get; set; }
+        public RecordSet SALines { get; set; }
+        public RecordSet Facilities { get; set; }
     }
 
     [Serializable]
@@ -81,51 +217,88 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     [Serializable]
     public class NACandidateFieldMap
     {
+        public string FieldName { get; set; }
+        public object DefaultValue { get; set; }
+        public string[] CandidateFieldNames { get; set; }
     }
 
     [Serializable]
     public class NAClassCandidateFieldMap
     {
+        public string NAClassName { get; set; }
+        public NACandidateFieldMap[] CandidateFieldMaps { get; set; }
     }
 
     [Serializable]
     public class NACompactStreetDirection
     {
+        public string Text { get; set; }
+        public double Length { get; set; }
+        public double Time { get; set; }
+        public DateTime ETA { get; set; }
+        public string ManeuverType { get; set; }
+        public string CompressedGeometry { get; set; }
     }
 
     [Serializable]
     public class NACompactStreetDirectionSummary
     {
+        public double TotalLength { get; set; }
+        public double TotalTime { get; set; }
+        public double TotalDriveTime { get; set; }
+        public Envelope Envelope { get; set; }
     }
 
     [Serializable]
-    public class NAServerClosestFacilityResults
+    public class NAServerClosestFacilityResults : NAServerSolverResults
     {
+        public NACompactStreetDirections[] CompactDirections { get; set; }
+        public RecordSet CFRoutes { get; set; }
+        public RecordSet Incidents { get; set; }
+        public RecordSet Facilities { get; set; }
     }
 
     [Serializable]
-    public class NAServerDataLayer
+    public class NAServerDataLayer : NAServerLocations
     {
+        public string DataLayerName { get; set; }
+        public QueryFilter QueryFilter { get; set; }
     }
 
     [Serializable]
-    public class NAServerDcomProxy
+    public class NAServerDcomProxy : NAServerProxy
     {
+        public NAServerDcomProxy(ESRI.ArcGIS.Server.IServerContext serverContext, bool flag)
+        {
+            throw new NotImplementedException();
+        }
     }
 
     [Serializable]
     public class NAServerNetworkAttribute
     {
+        public string Name { get; set; }
+        public esriNetworkAttributeUsageType UsageType { get; set; }
+        public esriNetworkAttributeUnits Units { get; set; }
+        public esriNetworkAttributeDataType DataType { get; set; }
+        public string[] ParameterNames { get; set; }
     }
 
     [Serializable]
     public class NAServerNetworkSource
     {
+        public string Name { get; set; }
+        public esriNetworkElementType ElementType { get; set; }
+        public esriNetworkSourceType SourceType { get; set; }
+        public int ID { get; set; }
     }
 
     [Serializable]
-    public class NAServerRouteResults
+    public class NAServerRouteResults : NAServerSolverResults
     {
+        public NACompactStreetDirections[] CompactDirections { get; set; }
+        public RecordSet Routes { get; set; }
+        public RecordSet Stops { get; set; }
     }
 
     public enum esriNAOutputLineType
@@ -139,10 +312,14 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public enum esriNAOutputPolygonType
     {
         esriNAOutputPolygonNone,
+        esriNAOutputPolygonSimplified,
+        esriNAOutputPolygonDetailed,
     }
 
     public enum esriNATravelDirection
     {
+        esriNATravelDirectionFromFacility,
+        esriNATravelDirectionToFacility,
     }
 
     public enum esriNetworkAttributeDataType
@@ -151,6 +328,11 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriNetworkAttributeUnits
     {
+        esriNAUUnknown,
+        esriNAUKilometers,
+        esriNAUMeters,
+        esriNAUMiles,
+        esriNAUNauticalMiles,
     }
 
     public enum esriNetworkAttributeUsageType
@@ -163,6 +345,10 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriNetworkForwardStarBacktrack
     {
+        esriNFSBAllowBacktrack,
+        esriNFSBAtDeadEndsOnly,
+        esriNFSBNoBacktrack,
+        esriNFSBAtDeadEndsAndIntersections,
     }
 
     public enum esriNetworkSourceType

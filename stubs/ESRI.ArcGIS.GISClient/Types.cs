@@ -1,19 +1,17 @@
 // Stand-in for the GIS client COM types (ESRI.ArcGIS.GISClient).
 using System;
+using ESRI.ArcGIS.esriSystem;
 
 namespace ESRI.ArcGIS.GISClient
 {
-    public interface IAGSServerConnectionName
-    {
-    }
-
-    public interface IAGSServerObjectName
-    {
-    }
-
     [Serializable]
-    public class AGSServerConnectionName
+    public class AGSServerConnectionName : IAGSServerConnectionName
     {
+        public IPropertySet ConnectionProperties
+        {
+            get { throw new NotImplementedException(); }
+            set { throw new NotImplementedException(); }
+        }
     }
 
     [Serializable]

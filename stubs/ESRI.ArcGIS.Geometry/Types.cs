@@ -5,6 +5,7 @@ namespace ESRI.ArcGIS.Geometry
 {
     public interface IEnvelope
     {
+        void Project(ISpatialReference newReferenceSystem);
     }
 
     public interface ISpatialReference
@@ -13,6 +14,7 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface ISpatialReferenceFactory
     {
+        ISpatialReference CreateGeographicCoordinateSystem(int gcsType);
     }
 
     public enum esriSRGeoCSType

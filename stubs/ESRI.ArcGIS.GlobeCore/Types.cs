@@ -1,5 +1,6 @@
 // Stand-in for the globe COM types (ESRI.ArcGIS.GlobeCore).
 using System;
+using ESRI.ArcGIS.GISClient;
 
 namespace ESRI.ArcGIS.GlobeCore
 {
@@ -9,5 +10,6 @@ namespace ESRI.ArcGIS.GlobeCore
 
     public interface IGlobeServerLayer
     {
+        void ServerConnect(IAGSServerObjectName serverObjectName, IGlobeServer globeServer, string layerName, int layerID);
     }
 }

@@ -6,6 +6,62 @@ namespace ESRI.ArcGIS.esriSystem
     [Serializable]
     public class JSONReader
     {
+        public JSONTokenType CurrentTokenType
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public int FindProperties(IStringArray names)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsEndOfObject()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsStartOfObject()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Read()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void ReadFromString(string json)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string ReadPropertyName()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool ReadValueAsBoolean()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string ReadValueAsString()
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public enum JSONTokenType
+    {
+        esriJSONTokenArrayStart,
+        esriJSONTokenArrayEnd,
+        esriJSONTokenObjectStart,
+        esriJSONTokenObjectEnd,
+        JSONStartArray,
+        JSONEndArray,
+        JSONStartObject,
+        JSONEndObject,
     }
 
     public enum esriUnits
@@ -33,10 +89,16 @@ namespace ESRI.ArcGIS.esriSystem
 
     public interface IEnumBSTR
     {
+        string Next();
+
+        void Reset();
     }
 
     public interface IPropertySet
     {
+        object GetProperty(string name);
+
+        void SetProperty(string name, object value);
     }
 
     public enum esriArcGISVersion
@@ -50,25 +112,49 @@ namespace ESRI.ArcGIS.esriSystem
 
     public interface IStringArray
     {
+        void Add(string element);
     }
 
     [Serializable]
-    public class StrArrayClass
+    public class StrArrayClass : IStringArray
     {
+        public void Add(string element)
+        {
+            throw new NotImplementedException();
+        }
     }
 
     [Serializable]
-    public class JSONReaderClass
+    public class JSONReaderClass : JSONReader
     {
     }
 
     public interface IMemoryBlobStream
     {
+        uint Size { get; }
+
+        void LoadFromFile(string fileName);
+
+        void RemoteRead(out byte buffer, uint count, out uint bytesRead);
     }
 
     [Serializable]
-    public class MemoryBlobStream
+    public class MemoryBlobStream : IMemoryBlobStream
     {
+        public uint Size
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public void LoadFromFile(string fileName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RemoteRead(out byte buffer, uint count, out uint bytesRead)
+        {
+            throw new NotImplementedException();
+        }
     }
 
     public interface IName

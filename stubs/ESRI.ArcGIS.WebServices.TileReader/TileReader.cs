@@ -6,5 +6,9 @@ namespace ESRI.ArcGIS.WebServices
     [Serializable]
     public class TileReader
     {
+        public bool QueryTile(string bundlePath, int row, int col, out byte[] tileData)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -73,7 +73,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
             {
                 // Reads the uploaded files from the request, limited by the configured
                 // MaxUploadSize; a null result makes CanExecute return false.
-                this.inAttachments = FeatureRequestHandler.CreateAttachmentData(this.Context, this.featureID, null,
+                this.inAttachments = this.CreateAttachmentData(this.Context, this.featureID, null,
                         this.RestConfig.MaxUploadSize);
             }
             hasGottenAttachments = true;

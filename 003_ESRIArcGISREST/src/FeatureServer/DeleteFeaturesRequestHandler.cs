@@ -190,6 +190,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
     internal enum FeatureServerDeleteType
     {
       byObjectIDs,
+      byPrimaryKey = byObjectIDs,
       byQueryFilter
     }
 

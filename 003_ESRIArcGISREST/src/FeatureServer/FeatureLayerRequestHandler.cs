@@ -23,6 +23,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
         internal enum queryResultType
         {
             notSet,
+            none = notSet,
             features,
             objectIDs,
             count

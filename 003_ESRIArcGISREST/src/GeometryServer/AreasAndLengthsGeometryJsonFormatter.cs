@@ -29,8 +29,8 @@ namespace ESRI.ArcGIS.REST.GeometryServer
                     json.StartObjectIndented();
                     if (results != null)
                     {
-                        json.WriteArrayProperty<double>("areas", results.First as double[], indent: false);
-                        json.AppendArrayProperty<double>("lengths", results.Second as double[], indent: false);
+                        json.WriteArrayProperty<double>("areas", results.First as double[], false);
+                        json.AppendArrayProperty<double>("lengths", results.Second as double[], false);
                     }
 
                     json.EndObjectIndented();

@@ -27,7 +27,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
         {
           json.StartObjectIndented();
           if (geometries != null)
-              json.WriteGeometryArrayProperty("geometries", geometries, handler.GeometryType.Value /* esriGeometryType */, indent: true);
+              json.WriteGeometryArrayProperty("geometries", geometries, handler.GeometryType.Value /* esriGeometryType */, true);
           json.EndObjectIndented();
         }
       }

@@ -223,7 +223,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
                     string filename = linfo == null ? serviceName.Replace('/', '_') : linfo.Name.Replace(' ', '_').Replace('/', '_');
                     // The tick count keeps concurrent requests from writing to the same file in
                     // the shared output directory.
-                    filename = Path.Combine(outputDir, "_ags_globelyr_" + filename + "_" + DateTime.Now.Ticks + ".lyr");
+                    filename = System.IO.Path.Combine(outputDir, "_ags_globelyr_" + filename + "_" + DateTime.Now.Ticks + ".lyr");
                     layerFile.New(filename);
                     layerFile.ReplaceContents(layer);
                     layerFile.Save();

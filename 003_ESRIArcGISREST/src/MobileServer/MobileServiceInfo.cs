@@ -17,7 +17,7 @@ namespace ESRI.ArcGIS.REST.MobileServer
     {
       capabilities = new List<string>();
       AGSServerConnection connection = new AGSServerConnection(host, identity, userInfo, true);
-      IServerContext context = connection.ServerObjectManager.CreateServerContext(serviceName, RESTUtils.Constants.SERVER_TYPE_MAPSERVER);
+      IServerContext context = connection.ServerObjectManager.CreateServerContext(serviceName, Constants.MapServer);
 
       using (MobileServerDcomProxy mobileProxy = new MobileServerDcomProxy(context))
       {
@@ -30,12 +30,12 @@ namespace ESRI.ArcGIS.REST.MobileServer
 
         try
         {
-          IServerObjectConfigurationInfo2 configInfo2 = (IServerObjectConfigurationInfo2)connection.ServerObjectManager.GetConfigurationInfo(serviceName, RESTUtils.Constants.SERVER_TYPE_MAPSERVER);
+          IServerObjectConfigurationInfo2 configInfo2 = (IServerObjectConfigurationInfo2)connection.ServerObjectManager.GetConfigurationInfo(serviceName, Constants.MapServer);
 
           //description
           description = configInfo2.Description;
 
-          ESRI.ArcGIS.esriSystem.IPropertySet extensionInfo = configInfo2.get_ExtensionInfo(RESTUtils.Constants.SERVEREXT_TYPE_MOBILESERVER);
+          ESRI.ArcGIS.esriSystem.IPropertySet extensionInfo = configInfo2.get_ExtensionInfo(Constants.MobileServer);
           string strWebCapabilities = (string)extensionInfo.GetProperty("WebCapabilities");
           if (!string.IsNullOrEmpty(strWebCapabilities)) 
           {

@@ -289,7 +289,7 @@ namespace ESRI.ArcGIS.REST.SOE
                 }
                 catch
                 {
-                    Logger.Warn("Unable to coerce operation parameter to JSONObject");
+                    REST.Logger.Warn("Unable to coerce operation parameter to JSONObject");
                 }
 
             //jsonObject
@@ -301,7 +301,7 @@ namespace ESRI.ArcGIS.REST.SOE
                 }
                 catch
                 {
-                    Logger.Warn("Unable to coerce operation parameter to JSONObject");
+                    REST.Logger.Warn("Unable to coerce operation parameter to JSONObject");
                 }
 
             // int

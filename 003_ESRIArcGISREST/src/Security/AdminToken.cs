@@ -1,5 +1,6 @@
 using System;
 using System.Web;
+using System.Net;
 using System.Web.SessionState;
 using System.Globalization;
 using ESRI.ArcGIS.ADF;

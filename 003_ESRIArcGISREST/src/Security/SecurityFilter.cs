@@ -479,7 +479,7 @@ namespace ESRI.ArcGIS.REST.Security
             }
 
             AllowedUserList allowedUsers = null;
-            if (!RestUtils.ReadFromCache(allowedUsersCacheKey, out allowedUsers))
+            if (!RestUtils.ReadFromCache(allowedUsersCacheKey, ref allowedUsers))
             {
                 allowedUsers =
                     RestUtils.AddToCache(context,
