@@ -6,6 +6,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
     public enum LogLevelEnum
     {
         None = 0,
+        LogLevelNone = None,
         Error = 1,
         Normal = 2,
         Info1 = 3,

@@ -44,6 +44,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
         public string DisplayName { get { return _displayName; } set { _displayName = value; } }
 
         public ESRI.ArcGIS.Server.ServerIsolationLevelEnum IsolationLevel { get { return _isolationLevel; } set { _isolationLevel = value; } }
+        ServerIsolationLevelEnum IServerObjectType.IsolationLevel { get { return (ServerIsolationLevelEnum)_isolationLevel; } }
         /// <summary>
         /// Never returns null. A missing or null-assigned collection is replaced by a new empty one
         /// when read.

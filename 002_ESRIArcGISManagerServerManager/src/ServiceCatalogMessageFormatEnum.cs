@@ -8,6 +8,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
     [Flags]
     public enum ServiceCatalogMessageFormatEnum
     {
+        None = 0,
         Soap = 0x1,
         Bin = 0x2,
         SoapOrBin = Soap | Bin

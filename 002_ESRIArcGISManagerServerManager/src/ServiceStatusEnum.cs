@@ -13,6 +13,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
     public enum ServiceStatusEnum
     {
         Started = 0,
+        Running = Started,
         Paused = 1,
         Stopped = 2,
         Starting = 3,

@@ -6,6 +6,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 	public enum StartupTypeEnum
 	{
 		Automatic = 0,
-        Manual = 1
+        Manual = 1,
+        Stopped = 2
 	}
 }

@@ -17,7 +17,8 @@ namespace ESRI.ArcGIS.REST
             {
                 // Without a valid admin token nothing is cleared, yet the reply is still written
                 // with success false, not as an error.
-                bool isAdminTokenValid = RestUtils.GetAdminToken(handler.Context.Request).IsValid();
+                Security.AdminToken adminToken = RestUtils.GetAdminToken(handler.Context.Request);
+                bool isAdminTokenValid = adminToken != null && adminToken.IsValid();
                 
                 bool deleteSuccess = false;
                 if (isAdminTokenValid)

@@ -318,9 +318,7 @@ namespace ESRI.ArcGIS.REST
             WriteLine(GetString("Rest_ScheduledCacheTimeDesc"));
             WriteLine("</ul>");
 
-            // The format has only one placeholder, so the Rest_Periodic text is never used and the
-            // label stays the literal "Periodic".
-            WriteLine(string.Format("<input type=\"radio\" name=\"mode\" value=\"periodic\" {0}/> <b>Periodic</b>", 
+            WriteLine(string.Format("<input type=\"radio\" name=\"mode\" value=\"periodic\" {0}/> <b>{1}</b>", 
                 handler.Mode == "periodic" ? "checked = 'true'" : "", GetString("Rest_Periodic")));
             WriteLine("<ul>");
             WriteLine(GetString("Rest_PeriodicCacheLabel"));

@@ -171,7 +171,7 @@ namespace ESRI.ArcGIS.REST
                 if (Folder == null)
                 {
                     ServerErrorHandler seh = new ServerErrorHandler(context, new RestException(GetString("Rest_InvalidURL"), null, HttpStatusCode.NotFound));
-                    seh.ProcessRequest(format);
+                    seh.ProcessRequest(RestRequest.GetRestRequest(context).Format);
                     return;
                 }
 

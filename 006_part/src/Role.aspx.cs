@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
+using System.Web.Profile;
+using ASP;
 using ESRI.ArcGIS.Manager.Security;
 using ESRI.ArcGIS.Manager.Framework.Controls;
 using System.Web.UI.HtmlControls;

@@ -1,5 +1,7 @@
 using System.Web;
 using System.Web.UI;
+using System.Web.Profile;
+using ASP;
 using ESRI.ArcGIS.Manager.ServerManager;
 
 public partial class Security_Roles : ManagerWebPage

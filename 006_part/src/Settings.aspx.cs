@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
+using System.Web.Profile;
+using ASP;
 using System.Web.Security;
 using ESRI.ArcGIS.Manager.Framework;
 using ESRI.ArcGIS.Manager.Security;

@@ -12,7 +12,6 @@ using System.DirectoryServices;
 using System.Security.Principal;
 using ESRI.ArcGIS.Manager.ServerManager;
 using System.Drawing;
-using System.Web.UI.DataVisualization.Charting;
 using ESRI.ArcGIS.ADF;
 
 public class Modules_Services_Settings : ManagerWebPage, System.Web.SessionState.IRequiresSessionState

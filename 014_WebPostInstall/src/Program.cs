@@ -159,7 +159,7 @@ namespace WebPostInstall
                 // Looks like the user either passed in /lang, /gui, or no arguments.  Process the GUI
 
                 Application.SetCompatibleTextRenderingDefault(false);
-                Application.Run(new frmMain());
+                Application.Run(new frmMain(instanceName, instancePort));
             }
             catch (Exception e)
             {

@@ -119,6 +119,7 @@ namespace WebPostInstall
         {
             string p = Properties.Resources.ParenthesesOpen;
             string par = Properties.Resources.ParenthesesClose;
+            if (this.dataGridView1.CurrentCell == null) return;
             int i = this.dataGridView1.CurrentCell.RowIndex;
             DataGridViewRow row = this.dataGridView1.Rows[i];
             arcGISInstance = row.Cells[0].Value as string;

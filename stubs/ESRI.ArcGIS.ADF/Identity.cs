@@ -59,19 +59,38 @@ namespace ESRI.ArcGIS.ADF
             Interactive,
         }
 
+        /// <summary>
+        /// Checks the name and password against the accounts of the GIS server stand-in's site.
+        /// </summary>
         public static bool LogonUser(string userName, string password, string domain, LogonSessionType logonType, out IntPtr token)
         {
-            throw new NotImplementedException();
+            token = IntPtr.Zero;
+            return GISServerSite.Site.Load().CheckPassword(userName, password);
         }
 
+        [NonSerialized]
+        private System.Security.Principal.IPrincipal before;
+
+        /// <summary>
+        /// Logs on to a site account and runs the thread as it (its principal, with the account's
+        /// groups) until UndoImpersonation; a bad name or password fails as the logon would.
+        /// </summary>
         public void Impersonate(string userName, string password, string domain)
         {
-            throw new NotImplementedException();
+            GISServerSite.Site site = GISServerSite.Site.Load();
+            if (!site.CheckPassword(userName, password))
+                throw new UnauthorizedAccessException("Logon failure: unknown user name or bad password.");
+            before = System.Threading.Thread.CurrentPrincipal;
+            string name = string.IsNullOrEmpty(domain) ? userName : domain + "\\" + userName;
+            System.Threading.Thread.CurrentPrincipal = new System.Security.Principal.GenericPrincipal(
+                new System.Security.Principal.GenericIdentity(name), site.GroupsOf(userName));
         }
 
         public void UndoImpersonation()
         {
-            throw new NotImplementedException();
+            if (before != null)
+                System.Threading.Thread.CurrentPrincipal = before;
+            before = null;
         }
     }
 }

@@ -3,12 +3,12 @@ using System;
 
 namespace ESRI.ArcGIS.Geometry
 {
-    public interface IEnvelope
+    public partial interface IEnvelope
     {
         void Project(ISpatialReference newReferenceSystem);
     }
 
-    public interface ISpatialReference
+    public partial interface ISpatialReference
     {
     }
 

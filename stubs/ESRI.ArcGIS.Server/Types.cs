@@ -5,7 +5,7 @@ using ESRI.ArcGIS.esriSystem;
 
 namespace ESRI.ArcGIS.Server
 {
-    public interface IServerContext
+    public partial interface IServerContext
     {
         object ServerObject { get; }
 
@@ -14,14 +14,14 @@ namespace ESRI.ArcGIS.Server
         void ReleaseContext();
     }
 
-    public interface IServerObjectManager
+    public partial interface IServerObjectManager
     {
         IServerContext CreateServerContext(string name, string typeName);
 
         IServerObjectConfigurationInfo GetConfigurationInfo(string name, string typeName);
     }
 
-    public interface IServerObjectManager2 : IServerObjectManager
+    public partial interface IServerObjectManager2 : IServerObjectManager
     {
         IReadOnlyDictionary<string, IPropertySet> FolderInfo { get; }
 
@@ -30,19 +30,19 @@ namespace ESRI.ArcGIS.Server
         IEnumBSTR GetFolders(string folderName);
     }
 
-    public interface IEnumServerObjectExtensionType
+    public partial interface IEnumServerObjectExtensionType
     {
         IServerObjectExtensionType3 Next();
     }
 
-    public interface IPermissionsManager
+    public partial interface IPermissionsManager
     {
         bool CheckPermission(string principals, string resource, string operation);
 
         bool CheckForDescendentsWithDifferentPermissions(string principals, string resource, string operation);
     }
 
-    public interface IServerObjectAdmin
+    public partial interface IServerObjectAdmin
     {
         IServerObjectConfiguration GetConfiguration(string name, string typeName);
 
@@ -51,37 +51,37 @@ namespace ESRI.ArcGIS.Server
         IEnumServerDirectory GetServerDirectories();
     }
 
-    public interface IServerObjectAdmin2 : IServerObjectAdmin
+    public partial interface IServerObjectAdmin2 : IServerObjectAdmin
     {
         IEnumServerObjectExtensionType GetExtensionTypes(string serverObjectTypeName);
     }
 
-    public interface IServerObjectAdmin4
+    public partial interface IServerObjectAdmin4
     {
         bool IsSecurityEnabled { get; }
     }
 
-    public interface IServerObjectAdmin7
+    public partial interface IServerObjectAdmin7
     {
         bool IsAdminUser(string userName);
     }
 
-    public interface IServerObjectConfiguration
+    public partial interface IServerObjectConfiguration
     {
         IPropertySet Properties { get; }
     }
 
-    public interface IServerObjectConfiguration3
+    public partial interface IServerObjectConfiguration3
     {
         bool get_ExtensionEnabled(string extensionTypeName);
     }
 
-    public interface IServerObjectConfigurationStatus
+    public partial interface IServerObjectConfigurationStatus
     {
         esriConfigurationStatus Status { get; }
     }
 
-    public interface IServerObjectConfigurationInfo
+    public partial interface IServerObjectConfigurationInfo
     {
         string Name { get; }
 
@@ -92,7 +92,7 @@ namespace ESRI.ArcGIS.Server
         bool IsPooled { get; }
     }
 
-    public interface IServerObjectConfigurationInfo2 : IServerObjectConfigurationInfo
+    public partial interface IServerObjectConfigurationInfo2 : IServerObjectConfigurationInfo
     {
         IPropertySet Info { get; }
 
@@ -101,26 +101,26 @@ namespace ESRI.ArcGIS.Server
         IPropertySet get_ExtensionInfo(string extensionTypeName);
     }
 
-    public interface IServerObjectExtensionType3
+    public partial interface IServerObjectExtensionType3
     {
         string Name { get; }
 
         IPropertySet Info { get; }
     }
 
-    public interface IEnumServerDirectory
+    public partial interface IEnumServerDirectory
     {
         IServerDirectory2 Next();
     }
 
-    public interface IEnumServerObjectConfigurationInfo
+    public partial interface IEnumServerObjectConfigurationInfo
     {
         IServerObjectConfigurationInfo Next();
 
         void Reset();
     }
 
-    public interface IServerDirectory2
+    public partial interface IServerDirectory2
     {
         string Path { get; }
 
@@ -131,10 +131,13 @@ namespace ESRI.ArcGIS.Server
     {
         esriCSStarted,
         esriCSStartedWithErrors,
+        esriCSStopped,
+        esriCSPaused,
     }
 
     public enum esriServerDirectoryType
     {
         esriSDTOutput,
+        esriSDTCache, esriSDTJobs, esriSDTIndex, esriSDTInput, esriSDTUser,
     }
 }

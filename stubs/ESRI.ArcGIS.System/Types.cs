@@ -87,14 +87,14 @@ namespace ESRI.ArcGIS.esriSystem
         esriWebResponseDataFile,
     }
 
-    public interface IEnumBSTR
+    public partial interface IEnumBSTR
     {
         string Next();
 
         void Reset();
     }
 
-    public interface IPropertySet
+    public partial interface IPropertySet
     {
         object GetProperty(string name);
 
@@ -110,17 +110,17 @@ namespace ESRI.ArcGIS.esriSystem
         esriArcGISVersion93,
     }
 
-    public interface IStringArray
+    public partial interface IStringArray
     {
         void Add(string element);
     }
 
     [Serializable]
-    public class StrArrayClass : IStringArray
+    public partial class StrArrayClass : IStringArray
     {
         public void Add(string element)
         {
-            throw new NotImplementedException();
+            elements.Add(element);
         }
     }
 

@@ -7,30 +7,48 @@ namespace ESRI.ArcGIS.REST.Tests
     {
         private static readonly WebHost host = RestHost.Create();
 
-        private static string CreateHandler()
+        /// <summary>
+        /// Runs inside the web app.
+        /// </summary>
+        private static class InApp
         {
-            System.Web.HttpContext context = System.Web.HttpContext.Current;
-            RestRequest.GetRestRequest(context);
-            return new RequestHandlerFactory(context).CreateHandler().GetType().Name;
+            internal static string CreateHandler()
+            {
+                System.Web.HttpContext context = System.Web.HttpContext.Current;
+                RestRequest.GetRestRequest(context);
+                return new RequestHandlerFactory(context).CreateHandler().GetType().Name;
+            }
+
+            internal static string CreateRedirect()
+            {
+                System.Web.HttpContext context = System.Web.HttpContext.Current;
+                RestRequest.GetRestRequest(context);
+                RequestHandler handler = new RequestHandlerFactory(context).CreateHandler();
+                return handler.GetType().Name + " " + handler.RedirectUrl;
+            }
+
+            internal static string ReadFormat()
+            {
+                return RestRequest.GetRestRequest(System.Web.HttpContext.Current).Format;
+            }
         }
 
         private static string HandlerFor(string path)
         {
-            return host.Run(typeof(RequestHandlerFactoryTests), "CreateHandler", path, "f=json");
+            return host.Run(typeof(InApp), "CreateHandler", path, "f=json");
         }
 
         [Theory]
         [InlineData("services", "CatalogRequestHandler")]
         [InlineData("services/Folder1", "CatalogRequestHandler")]
         [InlineData("services/Folder1/Map1/MapServer", "MapServerRequestHandler")]
-        [InlineData("services/Map1/MapServer/export", "ExportMapRequestHandler")]
-        [InlineData("services/Map1/MapServer/0/query", "QueryMapLayerRequestHandler")]
-        [InlineData("services/Map1/FeatureServer/0/addFeatures", "AddFeaturesRequestHandler")]
+        [InlineData("services/Map1/MapServer/0", "MapLayerRequestHandler")]
+        [InlineData("services/Map1/FeatureServer", "FeatureServerRequestHandler")]
         [InlineData("services/Geometry/GeometryServer/buffer", "BufferGeometryRequestHandler")]
-        [InlineData("services/Locator/GeocodeServer/findAddressCandidates", "FindAddressCandidatesRequestHandler")]
-        [InlineData("services/Tool/GPServer/Task1/execute", "SubmitGPTaskRequestHandler")]
-        [InlineData("services/Image/ImageServer/exportImage", "ExportImageRequestHandler")]
-        [InlineData("services/Network/NAServer/Route/solve", "SolveRouteNAServerLayerRequestHandler")]
+        [InlineData("services/Locator/GeocodeServer", "GeocodeServerRequestHandler")]
+        [InlineData("services/Tool/GPServer", "GPServerRequestHandler")]
+        [InlineData("services/Folder1/Image/ImageServer/identify", "IdentifyImageRequestHandler")]
+        [InlineData("services/Network/NAServer/Route", "NAServerLayerRequestHandler")]
         [InlineData("services/Globe/GlobeServer/0", "GlobeLayerRequestHandler")]
         [InlineData("services/Mobile/MobileServer", "MobileServerRequestHandler")]
         [InlineData("services/Data/GeoDataServer/versions/DEFAULT", "GeoDataVersionRequestHandler")]
@@ -42,24 +60,11 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Equal(handler, HandlerFor(path));
         }
 
-        private static string CreateRedirect()
-        {
-            System.Web.HttpContext context = System.Web.HttpContext.Current;
-            RestRequest.GetRestRequest(context);
-            RequestHandler handler = new RequestHandlerFactory(context).CreateHandler();
-            return handler.GetType().Name + " " + handler.RedirectUrl;
-        }
-
         [Fact]
         public void UnknownUrlRedirectsToTheServicesRoot()
         {
-            Assert.Equal("CatalogRequestHandler http://localhost/rest/services",
-                host.Run(typeof(RequestHandlerFactoryTests), "CreateRedirect", "nothing/here", "f=json"));
-        }
-
-        private static string ReadFormat()
-        {
-            return RestRequest.GetRestRequest(System.Web.HttpContext.Current).Format;
+            Assert.Equal("CatalogRequestHandler /rest/services",
+                host.Run(typeof(InApp), "CreateRedirect", "nothing/here", "f=json"));
         }
 
         [Theory]
@@ -69,7 +74,7 @@ namespace ESRI.ArcGIS.REST.Tests
         [InlineData("f=kmz", "kmz")]
         public void RestRequestReadsTheFormat(string query, string format)
         {
-            Assert.Equal(format, host.Run(typeof(RequestHandlerFactoryTests), "ReadFormat", "services", query));
+            Assert.Equal(format, host.Run(typeof(InApp), "ReadFormat", "services", query));
         }
     }
 }

@@ -18,37 +18,44 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.ThrowsAny<CryptographicException>(() => AesEncryptor.Decrypt(cipher, "other"));
         }
 
-        private static string NewToken(string minutes)
+        /// <summary>
+        /// Runs inside the web app.
+        /// </summary>
+        private static class InApp
         {
-            return new Token("jo", "pw", null, minutes).ToString();
-        }
+            private static string NewToken(string minutes)
+            {
+                return new Token("jo", "pw", null, minutes).ToString();
+            }
 
-        private static string ReadToken()
-        {
-            Token token = new Token(false);
-            return token.UserName + " " + token.IsValid();
+            internal static string NewToken5() { return NewToken("5"); }
+
+            internal static string NewTokenExpired() { return NewToken("-1"); }
+
+            internal static string ReadToken()
+            {
+                Token token = new Token(false);
+                return token.UserName + " " + token.IsValid();
+            }
         }
 
         private static string Read(string token)
         {
-            return host.Run(typeof(TokenServiceTests), "ReadToken", "services", "f=json&token=" + token);
+            return host.Run(typeof(InApp), "ReadToken", "services", "f=json&token=" + token);
         }
 
         [Fact]
         public void TokenIsValidUntilItExpires()
         {
-            Assert.Equal("jo True", Read(host.Run(typeof(TokenServiceTests), "NewToken5", "services", "")));
-            Assert.Equal("jo False", Read(host.Run(typeof(TokenServiceTests), "NewTokenExpired", "services", "")));
+            Assert.Equal("jo True", Read(host.Run(typeof(InApp), "NewToken5", "services", "")));
+            Assert.Equal("jo False", Read(host.Run(typeof(InApp), "NewTokenExpired", "services", "")));
             Assert.Equal("? True", Read(""));
         }
-
-        private static string NewToken5() { return NewToken("5"); }
-        private static string NewTokenExpired() { return NewToken("-1"); }
 
         [Fact]
         public void TamperedTokenIsRefused()
         {
-            char[] chars = host.Run(typeof(TokenServiceTests), "NewToken5", "services", "").ToCharArray();
+            char[] chars = host.Run(typeof(InApp), "NewToken5", "services", "").ToCharArray();
             chars[10] = chars[10] == 'A' ? 'B' : 'A';
             Assert.Equal(" False", Read(new string(chars)));
         }

@@ -207,7 +207,7 @@ namespace ESRI.ArcGIS.REST.Catalog
             string folder = "/";
             if (parts.Length == 2)
             {
-                folder = parts[1];
+                folder = parts[0];
             }
 
             // Get path to services relative to the server.

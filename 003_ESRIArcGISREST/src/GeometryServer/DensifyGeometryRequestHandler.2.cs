@@ -165,9 +165,8 @@ namespace ESRI.ArcGIS.REST.GeometryServer
       }
       catch (Exception)
       {
-        // The message key is used as the format string directly, so the text returned is the key
-        // itself.
-        Errors.Add(string.Format("Rest_InvalidParameterValue", "geometries"));
+        Errors.Add(string.Format(GetString("Rest_InvalidParameterValue"), "geometries"));
+
       }
     }
 

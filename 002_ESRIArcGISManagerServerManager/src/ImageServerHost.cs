@@ -1,0 +1,16 @@
+using System;
+
+namespace ESRI.ArcGIS.Manager.ServerManager
+{
+    [Serializable]
+    public class ImageServerHost : IImageServerHost
+    {
+        public ImageServerHost()
+        {
+        }
+
+        public string Host { get; set; }
+
+        public int Port { get; set; }
+    }
+}

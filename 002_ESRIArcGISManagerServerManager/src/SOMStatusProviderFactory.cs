@@ -1,0 +1,33 @@
+using ESRI.ArcGIS.Manager.Framework;
+
+namespace ESRI.ArcGIS.Manager.ServerManager
+{
+    /// <summary>
+    /// Shortcuts to the status provider of the session's GIS server.
+    /// </summary>
+    public static class SOMStatusProviderFactory
+    {
+        public static ISOMStatusProvider GetSOMStatusProvider()
+        {
+            return new SOMStatusProvider();
+        }
+
+        /// <summary>
+        /// Null until the user has logged on, or when the server cannot be reached.
+        /// </summary>
+        public static ISOMServerStatus GetSOMStatus()
+        {
+            return GetSOMStatusProvider().GetSOMStatusPollResponse();
+        }
+
+        public static ServerLevel GetSOMServerLevel()
+        {
+            return GetSOMStatusProvider().GetSOMServerLevel();
+        }
+
+        public static ServerEdition GetSOMServerEdition()
+        {
+            return GetSOMStatusProvider().GetSOMServerEdition();
+        }
+    }
+}

@@ -1,0 +1,57 @@
+// Client half of the Manager's callback controls (CallbackButton and the other framework
+// CompositeControls). Each control registers its client id with its server (unique) id;
+// CallbackButton.Invoke posts a control's arguments through ASP.NET's client callback and applies
+// each result that comes back, in order:
+//   content      - the element with the result's id is replaced by params[0] (outer HTML)
+//   innercontent - the element's inner HTML becomes params[0]
+//   javascript   - params[0] runs as script in the page's global scope
+var CallbackButton = {
+    _controls: {},
+
+    Register: function (clientId, uniqueId) {
+        CallbackButton._controls[clientId] = uniqueId;
+    },
+
+    // args: an object of name/value pairs, e.g. { pageNum: 2, sort: "Name" }.
+    Invoke: function (clientId, args) {
+        var uniqueId = CallbackButton._controls[clientId];
+        if (!uniqueId)
+            throw new Error("Not a callback control: " + clientId);
+        var parts = [];
+        if (args) {
+            for (var name in args) {
+                if (Object.prototype.hasOwnProperty.call(args, name)) {
+                    var value = args[name];
+                    parts.push(encodeURIComponent(name) + "=" + encodeURIComponent(value === null || value === undefined ? "" : String(value)));
+                }
+            }
+        }
+        WebForm_DoCallback(uniqueId, parts.join("&"), CallbackButton.ApplyResults, clientId, CallbackButton.OnError, true);
+    },
+
+    ApplyResults: function (text, context) {
+        var results = text ? JSON.parse(text) : [];
+        for (var i = 0; i < results.length; i++)
+            CallbackButton.ApplyResult(results[i]);
+    },
+
+    ApplyResult: function (result) {
+        var parameters = result.params || [];
+        if (result.action === "javascript") {
+            (0, eval)(parameters[0]);
+            return;
+        }
+        var element = result.id ? document.getElementById(result.id) : null;
+        if (!element)
+            return;
+        if (result.action === "content")
+            element.outerHTML = parameters[0];
+        else if (result.action === "innercontent")
+            element.innerHTML = parameters[0];
+    },
+
+    OnError: function (message, context) {
+        document.body.style.cursor = "";
+        alert(message);
+    }
+};

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Web;
+using System.Web.UI;
+
+namespace ESRI.ArcGIS.Manager.Framework.Controls
+{
+    /// <summary>
+    /// A control that the page calls back through ASP.NET client callbacks: the client runtime
+    /// (CallbackRuntime.js, object CallbackButton) posts a control's arguments as a query string
+    /// ("name=value&amp;..."), which arrive parsed in CallbackArguments; the control handles them in
+    /// OnCallback and fills CallbackResults, which go back as JSON and are applied on the page.
+    /// </summary>
+    public abstract class CompositeControl : System.Web.UI.WebControls.CompositeControl, ICallbackEventHandler
+    {
+        private const string RuntimeResource = "ESRI.ArcGIS.Manager.Framework.Controls.CallbackRuntime.js";
+
+        private static string runtimeScript;
+
+        private NameValueCollection callbackArguments = new NameValueCollection();
+
+        private readonly CallbackResultCollection callbackResults = new CallbackResultCollection();
+
+        /// <summary>
+        /// The arguments of the current callback by name; a name the client did not send gives null.
+        /// </summary>
+        public NameValueCollection CallbackArguments
+        {
+            get { return callbackArguments; }
+        }
+
+        /// <summary>
+        /// The changes the current callback sends back to the page.
+        /// </summary>
+        public CallbackResultCollection CallbackResults
+        {
+            get { return callbackResults; }
+        }
+
+        /// <summary>
+        /// Handles a callback to this control.
+        /// </summary>
+        protected virtual void OnCallback()
+        {
+        }
+
+        void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
+        {
+            callbackArguments = HttpUtility.ParseQueryString(eventArgument ?? string.Empty);
+            callbackResults.Clear();
+            OnCallback();
+        }
+
+        string ICallbackEventHandler.GetCallbackResult()
+        {
+            return callbackResults.ToString();
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (Page == null || Page.IsCallback)
+                return;
+            // Makes the page carry ASP.NET's callback script (WebForm_DoCallback).
+            Page.ClientScript.GetCallbackEventReference(this, "''", "null", "null");
+            string register = string.Format("CallbackButton.Register('{0}', '{1}');", ClientID, UniqueID);
+            if (ScriptManager.GetCurrent(Page) != null)
+            {
+                ScriptManager.RegisterClientScriptBlock(this, typeof(CompositeControl), "CallbackRuntime", RuntimeScript, true);
+                ScriptManager.RegisterStartupScript(this, typeof(CompositeControl), "Register:" + ClientID, register, true);
+            }
+            else
+            {
+                Page.ClientScript.RegisterClientScriptBlock(typeof(CompositeControl), "CallbackRuntime", RuntimeScript, true);
+                Page.ClientScript.RegisterStartupScript(typeof(CompositeControl), "Register:" + ClientID, register, true);
+            }
+        }
+
+        private static string RuntimeScript
+        {
+            get
+            {
+                if (runtimeScript == null)
+                {
+                    using (Stream stream = typeof(CompositeControl).Assembly.GetManifestResourceStream(RuntimeResource))
+                    using (StreamReader reader = new StreamReader(stream))
+                        runtimeScript = reader.ReadToEnd();
+                }
+                return runtimeScript;
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+<%@ Page Language="C#" Inherits="Modules_Security_Settings" %>
+<%@ Register TagPrefix="uc" TagName="SecuritySettings" Src="~/Modules/Security/UserControls/SecuritySettings.ascx" %>
+<%@ Register TagPrefix="uc" TagName="SecuritySettingsWizard" Src="~/Modules/Security/Wizard/SecuritySettingsWizard.ascx" %>
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server"><title>Security Settings</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<body>
+<form id="form1" runat="server">
+<asp:ScriptManager ID="ScriptManager1" runat="server" />
+<asp:Label ID="Label1" runat="server" />
+<asp:Label ID="Label2" runat="server" />
+<asp:Label ID="Label3" runat="server" />
+<asp:TextBox ID="txtProviderName" runat="server" />
+<asp:Button ID="btnLaunchSecuritySettingsWizard" runat="server" Text="Launch Security Settings Wizard" />
+<uc:SecuritySettings ID="SecuritySettings2" runat="server" />
+<uc:SecuritySettingsWizard ID="SecuritySettings1" runat="server" />
+</form>
+</body>
+</html>

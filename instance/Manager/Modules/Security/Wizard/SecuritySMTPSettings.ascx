@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="Modules_Security_Wizard_SecuritySMTPSettings" %>
+<mgr:CallbackButton ID="btnTestCB" runat="server" Text="Test CB" OnClick="Test" />

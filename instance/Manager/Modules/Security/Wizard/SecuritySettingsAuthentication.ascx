@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="Modules_Security_Wizard_SecuritySettingsAuthentication" %>
+

@@ -1,0 +1,3 @@
+<%@ Control Language="C#" Inherits="Applications_CreateKML_ExtendedOptions" %>
+<asp:DropDownList ID="lstRefreshMode" runat="server" />
+<asp:DropDownList ID="lstViewRefreshMode" runat="server" />

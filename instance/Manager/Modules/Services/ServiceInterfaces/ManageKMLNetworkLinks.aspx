@@ -1,0 +1,20 @@
+<%@ Page Language="C#" Inherits="Applications_ManageKMLNetworkLinks" %>
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server"><title>KML Network Links</title><link rel="stylesheet" href="../../../Manager.css" /></head>
+<body>
+<form id="form1" runat="server">
+<asp:ScriptManager ID="ScriptManager1" runat="server" />
+<mgr:CallbackButton ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />
+<mgr:CallbackButton ID="btnDeleteKMLFiles" runat="server" Text="Delete KMLFiles" OnClick="DeleteKMLFiles" />
+<asp:LinkButton ID="cmdCreate" runat="server" Text="Create" />
+<asp:LinkButton ID="cmdPublish" runat="server" Text="Publish" />
+<asp:LinkButton ID="cmdDelete" runat="server" Text="Delete" />
+<asp:Panel ID="KMLLinksListingPanel" runat="server"></asp:Panel>
+<ajaxToolkit:ModalPopupExtender ID="KMLModalPopup" runat="server" TargetControlID="btnDummyLaunchDialog" PopupControlID="UploadKMLFilePanel" />
+<asp:Button ID="btnDummyLaunchDialog" runat="server" Text="Dummy Launch Dialog" />
+<asp:Panel ID="UploadKMLFilePanel" runat="server"><iframe src="KMLFileUpload.aspx" title="Upload"></iframe><asp:Button ID="btnReturn" runat="server" Text="Return" /></asp:Panel>
+<asp:Panel ID="KMLInsufficientPrivilegesPanel" runat="server"><asp:Button ID="btnOK" runat="server" Text="OK" /></asp:Panel>
+</form>
+</body>
+</html>

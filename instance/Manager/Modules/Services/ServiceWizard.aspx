@@ -1,0 +1,105 @@
+<%@ Page Language="C#" Inherits="Modules_Services_ServiceWizard" %>
+<%@ Register TagPrefix="uc" TagName="ServiceCaching" Src="~/Modules/Services/Wizard/ServiceCaching.ascx" %>
+<%@ Register TagPrefix="uc" TagName="ServiceCapabilities" Src="~/Modules/Services/UserControls/ServiceCapabilities.ascx" %>
+<%@ Register TagPrefix="uc" TagName="ServiceGeneral" Src="~/Modules/Services/UserControls/ServiceGeneral.ascx" %>
+<%@ Register TagPrefix="uc" TagName="ServiceParameters" Src="~/Modules/Services/UserControls/ServiceParameters.ascx" %>
+<%@ Register TagPrefix="uc" TagName="ServicePooling" Src="~/Modules/Services/UserControls/ServicePooling.ascx" %>
+<%@ Register TagPrefix="uc" TagName="ServiceProcesses" Src="~/Modules/Services/UserControls/ServiceProcesses.ascx" %>
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server"><title>Service</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<body>
+<form id="form1" runat="server">
+<asp:ScriptManager ID="ScriptManager1" runat="server" />
+<mgr:CallbackButton ID="btnChangeServiceType" runat="server" Text="Change Service Type" OnClick="ChangeServiceType" />
+<mgr:CallbackButton ID="btnChangeServiceOption" runat="server" Text="Change Service Option" OnClick="TrackRadioOptionChange" />
+<mgr:CallbackButton ID="btnRetrieveMapDataFrames" runat="server" Text="Retrieve Map Data Frames" OnClick="RetrieveDataFramesForMapDocument" />
+<mgr:CallbackButton ID="btnRetrieveMapActiveDataFrame" runat="server" Text="Retrieve Map Active Data Frame" OnClick="RetrieveActiveDataFrameForMapDocument" />
+<mgr:CallbackButton ID="btnLoadSaveConfigurator" runat="server" Text="Load Save Configurator" OnClick="LoadSavePropertyConfigurator" />
+<mgr:CallbackButton ID="btnValidateServiceName" runat="server" Text="Validate Service Name" OnClick="ValidateServiceName" />
+<mgr:CallbackButton ID="btnValidateResourceBeforeNext" runat="server" Text="Validate Resource Before Next" OnClick="ValidateResource" />
+<mgr:CallbackButton ID="btnValidateResourceBeforeFinish" runat="server" Text="Validate Resource Before Finish" OnClick="ValidateResource" />
+<mgr:CallbackButton ID="btnValidateResourceOnEditBeforeChangeTab" runat="server" Text="Validate Resource On Edit Before Change Tab" OnClick="ValidateResource" />
+<mgr:CallbackButton ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
+<mgr:CallbackButton ID="btnGetServiceSummary" runat="server" Text="Get Service Summary" OnClick="GetServiceSummary" />
+<mgr:CallbackButton ID="btnGetTilingSchemeInfo" runat="server" Text="Get Tiling Scheme Info" OnClick="GetTilingSchemeInfo" />
+<mgr:CallbackButton ID="btnGetSuggestedScaleLevels" runat="server" Text="Get Suggested Scale Levels" OnClick="GetSuggestedScaleLevels" />
+<mgr:CallbackButton ID="btnImageServiceParams" runat="server" Text="Image Service Params" OnClick="EnableDisableImageServiceParams" />
+<ajaxToolkit:TabContainer ID="ServiceWizardTabContainer" runat="server">
+<ajaxToolkit:TabPanel ID="General" runat="server" HeaderText="General"><ContentTemplate>
+<uc:ServiceGeneral ID="ServiceGeneralUC" runat="server" />
+</ContentTemplate></ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Parameters" runat="server" HeaderText="Parameters"><ContentTemplate>
+<uc:ServiceParameters ID="ServiceParametersUC" runat="server" />
+</ContentTemplate></ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Capabilities" runat="server" HeaderText="Capabilities"><ContentTemplate>
+<uc:ServiceCapabilities ID="ServiceCapabilitesUC" runat="server" />
+</ContentTemplate></ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Pooling" runat="server" HeaderText="Pooling"><ContentTemplate>
+<uc:ServicePooling ID="ServicePoolingUC" runat="server" />
+</ContentTemplate></ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Processes" runat="server" HeaderText="Processes"><ContentTemplate>
+<uc:ServiceProcesses ID="ServiceProcessesUC" runat="server" />
+</ContentTemplate></ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Caching" runat="server" HeaderText="Caching"><ContentTemplate>
+<asp:Label ID="Label50" runat="server" />
+<uc:ServiceCaching ID="ServiceCachingUC" runat="server" />
+</ContentTemplate></ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Summary" runat="server" HeaderText="Summary"><ContentTemplate>
+<asp:Label ID="Label1" runat="server" />
+<asp:Label ID="Label24" runat="server" />
+<asp:Label ID="Label25" runat="server" />
+<asp:Label ID="Label26" runat="server" />
+<asp:Label ID="lblName" runat="server" />
+<asp:Label ID="Label27" runat="server" />
+<asp:Label ID="lblType" runat="server" />
+<asp:Label ID="Label28" runat="server" />
+<asp:Label ID="lblDescription" runat="server" />
+<asp:Label ID="Label29" runat="server" />
+<asp:Label ID="lblStartUpType" runat="server" />
+<asp:Label ID="Label31" runat="server" />
+<asp:Panel ID="literalParameters" runat="server"></asp:Panel>
+<asp:Label ID="Label30" runat="server" />
+<asp:Label ID="Label9" runat="server" />
+<asp:Label ID="lblWebEnabled" runat="server" />
+<asp:Label ID="Label10" runat="server" />
+<asp:Label ID="lblWebCapabilities" runat="server" />
+<asp:Panel ID="literalCapabilities" runat="server"></asp:Panel>
+<asp:Label ID="Label32" runat="server" />
+<asp:Label ID="Label4" runat="server" />
+<asp:Label ID="lblIsPooled" runat="server" />
+<asp:Label ID="Label5" runat="server" />
+<asp:Label ID="lblMaxInstances" runat="server" />
+<asp:Label ID="Label6" runat="server" />
+<asp:Label ID="lblMinInstances" runat="server" />
+<asp:Label ID="Label7" runat="server" />
+<asp:Label ID="lblMaxUsageTime" runat="server" />
+<asp:Label ID="Label8" runat="server" />
+<asp:Label ID="lblMaxWaitTime" runat="server" />
+<asp:Label ID="Label33" runat="server" />
+<asp:Label ID="Label34" runat="server" />
+<asp:Label ID="lblIsolationLevel" runat="server" />
+<asp:Label ID="Label35" runat="server" />
+<asp:Label ID="lblRecycleInterval" runat="server" />
+<asp:Label ID="Label36" runat="server" />
+<asp:Label ID="lblRecycleStartTime" runat="server" />
+<asp:Panel ID="pnlServiceSummaryPanel" runat="server"></asp:Panel>
+<asp:Label ID="Label37" runat="server" />
+<asp:Label ID="Label2" runat="server" />
+<asp:Label ID="Label3" runat="server" />
+<asp:Panel ID="StartOptionsPanel" runat="server"></asp:Panel>
+</ContentTemplate></ajaxToolkit:TabPanel>
+</ajaxToolkit:TabContainer>
+<asp:Button ID="btnPrevious" runat="server" Text="Previous" />
+<asp:Button ID="btnNext" runat="server" Text="Next" />
+<asp:Button ID="btnFinish" runat="server" Text="Finish" />
+<asp:Button ID="btnCancel" runat="server" Text="Cancel" />
+<asp:Button ID="btnBrowser" runat="server" Text="Browser" />
+<asp:Panel ID="browserPanel" runat="server"></asp:Panel>
+<ajaxToolkit:ModalPopupExtender ID="browserModalDialogExtender" runat="server" TargetControlID="btnBrowser" PopupControlID="browserPanel" />
+<asp:Button ID="sldBrowserBtn" runat="server" Text="sld Browser Btn" />
+<asp:Panel ID="sldBrowserPanel" runat="server"></asp:Panel>
+<ajaxToolkit:ModalPopupExtender ID="sldBrowserModalDialogExtender" runat="server" TargetControlID="sldBrowserBtn" PopupControlID="sldBrowserPanel" />
+</form>
+</body>
+</html>

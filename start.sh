@@ -1,0 +1,72 @@
+#!/usr/bin/env bash
+# Builds the REST web app and starts it: a copy of the instance folder and of the GIS server
+# stand-in's seed site in a run folder, the app in fastcgi-mono-server4 behind nginx on 127.0.0.1,
+# mounted at /ArcGIS/rest. "bash start.sh stop" stops it.
+# Settings: PORT (8080), RUN_DIR (/tmp/gisserverweb).
+set -euo pipefail
+cd "$(dirname "$0")"
+PORT="${PORT:-8080}"
+RUN_DIR="${RUN_DIR:-/tmp/gisserverweb}"
+FCGI_PORT=$((PORT + 1000))
+
+stop() {
+  if [ -f "$RUN_DIR/nginx.pid" ]; then kill "$(cat "$RUN_DIR/nginx.pid")" 2>/dev/null || true; fi
+  if [ -f "$RUN_DIR/fastcgi.pid" ]; then kill "$(cat "$RUN_DIR/fastcgi.pid")" 2>/dev/null || true; fi
+  rm -f "$RUN_DIR/nginx.pid" "$RUN_DIR/fastcgi.pid"
+}
+
+if [ "${1:-}" = "stop" ]; then
+  stop
+  echo "stopped"
+  exit 0
+fi
+
+dotnet build 003_ESRIArcGISREST/ESRI.ArcGIS.REST.csproj -nologo -v q
+stop
+rm -rf "$RUN_DIR"
+mkdir -p "$RUN_DIR/logs"
+cp -r site "$RUN_DIR/site"
+cp -r instance "$RUN_DIR/instance"
+mkdir -p "$RUN_DIR/instance/rest/bin"
+cp 003_ESRIArcGISREST/bin/Debug/net48/*.dll "$RUN_DIR/instance/rest/bin/"
+# The REST app builds its absolute URLs with the port that rest.config names.
+sed -i "s#</Config>#  <Port>$PORT</Port>\n</Config>#" "$RUN_DIR/instance/rest/rest.config"
+
+export GIS_SITE_DIR="$RUN_DIR/site"
+export MONO_IOMAP=all
+nohup fastcgi-mono-server4 --applications="/ArcGIS/rest:$RUN_DIR/instance/rest" \
+  --socket="tcp:127.0.0.1:$FCGI_PORT" --logfile="$RUN_DIR/logs/fastcgi.log" \
+  > "$RUN_DIR/logs/fastcgi.out" 2>&1 &
+echo $! > "$RUN_DIR/fastcgi.pid"
+
+cat > "$RUN_DIR/nginx.conf" <<EOF
+pid $RUN_DIR/nginx.pid;
+error_log $RUN_DIR/logs/error.log;
+events {}
+http {
+  access_log $RUN_DIR/logs/access.log;
+  client_body_temp_path $RUN_DIR/logs/body;
+  fastcgi_temp_path $RUN_DIR/logs/fastcgi;
+  proxy_temp_path $RUN_DIR/logs/proxy;
+  uwsgi_temp_path $RUN_DIR/logs/uwsgi;
+  scgi_temp_path $RUN_DIR/logs/scgi;
+  server {
+    listen 127.0.0.1:$PORT;
+    location /ArcGIS/ {
+      alias $RUN_DIR/instance/;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param SCRIPT_FILENAME \$request_filename;
+      fastcgi_param PATH_INFO "";
+      fastcgi_pass 127.0.0.1:$FCGI_PORT;
+    }
+  }
+}
+EOF
+nginx -c "$RUN_DIR/nginx.conf" -g "daemon on;"
+
+URL="http://127.0.0.1:$PORT/ArcGIS/rest/services"
+for i in $(seq 60); do
+  curl -sf -o /dev/null "$URL" && break
+  sleep 1
+done
+echo "REST services directory: $URL"

@@ -1,0 +1,129 @@
+// The GIS server stand-in's site store, the parts the Manager administers: the server's settings
+// and what it reports about itself, its service types, host machines, server directories and log,
+// in site.xml beside the rest:
+//   <Properties><LogPath>...</LogPath><LogLevel>2</LogLevel>...</Properties>
+//   <SystemInfo>...</SystemInfo>          (values the server reports about itself)
+//   <ServerObjectType name="MapServer" displayName="..." description="..." clsid="..." isolation="0">
+//     <Info>...</Info><ExtensionType name="KmlServer" displayName="..."><Info>...</Info></ExtensionType>
+//   </ServerObjectType>
+//   <Machine name="host" capacity="4" description="..." />
+//   <ServerDirectory path="..." type="esriSDTOutput" url="..." description="..." cleaningMode="esriSDCNone" maxFileAge="0" />
+//   <LogRecord time="2024-01-01T00:00:00" level="2" code="0" target="..." machine="..." thread="" process="" elapsed="0" methodName="" user="">text</LogRecord>
+// A service also keeps its pool and timeout settings as attributes (minInstances, maxInstances,
+// waitTimeout, usageTimeout, idleTimeout, isolation, startupType, instancesPerContainer,
+// keepAliveInterval) and its recycling in <RecycleProperties>.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace GISServerSite
+{
+    public partial class Site
+    {
+        /// <summary>
+        /// The log keeps this many records, dropping the oldest.
+        /// </summary>
+        private const int MaxLogRecords = 1000;
+
+        /// <summary>
+        /// When the server started: the site's startTime, else when this process started.
+        /// </summary>
+        public DateTime StartTime
+        {
+            get
+            {
+                DateTime? time = (DateTime?)root.Attribute("startTime");
+                return time ?? System.Diagnostics.Process.GetCurrentProcess().StartTime;
+            }
+        }
+
+        /// <summary>
+        /// The server's settings by name.
+        /// </summary>
+        public IDictionary<string, string> ServerSettings
+        {
+            get { return ReadValues(root, "Properties"); }
+        }
+
+        public void SetServerSetting(string name, string value)
+        {
+            WriteValue(root, "Properties", name, value);
+        }
+
+        /// <summary>
+        /// What the server reports about itself, by name.
+        /// </summary>
+        public IDictionary<string, string> SystemInfo
+        {
+            get { return ReadValues(root, "SystemInfo"); }
+        }
+
+        /// <summary>
+        /// True for an element that is part of the site (not removed, not only created).
+        /// </summary>
+        public bool Holds(XElement element)
+        {
+            return element.Parent == root;
+        }
+
+        public IEnumerable<XElement> ServerObjectTypes
+        {
+            get { return root.Elements("ServerObjectType"); }
+        }
+
+        public IEnumerable<XElement> Machines
+        {
+            get { return root.Elements("Machine"); }
+        }
+
+        public XElement Machine(string name)
+        {
+            return Machines.FirstOrDefault(m => SameName((string)m.Attribute("name"), name));
+        }
+
+        public IEnumerable<XElement> ServerDirectories
+        {
+            get { return root.Elements("ServerDirectory"); }
+        }
+
+        /// <summary>
+        /// A server directory by its path, in any case and with or without a trailing separator.
+        /// </summary>
+        public XElement ServerDirectory(string path)
+        {
+            return ServerDirectories.FirstOrDefault(d => SameName(((string)d.Attribute("path") ?? string.Empty).TrimEnd('\\', '/'), (path ?? string.Empty).TrimEnd('\\', '/')));
+        }
+
+        /// <summary>
+        /// Adds an element of the Manager's kinds after the others of its name (or at the end).
+        /// </summary>
+        public void AddElement(XElement element)
+        {
+            XElement last = root.Elements(element.Name).LastOrDefault();
+            if (last != null)
+                last.AddAfterSelf(element);
+            else
+                root.Add(element);
+        }
+
+        public IEnumerable<XElement> LogRecords
+        {
+            get { return root.Elements("LogRecord"); }
+        }
+
+        /// <summary>
+        /// Adds a record to the log, now, from this machine.
+        /// </summary>
+        public void Log(int level, int code, string target, string message)
+        {
+            AddElement(new XElement("LogRecord",
+                new XAttribute("time", DateTime.Now.ToString("s", CultureInfo.InvariantCulture)),
+                new XAttribute("level", level), new XAttribute("code", code), new XAttribute("target", target ?? string.Empty),
+                new XAttribute("machine", Environment.MachineName), message));
+            foreach (XElement old in LogRecords.Reverse().Skip(MaxLogRecords).ToList())
+                old.Remove();
+        }
+    }
+}
