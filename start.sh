@@ -2,7 +2,7 @@
 # Builds the REST web app and starts it: a copy of the instance folder and of the GIS server
 # stand-in's seed site in a run folder, the app in fastcgi-mono-server4 behind nginx on 127.0.0.1,
 # mounted at /ArcGIS/rest. "bash start.sh stop" stops it.
-# Settings: PORT (8080), RUN_DIR (/tmp/gisserverweb).
+# Settings: PORT (8080), RUN_DIR (/tmp/gisserverweb), KEEP_RUN=1 (start on the run folder as it is).
 set -euo pipefail
 cd "$(dirname "$0")"
 PORT="${PORT:-8080}"
@@ -22,19 +22,26 @@ if [ "${1:-}" = "stop" ]; then
 fi
 
 dotnet build 003_ESRIArcGISREST/ESRI.ArcGIS.REST.csproj -nologo -v q
+dotnet build ESRI.ArcGIS.Manager.Web/ESRI.ArcGIS.Manager.Web.csproj -nologo -v q
 stop
-rm -rf "$RUN_DIR"
+# KEEP_RUN=1 keeps a run folder that is there already, e.g. one the post-install program configured.
+if [ "${KEEP_RUN:-}" != "1" ] || [ ! -d "$RUN_DIR/site" ]; then
+  rm -rf "$RUN_DIR"
+  mkdir -p "$RUN_DIR"
+  cp -r site "$RUN_DIR/site"
+  cp -r instance "$RUN_DIR/instance"
+fi
 mkdir -p "$RUN_DIR/logs"
-cp -r site "$RUN_DIR/site"
-cp -r instance "$RUN_DIR/instance"
 mkdir -p "$RUN_DIR/instance/rest/bin"
 cp 003_ESRIArcGISREST/bin/Debug/net48/*.dll "$RUN_DIR/instance/rest/bin/"
+mkdir -p "$RUN_DIR/instance/Manager/bin"
+cp ESRI.ArcGIS.Manager.Web/bin/Debug/net48/*.dll "$RUN_DIR/instance/Manager/bin/"
 # The REST app builds its absolute URLs with the port that rest.config names.
-sed -i "s#</Config>#  <Port>$PORT</Port>\n</Config>#" "$RUN_DIR/instance/rest/rest.config"
+sed -i -e "/<Port>[0-9]*<\/Port>/d" -e "s#</Config>#  <Port>$PORT</Port>\n</Config>#" "$RUN_DIR/instance/rest/rest.config"
 
 export GIS_SITE_DIR="$RUN_DIR/site"
 export MONO_IOMAP=all
-nohup fastcgi-mono-server4 --applications="/ArcGIS/rest:$RUN_DIR/instance/rest" \
+nohup fastcgi-mono-server4 --applications="/ArcGIS/rest:$RUN_DIR/instance/rest,/ArcGIS/Manager:$RUN_DIR/instance/Manager" \
   --socket="tcp:127.0.0.1:$FCGI_PORT" --logfile="$RUN_DIR/logs/fastcgi.log" \
   > "$RUN_DIR/logs/fastcgi.out" 2>&1 &
 echo $! > "$RUN_DIR/fastcgi.pid"
@@ -70,3 +77,4 @@ for i in $(seq 60); do
   sleep 1
 done
 echo "REST services directory: $URL"
+echo "Manager: http://127.0.0.1:$PORT/ArcGIS/Manager/Default.aspx"

@@ -7,7 +7,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 RUN_DIR="${RUN_DIR:-/tmp/gisserverweb}"
-dotnet build 014_WebPostInstall/WebPostInstall.csproj -nologo -v q >/dev/null
+dotnet build 014_WebPostInstall/WebPostInstall.csproj -nologo -v q
 if [ ! -d "$RUN_DIR/site" ]; then
   mkdir -p "$RUN_DIR"
   cp -r site "$RUN_DIR/site"

@@ -120,25 +120,35 @@ namespace ESRI.ArcGIS.Manager.ServerManager
             ApplyWebCapabilities(_info["WebCapabilities"]);
         }
 
+        /// <summary>
+        /// Loads the extension from its JSON form (as GetAsJSONString writes it); members left out
+        /// keep their values.
+        /// </summary>
         public virtual void GetFromJSONStringDictionary(Dictionary<string, object> dict)
         {
-            DisplayName = Convert.ToString(dict["DisplayName"]);
-            Enabled = Convert.ToBoolean(dict["Enabled"]);
-            ConfiguratorTypeName = Convert.ToString(dict["ConfiguratorTypeName"]);
-            Properties = JSONHelper.GetNameCollectionFromDictionaryObject(dict, "Properties");
-            _webCapabilities = new WebCapabilityCollection();
-            object[] capabilities = dict.ContainsKey("WebCapabilities") ? dict["WebCapabilities"] as object[] : null;
-            if (capabilities != null)
+            object value;
+            if (dict.TryGetValue("DisplayName", out value))
+                DisplayName = Convert.ToString(value);
+            if (dict.TryGetValue("Enabled", out value))
+                Enabled = Convert.ToBoolean(value);
+            if (dict.TryGetValue("ConfiguratorTypeName", out value))
+                ConfiguratorTypeName = Convert.ToString(value);
+            if (dict.ContainsKey("Properties"))
+                Properties = JSONHelper.GetNameCollectionFromDictionaryObject(dict, "Properties");
+            if (dict.TryGetValue("WebCapabilities", out value) && value is object[])
             {
-                foreach (Dictionary<string, object> c in capabilities.OfType<Dictionary<string, object>>())
+                _webCapabilities = new WebCapabilityCollection();
+                foreach (Dictionary<string, object> c in ((object[])value).OfType<Dictionary<string, object>>())
                 {
                     WebCapability capability = new WebCapability(Convert.ToString(c["Name"]), Convert.ToBoolean(c["Enabled"]), Convert.ToBoolean(c["AllowChange"]));
                     capability.DisplayName = Convert.ToString(c["DisplayName"]);
                     _webCapabilities.Add(capability);
                 }
             }
-            _info = JSONHelper.GetNameCollectionFromDictionaryObject(dict, "Info");
-            WebEnabled = Convert.ToBoolean(dict["WebEnabled"]);
+            if (dict.ContainsKey("Info"))
+                _info = JSONHelper.GetNameCollectionFromDictionaryObject(dict, "Info");
+            if (dict.TryGetValue("WebEnabled", out value))
+                WebEnabled = Convert.ToBoolean(value);
             _info["WebCapabilities"] = WebCapabilitesToString();
         }
 

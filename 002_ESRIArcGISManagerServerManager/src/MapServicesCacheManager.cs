@@ -764,6 +764,62 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 		}
 
 		/// <summary>
+		/// Writes the tiling scheme as the cache configuration (conf.xml, in the form
+		/// GetTilingSchemeInfoFromXmlFile reads) of the service's cache folder in the cache
+		/// directory, the service's name with '/' as '_'. The status is that folder, or the error.
+		/// </summary>
+		public bool WriteCacheStateProperties(string serviceName, string cacheDirectory, ITilingSchemeInfo info, out string status)
+		{
+			try
+			{
+				string folder = Path.Combine(Path.Combine(cacheDirectory, serviceName.Replace('/', '_')), "Layers");
+				Directory.CreateDirectory(folder);
+				XmlWriterSettings settings = new XmlWriterSettings();
+				settings.Indent = true;
+				using (XmlWriter writer = XmlWriter.Create(Path.Combine(folder, "conf.xml"), settings))
+				{
+					System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
+					writer.WriteStartElement("CacheInfo");
+					writer.WriteStartElement("TileCacheInfo");
+					writer.WriteStartElement("TileOrigin");
+					writer.WriteElementString("X", info.TileCacheInfo.TileOriginX.ToString(invariant));
+					writer.WriteElementString("Y", info.TileCacheInfo.TileOriginY.ToString(invariant));
+					writer.WriteEndElement();
+					writer.WriteElementString("TileCols", info.TileCacheInfo.TileCols.ToString(invariant));
+					writer.WriteElementString("TileRows", info.TileCacheInfo.TileRows.ToString(invariant));
+					writer.WriteElementString("DPI", info.TileCacheInfo.Dpi.ToString(invariant));
+					writer.WriteStartElement("LODInfos");
+					for (int level = 0; level < info.ScaleLevels.Count; level++)
+					{
+						writer.WriteStartElement("LODInfo");
+						writer.WriteElementString("LevelID", level.ToString(invariant));
+						writer.WriteElementString("Scale", info.ScaleLevels[level].ToString(invariant));
+						writer.WriteEndElement();
+					}
+					writer.WriteEndElement();
+					writer.WriteStartElement("CacheStorageInfo");
+					writer.WriteElementString("StorageFormat", ((esriMapCacheStorageFormat)info.CacheStorageInfo.StorageFormat).ToString());
+					writer.WriteElementString("PacketSize", info.CacheStorageInfo.PacketSize.ToString(invariant));
+					writer.WriteEndElement();
+					writer.WriteEndElement();
+					writer.WriteStartElement("TileImageInfo");
+					writer.WriteElementString("CacheTileFormat", info.TileImageInfo.ImageFormat);
+					writer.WriteElementString("CompressionQuality", info.TileImageInfo.CompressionQuality.ToString(invariant));
+					writer.WriteElementString("Antialiasing", info.TileImageInfo.IsAntiAliased ? "true" : "false");
+					writer.WriteEndElement();
+					writer.WriteEndElement();
+				}
+				status = Path.GetDirectoryName(folder);
+				return true;
+			}
+			catch (Exception ex)
+			{
+				status = ex.Message;
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// Opens the service to be matched but reads the DataFrame property from serviceName's
 		/// configuration. It returns false with a status message only when the matched map is not
 		/// fixed-scale.

@@ -12,6 +12,7 @@ using ESRI.ArcGIS.Manager.Framework;
 using ESRI.ArcGIS.Manager.Framework.Web.UI;
 using ESRI.ArcGIS.Manager.Framework.Web.TabbedPanelControl;
 using ESRI.ArcGIS.ADF.ArcGISServer;
+using Unit = System.Web.UI.WebControls.Unit;
 
 namespace ESRI.ArcGIS.Manager.ServerManager
 {

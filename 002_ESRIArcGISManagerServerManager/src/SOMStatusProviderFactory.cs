@@ -7,27 +7,22 @@ namespace ESRI.ArcGIS.Manager.ServerManager
     /// </summary>
     public static class SOMStatusProviderFactory
     {
-        public static ISOMStatusProvider GetSOMStatusProvider()
-        {
-            return new SOMStatusProvider();
-        }
-
         /// <summary>
         /// Null until the user has logged on, or when the server cannot be reached.
         /// </summary>
         public static ISOMServerStatus GetSOMStatus()
         {
-            return GetSOMStatusProvider().GetSOMStatusPollResponse();
+            return new SOMStatusProvider().GetSOMStatusPollResponse();
         }
 
         public static ServerLevel GetSOMServerLevel()
         {
-            return GetSOMStatusProvider().GetSOMServerLevel();
+            return new SOMStatusProvider().GetSOMServerLevel();
         }
 
         public static ServerEdition GetSOMServerEdition()
         {
-            return GetSOMStatusProvider().GetSOMServerEdition();
+            return new SOMStatusProvider().GetSOMServerEdition();
         }
     }
 }

@@ -6,6 +6,7 @@ using ESRI.ArcGIS.Server;
 using ESRI.ArcGIS.ADF.Connection.AGS;
 using ESRI.ArcGIS.esriSystem;
 using System.IO;
+using File = System.IO.File;
 
 namespace ESRI.ArcGIS.Manager.ServerManager
 {

@@ -167,10 +167,13 @@ namespace WebPostInstall
         }
 
         /// <summary>
-        /// Sets the appSettings key of a web.config, adding it when missing.
+        /// Sets the appSettings key of a web.config, adding it when missing; a web app that isn't
+        /// there (no web.config) is left alone.
         /// </summary>
         public static void UpdateWebConfigAppSetting(String file, String key, String value)
         {
+            if (!File.Exists(file))
+                return;
             XmlDocument doc = new XmlDocument();
             doc.PreserveWhitespace = true;
             doc.Load(file);

@@ -176,7 +176,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class MapServerProxy : IDisposable
+    public partial class MapServerProxy : IDisposable
     {
         public static MapServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
         {
@@ -384,7 +384,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class TileImageInfo
+    public partial class TileImageInfo
     {
         public string CacheTileFormat { get; set; }
         public int CompressionQuality { get; set; }

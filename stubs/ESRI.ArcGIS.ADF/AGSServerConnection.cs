@@ -57,6 +57,11 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             get { return server; }
         }
 
+        public bool IsConnected
+        {
+            get { return server != null; }
+        }
+
         /// <summary>
         /// The enabled extensions of a service.
         /// </summary>

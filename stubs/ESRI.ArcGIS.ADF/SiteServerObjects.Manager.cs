@@ -21,11 +21,12 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         /// </summary>
         public IPropertySet Properties
         {
-            get { return SiteConfiguration.ToPropertySet(site.ServerSettings); }
+            get { return SiteConfiguration.ToPropertySet(GISServerSite.Site.Load().ServerSettings); }
         }
 
         public void UpdateProperties(IPropertySet properties)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             object names, values;
             properties.GetAllProperties(out names, out values);
             for (int i = 0; i < ((string[])names).Length; i++)
@@ -36,16 +37,17 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public DateTime StartTime
         {
-            get { return site.StartTime; }
+            get { return GISServerSite.Site.Load().StartTime; }
         }
 
         public IPropertySet SystemInfo
         {
-            get { return SiteConfiguration.ToPropertySet(site.SystemInfo); }
+            get { return SiteConfiguration.ToPropertySet(GISServerSite.Site.Load().SystemInfo); }
         }
 
         public IEnumServerObjectConfiguration GetConfigurations()
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             return new SiteEnum<IServerObjectConfiguration>(site.AllServices.Select(s => (IServerObjectConfiguration)new SiteConfiguration(s)));
         }
 
@@ -63,6 +65,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         /// </summary>
         public void AddConfiguration(IServerObjectConfiguration configuration)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             SiteConfiguration config = (SiteConfiguration)configuration;
             IServerObjectConfiguration2 values = config;
             if (string.IsNullOrEmpty(values.Name) || string.IsNullOrEmpty(values.TypeName))
@@ -71,25 +74,31 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
                 throw new ArgumentException("The service " + values.Name + " (" + values.TypeName + ") already exists.");
             if (!site.FolderExists((string)config.Element.Attribute("folder")))
                 throw new ArgumentException("The folder " + (string)config.Element.Attribute("folder") + " does not exist.");
-            config.Element.SetAttributeValue("status", "Stopped");
-            site.AddElement(config.Element);
+            XElement service = new XElement(config.Element);
+            service.SetAttributeValue("status", "Stopped");
+            site.AddElement(service);
             site.Log(LogLevelNormal, 0, values.Name + "." + values.TypeName, "The service was added.");
             site.Save();
         }
 
         /// <summary>
-        /// Writes a configuration read from this connection back to the site.
+        /// Writes a service's configuration (as read, then changed) over the service as the site
+        /// now holds it.
         /// </summary>
         public void UpdateConfiguration(IServerObjectConfiguration configuration)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             SiteConfiguration config = (SiteConfiguration)configuration;
-            if (!site.Holds(config.Element))
-                throw new ArgumentException("The service " + config.Name + " does not exist.");
+            XElement service = ExistingService(site, config.OriginalName, config.OriginalTypeName);
+            XElement other = site.Service(config.Name, config.TypeName);
+            if (other != null && other != service)
+                throw new ArgumentException("The service " + config.Name + " (" + config.TypeName + ") already exists.");
+            service.ReplaceWith(new XElement(config.Element));
             site.Log(LogLevelNormal, 0, config.Name + "." + config.TypeName, "The service was changed.");
             site.Save();
         }
 
-        private XElement ExistingService(string name, string typeName)
+        private static XElement ExistingService(GISServerSite.Site site, string name, string typeName)
         {
             XElement service = site.Service(name, typeName);
             if (service == null)
@@ -99,7 +108,8 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public void DeleteConfiguration(string name, string typeName)
         {
-            ExistingService(name, typeName);
+            GISServerSite.Site site = GISServerSite.Site.Load();
+            ExistingService(site, name, typeName);
             site.RemoveService(name, typeName);
             site.Log(LogLevelNormal, 0, name + "." + typeName, "The service was deleted.");
             site.Save();
@@ -120,20 +130,22 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         /// </summary>
         public void PauseConfiguration(string name, string typeName)
         {
-            if ((string)ExistingService(name, typeName).Attribute("status") != "Started")
+            if ((string)ExistingService(GISServerSite.Site.Load(), name, typeName).Attribute("status") != "Started")
                 throw new InvalidOperationException("The service " + name + " (" + typeName + ") is not started.");
             SetStatus(name, typeName, "Paused");
         }
 
         private void SetStatus(string name, string typeName, string status)
         {
-            ExistingService(name, typeName).SetAttributeValue("status", status);
+            GISServerSite.Site site = GISServerSite.Site.Load();
+            ExistingService(site, name, typeName).SetAttributeValue("status", status);
             site.Log(LogLevelNormal, 0, name + "." + typeName, "The service is " + status.ToLowerInvariant() + ".");
             site.Save();
         }
 
         public IEnumServerObjectType GetTypes()
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             return new SiteServerObjectTypes(site.ServerObjectTypes.Select(t => new SiteServerObjectType(t)));
         }
 
@@ -142,6 +154,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         /// </summary>
         public IEnumServerObjectExtensionType GetExtensionTypes(string serverObjectTypeName)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             XElement type = site.ServerObjectTypes.FirstOrDefault(t => string.Equals((string)t.Attribute("name"), serverObjectTypeName, StringComparison.OrdinalIgnoreCase));
             return new SiteExtensionTypes(type == null ? new SiteExtensionType[0] : type.Elements("ExtensionType").Select(e => new SiteExtensionType(e)));
         }
@@ -151,6 +164,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         /// </summary>
         public void CreateFolder(string folderName)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             string name = (folderName ?? string.Empty).Trim('/');
             int slash = name.LastIndexOf('/');
             if (name.Length == 0 || site.FolderExists(name))
@@ -167,6 +181,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         /// </summary>
         public void DeleteFolder(string folderName)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             string name = (folderName ?? string.Empty).Trim('/');
             if (name.Length == 0 || !site.FolderExists(name))
                 throw new ArgumentException("The folder " + folderName + " does not exist.");
@@ -182,6 +197,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         /// </summary>
         public void UpdateFolderInfo(string folderName, IPropertySet info)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             string name = (folderName ?? string.Empty).Trim('/');
             if (!site.FolderExists(name))
                 throw new ArgumentException("The folder " + folderName + " does not exist.");
@@ -195,6 +211,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IEnumServerMachine GetMachines()
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             return new SiteMachines(site.Machines.Select(m => (IServerMachine)new SiteMachine
             {
                 Name = (string)m.Attribute("name"),
@@ -210,6 +227,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public void AddMachine(IServerMachine machine)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             if (string.IsNullOrEmpty(machine.Name) || site.Machine(machine.Name) != null)
                 throw new ArgumentException("The machine " + machine.Name + " is already a host of the server.");
             site.AddElement(new XElement("Machine", new XAttribute("name", machine.Name), new XAttribute("capacity", machine.Capacity),
@@ -220,6 +238,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public void UpdateMachine(IServerMachine machine)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             XElement element = site.Machine(machine.Name);
             if (element == null)
                 throw new ArgumentException("The machine " + machine.Name + " is not a host of the server.");
@@ -230,6 +249,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public void DeleteMachine(string machineName)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             XElement element = site.Machine(machineName);
             if (element == null)
                 throw new ArgumentException("The machine " + machineName + " is not a host of the server.");
@@ -240,6 +260,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         private IEnumServerDirectory ServerDirectories()
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             return new SiteServerDirectories(site.ServerDirectories.Select(ToServerDirectory));
         }
 
@@ -247,7 +268,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         {
             return new SiteServerDirectory
             {
-                Path = (string)d.Attribute("path"),
+                Path = GISServerSite.Site.ResolvePath((string)d.Attribute("path")),
                 Type = (esriServerDirectoryType)Enum.Parse(typeof(esriServerDirectoryType), (string)d.Attribute("type") ?? "esriSDTOutput"),
                 URL = (string)d.Attribute("url") ?? string.Empty,
                 Description = (string)d.Attribute("description") ?? string.Empty,
@@ -263,6 +284,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public void AddServerDirectory(IServerDirectory3 directory)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             if (string.IsNullOrEmpty(directory.Path) || site.ServerDirectory(directory.Path) != null)
                 throw new ArgumentException("The directory " + directory.Path + " is already a server directory.");
             XElement element = new XElement("ServerDirectory");
@@ -273,6 +295,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public void UpdateServerDirectory(IServerDirectory3 directory)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             XElement element = site.ServerDirectory(directory.Path);
             if (element == null)
                 throw new ArgumentException("The directory " + directory.Path + " is not a server directory.");
@@ -292,6 +315,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public void DeleteServerDirectory(string path)
         {
+            GISServerSite.Site site = GISServerSite.Site.Load();
             XElement element = site.ServerDirectory(path);
             if (element == null)
                 throw new ArgumentException("The directory " + path + " is not a server directory.");
@@ -301,7 +325,8 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IEnumServerLogRecord GetLogRecords(int level, string machine, string configuration, DateTime startTime, DateTime endTime, int maxRecords)
         {
-            IEnumerable<SiteLogRecord> records = site.LogRecords.Select(r => new SiteLogRecord(r))
+            GISServerSite.Site site = GISServerSite.Site.Load();
+            IEnumerable<SiteLogRecord> records = site.LogRecords.Reverse().Select(r => new SiteLogRecord(r))
                 .Where(r => level <= 0 || r.Level <= level)
                 .Where(r => string.IsNullOrEmpty(machine) || string.Equals(r.Machine, machine, StringComparison.OrdinalIgnoreCase))
                 .Where(r => string.IsNullOrEmpty(configuration) || string.Equals(r.Target, configuration, StringComparison.OrdinalIgnoreCase))
@@ -317,9 +342,34 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
     /// </summary>
     internal partial class SiteConfiguration
     {
+        private string originalName;
+        private string originalTypeName;
+
         internal XElement Element
         {
             get { return service; }
+        }
+
+        /// <summary>
+        /// The service's name and type as read, before any change through the admin.
+        /// </summary>
+        internal string OriginalName
+        {
+            get { return originalName ?? Name; }
+        }
+
+        internal string OriginalTypeName
+        {
+            get { return originalTypeName ?? TypeName; }
+        }
+
+        private void KeepOriginal()
+        {
+            if (originalName == null)
+            {
+                originalName = Name;
+                originalTypeName = TypeName;
+            }
         }
 
         private int Number(string attribute, int missing)
@@ -358,6 +408,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             get { return Name; }
             set
             {
+                KeepOriginal();
                 string name = (value ?? string.Empty).Trim('/');
                 int slash = name.LastIndexOf('/');
                 service.SetAttributeValue("folder", slash < 0 ? string.Empty : name.Substring(0, slash));
@@ -368,7 +419,11 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         string IServerObjectConfiguration2.TypeName
         {
             get { return TypeName; }
-            set { service.SetAttributeValue("type", value); }
+            set
+            {
+                KeepOriginal();
+                service.SetAttributeValue("type", value);
+            }
         }
 
         string IServerObjectConfiguration2.Description

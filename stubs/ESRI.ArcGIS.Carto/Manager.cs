@@ -1,11 +1,14 @@
 // Stand-in for the mapping COM interfaces (ESRI.ArcGIS.Carto) that the Manager's map cache manager
 // reads from a map service: its maps and layers, and its tile cache.
+using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Carto
 {
     public interface IMap
     {
+        string Name { get; }
+
         int LayerCount { get; }
 
         ISpatialReference SpatialReference { get; }
@@ -30,6 +33,10 @@ namespace ESRI.ArcGIS.Carto
         IMapLayerInfos MapLayerInfos { get; }
 
         IMapDescription DefaultMapDescription { get; }
+
+        IEnvelope FullExtent { get; }
+
+        esriUnits MapUnits { get; }
     }
 
     public interface IMapDescription
@@ -49,6 +56,13 @@ namespace ESRI.ArcGIS.Carto
         string Name { get; }
 
         int ID { get; }
+
+        /// <summary>
+        /// -1 for a layer at the top of the map.
+        /// </summary>
+        int ParentLayerID { get; }
+
+        bool IsComposite { get; }
     }
 
     public interface IMapServerObjects
@@ -142,6 +156,66 @@ namespace ESRI.ArcGIS.Carto
     {
         esriMapCacheStorageModeExploded,
         esriMapCacheStorageModeCompact,
+    }
+
+    /// <summary>
+    /// A map document (or map service definition) opened from its file: its maps (data frames),
+    /// the active one, and for a map service definition its drawing settings.
+    /// </summary>
+    public interface IMapDocument
+    {
+        void Open(string path, string password);
+
+        int MapCount { get; }
+
+        IMap get_Map(int index);
+
+        IMap ActiveMap { get; }
+
+        /// <summary>
+        /// The antialiasing of a map service definition's drawing and text ("None", "Fastest",
+        /// "Fast", "Normal", "Best").
+        /// </summary>
+        string AntialiasingMode { get; }
+
+        string TextAntialiasingMode { get; }
+
+        void Close();
+    }
+
+    /// <summary>
+    /// A layer of features (its data can be queried and edited).
+    /// </summary>
+    public interface IFeatureLayer : ILayer
+    {
+    }
+
+    public interface IRasterLayer : ILayer
+    {
+    }
+
+    /// <summary>
+    /// A network analysis layer.
+    /// </summary>
+    public interface INALayer : ILayer
+    {
+    }
+
+    public interface ICompositeLayer
+    {
+        int Count { get; }
+
+        ILayer get_Layer(int index);
+    }
+
+    /// <summary>
+    /// A layer file opened from disk, with its layer.
+    /// </summary>
+    public interface ILayerFileReader
+    {
+        void Open(string path);
+
+        ILayer Layer { get; }
     }
 
     /// <summary>

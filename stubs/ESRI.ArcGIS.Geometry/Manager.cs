@@ -13,6 +13,14 @@ namespace ESRI.ArcGIS.Geometry
 
     public partial interface IEnvelope
     {
+        double XMin { get; }
+
+        double XMax { get; }
+
+        double YMin { get; }
+
+        double YMax { get; }
+
         IPoint UpperLeft { get; }
 
         void Expand(double dx, double dy, bool asRatio);

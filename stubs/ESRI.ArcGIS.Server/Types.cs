@@ -7,7 +7,7 @@ namespace ESRI.ArcGIS.Server
 {
     public partial interface IServerContext
     {
-        object ServerObject { get; }
+        IServerObject ServerObject { get; }
 
         object CreateObject(string progID);
 

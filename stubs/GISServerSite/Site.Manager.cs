@@ -7,14 +7,16 @@
 //     <Info>...</Info><ExtensionType name="KmlServer" displayName="..."><Info>...</Info></ExtensionType>
 //   </ServerObjectType>
 //   <Machine name="host" capacity="4" description="..." />
-//   <ServerDirectory path="..." type="esriSDTOutput" url="..." description="..." cleaningMode="esriSDCNone" maxFileAge="0" />
+//   <ServerDirectory path="output" type="esriSDTOutput" url="..." description="..." cleaningMode="esriSDCNone" maxFileAge="0" />
 //   <LogRecord time="2024-01-01T00:00:00" level="2" code="0" target="..." machine="..." thread="" process="" elapsed="0" methodName="" user="">text</LogRecord>
+// A server directory's relative path lies in the site folder.
 // A service also keeps its pool and timeout settings as attributes (minInstances, maxInstances,
 // waitTimeout, usageTimeout, idleTimeout, isolation, startupType, instancesPerContainer,
 // keepAliveInterval) and its recycling in <RecycleProperties>.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -60,14 +62,6 @@ namespace GISServerSite
             get { return ReadValues(root, "SystemInfo"); }
         }
 
-        /// <summary>
-        /// True for an element that is part of the site (not removed, not only created).
-        /// </summary>
-        public bool Holds(XElement element)
-        {
-            return element.Parent == root;
-        }
-
         public IEnumerable<XElement> ServerObjectTypes
         {
             get { return root.Elements("ServerObjectType"); }
@@ -93,7 +87,16 @@ namespace GISServerSite
         /// </summary>
         public XElement ServerDirectory(string path)
         {
-            return ServerDirectories.FirstOrDefault(d => SameName(((string)d.Attribute("path") ?? string.Empty).TrimEnd('\\', '/'), (path ?? string.Empty).TrimEnd('\\', '/')));
+            return ServerDirectories.FirstOrDefault(d => SameName(ResolvePath((string)d.Attribute("path")).TrimEnd('\\', '/'), ResolvePath(path).TrimEnd('\\', '/')));
+        }
+
+        /// <summary>
+        /// A server directory's path as the server sees it: a relative one lies in the site folder.
+        /// </summary>
+        public static string ResolvePath(string path)
+        {
+            path = path ?? string.Empty;
+            return path.Length == 0 || Path.IsPathRooted(path) ? path : Path.Combine(Directory, path);
         }
 
         /// <summary>
