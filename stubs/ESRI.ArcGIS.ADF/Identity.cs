@@ -73,17 +73,18 @@ namespace ESRI.ArcGIS.ADF
 
         /// <summary>
         /// Logs on to a site account and runs the thread as it (its principal, with the account's
-        /// groups) until UndoImpersonation; a bad name or password fails as the logon would.
+        /// groups) until UndoImpersonation; false, and nothing changes, for a bad name or password.
         /// </summary>
-        public void Impersonate(string userName, string password, string domain)
+        public bool Impersonate(string userName, string password, string domain)
         {
             GISServerSite.Site site = GISServerSite.Site.Load();
             if (!site.CheckPassword(userName, password))
-                throw new UnauthorizedAccessException("Logon failure: unknown user name or bad password.");
+                return false;
             before = System.Threading.Thread.CurrentPrincipal;
             string name = string.IsNullOrEmpty(domain) ? userName : domain + "\\" + userName;
             System.Threading.Thread.CurrentPrincipal = new System.Security.Principal.GenericPrincipal(
                 new System.Security.Principal.GenericIdentity(name), site.GroupsOf(userName));
+            return true;
         }
 
         public void UndoImpersonation()
