@@ -40,9 +40,19 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             get { return GISServerSite.Site.Load().StartTime; }
         }
 
+        /// <summary>
+        /// What the server reports about itself. Like any licence answer here, the stand-in reports
+        /// no licensed level or edition, whatever the site's file holds.
+        /// </summary>
         public IPropertySet SystemInfo
         {
-            get { return SiteConfiguration.ToPropertySet(GISServerSite.Site.Load().SystemInfo); }
+            get
+            {
+                IDictionary<string, string> info = GISServerSite.Site.Load().SystemInfo;
+                info.Remove("ServerLevel");
+                info.Remove("ServerEdition");
+                return SiteConfiguration.ToPropertySet(info);
+            }
         }
 
         public IEnumServerObjectConfiguration GetConfigurations()
