@@ -259,8 +259,15 @@ namespace ESRI.ArcGIS.Manager.Security
 			string domainName = machineName;
 			DirectoryEntry entry = new DirectoryEntry();
 			entry.Path = "WinNT://" + machineName;
-			if (entry.Parent != null && !string.IsNullOrEmpty(entry.Parent.Name))
-				domainName = entry.Parent.Name;
+			try
+			{
+				if (entry.Parent != null && !string.IsNullOrEmpty(entry.Parent.Name))
+					domainName = entry.Parent.Name;
+			}
+			catch (UriFormatException)
+			{
+				// No WinNT provider (Mono's directory services speak LDAP only): no domain.
+			}
 
 			return domainName;
 		}

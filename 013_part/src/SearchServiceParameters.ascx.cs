@@ -63,6 +63,7 @@ public class Modules_Services_Wizard_ParametersTabControls_SearchServiceParamete
 
     protected void Page_Load(object sender, EventArgs e)
     {
+        EnsureChildControls();
         // Key presses in both interval boxes are filtered by client script; the server still
         // receives whatever text is posted.
         txtRepeatIntervalInDays.Attributes["onkeydown"] = "return ServiceWizard.OnKeyDownValidateDigit(event);";

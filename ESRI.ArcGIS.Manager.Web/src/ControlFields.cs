@@ -122,11 +122,14 @@ public partial class Applications_ManageKMLNetworkLinks
 
 public partial class Applications_CreateKML_ExtendedOptions
 {
+    protected TextBox txtTimeHour, txtTimeMins, txtTimeSecs, txtViewHour, txtViewMins, txtViewSecs, txtViewBoundScale, txtHostMachine;
+    protected CheckBox cbFlyToView, cbSupressSnippet;
     protected DropDownList lstRefreshMode, lstViewRefreshMode;
 }
 
 public partial class Applications_CreateKML_ServicesAndLayers
 {
+    protected CallbackButton btnShowLayersForService;
     protected DropDownList ddlServices;
     protected TreeViewPlus trvLayers;
 }

@@ -1,8 +1,8 @@
 // Stand-in for the SDK's configuration of the SOAP services web application
 // (ESRI.ArcGIS.ADF.Manager.Configuration): the GIS servers it connects to and the account it
-// connects with, kept as ServicesConfig.xml in the instance's services folder:
-//   <ServicesConfig><GISServer host="localhost" identity="encoded identity" /></ServicesConfig>
-// Without the file, the configuration names this machine's GIS server with no account.
+// connects with, kept in the instance's services.config, the file the post-install program writes:
+//   <Config><GISServers><GISServer><ServerNames><ServerName>host</ServerName></ServerNames>
+//     <Identity><EncodedString>encoded identity</EncodedString></Identity></GISServer></GISServers></Config>
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,22 +15,25 @@ namespace ESRI.ArcGIS.ADF.Manager.Configuration
     {
         private static ServicesConfig current;
 
-        private ServicesConfig(List<GISServerConfig> servers)
+        private readonly XElement document;
+
+        private ServicesConfig(XElement document)
         {
-            GISServers = servers;
+            this.document = document;
+            GISServers = document.Elements("GISServers").Elements("GISServer").Select(s => new GISServerConfig(s)).ToList();
         }
 
         public List<GISServerConfig> GISServers { get; private set; }
 
         /// <summary>
-        /// The services application's folder beside this web application's.
+        /// The instance folder's services.config, beside this web application's folder.
         /// </summary>
         private static string FilePath
         {
             get
             {
                 string instance = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, '/'));
-                return Path.Combine(Path.Combine(instance, "services"), "ServicesConfig.xml");
+                return Path.Combine(instance, "services.config");
             }
         }
 
@@ -39,35 +42,41 @@ namespace ESRI.ArcGIS.ADF.Manager.Configuration
             get
             {
                 if (current == null)
-                {
-                    List<GISServerConfig> servers = File.Exists(FilePath)
-                        ? XElement.Load(FilePath).Elements("GISServer").Select(s => new GISServerConfig((string)s.Attribute("host"), (string)s.Attribute("identity"))).ToList()
-                        : new List<GISServerConfig> { new GISServerConfig("localhost", null) };
-                    current = new ServicesConfig(servers);
-                }
+                    current = new ServicesConfig(XElement.Load(FilePath));
                 return current;
             }
         }
 
         public static void SaveCurrentConfig()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-            new XElement("ServicesConfig", Current.GISServers.Select(s => new XElement("GISServer",
-                new XAttribute("host", s.Host ?? string.Empty), new XAttribute("identity", s.Identity.EncodedString ?? string.Empty)))).Save(FilePath);
+            foreach (GISServerConfig server in Current.GISServers)
+                server.Store();
+            Current.document.Save(FilePath);
         }
     }
 
     public class GISServerConfig
     {
-        public GISServerConfig(string host, string encodedIdentity)
+        private readonly XElement element;
+
+        internal GISServerConfig(XElement element)
         {
-            Host = host;
-            Identity = new IdentityConfig { EncodedString = encodedIdentity };
+            this.element = element;
+            Host = (string)element.Elements("ServerNames").Elements("ServerName").FirstOrDefault();
+            Identity = new IdentityConfig { EncodedString = (string)element.Elements("Identity").Elements("EncodedString").FirstOrDefault() };
         }
 
         public string Host { get; set; }
 
         public IdentityConfig Identity { get; private set; }
+
+        internal void Store()
+        {
+            XElement identity = element.Element("Identity");
+            if (identity == null)
+                element.Add(identity = new XElement("Identity"));
+            identity.SetElementValue("EncodedString", Identity.EncodedString ?? string.Empty);
+        }
     }
 
     /// <summary>

@@ -8,8 +8,8 @@ using ESRI.ArcGIS.REST.Tests;
 namespace ESRI.ArcGIS.Manager.Tests
 {
     /// <summary>
-    /// The Manager web app at /Manager over a copy of the shipped web root instance/Manager and of
-    /// the GIS server stand-in's seed site, used as a browser would: it keeps the cookies it is given.
+    /// The Manager web app at /ArcGIS/Manager over a copy of the shipped instance folder (its web root
+    /// instance/Manager) and of the GIS server stand-in's seed site, used as a browser would: it keeps the cookies it is given.
     /// </summary>
     public class ManagerHost
     {
@@ -26,12 +26,13 @@ namespace ESRI.ArcGIS.Manager.Tests
             while (!File.Exists(Path.Combine(dir, "site", "site.xml")))
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             string site = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N"));
-            ManagerHost manager = new ManagerHost { WebRoot = Path.Combine(Path.GetTempPath(), "manager-" + Guid.NewGuid().ToString("N")) };
+            string instance = Path.Combine(Path.GetTempPath(), "instance-" + Guid.NewGuid().ToString("N"));
+            ManagerHost manager = new ManagerHost { WebRoot = Path.Combine(instance, "Manager") };
             Copy(Path.Combine(dir, "site"), site);
-            Copy(Path.Combine(dir, "instance", "Manager"), manager.WebRoot);
+            Copy(Path.Combine(dir, "instance"), instance);
             if (change != null)
                 change(manager.WebRoot);
-            manager.host = WebHost.Create("/Manager", manager.WebRoot, site);
+            manager.host = WebHost.Create("/ArcGIS/Manager", manager.WebRoot, site);
             return manager;
         }
 

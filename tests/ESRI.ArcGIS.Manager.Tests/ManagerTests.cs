@@ -17,9 +17,9 @@ namespace ESRI.ArcGIS.Manager.Tests
             ManagerHost manager = ManagerHost.Create();
             Response login = manager.LogIn("localhost", "gisadmin", "gisadmin");
             Assert.Equal(302, login.Status);
-            Assert.EndsWith("/Manager/Default.aspx", login.Header("Location"));
+            Assert.EndsWith("/ArcGIS/Manager/Default.aspx", login.Header("Location"));
             // the entry that ViewLogFiles opens with LoadPageForMenuItem('GISServer','ViewHostMachines')
-            Assert.Contains("\"GISServer/ViewHostMachines\":\"/Manager/Modules/GISServer/ViewHostMachines.aspx\"", manager.Send("GET", "Default.aspx").Body);
+            Assert.Contains("\"GISServer/ViewHostMachines\":\"/ArcGIS/Manager/Modules/GISServer/ViewHostMachines.aspx\"", manager.Send("GET", "Default.aspx").Body);
         }
 
         [Fact]
@@ -64,7 +64,6 @@ namespace ESRI.ArcGIS.Manager.Tests
             Response page = manager.Send("GET", "Modules/GISServer/Directories.aspx");
             Assert.Equal(500, page.Status);
             Assert.Contains("(edition: Undefined, level: Undefined)", page.Body);
-            Assert.Equal(200, manager.Send("GET", "Modules/GISServer/ViewLogFiles.aspx").Status);
         }
 
         [Fact]

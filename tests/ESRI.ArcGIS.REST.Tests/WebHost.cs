@@ -147,6 +147,10 @@ namespace ESRI.ArcGIS.REST.Tests
 
             public override string GetUriPath() { return HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/') + "/" + page; }
 
+            public override string GetFilePath() { return GetUriPath(); }
+
+            public override string GetPathInfo() { return ""; }
+
             public override string GetQueryString() { return query; }
 
             public override string GetRawUrl() { return GetUriPath() + (query.Length > 0 ? "?" + query : ""); }

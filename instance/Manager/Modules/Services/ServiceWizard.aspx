@@ -26,26 +26,26 @@
 <mgr:CallbackButton ID="btnGetSuggestedScaleLevels" runat="server" Text="Get Suggested Scale Levels" OnClick="GetSuggestedScaleLevels" />
 <mgr:CallbackButton ID="btnImageServiceParams" runat="server" Text="Image Service Params" OnClick="EnableDisableImageServiceParams" />
 <ajaxToolkit:TabContainer ID="ServiceWizardTabContainer" runat="server">
-<ajaxToolkit:TabPanel ID="General" runat="server" HeaderText="General"><ContentTemplate>
+<ajaxToolkit:TabPanel ID="General" runat="server" HeaderText="General">
 <uc:ServiceGeneral ID="ServiceGeneralUC" runat="server" />
-</ContentTemplate></ajaxToolkit:TabPanel>
-<ajaxToolkit:TabPanel ID="Parameters" runat="server" HeaderText="Parameters"><ContentTemplate>
+</ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Parameters" runat="server" HeaderText="Parameters">
 <uc:ServiceParameters ID="ServiceParametersUC" runat="server" />
-</ContentTemplate></ajaxToolkit:TabPanel>
-<ajaxToolkit:TabPanel ID="Capabilities" runat="server" HeaderText="Capabilities"><ContentTemplate>
+</ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Capabilities" runat="server" HeaderText="Capabilities">
 <uc:ServiceCapabilities ID="ServiceCapabilitesUC" runat="server" />
-</ContentTemplate></ajaxToolkit:TabPanel>
-<ajaxToolkit:TabPanel ID="Pooling" runat="server" HeaderText="Pooling"><ContentTemplate>
+</ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Pooling" runat="server" HeaderText="Pooling">
 <uc:ServicePooling ID="ServicePoolingUC" runat="server" />
-</ContentTemplate></ajaxToolkit:TabPanel>
-<ajaxToolkit:TabPanel ID="Processes" runat="server" HeaderText="Processes"><ContentTemplate>
+</ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Processes" runat="server" HeaderText="Processes">
 <uc:ServiceProcesses ID="ServiceProcessesUC" runat="server" />
-</ContentTemplate></ajaxToolkit:TabPanel>
-<ajaxToolkit:TabPanel ID="Caching" runat="server" HeaderText="Caching"><ContentTemplate>
+</ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Caching" runat="server" HeaderText="Caching">
 <asp:Label ID="Label50" runat="server" />
 <uc:ServiceCaching ID="ServiceCachingUC" runat="server" />
-</ContentTemplate></ajaxToolkit:TabPanel>
-<ajaxToolkit:TabPanel ID="Summary" runat="server" HeaderText="Summary"><ContentTemplate>
+</ajaxToolkit:TabPanel>
+<ajaxToolkit:TabPanel ID="Summary" runat="server" HeaderText="Summary">
 <asp:Label ID="Label1" runat="server" />
 <asp:Label ID="Label24" runat="server" />
 <asp:Label ID="Label25" runat="server" />
@@ -88,7 +88,7 @@
 <asp:Label ID="Label2" runat="server" />
 <asp:Label ID="Label3" runat="server" />
 <asp:Panel ID="StartOptionsPanel" runat="server"></asp:Panel>
-</ContentTemplate></ajaxToolkit:TabPanel>
+</ajaxToolkit:TabPanel>
 </ajaxToolkit:TabContainer>
 <asp:Button ID="btnPrevious" runat="server" Text="Previous" />
 <asp:Button ID="btnNext" runat="server" Text="Next" />
