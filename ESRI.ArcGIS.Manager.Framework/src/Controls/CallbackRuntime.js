@@ -14,6 +14,12 @@ var CallbackButton = {
 
     // args: an object of name/value pairs, e.g. { pageNum: 2, sort: "Name" }.
     Invoke: function (clientId, args) {
+        // A page's startup script may call back before the controls' registrations and ASP.NET's
+        // WebForm_InitCallback (later startup scripts) have run: such a call waits for the page.
+        if (document.readyState === "loading") {
+            document.addEventListener("DOMContentLoaded", function () { CallbackButton.Invoke(clientId, args); });
+            return;
+        }
         var uniqueId = CallbackButton._controls[clientId];
         if (!uniqueId)
             throw new Error("Not a callback control: " + clientId);

@@ -2,7 +2,8 @@
 <%@ Register TagPrefix="uc" TagName="Permissions" Src="~/Framework/Permissions.ascx" %>
 <!DOCTYPE html>
 <html>
-<head id="Head1" runat="server"><title>Manage Services</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<head id="Head1" runat="server"><title>Manage Services</title><link rel="stylesheet" href="../../Manager.css" />
+<script type="text/javascript" src="ServicesManager.js"></script></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
