@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
-# Builds the REST web app and starts it: a copy of the instance folder and of the GIS server
-# stand-in's seed site in a run folder, the app in fastcgi-mono-server4 behind nginx on 127.0.0.1,
-# mounted at /ArcGIS/rest. "bash start.sh stop" stops it.
+# Builds the REST and Manager web apps and starts them: a copy of the instance folder and of the
+# GIS server stand-in's seed site in a run folder, the apps in fastcgi-mono-server4 behind nginx on
+# 127.0.0.1, mounted at /ArcGIS/rest and /ArcGIS/Manager. "bash start.sh stop" stops them.
 # Settings: PORT (8080), RUN_DIR (/tmp/gisserverweb), KEEP_RUN=1 (start on the run folder as it is).
 set -euo pipefail
 cd "$(dirname "$0")"

@@ -8,7 +8,7 @@ status=0
 # The post-install program's tests open its windows: they run on a virtual display.
 out=$(MONO_IOMAP=all xvfb-run -a mono "$runner" tests/ESRI.ArcGIS.REST.Tests/bin/Debug/net48/ESRI.ArcGIS.REST.Tests.dll \
   tests/WebPostInstall.Tests/bin/Debug/net48/WebPostInstall.Tests.dll \
-  tests/ESRI.ArcGIS.Manager.Tests/bin/Debug/net48/ESRI.ArcGIS.Manager.Tests.dll -noshadow 2>&1) || status=$?
+  tests/ESRI.ArcGIS.Manager.Tests/bin/Debug/net48/ESRI.ArcGIS.Manager.Tests.dll -noshadow -parallel none 2>&1) || status=$?
 echo "$out"
 summary=$(echo "$out" | grep -E "Total: +[0-9]+," | sed -E 's/.*Total: +([0-9]+), Errors: +([0-9]+), Failed: +([0-9]+), Skipped: +([0-9]+).*/\1 \2 \3 \4/' \
   | awk '{t+=$1; e+=$2; f+=$3; s+=$4} END {print t, e, f, s}')

@@ -7,7 +7,7 @@ using System.Web.Script.Serialization;
 namespace ESRI.ArcGIS.Manager.Security
 {
     /// <summary>
-    /// A named SQL Server connection string of the security store; travels to the page as JSON
+    /// A named SQL database connection string of the security store; travels to the page as JSON
     /// with the keys Name, ConnectionString, Server, Database and UseTrusted.
     /// </summary>
     [Serializable]

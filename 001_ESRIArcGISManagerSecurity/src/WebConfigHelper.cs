@@ -198,7 +198,7 @@ namespace ESRI.ArcGIS.Manager.Security
         }
 
         /// <summary>
-        /// The membership providers the site lists, other than the SQL Server and Active Directory ones.
+        /// The membership providers the site lists, other than the built-in SQL and directory ones.
         /// </summary>
         public static List<ProviderListItem> GetCustomMembershipProviders(ISite site)
         {
@@ -206,7 +206,7 @@ namespace ESRI.ArcGIS.Manager.Security
         }
 
         /// <summary>
-        /// The role providers the site lists, other than the SQL Server and Windows ones.
+        /// The role providers the site lists, other than the built-in SQL and Windows token ones.
         /// </summary>
         public static List<ProviderListItem> GetCustomRoleProviders(ISite site)
         {

@@ -5,10 +5,6 @@ namespace ESRI.ArcGIS.Manager.ServerManager
     [Serializable]
     public class ImageServerHost : IImageServerHost
     {
-        public ImageServerHost()
-        {
-        }
-
         public string Host { get; set; }
 
         public int Port { get; set; }

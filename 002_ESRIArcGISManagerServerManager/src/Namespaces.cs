@@ -1,24 +1,15 @@
 // The namespaces that the Manager's code imports without using anything from them (a namespace
-// shows in an assembly only through a type).
+// shows in another assembly only through a type).
 namespace ESRI.ArcGIS.ServerManager
 {
-    internal static class NamespaceMarker
-    {
-    }
 }
 
 namespace ESRI.ArcGIS.Manager.Persistence
 {
-    internal static class NamespaceMarker
-    {
-    }
 }
 
 namespace ESRI.ArcGIS.Manager.HelperClasses
 {
-    internal static class NamespaceMarker
-    {
-    }
 }
 
 namespace ESRI.ArcGIS.Manager.ServerManager.Wizards

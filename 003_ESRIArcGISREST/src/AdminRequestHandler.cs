@@ -56,7 +56,6 @@ namespace ESRI.ArcGIS.REST
 
         public void Add(string summary, int code, string message)
         {
-
             this.ErrorCode = code;
             this.ErrorSummary = summary;
             if (!string.IsNullOrEmpty(message))

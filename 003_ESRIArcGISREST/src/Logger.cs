@@ -140,16 +140,10 @@ namespace ESRI.ArcGIS.REST
   /// </summary>
   public class RequestLogger
   {
-    public void Debug(string message) { Logger.Debug(message); }
     public void Info(string message) { Logger.Info(message); }
-    public void Warn(string message) { Logger.Warn(message); }
-    public void Warn(string message, Exception e) { Logger.Warn(message, e); }
     public void Error(string message) { Logger.Error(message); }
     public void Error(string message, Exception e) { Logger.Error(message, e); }
-    public void Fatal(string message) { Logger.Fatal(message); }
-    public void Fatal(string message, Exception e) { Logger.Fatal(message, e); }
     public void WriteLogMessage(string message) { Logger.WriteLogMessage(message); }
-    public void WriteLogMessage(string message, Exception e) { Logger.WriteLogMessage(message, e); }
     public void Append(string message, LogPriority level) { Logger.Append(message, level); }
     public void Append(string message, LogPriority level, Exception e) { Logger.Append(message, level, e); }
   }

@@ -13,11 +13,6 @@ namespace ESRI.ArcGIS.Manager.Framework
         {
         }
 
-        public NoSOMConnectionException(string message)
-            : base(message)
-        {
-        }
-
         public NoSOMConnectionException(string message, Exception inner)
             : base(message, inner)
         {
@@ -30,9 +25,5 @@ namespace ESRI.ArcGIS.Manager.Framework
     [Serializable]
     public class SOMVersionMismatchException : Exception
     {
-        public SOMVersionMismatchException(string message)
-            : base(message)
-        {
-        }
     }
 }

@@ -15,7 +15,7 @@ namespace ESRI.ArcGIS.Manager.Framework
 
         protected virtual string PageTitle
         {
-            get { return string.Empty; }
+            get { IManagerMenuItem item = ManagerApplication.FindMenuItem(ModuleId, MenuItemId); return item == null ? string.Empty : item.Title; }
         }
 
         protected virtual string MenuItemId

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Web;
 using System.Web.Script.Serialization;
+using System.Xml.Linq;
 using ESRI.ArcGIS.Manager.Framework;
 
 /// <summary>
@@ -26,12 +27,16 @@ public class Manager_Default : System.Web.UI.Page
         StringBuilder html = new StringBuilder();
         Dictionary<string, string> urls = new Dictionary<string, string>();
         string module = null;
+        // The modules' titles by id, from the same menu definition.
+        Dictionary<string, string> titles = new Dictionary<string, string>();
+        foreach (XElement element in XElement.Load(Server.MapPath(ManagerApplication.MenuFile)).Elements("Module"))
+            titles[(string)element.Attribute("id")] = (string)element.Attribute("title");
         foreach (IManagerMenuItem item in ManagerApplication.MenuItems)
         {
             if (item.ModuleId != module)
             {
                 module = item.ModuleId;
-                html.AppendFormat("<h3>{0}</h3>", HttpUtility.HtmlEncode(module));
+                html.AppendFormat("<h3>{0}</h3>", HttpUtility.HtmlEncode(titles[module]));
             }
             string key = item.ModuleId + "/" + item.Id;
             urls[key] = ResolveUrl(item.Url);

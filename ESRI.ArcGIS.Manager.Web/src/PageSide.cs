@@ -18,6 +18,3 @@ namespace ESRI.ArcGIS.Manager.Web.Security { }
 namespace ESRI.ArcGIS.Manager.Web.Theme { }
 namespace ESRI.ArcGIS.Manager.Common.Model.ViewModel { }
 namespace ESRI.ArcGIS.Manager.Resources { }
-namespace ESRI.ArcGIS.Manager.Framework.WebControls { }
-namespace ESRI.ArcGIS.Manager.ServerManager.Wizards { }
-namespace ESRI.ArcGIS.Manager.ServerManager.ServerManagerUtility { }

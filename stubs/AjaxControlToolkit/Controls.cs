@@ -109,10 +109,6 @@ namespace AjaxControlToolkit
 
         public string BackgroundCssClass { get; set; }
 
-        public string PopupDragHandleControlID { get; set; }
-
-        public bool DropShadow { get; set; }
-
         protected override string Kind
         {
             get { return "ModalPopup"; }
@@ -164,15 +160,6 @@ namespace AjaxControlToolkit
         }
     }
 
-    public enum MaskedEditType
-    {
-        None,
-        Date,
-        Number,
-        Time,
-        DateTime,
-    }
-
     /// <summary>
     /// Keeps what is typed in its text box to a mask: 9 a digit, L a letter, $ a letter or space,
     /// C or ? any character, other characters as they stand.
@@ -180,10 +167,6 @@ namespace AjaxControlToolkit
     public class MaskedEditExtender : ExtenderControlBase
     {
         public string Mask { get; set; }
-
-        public MaskedEditType MaskType { get; set; }
-
-        public string AcceptAMPM { get; set; }
 
         protected override string Kind
         {
@@ -240,15 +223,6 @@ namespace AjaxControlToolkit
         public IList<TabPanel> Tabs
         {
             get { return Controls.OfType<TabPanel>().ToList(); }
-        }
-
-        public TabPanel ActiveTab
-        {
-            get
-            {
-                IList<TabPanel> tabs = Tabs;
-                return ActiveTabIndex >= 0 && ActiveTabIndex < tabs.Count ? tabs[ActiveTabIndex] : null;
-            }
         }
 
         private string StateFieldName

@@ -1,4 +1,4 @@
-// Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the all services.
+// Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of all the services.
 using System;
 using ESRI.ArcGIS.Server;
 

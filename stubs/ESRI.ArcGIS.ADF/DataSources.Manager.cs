@@ -1,4 +1,4 @@
-// Stand-in for the Web ADF's description of data sources and their resources (ESRI.ArcGIS.ADF.Web.
+// Stand-in for the SDK's web description of data sources and their resources (ESRI.ArcGIS.ADF.Web.
 // DataSources), as the Manager's data source discovery hands them out, and the namespaces of the
 // SDK that the Manager's libraries import.
 using System;

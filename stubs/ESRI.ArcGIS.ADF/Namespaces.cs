@@ -1,19 +1,5 @@
 // Stand-in for the outside library ESRI.ArcGIS.ADF: the namespaces that the project imports (a namespace shows in an assembly only through a type).
-namespace ESRI.ArcGIS.ADF
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace ESRI.ArcGIS.ADF.Connection
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace ESRI.ArcGIS.ADF.Connection.AGS
 {
     internal static class NamespaceMarker
     {
@@ -119,13 +105,6 @@ namespace ESRI.ArcGIS.ADF.Web.Common.Application
 }
 
 namespace ESRI.ArcGIS.ADF.Web.Common.Utility
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace ESRI.ArcGIS.ADF.Web.DataSources
 {
     internal static class NamespaceMarker
     {

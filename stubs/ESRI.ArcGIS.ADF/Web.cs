@@ -1,4 +1,4 @@
-// Stand-in for the Web ADF data-source types.
+// Stand-in for the SDK's web data-source types.
 using System;
 
 namespace ESRI.ArcGIS.ADF.Web.DataSources

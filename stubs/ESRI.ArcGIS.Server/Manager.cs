@@ -131,8 +131,6 @@ namespace ESRI.ArcGIS.Server
     public partial interface IEnumServerObjectConfiguration
     {
         IServerObjectConfiguration Next();
-
-        void Reset();
     }
 
     /// <summary>
@@ -202,8 +200,6 @@ namespace ESRI.ArcGIS.Server
     public partial interface IEnumServerMachine
     {
         IServerMachine Next();
-
-        void Reset();
     }
 
     /// <summary>

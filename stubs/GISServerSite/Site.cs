@@ -61,14 +61,6 @@ namespace GISServerSite
         }
 
         /// <summary>
-        /// The site's root element, for the parts of the store kept in other files of this class.
-        /// </summary>
-        internal XElement Root
-        {
-            get { return root; }
-        }
-
-        /// <summary>
         /// Writes the site back to its file.
         /// </summary>
         public void Save()
@@ -228,19 +220,6 @@ namespace GISServerSite
         }
 
         /// <summary>
-        /// Adds a stopped, pooled service with no properties; the caller fills it in.
-        /// </summary>
-        public XElement AddService(string fullName, string type)
-        {
-            XElement service = new XElement("Service",
-                new XAttribute("name", NameOf(fullName)), new XAttribute("type", type),
-                new XAttribute("folder", ParentOf(fullName)), new XAttribute("status", "Stopped"),
-                new XAttribute("pooled", "true"), new XAttribute("description", string.Empty));
-            root.Add(service);
-            return service;
-        }
-
-        /// <summary>
         /// Removes a service and the permissions on it.
         /// </summary>
         public void RemoveService(string fullName, string type)
@@ -283,11 +262,6 @@ namespace GISServerSite
         {
             int slash = path.LastIndexOf('/');
             return slash < 0 ? string.Empty : path.Substring(0, slash);
-        }
-
-        private static string NameOf(string path)
-        {
-            return path.Substring(path.LastIndexOf('/') + 1);
         }
 
         /// <summary>

@@ -1,9 +1,10 @@
 // Stand-in for the machine's account groups as an ASP.NET role provider: the roles of a user are
-// the groups of its account in the GIS server stand-in's site (GISServerSite). A web app that
-// checks roles (Roles.GetRolesForUser) names it in web.config:
+// the groups of its account in the GIS server stand-in's site (GISServerSite), and a role may also
+// be made before any account is in it. A web app that checks roles (Roles.GetRolesForUser) names
+// it in web.config, and the Manager manages the roles of the store that the security web.config
+// names:
 //   <roleManager enabled="true" defaultProvider="site"><providers>
 //     <add name="site" type="GISServerSite.SiteRoleProvider, GISServerSite" /></providers></roleManager>
-// Like a provider over operating-system groups it only reads; changes go through the site store.
 using System;
 using System.Configuration.Provider;
 using System.Linq;
@@ -35,8 +36,7 @@ namespace GISServerSite
 
         public override string[] GetAllRoles()
         {
-            Site site = Site.Load();
-            return site.AccountNames.SelectMany(site.GroupsOf).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
+            return Site.Load().RoleNames.ToArray();
         }
 
         public override string[] GetUsersInRole(string roleName)
@@ -52,22 +52,51 @@ namespace GISServerSite
 
         public override void CreateRole(string roleName)
         {
-            throw new ProviderException("The site's groups are read-only here.");
+            Site site = Site.Load();
+            if (string.IsNullOrEmpty(roleName) || roleName.Contains(","))
+                throw new ProviderException("A role name must not be empty or contain a comma.");
+            if (!site.CreateRole(roleName))
+                throw new ProviderException("The role exists already: " + roleName);
+            site.Save();
         }
 
+        /// <summary>
+        /// False when there is no such role; a role with members is removed only when the caller
+        /// allows it.
+        /// </summary>
         public override bool DeleteRole(string roleName, bool throwOnPopulatedRole)
         {
-            throw new ProviderException("The site's groups are read-only here.");
+            Site site = Site.Load();
+            if (!site.RoleNames.Contains(roleName, StringComparer.OrdinalIgnoreCase))
+                return false;
+            if (throwOnPopulatedRole && site.AccountNames.Any(a => site.IsInGroup(a, roleName)))
+                throw new ProviderException("The role has members: " + roleName);
+            site.DeleteRole(roleName);
+            site.Save();
+            return true;
         }
 
         public override void AddUsersToRoles(string[] usernames, string[] roleNames)
         {
-            throw new ProviderException("The site's groups are read-only here.");
+            Site site = Site.Load();
+            foreach (string role in roleNames)
+            {
+                if (!site.RoleNames.Contains(role, StringComparer.OrdinalIgnoreCase))
+                    throw new ProviderException("There is no such role: " + role);
+                foreach (string user in usernames)
+                    if (!site.AddToGroup(user, role))
+                        throw new ProviderException("There is no such user: " + user);
+            }
+            site.Save();
         }
 
         public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames)
         {
-            throw new ProviderException("The site's groups are read-only here.");
+            Site site = Site.Load();
+            foreach (string role in roleNames)
+                foreach (string user in usernames)
+                    site.RemoveFromGroup(user, role);
+            site.Save();
         }
     }
 }

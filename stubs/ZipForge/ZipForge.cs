@@ -1,4 +1,5 @@
-// Stand-in for the ZipForge archive component; hands on to System.IO.Compression.
+// Stand-in for the zip archive component (ComponentAce.Compression.ZipForge); hands on to
+// System.IO.Compression.
 using System;
 using System.IO;
 using System.IO.Compression;

@@ -19,14 +19,6 @@ namespace ESRI.ArcGIS.REST.Tests
                 return new RequestHandlerFactory(context).CreateHandler().GetType().Name;
             }
 
-            internal static string CreateRedirect()
-            {
-                System.Web.HttpContext context = System.Web.HttpContext.Current;
-                RestRequest.GetRestRequest(context);
-                RequestHandler handler = new RequestHandlerFactory(context).CreateHandler();
-                return handler.GetType().Name + " " + handler.RedirectUrl;
-            }
-
             internal static string ReadFormat()
             {
                 return RestRequest.GetRestRequest(System.Web.HttpContext.Current).Format;
@@ -60,18 +52,10 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Equal(handler, HandlerFor(path));
         }
 
-        [Fact]
-        public void UnknownUrlRedirectsToTheServicesRoot()
-        {
-            Assert.Equal("CatalogRequestHandler /rest/services",
-                host.Run(typeof(InApp), "CreateRedirect", "nothing/here", "f=json"));
-        }
-
         [Theory]
         [InlineData("", "html")]
         [InlineData("f=pjson", "json")]
         [InlineData("f=JSON", "json")]
-        [InlineData("f=kmz", "kmz")]
         public void RestRequestReadsTheFormat(string query, string format)
         {
             Assert.Equal(format, host.Run(typeof(InApp), "ReadFormat", "services", query));

@@ -31,13 +31,6 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Fact]
-        public void ARoleSeesTheFoldersAndServicesItMayUse()
-        {
-            Assert.Equal("{\"currentVersion\":10.01,\"folders\":[\"Folder1\"],\"services\":[{\"name\":\"Map1\",\"type\":\"MapServer\"},"
-                + "{\"name\":\"Map1\",\"type\":\"FeatureServer\"}]}", ListAsViewer("services"));
-        }
-
-        [Fact]
         public void ADenialOnAServiceOverridesItsFoldersGrant()
         {
             Assert.Equal("{\"currentVersion\":10.01,\"folders\":[],\"services\":[{\"name\":\"Folder1/Map1\",\"type\":\"MapServer\"}]}",

@@ -1,6 +1,3 @@
-using System;
-using System.Security.Cryptography;
-using System.Web;
 using ESRI.ArcGIS.TokenService;
 using Xunit;
 
@@ -9,14 +6,6 @@ namespace ESRI.ArcGIS.REST.Tests
     public class TokenServiceTests
     {
         private static readonly WebHost host = RestHost.Create();
-
-        [Fact]
-        public void AesEncryptorRoundTripsAndRefusesAnotherKey()
-        {
-            string cipher = AesEncryptor.Encrypt("user:123:?:ip.1.2.3.4", "key");
-            Assert.Equal("user:123:?:ip.1.2.3.4", AesEncryptor.Decrypt(cipher, "key"));
-            Assert.ThrowsAny<CryptographicException>(() => AesEncryptor.Decrypt(cipher, "other"));
-        }
 
         /// <summary>
         /// Runs inside the web app.

@@ -16,17 +16,6 @@ namespace ESRI.ArcGIS.REST.Tests
     public class WebHost : MarshalByRefObject
     {
         /// <summary>
-        /// An application at virtualPath over a new temporary folder with only this web.config.
-        /// </summary>
-        public static WebHost Create(string virtualPath, string webConfig)
-        {
-            string root = Path.Combine(Path.GetTempPath(), "resttest-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            File.WriteAllText(Path.Combine(root, "web.config"), webConfig);
-            return Create(virtualPath, root, null);
-        }
-
-        /// <summary>
         /// An application at virtualPath over the folder root (a temporary copy of a web root),
         /// with the test's assemblies as its bin/, on the GIS server stand-in's site in siteDir.
         /// </summary>
@@ -38,8 +27,7 @@ namespace ESRI.ArcGIS.REST.Tests
             foreach (string dll in Directory.GetFiles(here, "*.dll"))
                 File.Copy(dll, Path.Combine(bin, Path.GetFileName(dll)));
             WebHost host = (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), virtualPath, root);
-            if (siteDir != null)
-                host.UseSite(siteDir);
+            host.UseSite(siteDir);
             return host;
         }
 
@@ -55,11 +43,6 @@ namespace ESRI.ArcGIS.REST.Tests
         public string SiteDir
         {
             get { return AppDomain.CurrentDomain.GetData("GIS_SITE_DIR") as string; }
-        }
-
-        public void WriteFile(string name, string text)
-        {
-            File.WriteAllText(Path.Combine(HttpRuntime.AppDomainAppPath, name), text);
         }
 
         public string ReadFile(string name)

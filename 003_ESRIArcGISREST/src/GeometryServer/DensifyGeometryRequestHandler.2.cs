@@ -166,7 +166,6 @@ namespace ESRI.ArcGIS.REST.GeometryServer
       catch (Exception)
       {
         Errors.Add(string.Format(GetString("Rest_InvalidParameterValue"), "geometries"));
-
       }
     }
 

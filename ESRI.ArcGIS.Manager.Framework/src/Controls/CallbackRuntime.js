@@ -32,6 +32,9 @@ var CallbackButton = {
                 }
             }
         }
+        // ASP.NET's WebForm_InitCallback shares a script element with the page's startup scripts.
+        if (!window.__theFormPostData)
+            WebForm_InitCallback();
         WebForm_DoCallback(uniqueId, parts.join("&"), CallbackButton.ApplyResults, clientId, CallbackButton.OnError, true);
     },
 

@@ -64,16 +64,19 @@ namespace ESRI.ArcGIS.Manager.Framework.Controls
                 return;
             // Makes the page carry ASP.NET's callback script (WebForm_DoCallback).
             Page.ClientScript.GetCallbackEventReference(this, "''", "null", "null");
-            string register = string.Format("CallbackButton.Register('{0}', '{1}');", ClientID, UniqueID);
+            // Mono writes a page's script blocks into one script element, where a page script's
+            // error would stop the runtime and the registrations: each gets its own element.
+            string runtime = "<script type=\"text/javascript\">\n" + RuntimeScript + "\n</script>\n";
+            string register = string.Format("<script type=\"text/javascript\">CallbackButton.Register('{0}', '{1}');</script>\n", ClientID, UniqueID);
             if (ScriptManager.GetCurrent(Page) != null)
             {
-                ScriptManager.RegisterClientScriptBlock(this, typeof(CompositeControl), "CallbackRuntime", RuntimeScript, true);
-                ScriptManager.RegisterStartupScript(this, typeof(CompositeControl), "Register:" + ClientID, register, true);
+                ScriptManager.RegisterClientScriptBlock(this, typeof(CompositeControl), "CallbackRuntime", runtime, false);
+                ScriptManager.RegisterStartupScript(this, typeof(CompositeControl), "Register:" + ClientID, register, false);
             }
             else
             {
-                Page.ClientScript.RegisterClientScriptBlock(typeof(CompositeControl), "CallbackRuntime", RuntimeScript, true);
-                Page.ClientScript.RegisterStartupScript(typeof(CompositeControl), "Register:" + ClientID, register, true);
+                Page.ClientScript.RegisterClientScriptBlock(typeof(CompositeControl), "CallbackRuntime", runtime, false);
+                Page.ClientScript.RegisterStartupScript(typeof(CompositeControl), "Register:" + ClientID, register, false);
             }
         }
 

@@ -1,4 +1,5 @@
 <%@ Control Language="C#" Inherits="Manager_Framework_Permissions" %>
+<script type="text/javascript" src="<%= ResolveUrl("~/Framework/Permissions.js") %>"></script>
 <asp:Panel ID="DialogTitlePanel" runat="server"></asp:Panel>
 <asp:Panel ID="EnableSecurityPanel" runat="server"></asp:Panel>
 <asp:Panel ID="SecurityDisabledMessage" runat="server"></asp:Panel>
@@ -16,6 +17,6 @@
 <asp:Label ID="lblPErrorMessage" runat="server" />
 <asp:Button ID="btnLaunchPermissionsModalPopup" runat="server" Text="Launch Permissions Modal Popup" />
 <asp:Button ID="btnLaunchWarningModalPopup" runat="server" Text="Launch Warning Modal Popup" />
-<mgr:CallbackButton ID="loadPermissions" runat="server" Text="load Permissions" OnClick="DoModalEventHandler" />
-<mgr:CallbackButton ID="btnSavePermissions" runat="server" Text="Save Permissions" OnClick="PermissionsSavedEventHandler" />
-<mgr:CallbackButton ID="btnUpdateView" runat="server" Text="Update View" OnClick="UpdateView" />
+<mgr:CallbackButton style="display:none" ID="loadPermissions" runat="server" Text="load Permissions" OnClick="DoModalEventHandler" />
+<mgr:CallbackButton style="display:none" ID="btnSavePermissions" runat="server" Text="Save Permissions" OnClick="PermissionsSavedEventHandler" />
+<mgr:CallbackButton style="display:none" ID="btnUpdateView" runat="server" Text="Update View" OnClick="UpdateView" />

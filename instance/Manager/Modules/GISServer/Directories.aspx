@@ -1,14 +1,15 @@
 <%@ Page Language="C#" Inherits="GISServer_Directories" %>
 <!DOCTYPE html>
 <html>
-<head id="Head1" runat="server"><title>Server Directories</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<head id="Head1" runat="server"><title>Server Directories</title><link rel="stylesheet" href="../../Manager.css" />
+<script type="text/javascript" src="ServerDirectoriesUIManager.js"></script></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<mgr:CallbackButton ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />
-<mgr:CallbackButton ID="btnChangeDirectoryType" runat="server" Text="Change Directory Type" OnClick="SwitchDirectoryType" />
-<mgr:CallbackButton ID="btnEditDirectoryDetails" runat="server" Text="Edit Directory Details" OnClick="UpdateServerDirectories" />
-<mgr:CallbackButton ID="btnDeleteServerDirectories" runat="server" Text="Delete Server Directories" OnClick="DeleteServerDirectories" />
+<mgr:CallbackButton style="display:none" ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />
+<mgr:CallbackButton style="display:none" ID="btnChangeDirectoryType" runat="server" Text="Change Directory Type" OnClick="SwitchDirectoryType" />
+<mgr:CallbackButton style="display:none" ID="btnEditDirectoryDetails" runat="server" Text="Edit Directory Details" OnClick="UpdateServerDirectories" />
+<mgr:CallbackButton style="display:none" ID="btnDeleteServerDirectories" runat="server" Text="Delete Server Directories" OnClick="DeleteServerDirectories" />
 <asp:Image ID="Image1" runat="server" />
 <asp:HyperLink ID="cmdEditDirectory" runat="server" Text="Edit Directory" />
 <asp:Image ID="Image9" runat="server" />

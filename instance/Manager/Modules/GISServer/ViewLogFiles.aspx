@@ -1,12 +1,13 @@
 <%@ Page Language="C#" Inherits="GISServer_ViewLogFiles" %>
 <!DOCTYPE html>
 <html>
-<head id="Head1" runat="server"><title>Logs</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<head id="Head1" runat="server"><title>Logs</title><link rel="stylesheet" href="../../Manager.css" />
+<script type="text/javascript" src="LogRecordsUIManager.js"></script></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<mgr:CallbackButton ID="btnSaveLogSettings" runat="server" Text="Save Log Settings" OnClick="SaveLogSettings" />
-<mgr:CallbackButton ID="btnRefreshLog" runat="server" Text="Refresh Log" OnClick="RefreshLog" />
+<mgr:CallbackButton style="display:none" ID="btnSaveLogSettings" runat="server" Text="Save Log Settings" OnClick="SaveLogSettings" />
+<mgr:CallbackButton style="display:none" ID="btnRefreshLog" runat="server" Text="Refresh Log" OnClick="RefreshLog" />
 <asp:DropDownList ID="ddlMessageOptions" runat="server" />
 <asp:DropDownList ID="ddlLevel" runat="server" />
 <asp:DropDownList ID="ddlHost" runat="server" />

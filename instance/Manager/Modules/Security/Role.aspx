@@ -1,11 +1,12 @@
 <%@ Page Language="C#" Inherits="Security_Role" %>
 <!DOCTYPE html>
 <html>
-<head id="Head1" runat="server"><title>Role</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<head id="Head1" runat="server"><title>Role</title><link rel="stylesheet" href="../../Manager.css" />
+<script type="text/javascript" src="../../Framework/Permissions.js"></script></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<mgr:CallbackButton ID="btnSwitch" runat="server" Text="Switch" OnClick="btnSwitch_Click" />
+<mgr:CallbackButton style="display:none" ID="btnSwitch" runat="server" Text="Switch" OnClick="btnSwitch_Click" />
 <asp:Label ID="Label2" runat="server" />
 <asp:TextBox ID="txtRoleName" runat="server" />
 <asp:Label ID="Label5" runat="server" />

@@ -3,7 +3,8 @@
 <%@ Register TagPrefix="uc" TagName="SecuritySettingsWizard" Src="~/Modules/Security/Wizard/SecuritySettingsWizard.ascx" %>
 <!DOCTYPE html>
 <html>
-<head id="Head1" runat="server"><title>Security Settings</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<head id="Head1" runat="server"><title>Security Settings</title><link rel="stylesheet" href="../../Manager.css" />
+<script type="text/javascript" src="SecurityWizard.js"></script></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />

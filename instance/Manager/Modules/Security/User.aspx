@@ -1,7 +1,8 @@
 <%@ Page Language="C#" Inherits="Security_AddUser" %>
 <!DOCTYPE html>
 <html>
-<head id="Head1" runat="server"><title>User</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<head id="Head1" runat="server"><title>User</title><link rel="stylesheet" href="../../Manager.css" />
+<script type="text/javascript" src="../../Framework/Permissions.js"></script></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />

@@ -7,11 +7,11 @@
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<mgr:CallbackButton ID="btnExecuteCommand" runat="server" Text="Execute Command" OnClick="ExecuteCommand" />
-<mgr:CallbackButton ID="btnSaveFolderProperties" runat="server" Text="Save Folder Properties" OnClick="SaveFolderProperties" />
-<mgr:CallbackButton ID="btnDeleteFolder" runat="server" Text="Delete Folder" OnClick="DeleteFolder" />
-<mgr:CallbackButton ID="btnShowServicesInFolder" runat="server" Text="Show Services In Folder" OnClick="ShowServicesInFolder" />
-<mgr:CallbackButton ID="btnChangePage" runat="server" Text="Change Page" OnClick="ChangePageForServicesDisplayed" />
+<mgr:CallbackButton style="display:none" ID="btnExecuteCommand" runat="server" Text="Execute Command" OnClick="ExecuteCommand" />
+<mgr:CallbackButton style="display:none" ID="btnSaveFolderProperties" runat="server" Text="Save Folder Properties" OnClick="SaveFolderProperties" />
+<mgr:CallbackButton style="display:none" ID="btnDeleteFolder" runat="server" Text="Delete Folder" OnClick="DeleteFolder" />
+<mgr:CallbackButton style="display:none" ID="btnShowServicesInFolder" runat="server" Text="Show Services In Folder" OnClick="ShowServicesInFolder" />
+<mgr:CallbackButton style="display:none" ID="btnChangePage" runat="server" Text="Change Page" OnClick="ChangePageForServicesDisplayed" />
 <asp:Label ID="CurrentFolder" runat="server" />
 <asp:Label ID="lblErrFolderName" runat="server" />
 <asp:Image ID="imgDropDown" runat="server" />
@@ -25,7 +25,7 @@
 <asp:LinkButton ID="cmdPermissions" runat="server" Text="Permissions" />
 <asp:DropDownList ID="ddlProtocols" runat="server" />
 <asp:TextBox ID="txtNewFolder" runat="server" />
-<mgr:CallbackButton ID="btnNewFolderOkCallback" runat="server" Text="New Folder Ok Callback" OnClick="btnNewFolderOk_Click" />
+<mgr:CallbackButton style="display:none" ID="btnNewFolderOkCallback" runat="server" Text="New Folder Ok Callback" OnClick="btnNewFolderOk_Click" />
 <ajaxToolkit:ModalPopupExtender ID="NewFolderPopupExtender" runat="server" TargetControlID="btnNewFolder" PopupControlID="pnlNewFolder" />
 <uc:Permissions ID="Permissions1" runat="server" />
 <asp:Button ID="btnNewFolder" runat="server" Text="New Folder" />

@@ -7,24 +7,27 @@
 <%@ Register TagPrefix="uc" TagName="ServiceProcesses" Src="~/Modules/Services/UserControls/ServiceProcesses.ascx" %>
 <!DOCTYPE html>
 <html>
-<head id="Head1" runat="server"><title>Service</title><link rel="stylesheet" href="../../Manager.css" /></head>
+<head id="Head1" runat="server"><title>Service</title><link rel="stylesheet" href="../../Manager.css" />
+<script type="text/javascript" src="ServiceWizard.js"></script>
+<script type="text/javascript" src="ServiceParameters.js"></script>
+<script type="text/javascript" src="Wizard/ParametersTabControls/SearchServiceParameters.js"></script></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<mgr:CallbackButton ID="btnChangeServiceType" runat="server" Text="Change Service Type" OnClick="ChangeServiceType" />
-<mgr:CallbackButton ID="btnChangeServiceOption" runat="server" Text="Change Service Option" OnClick="TrackRadioOptionChange" />
-<mgr:CallbackButton ID="btnRetrieveMapDataFrames" runat="server" Text="Retrieve Map Data Frames" OnClick="RetrieveDataFramesForMapDocument" />
-<mgr:CallbackButton ID="btnRetrieveMapActiveDataFrame" runat="server" Text="Retrieve Map Active Data Frame" OnClick="RetrieveActiveDataFrameForMapDocument" />
-<mgr:CallbackButton ID="btnLoadSaveConfigurator" runat="server" Text="Load Save Configurator" OnClick="LoadSavePropertyConfigurator" />
-<mgr:CallbackButton ID="btnValidateServiceName" runat="server" Text="Validate Service Name" OnClick="ValidateServiceName" />
-<mgr:CallbackButton ID="btnValidateResourceBeforeNext" runat="server" Text="Validate Resource Before Next" OnClick="ValidateResource" />
-<mgr:CallbackButton ID="btnValidateResourceBeforeFinish" runat="server" Text="Validate Resource Before Finish" OnClick="ValidateResource" />
-<mgr:CallbackButton ID="btnValidateResourceOnEditBeforeChangeTab" runat="server" Text="Validate Resource On Edit Before Change Tab" OnClick="ValidateResource" />
-<mgr:CallbackButton ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
-<mgr:CallbackButton ID="btnGetServiceSummary" runat="server" Text="Get Service Summary" OnClick="GetServiceSummary" />
-<mgr:CallbackButton ID="btnGetTilingSchemeInfo" runat="server" Text="Get Tiling Scheme Info" OnClick="GetTilingSchemeInfo" />
-<mgr:CallbackButton ID="btnGetSuggestedScaleLevels" runat="server" Text="Get Suggested Scale Levels" OnClick="GetSuggestedScaleLevels" />
-<mgr:CallbackButton ID="btnImageServiceParams" runat="server" Text="Image Service Params" OnClick="EnableDisableImageServiceParams" />
+<mgr:CallbackButton style="display:none" ID="btnChangeServiceType" runat="server" Text="Change Service Type" OnClick="ChangeServiceType" />
+<mgr:CallbackButton style="display:none" ID="btnChangeServiceOption" runat="server" Text="Change Service Option" OnClick="TrackRadioOptionChange" />
+<mgr:CallbackButton style="display:none" ID="btnRetrieveMapDataFrames" runat="server" Text="Retrieve Map Data Frames" OnClick="RetrieveDataFramesForMapDocument" />
+<mgr:CallbackButton style="display:none" ID="btnRetrieveMapActiveDataFrame" runat="server" Text="Retrieve Map Active Data Frame" OnClick="RetrieveActiveDataFrameForMapDocument" />
+<mgr:CallbackButton style="display:none" ID="btnLoadSaveConfigurator" runat="server" Text="Load Save Configurator" OnClick="LoadSavePropertyConfigurator" />
+<mgr:CallbackButton style="display:none" ID="btnValidateServiceName" runat="server" Text="Validate Service Name" OnClick="ValidateServiceName" />
+<mgr:CallbackButton style="display:none" ID="btnValidateResourceBeforeNext" runat="server" Text="Validate Resource Before Next" OnClick="ValidateResource" />
+<mgr:CallbackButton style="display:none" ID="btnValidateResourceBeforeFinish" runat="server" Text="Validate Resource Before Finish" OnClick="ValidateResource" />
+<mgr:CallbackButton style="display:none" ID="btnValidateResourceOnEditBeforeChangeTab" runat="server" Text="Validate Resource On Edit Before Change Tab" OnClick="ValidateResource" />
+<mgr:CallbackButton style="display:none" ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
+<mgr:CallbackButton style="display:none" ID="btnGetServiceSummary" runat="server" Text="Get Service Summary" OnClick="GetServiceSummary" />
+<mgr:CallbackButton style="display:none" ID="btnGetTilingSchemeInfo" runat="server" Text="Get Tiling Scheme Info" OnClick="GetTilingSchemeInfo" />
+<mgr:CallbackButton style="display:none" ID="btnGetSuggestedScaleLevels" runat="server" Text="Get Suggested Scale Levels" OnClick="GetSuggestedScaleLevels" />
+<mgr:CallbackButton style="display:none" ID="btnImageServiceParams" runat="server" Text="Image Service Params" OnClick="EnableDisableImageServiceParams" />
 <ajaxToolkit:TabContainer ID="ServiceWizardTabContainer" runat="server">
 <ajaxToolkit:TabPanel ID="General" runat="server" HeaderText="General">
 <uc:ServiceGeneral ID="ServiceGeneralUC" runat="server" />

@@ -32,3 +32,10 @@ var ServicesManager = {
 function updateFolderLockIcon(type) {
     document.getElementById(imgFolderPermissionsClientID).src = "../Security/images/service-" + type + "_16x16.gif";
 }
+
+// The folder list's drop-down image: shows or hides the folder list panel.
+function toggleDropdown(image, panelId) {
+    var panel = document.getElementById(panelId);
+    panel.style.display = panel.style.display === "none" ? "" : "none";
+    return false;
+}

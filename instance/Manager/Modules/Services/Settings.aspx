@@ -5,7 +5,7 @@
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<mgr:CallbackButton ID="btnGetVEAccountDetails" runat="server" Text="Get VEAccount Details" OnClick="GetVEAccountDetails" />
+<mgr:CallbackButton style="display:none" ID="btnGetVEAccountDetails" runat="server" Text="Get VEAccount Details" OnClick="GetVEAccountDetails" />
 <asp:Label ID="Label6" runat="server" />
 <asp:Label ID="lblReEnterPrompt" runat="server" />
 <asp:Label ID="lblVEUserName" runat="server" />

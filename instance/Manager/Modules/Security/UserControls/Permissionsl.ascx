@@ -1,4 +1,5 @@
 <%@ Control Language="C#" Inherits="Modules_Security_UserControls_Permissionsl" %>
+<script type="text/javascript" src="<%= ResolveUrl("~/Modules/Security/UserControls/Permissionsl.js") %>"></script>
 <asp:Button ID="btnLaunchEnableSecurityModalPopup" runat="server" Text="Launch Enable Security Modal Popup" />
 <asp:Label ID="Label3" runat="server" />
 <asp:Label ID="Label7" runat="server" />

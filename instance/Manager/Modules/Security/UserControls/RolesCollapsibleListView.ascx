@@ -14,6 +14,6 @@
 <div id="divProviderError" runat="server"></div>
 <asp:Label ID="lblErrMsg" runat="server" />
 <asp:Panel ID="ErrorMessage" runat="server"></asp:Panel>
-<mgr:CallbackButton ID="cbtnDelete" runat="server" Text="Delete" OnClick="btnDelete_Click" />
-<mgr:CallbackButton ID="cbtnSearch" runat="server" Text="Search" OnClick="btnSearch_Click" />
-<mgr:CallbackButton ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />
+<mgr:CallbackButton style="display:none" ID="cbtnDelete" runat="server" Text="Delete" OnClick="btnDelete_Click" />
+<mgr:CallbackButton style="display:none" ID="cbtnSearch" runat="server" Text="Search" OnClick="btnSearch_Click" />
+<mgr:CallbackButton style="display:none" ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />

@@ -1,8 +1,8 @@
 <%@ Control Language="C#" Inherits="Modules_Security_UserControls_TokenSettings" %>
 <asp:Button ID="btnLaunchTokenSettingsModalPopup" runat="server" Text="Launch Token Settings Modal Popup" />
-<mgr:CallbackButton ID="btnSaveTokenSettings" runat="server" Text="Save Token Settings" OnClick="btnSave_Clicked" />
-<mgr:CallbackButton ID="btnEnableTokens" runat="server" Text="Enable Tokens" OnClick="btnEnableTokens_Clicked" />
-<mgr:CallbackButton ID="loadTokenSettings" runat="server" Text="load Token Settings" OnClick="DoModalEventHandler" />
+<mgr:CallbackButton style="display:none" ID="btnSaveTokenSettings" runat="server" Text="Save Token Settings" OnClick="btnSave_Clicked" />
+<mgr:CallbackButton style="display:none" ID="btnEnableTokens" runat="server" Text="Enable Tokens" OnClick="btnEnableTokens_Clicked" />
+<mgr:CallbackButton style="display:none" ID="loadTokenSettings" runat="server" Text="load Token Settings" OnClick="DoModalEventHandler" />
 <asp:Label ID="Label1" runat="server" />
 <asp:CheckBox ID="chkUseToken" runat="server" />
 <input type="button" id="btnTokenSettings" runat="server" value="Token Settings" />

@@ -10,6 +10,6 @@
 <asp:Panel ID="UsersPanel" runat="server"></asp:Panel>
 <asp:Panel ID="ErrorMessage" runat="server"></asp:Panel>
 <asp:Label ID="lblErrMsg" runat="server" />
-<mgr:CallbackButton ID="cbtnDelete" runat="server" Text="Delete" OnClick="btnDelete_Click" />
-<mgr:CallbackButton ID="cbtnSearch" runat="server" Text="Search" OnClick="btnSearch_Click" />
-<mgr:CallbackButton ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />
+<mgr:CallbackButton style="display:none" ID="cbtnDelete" runat="server" Text="Delete" OnClick="btnDelete_Click" />
+<mgr:CallbackButton style="display:none" ID="cbtnSearch" runat="server" Text="Search" OnClick="btnSearch_Click" />
+<mgr:CallbackButton style="display:none" ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />

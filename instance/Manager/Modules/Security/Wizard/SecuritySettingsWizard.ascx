@@ -10,7 +10,7 @@
 <asp:Button ID="btnFinish" runat="server" Text="Finish" />
 <asp:Button ID="btnCancel" runat="server" Text="Cancel" />
 <asp:Button ID="btnLaunchUnAuthorizedDialog" runat="server" Text="Launch Un Authorized Dialog" />
-<mgr:CallbackButton ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
+<mgr:CallbackButton style="display:none" ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
 <uc:SecurityStoreType ID="SecurityStoreType1" runat="server" />
 <uc:SecurityWindowsSettings ID="SecurityWindowsSettings1" runat="server" />
 <uc:SecuritySQLSettings ID="SecuritySQLSettings1" runat="server" />

@@ -12,7 +12,7 @@
 <asp:Button ID="btnPrevious" runat="server" Text="Previous" />
 <asp:Button ID="btnNext" runat="server" Text="Next" />
 <asp:Button ID="btnFinish" runat="server" Text="Finish" />
-<mgr:CallbackButton ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
+<mgr:CallbackButton style="display:none" ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
 <asp:Button ID="btnCancel" runat="server" Text="Cancel" OnClick="btnCancel_Click" />
 </form>
 </body>

@@ -1,12 +1,13 @@
 <%@ Page Language="C#" Inherits="Applications_ManageKMLNetworkLinks" %>
 <!DOCTYPE html>
 <html>
-<head id="Head1" runat="server"><title>KML Network Links</title><link rel="stylesheet" href="../../../Manager.css" /></head>
+<head id="Head1" runat="server"><title>KML Network Links</title><link rel="stylesheet" href="../../../Manager.css" />
+<script type="text/javascript" src="KMLLinksUIManager.js"></script></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<mgr:CallbackButton ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />
-<mgr:CallbackButton ID="btnDeleteKMLFiles" runat="server" Text="Delete KMLFiles" OnClick="DeleteKMLFiles" />
+<mgr:CallbackButton style="display:none" ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />
+<mgr:CallbackButton style="display:none" ID="btnDeleteKMLFiles" runat="server" Text="Delete KMLFiles" OnClick="DeleteKMLFiles" />
 <asp:LinkButton ID="cmdCreate" runat="server" Text="Create" />
 <asp:LinkButton ID="cmdPublish" runat="server" Text="Publish" />
 <asp:LinkButton ID="cmdDelete" runat="server" Text="Delete" />

@@ -1,6 +1,6 @@
 <%@ Control Language="C#" Inherits="Modules_Services_Wizard_PublishGISResource" %>
-<mgr:CallbackButton ID="btnValidateGISResource" runat="server" Text="Validate GISResource" OnClick="ValidateResource" />
-<mgr:CallbackButton ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
+<mgr:CallbackButton style="display:none" ID="btnValidateGISResource" runat="server" Text="Validate GISResource" OnClick="ValidateResource" />
+<mgr:CallbackButton style="display:none" ID="btnFinishWizard" runat="server" Text="Finish Wizard" OnClick="FinishWizard" />
 <asp:Label ID="Label1" runat="server" />
 <asp:Label ID="Label2" runat="server" />
 <asp:Image ID="imgBrowse" runat="server" />

@@ -1,6 +1,6 @@
 <%@ Control Language="C#" Inherits="Modules_Services_Wizard_ServiceCaching" %>
 <%@ Register TagPrefix="uc" TagName="ArcGISDataSourceDiscovery" Src="~/Modules/Services/UserControls/ArcGISDataSourceDiscovery.ascx" %>
-<mgr:CallbackButton ID="btnCheckProjectionForWellKnownTilingScheme" runat="server" Text="Check Projection For Well Known Tiling Scheme" OnClick="CheckProjectionForWellKnownTilingScheme" />
+<mgr:CallbackButton style="display:none" ID="btnCheckProjectionForWellKnownTilingScheme" runat="server" Text="Check Projection For Well Known Tiling Scheme" OnClick="CheckProjectionForWellKnownTilingScheme" />
 <uc:ArcGISDataSourceDiscovery ID="dataSourceDiscovery" runat="server" OnServicePicked="dataSourceDiscovery_ServicePicked" />
 <asp:Label ID="Label7" runat="server" />
 <asp:Label ID="Label12" runat="server" />

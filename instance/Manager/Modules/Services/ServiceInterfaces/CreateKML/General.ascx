@@ -1,2 +1,2 @@
 <%@ Control Language="C#" Inherits="Applications_CreateKML_General" %>
-<mgr:CallbackButton ID="btnValidate" runat="server" Text="Validate" OnClick="Validate" />
+<mgr:CallbackButton style="display:none" ID="btnValidate" runat="server" Text="Validate" OnClick="Validate" />

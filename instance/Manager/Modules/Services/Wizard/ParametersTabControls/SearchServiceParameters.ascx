@@ -1,5 +1,5 @@
 <%@ Control Language="C#" Inherits="Modules_Services_Wizard_ParametersTabControls_SearchServiceParameters" %>
-<mgr:CallbackButton ID="btnSearchServiceSettings" runat="server" Text="Search Service Settings" OnClick="GetRegisteredDataSources" />
+<mgr:CallbackButton style="display:none" ID="btnSearchServiceSettings" runat="server" Text="Search Service Settings" OnClick="GetRegisteredDataSources" />
 <asp:Label ID="Label1" runat="server" />
 <select id="ServiceWizard_ServiceParameters_SearchService_ddlIndexDirectory" runat="server" multiple="true" size="10"></select>
 <asp:Label ID="Label7" runat="server" />
