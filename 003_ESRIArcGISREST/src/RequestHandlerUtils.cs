@@ -86,7 +86,7 @@ namespace ESRI.ArcGIS.REST
 
     internal static RestException GetInvalidFormatException()
     {
-      return new RestException(RestUtils.GetString("Rest_UnsupportedFormat"), null, System.Net.HttpStatusCode.BadRequest);
+      return new RestException(string.Format(RestUtils.GetString("Rest_UnsupportedFormat"), RestUtils.GetParamIgnoreCase("f", System.Web.HttpContext.Current.Request)), null, System.Net.HttpStatusCode.BadRequest);
     }
 
     internal static RestException GetUnsupportedOperationException(string operation)

@@ -115,6 +115,7 @@ namespace ESRI.ArcGIS.REST.Tests
             Response response = host.Send("GET", "services?f=bogus", null);
             Assert.Equal(400, response.Status);
             Assert.Contains("class=\"restException\"", response.Body);
+            Assert.Contains("Unsupported format: bogus", response.Body);
         }
 
         [Fact]

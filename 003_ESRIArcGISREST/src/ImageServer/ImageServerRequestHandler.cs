@@ -417,7 +417,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
                 case "jpgpng":
                     return esriImageFormat.esriImageJPGPNG;
                 default:
-                    Errors.Add(GetString("Rest_UnsupportedImageFormat"));
+                    Errors.Add(string.Format(GetString("Rest_UnsupportedImageFormat"), value));
                     return esriImageFormat.esriImageNone;
             }
         }
