@@ -22,14 +22,9 @@ namespace ESRI.ArcGIS.Manager.Tests
         /// </summary>
         public static ManagerHost Create(Action<string> change = null)
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "site", "site.xml")))
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            string site = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N"));
-            string instance = Path.Combine(Path.GetTempPath(), "instance-" + Guid.NewGuid().ToString("N"));
+            string site = WebHost.CopyFromRepository("site");
+            string instance = WebHost.CopyFromRepository("instance");
             ManagerHost manager = new ManagerHost { WebRoot = Path.Combine(instance, "Manager") };
-            Copy(Path.Combine(dir, "site"), site);
-            Copy(Path.Combine(dir, "instance"), instance);
             if (change != null)
                 change(manager.WebRoot);
             manager.host = WebHost.Create("/ArcGIS/Manager", manager.WebRoot, site);
@@ -72,16 +67,6 @@ namespace ESRI.ArcGIS.Manager.Tests
                 return null;
             at = html.IndexOf("value=\"", at, StringComparison.Ordinal) + 7;
             return HttpUtility.HtmlDecode(html.Substring(at, html.IndexOf('"', at) - at));
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string sub in Directory.GetDirectories(from))
-                if (Path.GetFileName(sub) != "bin")
-                    Copy(sub, Path.Combine(to, Path.GetFileName(sub)));
         }
     }
 }

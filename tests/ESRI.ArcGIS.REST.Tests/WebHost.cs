@@ -50,6 +50,30 @@ namespace ESRI.ArcGIS.REST.Tests
             return File.ReadAllText(Path.Combine(HttpRuntime.AppDomainAppPath, name));
         }
 
+        /// <summary>
+        /// A new temporary copy of a folder of the repository, e.g. "site" or "instance/rest",
+        /// without build output (bin/).
+        /// </summary>
+        public static string CopyFromRepository(string folder)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "site", "site.xml")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            string copy = Path.Combine(Path.GetTempPath(), Path.GetFileName(folder) + "-" + Guid.NewGuid().ToString("N"));
+            Copy(Path.Combine(dir, folder), copy);
+            return copy;
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string sub in Directory.GetDirectories(from))
+                if (Path.GetFileName(sub) != "bin")
+                    Copy(sub, Path.Combine(to, Path.GetFileName(sub)));
+        }
+
         public override object InitializeLifetimeService()
         {
             return null;
