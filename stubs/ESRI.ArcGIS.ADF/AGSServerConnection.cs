@@ -167,9 +167,18 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             return site.IsInGroup(userName, "agsadmin");
         }
 
+        /// <summary>
+        /// The context of a started service that these principals may use; empty name and type
+        /// give a context that only creates objects.
+        /// </summary>
         public IServerContext CreateServerContext(string name, string typeName)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(name) && string.IsNullOrEmpty(typeName))
+                return new SiteServerContext(null);
+            XElement service = Configuration(name, typeName).Service;
+            if ((string)service.Attribute("status") != "Started")
+                throw new InvalidOperationException("The service " + name + " (" + typeName + ") is not started.");
+            return new SiteServerContext(service);
         }
 
         public IServerObjectConfigurationInfo GetConfigurationInfo(string name, string typeName)
@@ -211,6 +220,11 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         internal SiteConfiguration(XElement service)
         {
             this.service = service;
+        }
+
+        internal XElement Service
+        {
+            get { return service; }
         }
 
         internal static IPropertySet ToPropertySet(IDictionary<string, string> values)
