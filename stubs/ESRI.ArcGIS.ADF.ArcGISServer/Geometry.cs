@@ -423,5 +423,17 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public enum esriAreaUnits
     {
         esriUnknownAreaUnits,
+        esriSquareInches,
+        esriSquareFeet,
+        esriSquareYards,
+        esriAcres,
+        esriSquareMiles,
+        esriSquareMillimeters,
+        esriSquareCentimeters,
+        esriSquareDecimeters,
+        esriSquareMeters,
+        esriAres,
+        esriHectares,
+        esriSquareKilometers,
     }
 }
