@@ -1957,8 +1957,8 @@ namespace ESRI.ArcGIS.REST
 				return;
 			}
 
-			// Only Point, Polyline, Polygon and Multipoint are written. Any other geometry type
-			// leaves only this newline.
+			// Only Point, Polyline, Polygon, Multipoint and Envelope are written. Any other geometry
+			// type leaves only this newline.
 			WriteIndentedLine();
 
 			if (geometry is ESRI.ArcGIS.ADF.ArcGISServer.PointN)
@@ -2007,6 +2007,17 @@ namespace ESRI.ArcGIS.REST
 					AddSeparatorIndented();
 				}
 				WriteMultipointProperty(name, (ESRI.ArcGIS.ADF.ArcGISServer.MultipointN)geometry, writeSpatialReference);
+			}
+			if (geometry is ESRI.ArcGIS.ADF.ArcGISServer.EnvelopeN)
+			{
+				if (prefixSeparator)
+					AddSeparatorIndented();
+				if (writeType)
+				{
+					WriteProperty("geometryType", "esriGeometryEnvelope");
+					AddSeparatorIndented();
+				}
+				WriteExtentProperty(name, (ESRI.ArcGIS.ADF.ArcGISServer.EnvelopeN)geometry);
 			}
 		}
 

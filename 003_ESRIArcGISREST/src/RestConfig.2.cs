@@ -26,11 +26,7 @@ namespace ESRI.ArcGIS.REST
 		string distance = "distance.html";
 		string union = "union.html";
 		string intersect = "intersect.html";
-		/// <summary>
-		/// Unlike its neighbours this default has no ".html" extension, so the page name is used
-		/// exactly as written.
-		/// </summary>
-		string difference = "difference";
+		string difference = "difference.html";
 		string cut = "cut.html";
 		string trimExtend = "trimExtend.html";
 		string offset = "offset.html";

@@ -68,134 +68,6 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class GeometryServerProxy : IDisposable
-    {
-        public static GeometryServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] AutoComplete(SpatialReference sr, Polygon[] polygons, Polyline[] polylines)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Buffer(SpatialReference inSR, SpatialReference bufferSR, SpatialReference outSR, double[] distances, Unit unit, bool unionResults, Geometry[] geometries)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry ConvexHull(SpatialReference sr, Geometry[] geometries)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Cut(SpatialReference sr, Geometry[] target, Polyline cutter, out int[] cutIndexResults)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Densify(SpatialReference sr, Geometry[] geometries, double maxSegmentLength, bool flag, double value)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] DensifyGeodesic(SpatialReference sr, Geometry[] geometries, double maxSegmentLength, LinearUnit lengthUnit)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Difference(SpatialReference sr, Geometry[] geometries, Geometry geometry)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Unit FindUnitsByWKID(object option, int wkid)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Generalize(SpatialReference sr, Geometry[] geometries, double maxDeviation, LinearUnit deviationUnit)
-        {
-            throw new NotImplementedException();
-        }
-
-        public double[] GetAreasAndLengths2(SpatialReference sr, Polygon[] polygons, LinearUnit lengthUnit, LinearUnit areaUnit, esriAreaUnits areaUnitEnum, out double[] lengths)
-        {
-            throw new NotImplementedException();
-        }
-
-        public double GetDistance(SpatialReference sr, Geometry geometry1, Geometry geometry2, LinearUnit distanceUnit)
-        {
-            throw new NotImplementedException();
-        }
-
-        public double GetDistanceGeodesic(SpatialReference sr, Geometry geometry1, Geometry geometry2, LinearUnit distanceUnit)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Point[] GetLabelPoints(SpatialReference sr, Polygon[] polygons)
-        {
-            throw new NotImplementedException();
-        }
-
-        public double[] GetLengths2(SpatialReference sr, Polyline[] polylines, LinearUnit lengthUnit)
-        {
-            throw new NotImplementedException();
-        }
-
-        public double[] GetLengthsGeodesic(SpatialReference sr, Polyline[] polylines, LinearUnit lengthUnit)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Intersect(SpatialReference sr, Geometry[] geometries, Geometry geometry)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Offset(SpatialReference sr, Geometry[] geometries, double offsetDistance, LinearUnit offsetUnit, esriGeometryOffsetEnum offsetHow, double bevelRatio, bool simplifyResult)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Project(SpatialReference inSR, SpatialReference outSR, bool flag, object option1, object option2, Geometry[] geometries)
-        {
-            throw new NotImplementedException();
-        }
-
-        public RelationResult[] Relation(SpatialReference sr, Geometry[] geometries1, Geometry[] geometries2, esriGeometryRelationEnum relation, string relationParam)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry Reshape(SpatialReference sr, Geometry target, Polyline reshaper)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry[] Simplify(SpatialReference sr, Geometry[] geometries)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Polyline[] TrimExtend(SpatialReference sr, Polyline[] polylines, Polyline trimExtendTo, int extendHow)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Geometry Union(SpatialReference sr, Geometry[] geometries)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
-    [Serializable]
     public class LinearUnit : Unit
     {
     }
@@ -285,6 +157,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     {
         public GeometryServerDcomProxy(IServerContext serverContext, bool flag)
         {
+            context = SiteData.Context(serverContext);
         }
     }
 

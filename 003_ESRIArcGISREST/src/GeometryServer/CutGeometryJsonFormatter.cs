@@ -31,9 +31,10 @@ namespace ESRI.ArcGIS.REST.GeometryServer
                     // write geometries
                     if (results != null)
                     {
-                        // GeometryType.Value throws if the type is unset, so cutting requires a
-                        // geometry type whenever there are results.
-                        json.WriteGeometryArrayProperty("geometries", results, handler.GeometryType.Value, true);
+                        if (handler.GeometryType != null)
+                            json.WriteGeometryArrayProperty("geometries", results, handler.GeometryType.Value, true);
+                        else // no geometry type: extents, as project writes them
+                            json.WriteExtentArrayProperty("geometries", results);
                         // addSeparator because the indexes array is a second property
                         json.AddSeparator();
                         // The indexes return as an array of a tuple - [secondGeometryIndex, firstResultIndex]

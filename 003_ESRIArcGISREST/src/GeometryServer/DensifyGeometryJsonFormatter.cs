@@ -27,9 +27,10 @@ namespace ESRI.ArcGIS.REST.GeometryServer
 
                     if (geometries != null)
                     {
-                        // geomType is never null here, because the handler's property wraps a
-                        // non-nullable field.
-                        json.WriteGeometryArrayProperty("geometries", geometries, handler.GeometryType.Value, true);
+                        if (handler.GeometryType != null)
+                            json.WriteGeometryArrayProperty("geometries", geometries, handler.GeometryType.Value, true);
+                        else // no geometry type: extents, as project writes them
+                            json.WriteExtentArrayProperty("geometries", geometries);
                     }
 
                     json.EndObjectIndented();

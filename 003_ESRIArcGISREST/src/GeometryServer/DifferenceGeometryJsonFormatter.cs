@@ -26,9 +26,10 @@ namespace ESRI.ArcGIS.REST.GeometryServer
                     w.StartObjectIndented();
                     if (geom != null)
                     {
-                        // Reads GeometryType.Value, so a null geometry type throws here whenever
-                        // results exist.
-                        w.WriteGeometryArrayProperty("geometries", geom, handler.GeometryType.Value, true);
+                        if (handler.GeometryType != null)
+                            w.WriteGeometryArrayProperty("geometries", geom, handler.GeometryType.Value, true);
+                        else // no geometry type: extents, as project writes them
+                            w.WriteExtentArrayProperty("geometries", geom);
                     }
                     w.EndObjectIndented();
                 }

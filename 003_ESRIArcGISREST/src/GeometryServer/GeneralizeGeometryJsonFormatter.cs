@@ -32,9 +32,10 @@ namespace ESRI.ArcGIS.REST.GeometryServer
                     // error.
                     if (results != null)
                     {
-                        // GeometryType is always set when results exist, because results come only
-                        // from successfully parsed geometries.
-                        json.WriteGeometryArrayProperty("geometries", results, handler.GeometryType.Value, true);
+                        if (handler.GeometryType != null)
+                            json.WriteGeometryArrayProperty("geometries", results, handler.GeometryType.Value, true);
+                        else // no geometry type: extents, as project writes them
+                            json.WriteExtentArrayProperty("geometries", results);
 
                     }
                     json.EndObjectIndented();

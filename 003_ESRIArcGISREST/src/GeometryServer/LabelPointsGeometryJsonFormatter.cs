@@ -18,13 +18,19 @@ namespace ESRI.ArcGIS.REST.GeometryServer
         
         protected override void WriteJsonResponse()
         {
+            // Reading OutLabelPoints runs the operation: an error it records is reported, no result writes {}.
+            Point[] results = handler.Errors.Count == 0 ? handler.OutLabelPoints : null;
             if (handler.Errors.Count == 0)
             {
                 using (JsonWriter json = GetJsonWriter())
                 {
-                    // Reading OutLabelPoints is what runs the operation. Errors it adds at that
-                    // point are not checked again before writing.
-                    json.WriteLabelPointsResults(handler.OutLabelPoints);
+                    if (results != null)
+                        json.WriteLabelPointsResults(results);
+                    else
+                    {
+                        json.StartObjectIndented();
+                        json.EndObjectIndented();
+                    }
                 }
             }
             else

@@ -27,7 +27,12 @@ namespace ESRI.ArcGIS.REST.GeometryServer
         {
           json.StartObjectIndented();
           if (geometries != null)
+          {
+            if (handler.GeometryType != null)
               json.WriteGeometryArrayProperty("geometries", geometries, handler.GeometryType.Value /* esriGeometryType */, true);
+            else // no geometry type: extents, as project writes them
+              json.WriteExtentArrayProperty("geometries", geometries);
+          }
           json.EndObjectIndented();
         }
       }

@@ -169,7 +169,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
       }
       else if (String.Compare(name, "bevelRatio", true) == 0)
       {
-        SetBevelRatio(value);
+        inBevelRatioString = value;
       }
       else if (String.Compare(name, "simplifyResult", true) == 0)
       {
@@ -257,6 +257,13 @@ namespace ESRI.ArcGIS.REST.GeometryServer
     }
 
 
+    // bevelRatio depends on offsetHow, so it is set once every parameter has been read.
+    protected override void AfterProcessingQueryParameters()
+    {
+      base.AfterProcessingQueryParameters();
+      SetBevelRatio(inBevelRatioString);
+    }
+
     /// <summary>
     /// Sets the bevelRatio parameter.
     /// </summary>
@@ -264,7 +271,6 @@ namespace ESRI.ArcGIS.REST.GeometryServer
     private void SetBevelRatio(String value)
     {
       double ratio = 1.1;  // default
-      inBevelRatioString = value;
       if (offsetHow == null)
         return;
 

@@ -16,12 +16,19 @@ namespace ESRI.ArcGIS.REST.GeometryServer
 
         protected override void WriteJsonResponse()
         {
+            // Reading OutRelation runs the operation: an error it records is reported, no result writes {}.
+            ESRI.ArcGIS.ADF.ArcGISServer.RelationResult[] results = handler.Errors.Count == 0 ? handler.OutRelation : null;
             if (handler.Errors.Count == 0)
             {
                 using (JsonWriter json = GetJsonWriter())
                 {
-                    // Reading OutRelation triggers the server call here, after the error check.
-                    json.WriteRelationResults(handler.OutRelation);
+                    if (results != null)
+                        json.WriteRelationResults(results);
+                    else
+                    {
+                        json.StartObjectIndented();
+                        json.EndObjectIndented();
+                    }
                 }
             }
             else
