@@ -118,12 +118,12 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             }
         }
 
-        /// <summary>The SDK form of an NTS geometry in the class of <paramref name="like"/> (an envelope stays an EnvelopeN of the result's extent), carrying sr.</summary>
+        /// <summary>The SDK form of an NTS geometry in the class of <paramref name="like"/> where it fits (an envelope stays an EnvelopeN of the result's extent; null: by the NTS type), carrying sr.</summary>
         public static Geometry FromNts(NtsGeometry geometry, SpatialReference sr, Geometry like)
         {
             if (like is EnvelopeN)
                 return ToEnvelopeN(geometry, sr);
-            if (like is PointN && geometry.NumPoints <= 1 && geometry.Dimension == Dimension.Point)
+            if (like is PointN && (geometry.IsEmpty || geometry.NumPoints == 1 && geometry.Dimension == Dimension.Point))
                 return ToPointN(geometry, sr);
             if (like is MultipointN)
                 return ToMultipointN(geometry, sr);

@@ -59,7 +59,9 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
         public Geometry ConvexHull(SpatialReference sr, Geometry[] geometries)
         {
-            return GeometryEngine.FromNts(GeometryEngine.Factory.BuildGeometry(geometries.Select(GeometryEngine.ToNts).ToList()).ConvexHull(), sr);
+            // The hull of envelopes stays an envelope (the html page casts it).
+            NtsGeometry hull = GeometryEngine.Factory.BuildGeometry(geometries.Select(GeometryEngine.ToNts).ToList()).ConvexHull();
+            return GeometryEngine.FromNts(hull, sr, geometries.FirstOrDefault() as EnvelopeN);
         }
 
         public Geometry[] Cut(SpatialReference sr, Geometry[] target, Polyline cutter, out int[] cutIndexResults)
@@ -142,7 +144,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             return polylines.Select(l => Measure(GeometryEngine.ToNts(l), sr, MetersPer(lengthUnit), true, 1, g => g.Length)).ToArray();
         }
 
-        // The intersection keeps the parts of the lower dimension of the two inputs, in that input's class.
+        // The intersection keeps the parts of the lower dimension of the two inputs, in that input's class (envelopes stay envelopes).
         public Geometry[] Intersect(SpatialReference sr, Geometry[] geometries, Geometry geometry)
         {
             NtsGeometry other = GeometryEngine.ToNts(geometry);
@@ -151,7 +153,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                 NtsGeometry g = GeometryEngine.ToNts(input);
                 Dimension lower = g.Dimension < other.Dimension ? g.Dimension : other.Dimension;
                 NtsGeometry result = GeometryEngine.Factory.BuildGeometry(Parts(g.Intersection(other)).Where(p => p.Dimension == lower).ToList());
-                return GeometryEngine.FromNts(result, sr, g.Dimension <= other.Dimension ? input : geometry);
+                return GeometryEngine.FromNts(result, sr, g.Dimension <= other.Dimension || input is EnvelopeN ? input : geometry);
             }).ToArray();
         }
 

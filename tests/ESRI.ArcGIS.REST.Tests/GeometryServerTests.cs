@@ -360,6 +360,7 @@ namespace ESRI.ArcGIS.REST.Tests
         [Theory]
         [InlineData("intersect", "esriGeometryPolygon")]
         [InlineData("union", "esriGeometryEnvelope")]
+        [InlineData("convexHull", "esriGeometryEnvelope")]
         public void WrittenGeometriesIncludeExtents(string operation, string type)
         {
             string body = Call(operation, "geometries=" + ENV, "geometry=" + ENV.Replace("geometries\":[", "geometry\":").Replace("}]}", "}}"));
