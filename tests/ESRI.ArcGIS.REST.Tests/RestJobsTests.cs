@@ -24,7 +24,8 @@ namespace ESRI.ArcGIS.REST.Tests
         public void ServicesDirectoryListsTheStartedWebServices()
         {
             Assert.Equal("{\"currentVersion\":10.01,\"folders\":[\"Folder1\",\"Secure\"],\"services\":["
-                + "{\"name\":\"Map1\",\"type\":\"MapServer\"},{\"name\":\"Map1\",\"type\":\"FeatureServer\"},{\"name\":\"Geometry\",\"type\":\"GeometryServer\"}]}",
+                + "{\"name\":\"Map1\",\"type\":\"MapServer\"},{\"name\":\"Map1\",\"type\":\"FeatureServer\"},{\"name\":\"Geometry\",\"type\":\"GeometryServer\"},"
+                + "{\"name\":\"Addresses\",\"type\":\"GeocodeServer\"},{\"name\":\"Network\",\"type\":\"MapServer\"},{\"name\":\"Network\",\"type\":\"NAServer\"}]}",
                 host.Send("GET", "services?f=json", null).Body);
         }
 

@@ -48,7 +48,7 @@ using ESRI.ArcGIS.Geometry;
         {
             // Services without the geocode capability get an empty body. The handler constructor
             // has already recorded the error.
-            if (!handler.Info.SupportsGeocodeCapability)
+            if (handler.Info == null || !handler.Info.SupportsGeocodeCapability)
             {
                 return;
             }

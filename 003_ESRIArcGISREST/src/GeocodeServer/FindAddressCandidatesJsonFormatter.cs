@@ -20,6 +20,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
     public override void Init()
     {
       base.Init();
+      if (handler.Info == null) return; // the service is not available: its error is written
       Field singleLineAddressField = handler.Info.SingleLineAddressField;
       string address = null;
       if (singleLineAddressField != null)

@@ -32,8 +32,9 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
     {
       StringBuilder snippet = new StringBuilder();
       bool bFirst = true;
-      foreach (string value in handler.AddressFieldValues)
+      for (int i = 0; i < handler.AddressFieldValues.Count; i++)
       {
+        string value = handler.AddressFieldValues[i];
         if (!string.IsNullOrEmpty(value))
         {
           if (!bFirst)

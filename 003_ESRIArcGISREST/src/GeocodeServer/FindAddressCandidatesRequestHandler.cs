@@ -35,7 +35,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
         {
             // Records the error but still builds the handler, so the formatter can report the
             // error.
-            if (!GeocodeServiceInfo.SupportsGeocodeCapability)
+            if (Errors.Count == 0 && !GeocodeServiceInfo.SupportsGeocodeCapability)
             {
                 Errors.Add(GetString("Rest_FindAddressNotSupported"));
             }
@@ -237,13 +237,13 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
             {
                 // Separate address fields take priority over the single-line field. Anything
                 // unmatched goes to the base handler.
-                string fieldName = MapParameterToFieldName(name);
+                string fieldName = Info == null ? null : MapParameterToFieldName(name);
 
                 if (fieldName != null)
                 {
                     addressFieldValues.Add(fieldName, value);
                 }
-                else if (Info.SingleLineAddressField != null &&
+                else if (Info != null && Info.SingleLineAddressField != null &&
                     Info.SingleLineAddressField.Name.ToLower() == name &&
                     !String.IsNullOrEmpty(value))
                 {

@@ -36,7 +36,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
         }
         catch { }
         if (properties == null)
-          properties = new PropertySet();
+          properties = new PropertySet() { PropertyArray = new PropertySetProperty[0] };
         SetAllowIntersectionCandidateFields();
 
         // SOTerminalException as of 9.3.1

@@ -31,7 +31,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
 
         protected override void WriteBody()
         {
-            if (!this.handler.Info.SupportsReverseGeocodeCapability)
+            if (this.handler.Info == null || !this.handler.Info.SupportsReverseGeocodeCapability)
                 return;
             WriteLine("<form>");
             WriteLine("<table style=\"border:1px solid #000000;\">");

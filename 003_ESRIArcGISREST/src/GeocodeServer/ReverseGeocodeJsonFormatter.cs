@@ -19,6 +19,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
             // The server already returns JSON, so it is passed through unchanged unless
             // pretty-printing is asked for.
             QueryResult qr = this.handler.QueryResult("json");
+            if (qr == null) return; // the handler recorded why; the errors are written instead
             Context.Response.ContentType = "text/plain; charset=utf-8";
             if (handler.Pretty)
             {

@@ -36,7 +36,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
             : base(context, folder, geocodeServiceName)
         {
             // check for support of reverse geocode capability
-            if (this.GeocodeServiceInfo.SupportsReverseGeocodeCapability == false)
+            if (Errors.Count == 0 && this.GeocodeServiceInfo.SupportsReverseGeocodeCapability == false)
             {
                 // The error is recorded but construction still completes; Results and GetJson then
                 // skip the service call because Errors is no longer empty.
@@ -287,7 +287,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
         }
 
         /// <summary>
-        /// Same options as Results, but asks the service for JSON returned as a URL instead of a
+        /// Same options as Results, but asks the service for JSON returned as MIME data instead of a
         /// PropertySet. It does nothing when Results has already been fetched.
         /// </summary>
         private QueryResult GetJson()
@@ -324,7 +324,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
                     using (GeocodeServerProxy proxy = GetProxy())
                     {
                         QueryResultOptions qrOpts = new QueryResultOptions();
-                        qrOpts.Format = esriQueryResultFormat.esriQueryResultJSONAsURL;
+                        qrOpts.Format = esriQueryResultFormat.esriQueryResultJsonAsMime;
                         queryResult = proxy.ReverseGeocode2(point, false, reqOpts, qrOpts);
                     }
                 }

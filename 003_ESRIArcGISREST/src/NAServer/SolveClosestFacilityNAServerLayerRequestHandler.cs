@@ -30,11 +30,11 @@ namespace ESRI.ArcGIS.REST.NAServer
         {
             // The base constructor has already built solverParams; it is cast once here so later
             // steps can set closest facility fields without repeated casts.
-            cfParams = (NAServerClosestFacilityParams)solverParams;
+            cfParams = solverParams as NAServerClosestFacilityParams;
 
             // A non closest facility layer is reported through Errors rather than thrown, so the
             // handler still finishes constructing and the formatter can show the message.
-            if (LayerType != esriNAServerLayerType.esriNAServerClosestFacilityLayer)
+            if (Errors.Count == 0 && LayerType != esriNAServerLayerType.esriNAServerClosestFacilityLayer)
                 Errors.Add(GetString("Rest_SolveOperationNotSupported"));
 
             // all methods should append any error to the Errors collection
@@ -88,7 +88,8 @@ namespace ESRI.ArcGIS.REST.NAServer
         /// </summary>
         protected override String GetServerDefaultValue(String name)
         {
-            NAServerClosestFacilityParams nacfp = (NAServerClosestFacilityParams)solverParams;
+            NAServerClosestFacilityParams nacfp = solverParams as NAServerClosestFacilityParams;
+            if (nacfp == null) return base.GetServerDefaultValue(name); // another layer type
 
             if (String.Compare(name, "directionsLanguage", true) == 0)
                 return nacfp.DirectionsLanguage;

@@ -70,6 +70,7 @@ namespace ESRI.ArcGIS.REST.NAServer
             // from solverParams, and solverParams must hold the copied defaults before
             // CacheServerDefaults asks GetServerDefaultValue for them.
             InitStringParams();
+            if (Errors.Count > 0) return; // no service or layer: nothing to copy
             // The handler works on a copy, so the changes SetSolverParams makes do not alter
             // DefaultSolverParams.
             solverParams = RestUtils.Copy<NAServerSolverParams>(DefaultSolverParams);
@@ -355,6 +356,7 @@ namespace ESRI.ArcGIS.REST.NAServer
 
         protected NAServerSolverResults ExecuteSolve()
         {
+            if (Errors.Count > 0) return null;
             SetSolverParams();
             // Any error recorded while parsing parameters skips the proxy call entirely, and the
             // result is null.

@@ -18,9 +18,9 @@ namespace ESRI.ArcGIS.REST.NAServer
         {
             // routeParams is the same object as solverParams, cast once; setting it changes the
             // parameters sent to the solver.
-            this.routeParams = (NAServerRouteParams)this.solverParams; 
+            this.routeParams = this.solverParams as NAServerRouteParams;
             // Non-route layers only record an error; CanExecuteSolve then refuses to solve.
-            if (this.LayerType != esriNAServerLayerType.esriNAServerRouteLayer)
+            if (this.Errors.Count == 0 && this.LayerType != esriNAServerLayerType.esriNAServerRouteLayer)
             {
                 this.Errors.Add(GetString("Rest_SolveOperationNotSupported"));
             }
@@ -58,7 +58,8 @@ namespace ESRI.ArcGIS.REST.NAServer
         /// </summary>
         protected override string GetServerDefaultValue(string name)
         {
-            NAServerRouteParams routeParams = (NAServerRouteParams)this.solverParams;
+            NAServerRouteParams routeParams = this.solverParams as NAServerRouteParams;
+            if (routeParams == null) return base.GetServerDefaultValue(name); // another layer type
             if (string.Compare(name, "directionsLanguage", true) == 0)
             {
                 return routeParams.DirectionsLanguage;

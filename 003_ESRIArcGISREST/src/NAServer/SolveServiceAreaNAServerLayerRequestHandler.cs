@@ -14,10 +14,10 @@ namespace ESRI.ArcGIS.REST.NAServer
     public SolveServiceAreaNAServerLayerRequestHandler(HttpContext context, string folder, string naServiceName, string layerName)
       : base(context, folder, naServiceName, layerName)
     {
-      // The solver parameters are cast before the layer type is checked, so they must already be
-      // service-area params. Other layer types record an error and CanExecuteSolve stays false.
-      saParams = (NAServerServiceAreaParams)solverParams;
-      if (LayerType != esriNAServerLayerType.esriNAServerServiceAreaLayer)
+      // The solver parameters are service-area params, or null for another layer type. Other
+      // layer types record an error and CanExecuteSolve stays false.
+      saParams = solverParams as NAServerServiceAreaParams;
+      if (Errors.Count == 0 && LayerType != esriNAServerLayerType.esriNAServerServiceAreaLayer)
       {
         this.Errors.Add(GetString("Rest_SolveOperationNotSupported"));
       }
@@ -68,7 +68,8 @@ namespace ESRI.ArcGIS.REST.NAServer
     /// </summary>
     protected override string GetServerDefaultValue(string name)
     {
-      NAServerServiceAreaParams sa = (NAServerServiceAreaParams)solverParams;
+      NAServerServiceAreaParams sa = solverParams as NAServerServiceAreaParams;
+      if (sa == null) return base.GetServerDefaultValue(name); // another layer type
 
       if (string.Compare(name, "defaultBreaks", true) == 0)
         return RestUtils.ToCSV(sa.DefaultBreaks);
