@@ -7,54 +7,57 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     [Serializable]
     public class GeocodeServerProxy : IDisposable
     {
+        [NonSerialized]
+        internal Locator Locator;
+
         public static GeocodeServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
         {
-            throw new NotImplementedException();
+            return new GeocodeServerDcomProxy(ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.Open(server, service, "GeocodeServer", identity, userInfo), true);
         }
 
         public RecordSet FindAddressCandidates(PropertySet addressFields, PropertySet outFields)
         {
-            throw new NotImplementedException();
+            return Locator.FindAddressCandidates(addressFields, outFields);
         }
 
         public QueryResult FindAddressCandidates2(PropertySet addressFields, PropertySet outFields, string resultFields, QueryResultOptions queryResultFormat)
         {
-            throw new NotImplementedException();
+            return Locator.FindAddressCandidates2(addressFields, outFields, resultFields);
         }
 
         public PropertySet ReverseGeocode(Point location, bool flag, PropertySet options)
         {
-            throw new NotImplementedException();
+            return Locator.ReverseGeocode(location, options);
         }
 
         public QueryResult ReverseGeocode2(Point location, bool flag, PropertySet options, QueryResultOptions queryResultOptions)
         {
-            throw new NotImplementedException();
+            return Locator.ReverseGeocode2(location, options);
         }
 
         public Fields GetAddressFields()
         {
-            throw new NotImplementedException();
+            return Locator.AddressFields;
         }
 
         public Field GetSingleLineAddressField()
         {
-            throw new NotImplementedException();
+            return Locator.SingleLineAddressField;
         }
 
         public Fields GetCandidateFields(object options)
         {
-            throw new NotImplementedException();
+            return Locator.CandidateFields;
         }
 
         public Fields GetIntersectionCandidateFields(object options)
         {
-            throw new NotImplementedException();
+            return Locator.CandidateFields;
         }
 
         public PropertySet GetLocatorProperties()
         {
-            throw new NotImplementedException();
+            return Locator.LocatorProperties;
         }
 
         public void Dispose()
@@ -277,6 +280,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     {
         public GeocodeServerDcomProxy(IServerContext serverContext, bool flag)
         {
+            Locator = new Locator(serverContext);
         }
     }
 

@@ -1,5 +1,6 @@
-// Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the network analysis service.
+// Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the network analysis service; the proxies answer through the network engines (Network.cs).
 using System;
+using System.Xml.Serialization;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
 {
@@ -74,29 +75,32 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     [Serializable]
     public class NAServerProxy : IDisposable
     {
+        [NonSerialized]
+        internal Network Network;
+
         public static NAServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
         {
-            throw new NotImplementedException();
+            return new NAServerDcomProxy(ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.Open(server, service, "MapServer", identity, userInfo), true);
         }
 
         public string[] GetNALayerNames(esriNAServerLayerType layerType)
         {
-            throw new NotImplementedException();
+            return Network.LayerNames(layerType);
         }
 
         public NAServerNetworkDescription GetNetworkDescription(string layerName)
         {
-            throw new NotImplementedException();
+            return Network.Description(layerName);
         }
 
         public NAServerSolverParams GetSolverParameters2(string layerName, object options, bool flag)
         {
-            throw new NotImplementedException();
+            return Network.SolverParameters(layerName);
         }
 
         public NAServerSolverResults Solve(NAServerSolverParams solverParams)
         {
-            throw new NotImplementedException();
+            return Network.Solve(solverParams);
         }
 
         public void Dispose()
@@ -151,6 +155,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(NAServerRouteParams)), XmlInclude(typeof(NAServerClosestFacilityParams)), XmlInclude(typeof(NAServerServiceAreaParams))]
     public abstract class NAServerSolverParams
     {
         public MapDescription MapDescription { get; set; }
@@ -270,7 +275,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     {
         public NAServerDcomProxy(ESRI.ArcGIS.Server.IServerContext serverContext, bool flag)
         {
-            throw new NotImplementedException();
+            Network = new Network(serverContext);
         }
     }
 
@@ -324,6 +329,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriNetworkAttributeDataType
     {
+        esriNADTDouble,
     }
 
     public enum esriNetworkAttributeUnits
@@ -337,10 +343,12 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriNetworkAttributeUsageType
     {
+        esriNAUTCost,
     }
 
     public enum esriNetworkElementType
     {
+        esriNETEdge,
     }
 
     public enum esriNetworkForwardStarBacktrack
@@ -353,5 +361,6 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriNetworkSourceType
     {
+        esriNSTEdgeFeature,
     }
 }

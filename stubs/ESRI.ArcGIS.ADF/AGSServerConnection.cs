@@ -1,7 +1,8 @@
 // Stand-in for the SDK's connection to a GIS server: it connects to the site of the GIS server
 // stand-in (GISServerSite) when the host is the site's server name, and fails as an unreachable
 // server for any other host. A connection with an identity logs on as that site account; one with
-// user info ("user;role1,role2") sees only the folders and services those principals may use.
+// user info ("user;role1,role2") sees only the folders and services those principals may use (and,
+// with security on, gets server contexts only for those services).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -199,7 +200,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         private SiteConfiguration Configuration(string name, string typeName)
         {
             XElement service = site.Service(name, typeName);
-            if (service == null || (principals != null && !site.CheckPermission(principals, GISServerSite.Site.ResourceOf(service))))
+            if (service == null || (principals != null && site.SecurityEnabled && !site.CheckPermission(principals, GISServerSite.Site.ResourceOf(service))))
                 throw new ArgumentException("The service " + name + " (" + typeName + ") does not exist or is inaccessible.");
             return new SiteConfiguration(service);
         }

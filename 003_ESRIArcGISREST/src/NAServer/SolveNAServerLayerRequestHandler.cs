@@ -382,6 +382,7 @@ namespace ESRI.ArcGIS.REST.NAServer
                     string summary = GetString("Rest_ErrorSolvingRoute");
                     Logger.Error(summary, ex);
                     Errors.ErrorSummary = summary;
+                    Errors.ErrorCode = 400; // keeps the summary in the answer
                     Errors.Add(ex.Message);
                 }
             }
