@@ -1,5 +1,6 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of all the services.
 using System;
+using System.Xml.Serialization;
 using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
@@ -29,11 +30,14 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(RgbColor))]
     public abstract class Color
     {
     }
 
     [Serializable]
+    [XmlInclude(typeof(CodedValueDomain))]
+    [XmlInclude(typeof(RangeDomain))]
     public abstract class Domain
     {
         public string DomainName { get; set; }
@@ -51,6 +55,9 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(SimpleRenderer))]
+    [XmlInclude(typeof(UniqueValueRenderer))]
+    [XmlInclude(typeof(ClassBreaksRenderer))]
     public abstract class FeatureRenderer
     {
     }
@@ -214,6 +221,10 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(SimpleLineSymbol))]
+    [XmlInclude(typeof(SimpleFillSymbol))]
+    [XmlInclude(typeof(PictureMarkerSymbol))]
+    [XmlInclude(typeof(PictureFillSymbol))]
     public abstract class Symbol
     {
     }
@@ -229,6 +240,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(TimeExtent))]
+    [XmlInclude(typeof(TimeInstant))]
     public abstract class TimeValue
     {
         public TimeReference TimeReference { get; set; }
@@ -404,10 +417,12 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriSimpleFillStyle
     {
+        esriSFSSolid,
     }
 
     public enum esriSimpleLineStyle
     {
+        esriSLSSolid,
     }
 
     public enum esriSimpleMarkerStyle
@@ -446,6 +461,11 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PointN))]
+    [XmlInclude(typeof(MultipointN))]
+    [XmlInclude(typeof(PolylineN))]
+    [XmlInclude(typeof(PolygonN))]
+    [XmlInclude(typeof(EnvelopeN))]
     public class Record
     {
         public object[] Values { get; set; }

@@ -1,5 +1,6 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the feature and geodata services.
 using System;
+using System.Xml.Serialization;
 using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
@@ -267,6 +268,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(FeatureLayerDrawingDescription))]
     public abstract class LayerDrawingDescription
     {
     }

@@ -1,5 +1,6 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the geometry and geocode services, and the geometry value classes.
 using System;
+using System.Xml.Serialization;
 using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
@@ -63,6 +64,11 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PointN))]
+    [XmlInclude(typeof(MultipointN))]
+    [XmlInclude(typeof(PolylineN))]
+    [XmlInclude(typeof(PolygonN))]
+    [XmlInclude(typeof(EnvelopeN))]
     public abstract class Geometry
     {
     }
@@ -201,6 +207,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PolylineN))]
     public abstract class Polyline : Geometry
     {
     }
@@ -228,6 +235,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(LinearUnit))]
+    [XmlInclude(typeof(AngularUnit))]
     public abstract class Unit
     {
         public int WKID { get; set; }
@@ -294,6 +303,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PointN))]
     public abstract class Point : Geometry
     {
     }
@@ -357,6 +367,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PolygonN))]
     public abstract class Polygon : Geometry
     {
     }
@@ -374,11 +385,15 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(EnvelopeN))]
     public abstract class Envelope : Geometry
     {
     }
 
     [Serializable]
+    [XmlInclude(typeof(GeographicCoordinateSystem))]
+    [XmlInclude(typeof(ProjectedCoordinateSystem))]
+    [XmlInclude(typeof(UnknownCoordinateSystem))]
     public abstract class SpatialReference
     {
         public int WKID { get; set; }

@@ -1,5 +1,6 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the map service.
 using System;
+using System.Xml.Serialization;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
 {
@@ -284,11 +285,15 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(LayerDescription))]
+    [XmlInclude(typeof(StandaloneTableDescription))]
     public abstract class MapTableDescription
     {
     }
 
     [Serializable]
+    [XmlInclude(typeof(MapLayerInfo))]
+    [XmlInclude(typeof(StandaloneTableInfo))]
     public abstract class MapTableInfo
     {
     }
