@@ -1,5 +1,6 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the geometry and geocode services, and the geometry value classes.
 using System;
+using System.Xml.Serialization;
 using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
@@ -66,6 +67,11 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PointN))]
+    [XmlInclude(typeof(MultipointN))]
+    [XmlInclude(typeof(PolylineN))]
+    [XmlInclude(typeof(PolygonN))]
+    [XmlInclude(typeof(EnvelopeN))]
     public abstract class Geometry
     {
     }
@@ -204,6 +210,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PolylineN))]
     public abstract class Polyline : Geometry
     {
     }
@@ -231,6 +238,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(LinearUnit))]
+    [XmlInclude(typeof(AngularUnit))]
     public abstract class Unit
     {
         public int WKID { get; set; }
@@ -298,6 +307,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PointN))]
     public abstract class Point : Geometry
     {
     }
@@ -361,6 +371,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PolygonN))]
     public abstract class Polygon : Geometry
     {
     }
@@ -378,11 +389,15 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(EnvelopeN))]
     public abstract class Envelope : Geometry
     {
     }
 
     [Serializable]
+    [XmlInclude(typeof(GeographicCoordinateSystem))]
+    [XmlInclude(typeof(ProjectedCoordinateSystem))]
+    [XmlInclude(typeof(UnknownCoordinateSystem))]
     public abstract class SpatialReference
     {
         public int WKID { get; set; }
