@@ -22,15 +22,15 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             site = SiteData.Context(context);
         }
 
-        internal Fields AddressFields { get { return Network.Read<Fields>(site, "AddressFields.xml"); } }
+        internal Fields AddressFields { get { return SiteData.Read<Fields>(site, "AddressFields.xml"); } }
 
-        internal Field SingleLineAddressField { get { return Network.Read<Field>(site, "SingleLineAddressField.xml"); } }
+        internal Field SingleLineAddressField { get { return SiteData.Read<Field>(site, "SingleLineAddressField.xml"); } }
 
-        internal Fields CandidateFields { get { return Network.Read<Fields>(site, "CandidateFields.xml"); } }
+        internal Fields CandidateFields { get { return SiteData.Read<Fields>(site, "CandidateFields.xml"); } }
 
-        internal PropertySet LocatorProperties { get { return Network.Read<PropertySet>(site, "LocatorProperties.xml"); } }
+        internal PropertySet LocatorProperties { get { return SiteData.Read<PropertySet>(site, "LocatorProperties.xml"); } }
 
-        private RecordSet Table { get { return Network.Read<RecordSet>(site, "Addresses.xml"); } }
+        private RecordSet Table { get { return SiteData.Read<RecordSet>(site, "Addresses.xml"); } }
 
         /// <summary>
         /// The candidates as a RecordSet of the candidate fields, best first.

@@ -6,7 +6,7 @@ using ESRI.ArcGIS.Server;
 namespace ESRI.ArcGIS.ADF.ArcGISServer
 {
     [Serializable]
-    public class GeocodeServerProxy : IDisposable
+    public class GeocodeServerProxy : ETagSupport, IDisposable
     {
         [NonSerialized]
         internal Locator Locator;
@@ -18,22 +18,22 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
         public RecordSet FindAddressCandidates(PropertySet addressFields, PropertySet outFields)
         {
-            return Locator.FindAddressCandidates(addressFields, outFields);
+            return Answer(Locator.FindAddressCandidates(addressFields, outFields));
         }
 
         public QueryResult FindAddressCandidates2(PropertySet addressFields, PropertySet outFields, string resultFields, QueryResultOptions queryResultFormat)
         {
-            return Locator.FindAddressCandidates2(addressFields, outFields, resultFields);
+            return Answer(Locator.FindAddressCandidates2(addressFields, outFields, resultFields));
         }
 
         public PropertySet ReverseGeocode(Point location, bool flag, PropertySet options)
         {
-            return Locator.ReverseGeocode(location, options);
+            return Answer(Locator.ReverseGeocode(location, options));
         }
 
         public QueryResult ReverseGeocode2(Point location, bool flag, PropertySet options, QueryResultOptions queryResultOptions)
         {
-            return Locator.ReverseGeocode2(location, options);
+            return Answer(Locator.ReverseGeocode2(location, options));
         }
 
         public Fields GetAddressFields()

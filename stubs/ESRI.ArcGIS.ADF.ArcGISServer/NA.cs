@@ -73,7 +73,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class NAServerProxy : IDisposable
+    public class NAServerProxy : ETagSupport, IDisposable
     {
         [NonSerialized]
         internal Network Network;
@@ -100,7 +100,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
         public NAServerSolverResults Solve(NAServerSolverParams solverParams)
         {
-            return Network.Solve(solverParams);
+            return Answer(Network.Solve(solverParams));
         }
 
         public void Dispose()

@@ -42,17 +42,6 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             }
         }
 
-        /// <summary>
-        /// A value of the service's data, its geometries and spatial references known by their
-        /// SDK classes.
-        /// </summary>
-        internal static T Read<T>(SiteServerContext context, string file)
-        {
-            Type[] known = { typeof(PointN), typeof(PolylineN), typeof(PolygonN), typeof(GeographicCoordinateSystem), typeof(ProjectedCoordinateSystem) };
-            using (FileStream stream = File.OpenRead(System.IO.Path.Combine(context.DataPath, file)))
-                return (T)new System.Xml.Serialization.XmlSerializer(typeof(T), known).Deserialize(stream);
-        }
-
         internal string[] LayerNames(esriNAServerLayerType type)
         {
             return Layers.Where(layer => LayerType(SolverParameters(layer)) == type).ToArray();
@@ -61,14 +50,14 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         internal NAServerNetworkDescription Description(string layer)
         {
             SolverParameters(layer);
-            return Network.Read<NAServerNetworkDescription>(site, "NetworkDescription.xml");
+            return SiteData.Read<NAServerNetworkDescription>(site, "NetworkDescription.xml");
         }
 
         internal NAServerSolverParams SolverParameters(string layer)
         {
             if (!Layers.Contains(layer))
                 throw new ArgumentException("Network Layer '" + layer + "' not found.");
-            return Network.Read<NAServerSolverParams>(site, System.IO.Path.Combine("NALayers", layer + ".xml"));
+            return SiteData.Read<NAServerSolverParams>(site, System.IO.Path.Combine("NALayers", layer + ".xml"));
         }
 
         private static esriNAServerLayerType LayerType(NAServerSolverParams solverParams)
@@ -124,7 +113,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             {
                 this.network = network;
                 this.solverParams = solverParams;
-                NAServerNetworkDescription description = Network.Read<NAServerNetworkDescription>(network.site, "NetworkDescription.xml");
+                NAServerNetworkDescription description = SiteData.Read<NAServerNetworkDescription>(network.site, "NetworkDescription.xml");
                 IEnumerable<string> named = new[] { solverParams.ImpedanceAttributeName }
                     .Concat(solverParams.RestrictionAttributeNames ?? new string[0])
                     .Concat(solverParams.AccumulateAttributeNames ?? new string[0])
@@ -133,7 +122,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                     if (!description.NetworkAttributes.Any(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)))
                         throw new ArgumentException("The attribute " + name + " is not part of the network " + description.Name + ".");
                 impedance = solverParams.ImpedanceAttributeName;
-                RecordSet streets = Network.Read<RecordSet>(network.site, "Streets.xml");
+                RecordSet streets = SiteData.Read<RecordSet>(network.site, "Streets.xml");
                 int shape = Array.FindIndex(streets.Fields.FieldArray, f => f.Type == esriFieldType.esriFieldTypeGeometry);
                 networkSR = streets.Fields.FieldArray[shape].GeometryDef.SpatialReference;
                 foreach (Record record in streets.Records)
@@ -457,7 +446,14 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         /// </summary>
         private IEnumerable<KeyValuePair<string, NtsGeometry>> LayerFeatures(string layerName, QueryFilter filter, SpatialReference networkSR)
         {
-            throw new NotImplementedException();
+            MapLayerInfo layer = (SiteData.Read<MapServerInfo>(site, "MapServerInfo.xml").MapLayerInfos ?? new MapLayerInfo[0]).FirstOrDefault(l => l.Name == layerName);
+            if (layer == null)
+                throw new ArgumentException("The map has no layer " + layerName + ".");
+            RecordSet rows = SiteData.Read<RecordSet>(site, "Table" + layer.LayerID.ToString(CultureInfo.InvariantCulture) + ".xml");
+            int name = RecordSelection.FieldIndex(rows.Fields, "Name");
+            foreach (Record record in RecordSelection.Select(rows, filter, null))
+                yield return new KeyValuePair<string, NtsGeometry>(name < 0 ? null : record.Values[name] as string,
+                    GeometryEngine.Project(GeometryEngine.ToNts(RecordSelection.Shape(rows.Fields, record)), RecordSelection.SpatialReferenceOf(rows.Fields), networkSR));
         }
 
         /// <summary>

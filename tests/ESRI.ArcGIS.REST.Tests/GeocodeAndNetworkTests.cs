@@ -189,6 +189,8 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("\"geometry\" : null", Get(N + "/Route/solveRoute?stops=" + stops + "&outputLines=esriNAOutputLineNone&returnDirections=false&f=json"));
             Assert.Contains("\"spatialReference\":{\"wkid\":4326}", Get(N + "/Route/solve?stops=" + stops + "&outSR=4326&f=json"));
             Assert.Contains("Go from Location 2 to Location 3", Get(N + "/Route/solve?stops=" + stops + "&f=html"));
+            Assert.Contains("\"Name\":\"Fire Station - Hospital\"",
+                Get(N + "/Route/solve?stops=" + System.Uri.EscapeDataString("{\"type\":\"layer\",\"layerName\":\"Facilities\",\"where\":\"NAME <> 'Library'\"}") + "&returnDirections=false&f=json"));
             Assert.Equal("{\"error\":{\"code\":400,\"message\":\"Error solving the route.\",\"details\":[\"A route needs at least two located stops; 0 found.\"]}}",
                 Get(N + "/Route/solve?stops=%7B%7D&f=json"));
             Assert.Contains("Invalid value for the parameter returnRoutes.", Get(N + "/Route/solve?stops=" + stops + "&returnRoutes=maybe&f=json"));
@@ -272,6 +274,16 @@ namespace ESRI.ArcGIS.REST.Tests
             int[] rings = Regex.Matches(polygons, "\"rings\":(.*?\\]\\]\\])").Cast<Match>().Select(m => Regex.Matches(m.Groups[1].Value, "\\[\\[").Count).ToArray();
             Assert.Equal(breaksAndRings, string.Join(",", from.Select((f, i) => f + "-" + to[i] + ":" + rings[i])));
             Assert.Contains(lines, json.Substring(json.IndexOf("\"saPolylines\"")));
+        }
+
+        [Fact]
+        public void RepeatedSolveMatchingItsTagIsNotModified()
+        {
+            string url = N + "/Route/solve?stops=" + At(100, 50) + ";" + At(1900, 950) + "&f=json";
+            string etag = host.Send("GET", url, null).Header("ETag");
+            Assert.NotNull(etag);
+            Assert.Equal(304, host.Send("GET", url, null, "If-None-Match: " + etag).Status);
+            Assert.Equal(200, host.Send("GET", url.Replace(At(1900, 950), At(1500, 950)), null, "If-None-Match: " + etag).Status);
         }
     }
 }
