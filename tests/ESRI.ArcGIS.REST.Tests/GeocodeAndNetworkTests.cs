@@ -171,6 +171,7 @@ namespace ESRI.ArcGIS.REST.Tests
         [InlineData("services/Network/NAServer/ClosestFacility/solve?f=json", "The solve operation is not supported by this layer.")]
         [InlineData("services/Network/NAServer/Route/solveServiceArea?f=json", "The solve operation is not supported by this layer.")]
         [InlineData("services/Network/NAServer/ServiceArea/solveClosestFacility?f=html", "The solve operation is not supported by this layer.")]
+        [InlineData("services/Network/NAServer/Route/solve?stops=-9979900,4838000;-9978100,4839000&impedanceAttributeName=Time&f=json", "The attribute Time is not part of the network Streets_ND.")]
         public void MissingServiceOrLayerAndOtherLayerTypesSayWhy(string url, string message)
         {
             Assert.Contains(message, Get(url));
