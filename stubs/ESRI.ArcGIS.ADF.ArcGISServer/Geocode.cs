@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using ESRI.ArcGIS.ADF.Connection.AGS;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
@@ -79,29 +78,23 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             RecordSet candidates = FindAddressCandidates(address, options);
             Field[] fields = candidates.Fields.FieldArray;
             string[] names = (resultFields ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            StringBuilder json = new StringBuilder("{\"spatialReference\":");
-            json.Append(SpatialReferenceJson(Option(options, "OutputSpatialReference") as SpatialReference ?? ShapeSpatialReference(candidates.Fields)));
-            json.Append(",\"candidates\":[");
-            for (int r = 0; r < candidates.Records.Length; r++)
+            List<JsonObject> list = new List<JsonObject>();
+            foreach (Record candidate in candidates.Records)
             {
-                object[] values = candidates.Records[r].Values;
-                if (r > 0)
-                    json.Append(',');
-                json.Append("{\"address\":").Append(JsonValue(values[Index(fields, "Match_addr")]));
-                json.Append(",\"location\":").Append(PointJson((PointN)values[Index(fields, null)], false));
-                json.Append(",\"score\":").Append(JsonValue(values[Index(fields, "Score")]));
-                json.Append(",\"attributes\":{");
-                bool first = true;
+                JsonObject attributes = new JsonObject();
                 for (int i = 0; i < fields.Length; i++)
+                    if (fields[i].Type != esriFieldType.esriFieldTypeGeometry && (resultFields == "*" || names.Contains(fields[i].Name, StringComparer.OrdinalIgnoreCase)))
+                        attributes.Add(fields[i].Name, candidate.Values[i]);
+                list.Add(new JsonObject
                 {
-                    if (fields[i].Type == esriFieldType.esriFieldTypeGeometry || (resultFields != "*" && !names.Contains(fields[i].Name, StringComparer.OrdinalIgnoreCase)))
-                        continue;
-                    json.Append(first ? "" : ",").Append(JsonValue(fields[i].Name)).Append(':').Append(JsonValue(values[i]));
-                    first = false;
-                }
-                json.Append("}}");
+                    { "address", candidate.Values[Index(fields, "Match_addr")] },
+                    { "location", FeatureJson.Geometry((Geometry)candidate.Values[Index(fields, null)], false) },
+                    { "score", candidate.Values[Index(fields, "Score")] },
+                    { "attributes", attributes },
+                });
             }
-            return Mime(json.Append("]}").ToString());
+            SpatialReference outSR = Option(options, "OutputSpatialReference") as SpatialReference ?? ShapeSpatialReference(candidates.Fields);
+            return new QueryResult { MimeData = FeatureJson.Bytes(new JsonObject { { "spatialReference", FeatureJson.SpatialReference(outSR) }, { "candidates", list } }) };
         }
 
         /// <summary>
@@ -141,24 +134,16 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         /// </summary>
         internal QueryResult ReverseGeocode2(Point location, PropertySet options)
         {
-            PropertySet found = ReverseGeocode(location, options);
-            StringBuilder json = new StringBuilder("{\"address\":{");
-            PointN shape = null;
-            foreach (PropertySetProperty property in found.PropertyArray)
+            JsonObject address = new JsonObject();
+            Geometry shape = null;
+            foreach (PropertySetProperty property in ReverseGeocode(location, options).PropertyArray)
             {
-                if (property.Value is PointN)
-                {
-                    shape = (PointN)property.Value;
-                    continue;
-                }
-                json.Append(json[json.Length - 1] == '{' ? "" : ",").Append(JsonValue(property.Key)).Append(':').Append(JsonValue(property.Value));
+                if (property.Value is Geometry)
+                    shape = (Geometry)property.Value;
+                else
+                    address.Add(property.Key, property.Value);
             }
-            return Mime(json.Append("},\"location\":").Append(PointJson(shape, true)).Append('}').ToString());
-        }
-
-        private static QueryResult Mime(string json)
-        {
-            return new QueryResult { MimeData = Encoding.UTF8.GetBytes(json) };
+            return new QueryResult { MimeData = FeatureJson.Bytes(new JsonObject { { "address", address }, { "location", FeatureJson.Geometry(shape, true) } }) };
         }
 
         private IEnumerable<string> AddressValues(RecordSet table, Record row)
@@ -203,7 +188,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         /// <summary>
         /// The distinct lower-case words (letters and digits) of the values.
         /// </summary>
-        internal static List<string> Words(IEnumerable<string> values)
+        private static List<string> Words(IEnumerable<string> values)
         {
             List<string> words = new List<string>();
             foreach (string value in values)
@@ -223,37 +208,6 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             double rad = Math.PI / 180, dLat = (b.Y - a.Y) * rad, dLon = (b.X - a.X) * rad;
             double h = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(a.Y * rad) * Math.Cos(b.Y * rad) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
             return 2 * 6371008.8 * Math.Asin(Math.Min(1, Math.Sqrt(h)));
-        }
-
-        internal static string SpatialReferenceJson(SpatialReference sr)
-        {
-            if (sr == null)
-                return "null";
-            return sr.WKIDSpecified || string.IsNullOrEmpty(sr.WKT) ? "{\"wkid\":" + sr.WKID.ToString(CultureInfo.InvariantCulture) + "}" : "{\"wkt\":" + JsonValue(sr.WKT) + "}";
-        }
-
-        private static string PointJson(PointN point, bool withSR)
-        {
-            return "{\"x\":" + JsonValue(point.X) + ",\"y\":" + JsonValue(point.Y) + (withSR ? ",\"spatialReference\":" + SpatialReferenceJson(point.SpatialReference) : "") + "}";
-        }
-
-        internal static string JsonValue(object value)
-        {
-            if (value == null)
-                return "null";
-            if (value is double || value is float || value is int || value is short || value is long)
-                return Convert.ToString(value, CultureInfo.InvariantCulture);
-            StringBuilder text = new StringBuilder("\"");
-            foreach (char c in Convert.ToString(value, CultureInfo.InvariantCulture))
-            {
-                if (c == '"' || c == '\\')
-                    text.Append('\\').Append(c);
-                else if (c < ' ')
-                    text.AppendFormat("\\u{0:x4}", (int)c);
-                else
-                    text.Append(c);
-            }
-            return text.Append('"').ToString();
         }
     }
 }
