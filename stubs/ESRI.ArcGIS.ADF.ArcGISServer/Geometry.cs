@@ -1,60 +1,64 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the geometry and geocode services, and the geometry value classes.
 using System;
+using System.Xml.Serialization;
 using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
 {
     [Serializable]
-    public class GeocodeServerProxy : IDisposable
+    public class GeocodeServerProxy : ETagSupport, IDisposable
     {
+        [NonSerialized]
+        internal Locator Locator;
+
         public static GeocodeServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
         {
-            throw new NotImplementedException();
+            return new GeocodeServerDcomProxy(ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.Open(server, service, "GeocodeServer", identity, userInfo), true);
         }
 
         public RecordSet FindAddressCandidates(PropertySet addressFields, PropertySet outFields)
         {
-            throw new NotImplementedException();
+            return Answer(Locator.FindAddressCandidates(addressFields, outFields));
         }
 
         public QueryResult FindAddressCandidates2(PropertySet addressFields, PropertySet outFields, string resultFields, QueryResultOptions queryResultFormat)
         {
-            throw new NotImplementedException();
+            return Answer(Locator.FindAddressCandidates2(addressFields, outFields, resultFields));
         }
 
         public PropertySet ReverseGeocode(Point location, bool flag, PropertySet options)
         {
-            throw new NotImplementedException();
+            return Answer(Locator.ReverseGeocode(location, options));
         }
 
         public QueryResult ReverseGeocode2(Point location, bool flag, PropertySet options, QueryResultOptions queryResultOptions)
         {
-            throw new NotImplementedException();
+            return Answer(Locator.ReverseGeocode2(location, options));
         }
 
         public Fields GetAddressFields()
         {
-            throw new NotImplementedException();
+            return Locator.AddressFields;
         }
 
         public Field GetSingleLineAddressField()
         {
-            throw new NotImplementedException();
+            return Locator.SingleLineAddressField;
         }
 
         public Fields GetCandidateFields(object options)
         {
-            throw new NotImplementedException();
+            return Locator.CandidateFields;
         }
 
         public Fields GetIntersectionCandidateFields(object options)
         {
-            throw new NotImplementedException();
+            return Locator.CandidateFields;
         }
 
         public PropertySet GetLocatorProperties()
         {
-            throw new NotImplementedException();
+            return Locator.LocatorProperties;
         }
 
         public void Dispose()
@@ -63,6 +67,11 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PointN))]
+    [XmlInclude(typeof(MultipointN))]
+    [XmlInclude(typeof(PolylineN))]
+    [XmlInclude(typeof(PolygonN))]
+    [XmlInclude(typeof(EnvelopeN))]
     public abstract class Geometry
     {
     }
@@ -73,6 +82,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PolylineN))]
     public abstract class Polyline : Geometry
     {
     }
@@ -100,6 +110,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(LinearUnit))]
+    [XmlInclude(typeof(AngularUnit))]
     public abstract class Unit
     {
         public int WKID { get; set; }
@@ -149,6 +161,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     {
         public GeocodeServerDcomProxy(IServerContext serverContext, bool flag)
         {
+            Locator = new Locator(serverContext);
         }
     }
 
@@ -167,6 +180,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PointN))]
     public abstract class Point : Geometry
     {
     }
@@ -230,6 +244,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(PolygonN))]
     public abstract class Polygon : Geometry
     {
     }
@@ -247,11 +262,15 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(EnvelopeN))]
     public abstract class Envelope : Geometry
     {
     }
 
     [Serializable]
+    [XmlInclude(typeof(GeographicCoordinateSystem))]
+    [XmlInclude(typeof(ProjectedCoordinateSystem))]
+    [XmlInclude(typeof(UnknownCoordinateSystem))]
     public abstract class SpatialReference
     {
         public int WKID { get; set; }
