@@ -360,10 +360,12 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esri3DFaceCulling
     {
+        esri3DFaceCullingNone,
     }
 
     public enum esriExtrusionType
     {
+        esriExtrusionNone,
     }
 
     public enum esriFontDecoration
@@ -380,14 +382,17 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriGlobeDataType
     {
+        esriGlobeDataElevation,
     }
 
     public enum esriGlobeImageSamplingMode
     {
+        esriGlobeImageSamplingNearest,
     }
 
     public enum esriGlobeLayerBaseOption
     {
+        esriGlobeLayerBaseNone,
     }
 
     public enum esriServerLineLabelPlacementType

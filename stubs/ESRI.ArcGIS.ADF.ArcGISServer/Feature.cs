@@ -224,29 +224,38 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     [Serializable]
     public class GeoDataServerProxy : IDisposable
     {
+        // The geodata service's data: services/[folder/]name.GeoDataServer/ with WorkspaceType.xml,
+        // DefaultWorkingVersion.xml, Versions.xml and Replicas.xml.
+        private readonly ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext context;
+
+        internal GeoDataServerProxy(IServerContext serverContext)
+        {
+            context = SiteData.Context(serverContext);
+        }
+
         public static GeoDataServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
         {
-            throw new NotImplementedException();
+            return new GeoDataServerProxy(ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.Open(server, service, "GeoDataServer", identity, userInfo));
         }
 
         public esriWorkspaceType GetWrappedWorkspaceType()
         {
-            throw new NotImplementedException();
+            return SiteData.Read<esriWorkspaceType>(context, "WorkspaceType.xml");
         }
 
         public string GetDefaultWorkingVersion()
         {
-            throw new NotImplementedException();
+            return SiteData.Read<string>(context, "DefaultWorkingVersion.xml");
         }
 
         public GPVersionInfo[] GetVersions()
         {
-            throw new NotImplementedException();
+            return SiteData.Read<GPVersionInfo[]>(context, "Versions.xml");
         }
 
         public GPReplica[] GetReplicas()
         {
-            throw new NotImplementedException();
+            return SiteData.Read<GPReplica[]>(context, "Replicas.xml");
         }
 
         public void Dispose()
@@ -349,8 +358,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public class GeoDataServerDcomProxy : GeoDataServerProxy
     {
         public GeoDataServerDcomProxy(IServerContext serverContext, bool releaseContext)
+            : base(serverContext)
         {
-            throw new NotImplementedException();
         }
     }
 
@@ -414,26 +423,34 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriReplicaAccessType
     {
+        esriReplicaAccessFull,
     }
 
     public enum esriReplicaModelType
     {
+        esriModelTypeFullGeodatabase,
     }
 
     public enum esriReplicaReconcilePolicyType
     {
+        esriReplicaResolveConflictsNone,
     }
 
     public enum esriReplicaRole
     {
+        esriReplicaRoleParent,
     }
 
     public enum esriReplicaState
     {
+        esriReplicaStateReady,
     }
 
     public enum esriVersionAccess
     {
+        esriVersionAccessPublic,
+        esriVersionAccessProtected,
+        esriVersionAccessPrivate,
     }
 
     public enum esriTransportType

@@ -131,14 +131,31 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     [Serializable]
     public class GlobeServerProxy : IDisposable
     {
-        public static GlobeServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
+        // The globe service's data: services/[folder/]name.GlobeServer/Layers.xml, the layers'
+        // GlobeLayerInfos in order, each with its parent layer's id (-1: top) as attribute parentLayerID.
+        private readonly ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext context;
+
+        internal GlobeServerProxy(IServerContext serverContext)
         {
-            throw new NotImplementedException();
+            context = SiteData.Context(serverContext);
         }
 
+        public static GlobeServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
+        {
+            return new GlobeServerProxy(ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.Open(server, service, "GlobeServer", identity, userInfo));
+        }
+
+        /// <summary>
+        /// The layers under that parent (-1: the top layers), in data order.
+        /// </summary>
         public GlobeLayerInfo[] GetLayerInfos(int parentLayerID)
         {
-            throw new NotImplementedException();
+            System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(GlobeLayerInfo));
+            System.Collections.Generic.List<GlobeLayerInfo> layers = new System.Collections.Generic.List<GlobeLayerInfo>();
+            foreach (System.Xml.Linq.XElement layer in System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(context.DataPath, "Layers.xml")).Root.Elements())
+                if ((int)layer.Attribute("parentLayerID") == parentLayerID)
+                    layers.Add((GlobeLayerInfo)serializer.Deserialize(layer.CreateReader()));
+            return layers.ToArray();
         }
 
         public void Dispose()
@@ -223,8 +240,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public class GlobeServerDcomProxy : GlobeServerProxy
     {
         public GlobeServerDcomProxy(IServerContext serverContext, bool releaseContext)
+            : base(serverContext)
         {
-            throw new NotImplementedException();
         }
     }
 

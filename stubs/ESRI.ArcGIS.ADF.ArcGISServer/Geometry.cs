@@ -260,9 +260,9 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriGeometryType
     {
+        esriGeometryPoint,
         esriGeometryMultipoint,
         esriGeometryNull,
-        esriGeometryPoint,
         esriGeometryPolygon,
         esriGeometryPolyline,
     }

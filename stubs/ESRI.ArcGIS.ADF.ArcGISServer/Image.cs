@@ -257,6 +257,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriImageServiceDataType
     {
+        esriImageServiceDataTypeElevation,
     }
 
     public enum esriImageServiceSourceType
@@ -264,22 +265,38 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         esriImageServiceSourceTypeOverview,
     }
 
+    // Spelled two ways by the code: the wire names (pixelType=U8, the service info's pixelType) and
+    // PT_* (the export form's choices), with equal values.
     public enum rstPixelType
     {
-        PT_CHAR,
-        PT_COMPLEX,
-        PT_DCOMPLEX,
-        PT_DOUBLE,
-        PT_FLOAT,
-        PT_LONG,
-        PT_SHORT,
-        PT_U1,
-        PT_U2,
-        PT_U4,
-        PT_UCHAR,
-        PT_ULONG,
-        PT_UNKNOWN,
-        PT_USHORT,
+        U1,
+        U2,
+        U4,
+        U8,
+        S8,
+        U16,
+        S16,
+        U32,
+        S32,
+        F32,
+        F64,
+        C64,
+        C128,
+        UNKNOWN,
+        PT_U1 = U1,
+        PT_U2 = U2,
+        PT_U4 = U4,
+        PT_UCHAR = U8,
+        PT_CHAR = S8,
+        PT_USHORT = U16,
+        PT_SHORT = S16,
+        PT_ULONG = U32,
+        PT_LONG = S32,
+        PT_FLOAT = F32,
+        PT_DOUBLE = F64,
+        PT_COMPLEX = C64,
+        PT_DCOMPLEX = C128,
+        PT_UNKNOWN = UNKNOWN,
     }
 
     public enum rstResamplingTypes

@@ -414,11 +414,11 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriSpatialRelEnum
     {
+        esriSpatialRelIntersects,
         esriSpatialRelContains,
         esriSpatialRelCrosses,
         esriSpatialRelEnvelopeIntersects,
         esriSpatialRelIndexIntersects,
-        esriSpatialRelIntersects,
         esriSpatialRelOverlaps,
         esriSpatialRelRelation,
         esriSpatialRelTouches,

@@ -178,7 +178,10 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             XElement service = Configuration(name, typeName).Service;
             if ((string)service.Attribute("status") != "Started")
                 throw new InvalidOperationException("The service " + name + " (" + typeName + ") is not started.");
-            return new SiteServerContext(service);
+            SiteServerContext context = new SiteServerContext(service);
+            if ((string)service.Attribute("type") == "GlobeServer")
+                context.ServerObject = new SiteGlobeServer();
+            return context;
         }
 
         public IServerObjectConfigurationInfo GetConfigurationInfo(string name, string typeName)

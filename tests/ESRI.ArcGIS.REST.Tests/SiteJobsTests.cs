@@ -33,7 +33,8 @@ namespace ESRI.ArcGIS.REST.Tests
         [Fact]
         public void ADenialOnAServiceOverridesItsFoldersGrant()
         {
-            Assert.Equal("{\"currentVersion\":10.01,\"folders\":[],\"services\":[{\"name\":\"Folder1/Map1\",\"type\":\"MapServer\"}]}",
+            Assert.Equal("{\"currentVersion\":10.01,\"folders\":[],\"services\":[{\"name\":\"Folder1/Map1\",\"type\":\"MapServer\"},"
+                + "{\"name\":\"Folder1/Globe\",\"type\":\"GlobeServer\"},{\"name\":\"Folder1/Geodata\",\"type\":\"GeoDataServer\"}]}",
                 ListAsViewer("services/Folder1"));
         }
     }

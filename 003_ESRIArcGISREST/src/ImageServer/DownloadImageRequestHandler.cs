@@ -74,7 +74,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
         rasterFIDSet = RequestHandlerUtils.GetFIDSet("rasterIds", value, this, false);
         // Too many IDs only records an error; rasterFIDSet stays set, so later code must check
         // Errors rather than rely on it being null.
-        if (rasterFIDSet.FIDArray.Length > ImageServiceInfo.MaxDownloadImageCount)
+        if (rasterFIDSet != null && rasterFIDSet.FIDArray.Length > ImageServiceInfo.MaxDownloadImageCount)
         {
           Errors.Add("Error downloading rasters.");
           return;

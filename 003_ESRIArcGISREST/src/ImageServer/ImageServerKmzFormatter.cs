@@ -142,7 +142,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
             if (handler.ImageServiceRestInfo.AllowKml)
             {
                 String link = null;
-                link = String.Format("{0}/{1}/kml/{2}", handler.ServicesApplicationPath, handler.RawRestUriEncoded, "mapImage.kmz");
+                link = String.Format("{0}/{1}/kml/{2}", handler.ServicesApplicationPath, handler.RawRestUriEncoded, "image.kmz");
                 sb.AppendLine(String.Format("&nbsp;&nbsp;<a href=\"{0}\">{1}</a>", link, GetString("Rest_GoogleEarth")));
                 sb.AppendLine("<br/><br/>");
             }
