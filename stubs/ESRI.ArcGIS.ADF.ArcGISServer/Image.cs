@@ -1,5 +1,10 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the image service.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using ESRI.ArcGIS.ADF.Connection.AGS;
 using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
@@ -63,74 +68,247 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     [Serializable]
     public class ImageServerProxy : IDisposable
     {
+        // The image service's data: services/[folder/]name.ImageServer/ with ServiceInfo.xml (its
+        // ImageServiceInfo), Version.xml, Catalog.xml (the catalog items as a RecordSet: OBJECTID,
+        // footprint, Name, ...), Grid.txt (the cell values over the extent, one line per row from the
+        // north, a cell's band values joined by commas) and Files/ (an item's raster file: its Name
+        // with an extension).
+        private readonly SiteServerContext context;
+
+        internal ImageServerProxy(IServerContext serverContext)
+        {
+            context = SiteData.Context(serverContext);
+        }
+
         public static ImageServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
         {
-            throw new NotImplementedException();
+            return new ImageServerProxy(SiteServerContext.Open(server, service, "ImageServer", identity, userInfo));
         }
 
         public ImageServiceInfo GetServiceInfo()
         {
-            throw new NotImplementedException();
+            return SiteData.Read<ImageServiceInfo>(context, "ServiceInfo.xml");
         }
 
         public Fields GetFields()
         {
-            throw new NotImplementedException();
+            return Catalog().Fields;
         }
 
         public string GetVersion()
         {
-            throw new NotImplementedException();
+            return SiteData.Read<string>(context, "Version.xml");
+        }
+
+        private RecordSet Catalog()
+        {
+            return SiteData.Read<RecordSet>(context, "Catalog.xml");
         }
 
         public ImageResult ExportImage(GeoImageDescription geoImageDescription, ImageType imageType)
         {
-            throw new NotImplementedException();
+            MapImage image = ExportScaledImage(geoImageDescription, imageType);
+            return new ImageResult { ImageData = image.ImageData, ImageURL = image.ImageURL, ImageWidth = image.ImageWidth, ImageHeight = image.ImageHeight, ImageDPI = image.ImageDPI, ImageType = image.ImageType };
         }
 
+        /// <summary>
+        /// A blank image of the description's size and format (JPGPNG as PNG), its extent the
+        /// requested one projected to the description's spatial reference.
+        /// </summary>
         public MapImage ExportScaledImage(GeoImageDescription geoImageDescription, ImageType imageType)
         {
-            throw new NotImplementedException();
+            ImageType type = new ImageType
+            {
+                ImageFormat = imageType.ImageFormat == esriImageFormat.esriImageJPGPNG ? esriImageFormat.esriImagePNG : imageType.ImageFormat,
+                ImageReturnType = imageType.ImageReturnType
+            };
+            ImageResult image = BlankImage.Result(context, geoImageDescription.Width, geoImageDescription.Height, type, System.Drawing.Color.White, false, 96);
+            SpatialReference to = geoImageDescription.SpatialReference;
+            EnvelopeN extent = (EnvelopeN)GeometryEngine.Project(geoImageDescription.Extent, GeometryEngine.SpatialReferenceOf(geoImageDescription.Extent), to);
+            return new MapImage
+            {
+                ImageData = image.ImageData, ImageURL = image.ImageURL, ImageWidth = image.ImageWidth, ImageHeight = image.ImageHeight,
+                ImageDPI = image.ImageDPI, ImageType = image.ImageType, Extent = extent,
+                MapScale = (extent.XMax - extent.XMin) * (GeometryEngine.IsGeographic(to) ? 6378137 * Math.PI / 180 : GeometryEngine.MetersPerUnit(to))
+                    / (image.ImageWidth / image.ImageDPI * 0.0254)
+            };
         }
 
+        /// <summary>
+        /// The grid cell's band values at a point (a polygon: its centroid) and the catalog items
+        /// whose footprints hold it, narrowed by the mosaic rule; no result without a geometry.
+        /// </summary>
         public ImageServerIdentifyResult Identify(Geometry geometry, MosaicRule mosaicRule, Point pixelSize)
         {
-            throw new NotImplementedException();
+            if (geometry == null)
+                return null;
+            ImageServiceInfo info = GetServiceInfo();
+            EnvelopeN extent = (EnvelopeN)info.Extent;
+            NetTopologySuite.Geometries.Geometry at = GeometryEngine.ToNts(geometry);
+            if (!(geometry is PointN))
+                at = at.Centroid;
+            at = GeometryEngine.Project(at, GeometryEngine.SpatialReferenceOf(geometry) ?? extent.SpatialReference, extent.SpatialReference);
+            PointN location = new PointN { X = at.Coordinate.X, Y = at.Coordinate.Y, SpatialReference = extent.SpatialReference };
+
+            SpatialFilter filter = new SpatialFilter { FilterGeometry = location, SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects };
+            if (mosaicRule != null)
+            {
+                filter.WhereClause = mosaicRule.WhereClause;
+                filter.FIDSet = mosaicRule.FIDs;
+            }
+            RecordSet catalog = Catalog();
+            List<Record> items = new List<Record>(RecordSelection.Select(catalog, filter, null));
+            if (mosaicRule != null && mosaicRule.MosaicMethod == esriMosaicMethod.esriMosaicLockRaster && !string.IsNullOrEmpty(mosaicRule.LockRasterID))
+            {
+                List<string> locked = new List<string>(mosaicRule.LockRasterID.Split(','));
+                items.RemoveAll(r => !locked.Contains(RecordSelection.ObjectId(catalog.Fields, r).ToString(CultureInfo.InvariantCulture)));
+            }
+
+            string value = CellValue(extent, location);
+            int name = RecordSelection.FieldIndex(catalog.Fields, "Name");
+            return new ImageServerIdentifyResult
+            {
+                OID = items.Count > 0 ? RecordSelection.ObjectId(catalog.Fields, items[0]) : -1,
+                Name = items.Count > 0 && name >= 0 ? Convert.ToString(items[0].Values[name], CultureInfo.InvariantCulture) : null,
+                Value = value,
+                Location = location,
+                Properties = new PropertySet { PropertyArray = new[] { new PropertySetProperty { Key = "Values", Value = items.Select(r => value).ToArray() } } },
+                CatalogItems = RecordSelection.Output(catalog.Fields, items, "*", null),
+                CatalogItemVisibilities = items.Select(r => 1.0).ToArray()
+            };
+        }
+
+        /// <summary>
+        /// The band values of the grid cell at a point of the extent, "NoData" outside it.
+        /// </summary>
+        private string CellValue(EnvelopeN extent, PointN point)
+        {
+            string[][] grid = File.ReadAllLines(System.IO.Path.Combine(context.DataPath, "Grid.txt"))
+                .Where(line => line.Trim().Length > 0)
+                .Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
+            int row = (int)Math.Floor((extent.YMax - point.Y) / ((extent.YMax - extent.YMin) / grid.Length));
+            if (point.X < extent.XMin || point.X > extent.XMax || row < 0 || row >= grid.Length)
+                return "NoData";
+            int column = Math.Min((int)Math.Floor((point.X - extent.XMin) / ((extent.XMax - extent.XMin) / grid[row].Length)), grid[row].Length - 1);
+            return grid[row][column].Replace(',', ' ');
+        }
+
+        /// <summary>
+        /// The filter's subfields with OBJECTID always among them.
+        /// </summary>
+        private static QueryFilter WithObjectId(QueryFilter filter, Fields fields)
+        {
+            string oid = fields.FieldArray[RecordSelection.FieldIndex(fields, esriFieldType.esriFieldTypeOID)].Name;
+            if (!string.IsNullOrEmpty(filter.SubFields) && filter.SubFields.Trim() != "*"
+                && !filter.SubFields.Split(',').Any(f => string.Equals(f.Trim(), oid, StringComparison.OrdinalIgnoreCase)))
+                filter.SubFields = oid + "," + filter.SubFields;
+            return filter;
         }
 
         public ImageServerDownloadResult[] Download(FIDSet rasterIDs, Geometry clipGeometry, string format)
         {
-            throw new NotImplementedException();
+            RecordSet catalog = Catalog();
+            return rasterIDs.FIDArray.Select(id =>
+            {
+                Record item = Item(catalog, id, false);
+                string file = item == null ? null : ItemFile(catalog, item);
+                return new ImageServerDownloadResult
+                {
+                    URI = file == null ? id.ToString(CultureInfo.InvariantCulture) : System.IO.Path.GetFileName(file),
+                    FileSize = file == null ? -1 : new FileInfo(file).Length,
+                    RasterIDs = new[] { id }
+                };
+            }).ToArray();
         }
 
+        /// <summary>
+        /// A raster file by its id (Download's URI), copied to the output directory; its absolute URL.
+        /// </summary>
         public string GetFile(ImageServerDownloadResult downloadResult)
         {
-            throw new NotImplementedException();
+            string name = downloadResult.URI;
+            string file = string.IsNullOrEmpty(name) || name != System.IO.Path.GetFileName(name) ? null : System.IO.Path.Combine(context.DataPath, "Files", name);
+            if (file == null || !File.Exists(file))
+                throw new FileNotFoundException("The raster file " + name + " does not exist.");
+            string path, url;
+            BlankImage.OutputDirectory(context, out path, out url);
+            string folder = "_ags_" + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(System.IO.Path.Combine(path, folder));
+            File.Copy(file, System.IO.Path.Combine(path, folder, name));
+            url = url.TrimEnd('/') + "/" + folder + "/" + name;
+            if (url.StartsWith("/") && System.Web.HttpContext.Current != null)
+                url = System.Web.HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + url;
+            return url;
         }
 
         public RecordSet GetCatalogItems(QueryFilter filter)
         {
-            throw new NotImplementedException();
+            RecordSet catalog = Catalog();
+            WithObjectId(filter, catalog.Fields);
+            return RecordSelection.Output(catalog.Fields, RecordSelection.Select(catalog, filter, null), filter.SubFields, filter.OutputSpatialReference);
         }
 
         public FIDSet GetCatalogItemIDs(QueryFilter filter)
         {
-            throw new NotImplementedException();
+            RecordSet catalog = Catalog();
+            return new FIDSet { FIDArray = RecordSelection.Select(catalog, filter, null).Select(r => RecordSelection.ObjectId(catalog.Fields, r)).ToArray() };
         }
 
         public int GetCatalogItemCount(QueryFilter filter)
         {
-            throw new NotImplementedException();
+            return RecordSelection.Select(Catalog(), filter, null).Length;
         }
 
+        /// <summary>
+        /// An item's footprint envelope with its upper-left corner as origin, and the service's pixel
+        /// sizes, bands and pixel type.
+        /// </summary>
         public RasterInfo GetRasterInfo(int rasterID)
         {
-            throw new NotImplementedException();
+            RecordSet catalog = Catalog();
+            Geometry footprint = RecordSelection.Shape(catalog.Fields, Item(catalog, rasterID, true));
+            SpatialReference sr = GeometryEngine.SpatialReferenceOf(footprint) ?? RecordSelection.SpatialReferenceOf(catalog.Fields);
+            EnvelopeN extent = GeometryEngine.ToEnvelopeN(GeometryEngine.ToNts(footprint).Envelope, sr);
+            ImageServiceInfo info = GetServiceInfo();
+            return new RasterInfo
+            {
+                Origin = new PointN { X = extent.XMin, Y = extent.YMax, SpatialReference = sr },
+                Extent = extent,
+                PixelSizeX = info.PixelSizeX,
+                PixelSizeY = info.PixelSizeY,
+                BandCount = info.BandCount,
+                PixelType = info.PixelType
+            };
         }
 
+        /// <summary>
+        /// A blank PNG for an item.
+        /// </summary>
         public ImageResult GetThumbnail(int rasterID)
         {
-            throw new NotImplementedException();
+            Item(Catalog(), rasterID, true);
+            return BlankImage.Result(context, 100, 100, new ImageType { ImageFormat = esriImageFormat.esriImagePNG, ImageReturnType = esriImageReturnType.esriImageReturnMimeData },
+                System.Drawing.Color.White, false, 96);
+        }
+
+        private static Record Item(RecordSet catalog, int rasterID, bool mustExist)
+        {
+            Record item = (catalog.Records ?? new Record[0]).FirstOrDefault(r => RecordSelection.ObjectId(catalog.Fields, r) == rasterID);
+            if (item == null && mustExist)
+                throw new ArgumentException("The catalog has no item " + rasterID + ".");
+            return item;
+        }
+
+        /// <summary>
+        /// An item's raster file in Files/: its Name with an extension; null if it has none.
+        /// </summary>
+        private string ItemFile(RecordSet catalog, Record item)
+        {
+            int name = RecordSelection.FieldIndex(catalog.Fields, "Name");
+            string folder = System.IO.Path.Combine(context.DataPath, "Files");
+            if (name < 0 || !Directory.Exists(folder))
+                return null;
+            return Directory.GetFiles(folder, Convert.ToString(item.Values[name], CultureInfo.InvariantCulture) + ".*").OrderBy(f => f).FirstOrDefault();
         }
 
         public void Dispose()
@@ -336,8 +514,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public class ImageServerDcomProxy : ImageServerProxy
     {
         public ImageServerDcomProxy(IServerContext serverContext, bool releaseContext)
+            : base(serverContext)
         {
-            throw new NotImplementedException();
         }
     }
 
