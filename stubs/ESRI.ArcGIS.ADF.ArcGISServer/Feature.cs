@@ -223,7 +223,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class GeoDataServerProxy : IDisposable
+    public class GeoDataServerProxy : ETagSupport, IDisposable
     {
         // The geodata service's data: services/[folder/]name.GeoDataServer/ with WorkspaceType.xml,
         // DefaultWorkingVersion.xml, Versions.xml and Replicas.xml.
@@ -241,22 +241,22 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
         public esriWorkspaceType GetWrappedWorkspaceType()
         {
-            return SiteData.Read<esriWorkspaceType>(context, "WorkspaceType.xml");
+            return Answer(SiteData.Read<esriWorkspaceType>(context, "WorkspaceType.xml"));
         }
 
         public string GetDefaultWorkingVersion()
         {
-            return SiteData.Read<string>(context, "DefaultWorkingVersion.xml");
+            return Answer(SiteData.Read<string>(context, "DefaultWorkingVersion.xml"));
         }
 
         public GPVersionInfo[] GetVersions()
         {
-            return SiteData.Read<GPVersionInfo[]>(context, "Versions.xml");
+            return Answer(SiteData.Read<GPVersionInfo[]>(context, "Versions.xml"));
         }
 
         public GPReplica[] GetReplicas()
         {
-            return SiteData.Read<GPReplica[]>(context, "Replicas.xml");
+            return Answer(SiteData.Read<GPReplica[]>(context, "Replicas.xml"));
         }
 
         public void Dispose()

@@ -129,7 +129,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class GlobeServerProxy : IDisposable
+    public class GlobeServerProxy : ETagSupport, IDisposable
     {
         // The globe service's data: services/[folder/]name.GlobeServer/Layers.xml, the layers'
         // GlobeLayerInfos in order, each with its parent layer's id (-1: top) as attribute parentLayerID.
@@ -155,7 +155,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             foreach (System.Xml.Linq.XElement layer in System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(context.DataPath, "Layers.xml")).Root.Elements())
                 if ((int)layer.Attribute("parentLayerID") == parentLayerID)
                     layers.Add((GlobeLayerInfo)serializer.Deserialize(layer.CreateReader()));
-            return layers.ToArray();
+            return Answer(layers.ToArray());
         }
 
         public void Dispose()

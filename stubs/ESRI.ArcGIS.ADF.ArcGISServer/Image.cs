@@ -66,7 +66,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class ImageServerProxy : IDisposable
+    public class ImageServerProxy : ETagSupport, IDisposable
     {
         // The image service's data: services/[folder/]name.ImageServer/ with ServiceInfo.xml (its
         // ImageServiceInfo), Version.xml, Catalog.xml (the catalog items as a RecordSet: OBJECTID,
@@ -125,13 +125,13 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             ImageResult image = BlankImage.Result(context, geoImageDescription.Width, geoImageDescription.Height, type, System.Drawing.Color.White, false, 96);
             SpatialReference to = geoImageDescription.SpatialReference;
             EnvelopeN extent = (EnvelopeN)GeometryEngine.Project(geoImageDescription.Extent, GeometryEngine.SpatialReferenceOf(geoImageDescription.Extent), to);
-            return new MapImage
+            return Answer(new MapImage
             {
                 ImageData = image.ImageData, ImageURL = image.ImageURL, ImageWidth = image.ImageWidth, ImageHeight = image.ImageHeight,
                 ImageDPI = image.ImageDPI, ImageType = image.ImageType, Extent = extent,
                 MapScale = (extent.XMax - extent.XMin) * (GeometryEngine.IsGeographic(to) ? 6378137 * Math.PI / 180 : GeometryEngine.MetersPerUnit(to))
                     / (image.ImageWidth / image.ImageDPI * 0.0254)
-            };
+            });
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
             string value = CellValue(extent, location);
             int name = RecordSelection.FieldIndex(catalog.Fields, "Name");
-            return new ImageServerIdentifyResult
+            return Answer(new ImageServerIdentifyResult
             {
                 OID = items.Count > 0 ? RecordSelection.ObjectId(catalog.Fields, items[0]) : -1,
                 Name = items.Count > 0 && name >= 0 ? Convert.ToString(items[0].Values[name], CultureInfo.InvariantCulture) : null,
@@ -175,7 +175,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                 Properties = new PropertySet { PropertyArray = new[] { new PropertySetProperty { Key = "Values", Value = items.Select(r => value).ToArray() } } },
                 CatalogItems = RecordSelection.Output(catalog.Fields, items, "*", null),
                 CatalogItemVisibilities = items.Select(r => 1.0).ToArray()
-            };
+            });
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         public ImageServerDownloadResult[] Download(FIDSet rasterIDs, Geometry clipGeometry, string format)
         {
             RecordSet catalog = Catalog();
-            return rasterIDs.FIDArray.Select(id =>
+            return Answer(rasterIDs.FIDArray.Select(id =>
             {
                 Record item = Item(catalog, id, false);
                 string file = item == null ? null : ItemFile(catalog, item);
@@ -218,7 +218,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                     FileSize = file == null ? -1 : new FileInfo(file).Length,
                     RasterIDs = new[] { id }
                 };
-            }).ToArray();
+            }).ToArray());
         }
 
         /// <summary>
@@ -238,25 +238,25 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             url = url.TrimEnd('/') + "/" + folder + "/" + name;
             if (url.StartsWith("/") && System.Web.HttpContext.Current != null)
                 url = System.Web.HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + url;
-            return url;
+            return Answer(url);
         }
 
         public RecordSet GetCatalogItems(QueryFilter filter)
         {
             RecordSet catalog = Catalog();
             WithObjectId(filter, catalog.Fields);
-            return RecordSelection.Output(catalog.Fields, RecordSelection.Select(catalog, filter, null), filter.SubFields, filter.OutputSpatialReference);
+            return Answer(RecordSelection.Output(catalog.Fields, RecordSelection.Select(catalog, filter, null), filter.SubFields, filter.OutputSpatialReference));
         }
 
         public FIDSet GetCatalogItemIDs(QueryFilter filter)
         {
             RecordSet catalog = Catalog();
-            return new FIDSet { FIDArray = RecordSelection.Select(catalog, filter, null).Select(r => RecordSelection.ObjectId(catalog.Fields, r)).ToArray() };
+            return Answer(new FIDSet { FIDArray = RecordSelection.Select(catalog, filter, null).Select(r => RecordSelection.ObjectId(catalog.Fields, r)).ToArray() });
         }
 
         public int GetCatalogItemCount(QueryFilter filter)
         {
-            return RecordSelection.Select(Catalog(), filter, null).Length;
+            return Answer(RecordSelection.Select(Catalog(), filter, null).Length);
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             SpatialReference sr = GeometryEngine.SpatialReferenceOf(footprint) ?? RecordSelection.SpatialReferenceOf(catalog.Fields);
             EnvelopeN extent = GeometryEngine.ToEnvelopeN(GeometryEngine.ToNts(footprint).Envelope, sr);
             ImageServiceInfo info = GetServiceInfo();
-            return new RasterInfo
+            return Answer(new RasterInfo
             {
                 Origin = new PointN { X = extent.XMin, Y = extent.YMax, SpatialReference = sr },
                 Extent = extent,
@@ -278,7 +278,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                 PixelSizeY = info.PixelSizeY,
                 BandCount = info.BandCount,
                 PixelType = info.PixelType
-            };
+            });
         }
 
         /// <summary>
@@ -287,8 +287,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         public ImageResult GetThumbnail(int rasterID)
         {
             Item(Catalog(), rasterID, true);
-            return BlankImage.Result(context, 100, 100, new ImageType { ImageFormat = esriImageFormat.esriImagePNG, ImageReturnType = esriImageReturnType.esriImageReturnMimeData },
-                System.Drawing.Color.White, false, 96);
+            return Answer(BlankImage.Result(context, 100, 100, new ImageType { ImageFormat = esriImageFormat.esriImagePNG, ImageReturnType = esriImageReturnType.esriImageReturnMimeData },
+                System.Drawing.Color.White, false, 96));
         }
 
         private static Record Item(RecordSet catalog, int rasterID, bool mustExist)
