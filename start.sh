@@ -38,6 +38,13 @@ mkdir -p "$RUN_DIR/instance/Manager/bin"
 cp ESRI.ArcGIS.Manager.Web/bin/Debug/net48/*.dll "$RUN_DIR/instance/Manager/bin/"
 # The REST app builds its absolute URLs with the port that rest.config names.
 sed -i -e "/<Port>[0-9]*<\/Port>/d" -e "s#</Config>#  <Port>$PORT</Port>\n</Config>#" "$RUN_DIR/instance/rest/rest.config"
+# The SOAP url (the layer files name it) as the post-install program writes it, unless the config has one.
+grep -q "<SoapUrl>" "$RUN_DIR/instance/rest/rest.config" || \
+  sed -i "s#</ServerName>#&\n    <SoapUrl>http://127.0.0.1:$PORT/ArcGIS/services</SoapUrl>#" "$RUN_DIR/instance/rest/rest.config"
+# The site's server directories get absolute urls on this port (the REST app downloads from them), and
+# nginx serves the output and cache directories at those urls.
+sed -i -E "s#(<ServerDirectory [^>]*url=\")(http://127\.0\.0\.1:[0-9]+)?/#\1http://127.0.0.1:$PORT/#" "$RUN_DIR/site/site.xml"
+DIR_LOCATIONS=$(sed -n -E "s#.*<ServerDirectory path=\"([^\"/][^\"]*)\" type=\"esriSDT(Output|Cache)\" url=\"http://127\.0\.0\.1:[0-9]+(/[^\"]*)\".*#    location \3/ { alias $RUN_DIR/site/\1/; }#p" "$RUN_DIR/site/site.xml")
 
 export GIS_SITE_DIR="$RUN_DIR/site"
 export MONO_IOMAP=all
@@ -51,6 +58,7 @@ pid $RUN_DIR/nginx.pid;
 error_log $RUN_DIR/logs/error.log;
 events {}
 http {
+  include /etc/nginx/mime.types;
   access_log $RUN_DIR/logs/access.log;
   client_body_temp_path $RUN_DIR/logs/body;
   fastcgi_temp_path $RUN_DIR/logs/fastcgi;
@@ -59,6 +67,7 @@ http {
   scgi_temp_path $RUN_DIR/logs/scgi;
   server {
     listen 127.0.0.1:$PORT;
+$DIR_LOCATIONS
     location /ArcGIS/ {
       alias $RUN_DIR/instance/;
       include /etc/nginx/fastcgi_params;

@@ -10,21 +10,6 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         {
             return Create(server, service, identity, null, null);
         }
-
-        public string GetDefaultMapName()
-        {
-            throw new NotImplementedException();
-        }
-
-        public TileCacheInfo GetTileCacheInfo(string mapName)
-        {
-            throw new NotImplementedException();
-        }
-
-        public TileImageInfo GetTileImageInfo(string mapName)
-        {
-            throw new NotImplementedException();
-        }
     }
 
     public partial class TileImageInfo

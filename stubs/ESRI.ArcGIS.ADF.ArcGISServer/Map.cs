@@ -177,111 +177,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public partial class MapServerProxy : IDisposable
+    public partial class MapServerProxy
     {
-        public static MapServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
-        {
-            throw new NotImplementedException();
-        }
-
-        public MapServerInfo GetServerInfo(string mapName)
-        {
-            throw new NotImplementedException();
-        }
-
-        public PropertySet GetServiceConfigurationInfo()
-        {
-            throw new NotImplementedException();
-        }
-
-        public LayerDrawingDescription[] GetDefaultLayerDrawingDescriptions(string mapName, int[] layerIDs, ServerSymbolOutputOptions options)
-        {
-            throw new NotImplementedException();
-        }
-
-        public MapTableSubtypeInfo[] GetMapTableSubtypeInfos(string mapName, int[] tableIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public CacheDescriptionInfo GetCacheDescriptionInfo(string mapName)
-        {
-            throw new NotImplementedException();
-        }
-
-        public CacheStorageInfo GetCacheStorageInfo(string mapName)
-        {
-            throw new NotImplementedException();
-        }
-
-        public MapServerLegendInfo[] GetLegendInfo(string mapName, int[] layerIDs, MapServerLegendPatch legendPatch, ImageType imageType)
-        {
-            throw new NotImplementedException();
-        }
-
-        public string GetVirtualCacheDirectory(string mapName, int layerID)
-        {
-            throw new NotImplementedException();
-        }
-
-        public byte[] GetMapTile(string mapName, int level, int row, int column, string format)
-        {
-            throw new NotImplementedException();
-        }
-
-        public MapImage ExportMapImage(MapDescription mapDescription, ImageDescription imageDescription)
-        {
-            throw new NotImplementedException();
-        }
-
-        public MapServerIdentifyResult[] Identify(MapDescription mapDescription, ImageDisplay imageDisplay, Geometry searchShape, int tolerance, esriIdentifyOption identifyOption, int[] layerIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public MapServerFindResult[] Find(MapDescription mapDescription, ImageDisplay imageDisplay, string searchString, bool contains, string searchFields, esriFindOption findOption, int[] layerIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public QueryResult QueryData(string mapName, MapTableDescription tableDescription, QueryFilter queryFilter, QueryResultOptions queryResultOptions)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int[] QueryRowIDs(string mapName, MapTableDescription tableDescription, QueryFilter queryFilter)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int QueryRowCount(string mapName, MapTableDescription tableDescription, QueryFilter queryFilter)
-        {
-            throw new NotImplementedException();
-        }
-
-        public QueryResult QueryRelatedRecords(string mapName, int sourceTableID, FIDSet sourceFIDSet, RelateDescription relateDescription)
-        {
-            throw new NotImplementedException();
-        }
-
-        public AttachmentInfo[] QueryAttachmentInfos(string mapName, int tableID, int[] featureIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public AttachmentData[] QueryAttachmentData(string mapName, int tableID, int[] attachmentIDs, esriTransportType transportType)
-        {
-            throw new NotImplementedException();
-        }
-
-        public string[] QueryHTMLPopups(string mapName, int tableID, int[] featureIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void Dispose()
-        {
-        }
     }
 
     [Serializable]
@@ -412,7 +309,6 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public enum esriServerHTMLPopupType
     {
         esriServerHTMLPopupTypeNone,
-        esriServerHTMLPopupNone = esriServerHTMLPopupTypeNone,
         esriServerHTMLPopupTypeAsHTMLText,
         esriServerHTMLPopupTypeAsURL,
     }
@@ -456,22 +352,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class MapServerDcomProxy : MapServerProxy
+    public partial class MapServerDcomProxy : MapServerProxy
     {
-        public MapServerDcomProxy(ESRI.ArcGIS.Server.IServerContext serverContext, bool flag)
-        {
-            throw new NotImplementedException();
-        }
-
-        public string GetDefaultMapName()
-        {
-            throw new NotImplementedException();
-        }
-
-        public PropertySet GetDocumentInfo()
-        {
-            throw new NotImplementedException();
-        }
     }
 
     [Serializable]
@@ -553,8 +435,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public enum esriMapCacheStorageFormat
     {
         esriMapCacheStorageModeCompact,
-        esriMapCacheStorageModeExploded,
-        esriMapCacheStorageFormatExploded = esriMapCacheStorageModeExploded,
+        esriMapCacheStorageFormatExploded,
     }
 
     public enum esriFindOption

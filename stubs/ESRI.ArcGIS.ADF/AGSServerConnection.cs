@@ -92,7 +92,8 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         internal SiteServerObjects(GISServerSite.Site site, string userInfo)
         {
             this.site = site;
-            if (userInfo != null)
+            // With the site's security off, every user may use everything, as a service connection.
+            if (userInfo != null && site.SecurityEnabled)
             {
                 string[] parts = userInfo.Split(new char[] { ';' }, 2);
                 principals = new string[] { parts[0] }.Concat(parts.Length > 1 ? parts[1].Split(',') : new string[0])
@@ -262,7 +263,15 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IPropertySet Properties
         {
-            get { return ToPropertySet(GISServerSite.Site.ReadValues(service, "Properties")); }
+            get
+            {
+                // A service's cache and output directories resolve against the site folder, as the server sees them.
+                IDictionary<string, string> values = GISServerSite.Site.ReadValues(service, "Properties");
+                foreach (string key in new[] { "CacheDir", "OutputDir" })
+                    if (values.ContainsKey(key))
+                        values[key] = GISServerSite.Site.ResolvePath(values[key]);
+                return ToPropertySet(values);
+            }
         }
 
         /// <summary>

@@ -44,6 +44,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                     return "application/pdf";
                 case esriImageFormat.esriImagePNG:
                 case esriImageFormat.esriImagePNG24:
+                case esriImageFormat.esriImagePNG32:
                     return "image/png";
                 case esriImageFormat.esriImagePS:
                 case esriImageFormat.esriImageAI:

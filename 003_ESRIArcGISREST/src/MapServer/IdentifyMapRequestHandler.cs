@@ -149,7 +149,6 @@ namespace ESRI.ArcGIS.REST.MapServer
             if (string.Compare(name, "layers") == 0)
             {
                 layersStr = value;
-                SetSpecifiedLayers();
             }
             else if (string.Compare(name, "geometry", true) == 0)
             {
@@ -283,6 +282,8 @@ namespace ESRI.ArcGIS.REST.MapServer
         private MapServerIdentifyResult[] ExecuteIdentify()
         {
             SetInGeometry();
+            // The layers touch the map description, so they are set once every parameter (sr) is read.
+            SetSpecifiedLayers();
             if (Errors.Count > 0)
             {
                 return null;

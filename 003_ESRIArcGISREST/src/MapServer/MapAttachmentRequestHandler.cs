@@ -53,9 +53,8 @@ namespace ESRI.ArcGIS.REST.MapServer
 			{
 	            using (MapServerProxy proxy = GetProxy())
 		        {
-					// Asks for one id with embedded transport, so the bytes come back inside the
-					// response, not as a URL.
-					attData = proxy.QueryAttachmentData(this.MapName, LayerID, new int[]{attachmentID}, esriTransportType.esriTransportTypeEmbedded);
+					// Asks for one id by URL, which the formatter downloads.
+					attData = proxy.QueryAttachmentData(this.MapName, LayerID, new int[]{attachmentID}, esriTransportType.esriTransportTypeUrl);
 					lastETag = null;
 				}
 			}

@@ -170,7 +170,7 @@ internal class MapInfo
             try
             {
                 ImageType imageType = new ImageType();
-                imageType.ImageFormat = esriImageFormat.esriImageJPG;
+                imageType.ImageFormat = esriImageFormat.esriImagePNG;
                 imageType.ImageReturnType = esriImageReturnType.esriImageReturnMimeData;
 
                 // we only need the dimension of the swatch for image size

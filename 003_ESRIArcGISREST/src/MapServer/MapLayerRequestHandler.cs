@@ -61,14 +61,14 @@ namespace ESRI.ArcGIS.REST.MapServer
         }
 
         /// <summary>
-        /// Falls back to esriServerHTMLPopupNone when there is no layer info or the popup type was
+        /// Falls back to esriServerHTMLPopupTypeNone when there is no layer info or the popup type was
         /// never specified, so callers always get a value.
         /// </summary>
         public esriServerHTMLPopupType HTMLPopupType
         {
             get
             {
-                var ret = esriServerHTMLPopupType.esriServerHTMLPopupNone;
+                var ret = esriServerHTMLPopupType.esriServerHTMLPopupTypeNone;
 
                 if (this.MapLayerInfo != null && this.MapLayerInfo.HTMLPopupTypeSpecified)
                     ret = this.MapLayerInfo.HTMLPopupType;

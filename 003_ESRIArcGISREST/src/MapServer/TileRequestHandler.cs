@@ -113,7 +113,7 @@ namespace ESRI.ArcGIS.REST.MapServer
       // otherwise, try virtual cache if it exists. 
       // otherwise use soap request to download the tile data
 
-      if (MapInfo.CacheStorageInfo.StorageFormat == esriMapCacheStorageFormat.esriMapCacheStorageModeExploded)
+      if (MapInfo.CacheStorageInfo.StorageFormat == esriMapCacheStorageFormat.esriMapCacheStorageModeCompact)
       {
 
         if (!String.IsNullOrEmpty(MapInfo.PhysicalCacheDir))
@@ -176,7 +176,7 @@ namespace ESRI.ArcGIS.REST.MapServer
           }
         }
       }
-      else // esriMapCacheStorageModeCompact
+      else // esriMapCacheStorageFormatExploded
       {
         if (String.Compare(MapInfo.TileImageExtension, "mixed", true) == 0)   // handle case where image format is mixed
         {

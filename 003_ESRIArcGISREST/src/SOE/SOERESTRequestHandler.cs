@@ -194,6 +194,20 @@ namespace ESRI.ArcGIS.REST.SOE
             }
         }
 
+        /// <summary>
+        /// The path's segments after MapServer/ (exts, the extension, its resources, the operation):
+        /// on Mono UriTemplateMatch.RelativePathSegments holds only the bound values.
+        /// </summary>
+        private IList<string> RelativePathSegments
+        {
+            get
+            {
+                string path = URLMatchResult.RequestUri.AbsolutePath;
+                int start = path.IndexOf("/MapServer/", StringComparison.OrdinalIgnoreCase) + "/MapServer/".Length;
+                return path.Substring(start).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
+            }
+        }
+
         public string RequestProperties
         {
             get
@@ -350,16 +364,16 @@ namespace ESRI.ArcGIS.REST.SOE
             {
                 if (string.IsNullOrEmpty(operationName) && this.URLMatchResult != null)
                 {
-                    int endIdx = URLMatchResult.RelativePathSegments.Count;
+                    int endIdx = RelativePathSegments.Count;
                     // The last path segment counts as an operation only when it is neither a
                     // schema resource nor a number.
-                    bool isResource = SchemaObject.Contains(URLMatchResult.RelativePathSegments[endIdx - 1]);
+                    bool isResource = SchemaObject.Contains(RelativePathSegments[endIdx - 1]);
 
                     int n;
-                    bool isNumeric = int.TryParse(URLMatchResult.RelativePathSegments[endIdx - 1], out n);
+                    bool isNumeric = int.TryParse(RelativePathSegments[endIdx - 1], out n);
 
                     if (!isResource && !isNumeric)
-                        operationName = URLMatchResult.RelativePathSegments[endIdx - 1];
+                        operationName = RelativePathSegments[endIdx - 1];
                 }
 
                 return operationName;
@@ -377,8 +391,8 @@ namespace ESRI.ArcGIS.REST.SOE
             {
                 if (URLMatchResult != null)
                 {
-                    int endIdx = URLMatchResult.RelativePathSegments.Count;
-                    string lastSegment = URLMatchResult.RelativePathSegments[endIdx - 1];
+                    int endIdx = RelativePathSegments.Count;
+                    string lastSegment = RelativePathSegments[endIdx - 1];
                     bool isSOE = String.Compare(this.SOEName, lastSegment, true) == 0;
                     StringBuilder sb = new StringBuilder();
 
@@ -391,7 +405,7 @@ namespace ESRI.ArcGIS.REST.SOE
                     // middle is taken as the resource path, without the last segment.
                     for (int i=2; i<endIdx-1;i++)
                     {
-                        sb.Append('/').Append(URLMatchResult.RelativePathSegments[i]);
+                        sb.Append('/').Append(RelativePathSegments[i]);
                     }
 
                     int n;
@@ -400,7 +414,7 @@ namespace ESRI.ArcGIS.REST.SOE
                     if (isResource || isNumeric)
                         sb.Append('/').Append(lastSegment);
                     else
-                        operationName = URLMatchResult.RelativePathSegments[endIdx - 1];
+                        operationName = RelativePathSegments[endIdx - 1];
 
                     resourceName = sb.ToString();
                 }
