@@ -85,14 +85,14 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         private readonly GISServerSite.Site site;
 
         /// <summary>
-        /// The user and roles of a user connection, null for a service connection or a site without
-        /// security (which see all).
+        /// The user and roles of a user connection, null for a service connection (which sees all).
         /// </summary>
         private readonly string[] principals;
 
         internal SiteServerObjects(GISServerSite.Site site, string userInfo)
         {
             this.site = site;
+            // With the site's security off, every user may use everything, as a service connection.
             if (userInfo != null && site.SecurityEnabled)
             {
                 string[] parts = userInfo.Split(new char[] { ';' }, 2);
@@ -266,7 +266,15 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IPropertySet Properties
         {
-            get { return ToPropertySet(GISServerSite.Site.ReadValues(service, "Properties")); }
+            get
+            {
+                // A service's cache and output directories resolve against the site folder, as the server sees them.
+                IDictionary<string, string> values = GISServerSite.Site.ReadValues(service, "Properties");
+                foreach (string key in new[] { "CacheDir", "OutputDir" })
+                    if (values.ContainsKey(key))
+                        values[key] = GISServerSite.Site.ResolvePath(values[key]);
+                return ToPropertySet(values);
+            }
         }
 
         /// <summary>
