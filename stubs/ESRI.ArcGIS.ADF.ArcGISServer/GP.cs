@@ -135,6 +135,17 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         // GlobeLayerInfos in order, each with its parent layer's id (-1: top) as attribute parentLayerID.
         private readonly ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext context;
 
+        /// <summary>
+        /// The objects that the REST app's layer file (f=lyr) asks of a globe service's context: the
+        /// map service's, a group layer and globe service layers.
+        /// </summary>
+        static GlobeServerProxy()
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MapServerProxy).TypeHandle);
+            ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.ObjectFactories["esriCarto.GroupLayer.1"] = () => new ESRI.ArcGIS.Carto.GroupLayer();
+            ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.ObjectFactories["esriGlobeCore.GlobeServerLayer.1"] = () => new ESRI.ArcGIS.GlobeCore.GlobeServerLayer();
+        }
+
         internal GlobeServerProxy(IServerContext serverContext)
         {
             context = SiteData.Context(serverContext);

@@ -75,6 +75,16 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         // with an extension).
         private readonly SiteServerContext context;
 
+        /// <summary>
+        /// The objects that the REST app's layer file (f=lyr) asks of an image service's context:
+        /// the map service's and an image service layer.
+        /// </summary>
+        static ImageServerProxy()
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MapServerProxy).TypeHandle);
+            SiteServerContext.ObjectFactories["esriCarto.ImageServerLayer.1"] = () => new ESRI.ArcGIS.Carto.ImageServerLayer();
+        }
+
         internal ImageServerProxy(IServerContext serverContext)
         {
             context = SiteData.Context(serverContext);

@@ -58,6 +58,16 @@ namespace ESRI.ArcGIS.Carto
         {
             System.Text.StringBuilder text = new System.Text.StringBuilder("LayerFile\n");
             text.Append("Version=").Append(DocumentVersion).Append('\n');
+            Append(text, layer);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path)));
+            System.IO.File.WriteAllText(path, text.ToString());
+        }
+
+        /// <summary>
+        /// A layer's name and data source; a group layer's sublayers follow, each after a line "Layer".
+        /// </summary>
+        private static void Append(System.Text.StringBuilder text, ILayer layer)
+        {
             text.Append("Name=").Append(layer == null ? "" : layer.Name).Append('\n');
             ESRI.ArcGIS.GISClient.IAGSServerObjectName source = layer is IDataLayer ? ((IDataLayer)layer).DataSourceName as ESRI.ArcGIS.GISClient.IAGSServerObjectName : null;
             if (source != null)
@@ -73,8 +83,12 @@ namespace ESRI.ArcGIS.Carto
                         text.Append(((object[])names)[i]).Append('=').Append(((object[])values)[i]).Append('\n');
                 }
             }
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path)));
-            System.IO.File.WriteAllText(path, text.ToString());
+            if (layer is GroupLayer)
+                foreach (ILayer sublayer in ((GroupLayer)layer).Layers)
+                {
+                    text.Append("Layer\n");
+                    Append(text, sublayer);
+                }
         }
 
         public void Close()
@@ -93,6 +107,37 @@ namespace ESRI.ArcGIS.Carto
         public IName DataSourceName { get; set; }
 
         public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// A layer of an image service: its name and its data source's name; it keeps no password.
+    /// </summary>
+    [Serializable]
+    public class ImageServerLayer : IDataLayer, ILayer, ISecureLayer
+    {
+        public IName DataSourceName { get; set; }
+
+        public string Name { get; set; }
+
+        public void ClearPassword(bool clearAll)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A layer that holds layers, in the order they were added.
+    /// </summary>
+    [Serializable]
+    public class GroupLayer : IGroupLayer
+    {
+        public readonly System.Collections.Generic.List<ILayer> Layers = new System.Collections.Generic.List<ILayer>();
+
+        public string Name { get; set; }
+
+        public void Add(ILayer layer)
+        {
+            Layers.Add(layer);
+        }
     }
 
     public interface IDocumentVersion

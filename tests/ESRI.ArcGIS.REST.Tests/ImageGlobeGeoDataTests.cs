@@ -17,7 +17,28 @@ namespace ESRI.ArcGIS.REST.Tests
     /// </summary>
     public class ImageGlobeGeoDataTests
     {
-        private static readonly WebHost host = RestHost.Create();
+        private static readonly WebHost host = WithSoapUrl(RestHost.Create());
+
+        /// <summary>
+        /// Runs inside the web app.
+        /// </summary>
+        private static class InApp
+        {
+            internal static string WebRoot()
+            {
+                return System.Web.HttpRuntime.AppDomainAppPath;
+            }
+        }
+
+        /// <summary>
+        /// The app with the SOAP URL that layer files name (start.sh writes it into rest.config).
+        /// </summary>
+        private static WebHost WithSoapUrl(WebHost web)
+        {
+            string restConfig = Path.Combine(web.Run(typeof(InApp), "WebRoot", "services", ""), "rest.config");
+            File.WriteAllText(restConfig, File.ReadAllText(restConfig).Replace("</ServerName>", "</ServerName><SoapUrl>http://localhost/services</SoapUrl>"));
+            return web;
+        }
 
         private const string Image = "services/Folder1/Image/ImageServer";
         private const string Globe = "services/Folder1/Globe/GlobeServer";
@@ -53,6 +74,7 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("/download", html);
             Assert.Contains("<name>Folder1/Image (ImageServer)</name>", Kml(Get(Image + "?f=kmz")));
             Assert.Contains("Folder1/Image/ImageServer", Get(Image + "?f=jsapi").Body);
+            Assert.Contains("Version=esriArcGISVersion93\nName=Elevation\nServerObject=Folder1/Image\nType=ImageServer\n", Get(Image + "?f=lyr&v=9.3").Body);
             Assert.Contains("Service Folder1/Nope (ImageServer) is not available.", Get("services/Folder1/Nope/ImageServer?f=json").Body);
         }
 
@@ -278,7 +300,16 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("\"parentLayer\":null,\"subLayers\":[{\"id\":1,\"name\":\"Elevation\"},{\"id\":2,\"name\":\"Imagery\"}]", Get(Globe + "/0?f=json").Body);
             Assert.Contains("Imagery", Get(Globe + "/2?f=html").Body);
             Assert.Contains("<SubServiceName>Places</SubServiceName>", Get(Globe + "?f=nmf").Body);
+            Assert.Contains("Name=Folder1_Globe\nServerObject=Folder1/Globe\nType=GlobeServer\n", Get(Globe + "/2?f=lyr").Body);
             Assert.Contains("Layer 9 not found", Get(Globe + "/9?f=json").Body);
+        }
+
+        [Fact]
+        public void GlobeLayerFileListsTheSublayersOfItsGroups()
+        {
+            string[] names = Get(Globe + "?f=lyr").Body.Split('\n').Where(l => l.StartsWith("Name=")).ToArray();
+            Assert.Equal(new[] { "Name=Folder1_Globe", "Name=Elevation", "Name=Imagery", "Name=Places" }, names);
+            Assert.Equal(3, Get(Globe + "/0?f=lyr").Body.Split('\n').Count(l => l.StartsWith("Name=")));
         }
 
         // Job 9
