@@ -109,27 +109,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("<img", page);
         }
 
-        [Theory]
-        [InlineData("format=PNG", "Unsupported image format: PNG")]
-        [InlineData("size=0,10", "Invalid value for the parameter size.")]
-        [InlineData("size=a,10", "An invalid size was specified.")]
-        [InlineData("pixelType=U9", "Invalid value for the parameter pixelType.")]
-        [InlineData("mosaicRule={\"mosaicMethod\":\"esriMosaicNone\"}", "Invalid value for the parameter mosaicRule.")]
-        public void ExportImageRefusesBadParameters(string parameter, string error)
-        {
-            Assert.Contains(error, Get(Image + "/exportImage?bbox=10,40,14,42&f=json&" + parameter).Body);
-        }
-
-        [Theory]
-        [InlineData("U8")]
-        [InlineData("PT_UCHAR")]
-        [InlineData("F32")]
-        [InlineData("PT_FLOAT")]
-        public void PixelTypeIsTakenInBothSpellings(string pixelType)
-        {
-            Assert.Contains("\"width\":400", Get(Image + "/exportImage?f=json&pixelType=" + pixelType).Body);
-        }
-
         // Job 3
         [Fact]
         public void KmlNetworkLinkAsksForExportImage()
@@ -159,16 +138,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("The parameter geometry is not specified.", Get(Image + "/identify?f=json").Body);
         }
 
-        [Theory]
-        [InlineData("geometry=11.5,41.5", "\"value\":\"135\"")]
-        [InlineData("geometry=20,41.5", "\"value\":\"NoData\"")]
-        [InlineData("geometry={\"rings\":[[[12,40],[12,41],[13,41],[13,40],[12,40]]]}&geometryType=esriGeometryPolygon", "\"value\":\"125\"")]
-        [InlineData("geometry=11.5,41.5&mosaicRule={\"where\":\"Year > 2002\"}", "\"objectId\":3")]
-        public void IdentifyTakesPointsPolygonsAndTheMosaicRule(string parameters, string expected)
-        {
-            Assert.Contains(expected, Get(Image + "/identify?f=json&" + parameters).Body);
-        }
-
         // Job 5
         [Fact]
         public void QuerySelectsCatalogItems()
@@ -189,14 +158,6 @@ namespace ESRI.ArcGIS.REST.Tests
             string json = Get(Image + "/query?outFields=Name&f=json").Body;
             foreach (string name in new[] { "where", "objectIds", "time", "geometry" })
                 Assert.Contains("The parameter " + name + " is not specified.", json);
-        }
-
-        [Theory]
-        [InlineData("", "\"objectIds\":[1,2,3]")]
-        [InlineData("&spatialRel=esriSpatialRelWithin", "\"objectIds\":[3]")]
-        public void QuerySpatialRelationDefaultsToIntersects(string spatialRel, string expected)
-        {
-            Assert.Contains(expected, Get(Image + "/query?geometry=11,40.5,13,41.5&returnIdsOnly=true&f=json" + spatialRel).Body);
         }
 
         // Job 6
@@ -222,14 +183,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("\"id\":\"West.tif\"", json);
             Assert.Contains("\"size\":126", json);
             Assert.Contains("file?id=East.tif", Get(Image + "/download?rasterIds=1,2&f=html").Body);
-        }
-
-        [Theory]
-        [InlineData("rasterIds=1,2,3&f=json", "Error downloading rasters.")]
-        [InlineData("rasterIds=&f=html", "The parameter rasterIds is required.")]
-        public void DownloadRefusesTooManyOrNoIds(string query, string error)
-        {
-            Assert.Contains(error, Get(Image + "/download?" + query).Body);
         }
 
         [Fact]
@@ -264,6 +217,33 @@ namespace ESRI.ArcGIS.REST.Tests
             {
                 listener.Stop();
             }
+        }
+
+        [Theory]
+        // Pixel types in both spellings; image format names, size and mosaic rule errors.
+        [InlineData("exportImage?f=json&pixelType=U8", "\"width\":400")]
+        [InlineData("exportImage?f=json&pixelType=PT_UCHAR", "\"width\":400")]
+        [InlineData("exportImage?f=json&pixelType=F32", "\"width\":400")]
+        [InlineData("exportImage?f=json&pixelType=PT_FLOAT", "\"width\":400")]
+        [InlineData("exportImage?f=json&pixelType=U9", "Invalid value for the parameter pixelType.")]
+        [InlineData("exportImage?f=json&format=PNG", "Unsupported image format: PNG")]
+        [InlineData("exportImage?f=json&size=0,10", "Invalid value for the parameter size.")]
+        [InlineData("exportImage?f=json&size=a,10", "An invalid size was specified.")]
+        [InlineData("exportImage?f=json&mosaicRule={\"mosaicMethod\":\"esriMosaicNone\"}", "Invalid value for the parameter mosaicRule.")]
+        // Identify: a point without its geometry type, outside the grid, a polygon's centroid, the mosaic rule.
+        [InlineData("identify?f=json&geometry=11.5,41.5", "\"value\":\"135\"")]
+        [InlineData("identify?f=json&geometry=20,41.5", "\"value\":\"NoData\"")]
+        [InlineData("identify?f=json&geometry={\"rings\":[[[12,40],[12,41],[13,41],[13,40],[12,40]]]}&geometryType=esriGeometryPolygon", "\"value\":\"125\"")]
+        [InlineData("identify?f=json&geometry=11.5,41.5&mosaicRule={\"where\":\"Year > 2002\"}", "\"objectId\":3")]
+        // The query's spatial relation is Intersects unless given.
+        [InlineData("query?geometry=11,40.5,13,41.5&returnIdsOnly=true&f=json", "\"objectIds\":[1,2,3]")]
+        [InlineData("query?geometry=11,40.5,13,41.5&returnIdsOnly=true&f=json&spatialRel=esriSpatialRelWithin", "\"objectIds\":[3]")]
+        // Download: at most MaxDownloadImageCount ids; the form's empty rasterIds is its error, not a failure.
+        [InlineData("download?rasterIds=1,2,3&f=json", "Error downloading rasters.")]
+        [InlineData("download?rasterIds=&f=html", "The parameter rasterIds is required.")]
+        public void ImageRequestsFollowTheirRules(string request, string expected)
+        {
+            Assert.Contains(expected, Get(Image + "/" + request).Body);
         }
 
         // Job 10
