@@ -227,6 +227,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     {
         // The geodata service's data: services/[folder/]name.GeoDataServer/ with WorkspaceType.xml,
         // DefaultWorkingVersion.xml, Versions.xml and Replicas.xml.
+        [NonSerialized]
         private readonly ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext context;
 
         internal GeoDataServerProxy(IServerContext serverContext)

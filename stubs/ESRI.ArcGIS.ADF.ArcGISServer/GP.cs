@@ -133,6 +133,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     {
         // The globe service's data: services/[folder/]name.GlobeServer/Layers.xml, the layers'
         // GlobeLayerInfos in order, each with its parent layer's id (-1: top) as attribute parentLayerID.
+        [NonSerialized]
         private readonly ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext context;
 
         /// <summary>

@@ -1,4 +1,5 @@
-// Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the image service.
+// Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the image service,
+// whose proxies answer from the service's data in the site folder (see ImageServerProxy).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -73,6 +74,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         // footprint, Name, ...), Grid.txt (the cell values over the extent, one line per row from the
         // north, a cell's band values joined by commas) and Files/ (an item's raster file: its Name
         // with an extension).
+        [NonSerialized]
         private readonly SiteServerContext context;
 
         /// <summary>
