@@ -223,31 +223,41 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class GeoDataServerProxy : IDisposable
+    public class GeoDataServerProxy : ETagSupport, IDisposable
     {
+        // The geodata service's data: services/[folder/]name.GeoDataServer/ with WorkspaceType.xml,
+        // DefaultWorkingVersion.xml, Versions.xml and Replicas.xml.
+        [NonSerialized]
+        private readonly ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext context;
+
+        internal GeoDataServerProxy(IServerContext serverContext)
+        {
+            context = SiteData.Context(serverContext);
+        }
+
         public static GeoDataServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
         {
-            throw new NotImplementedException();
+            return new GeoDataServerProxy(ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.Open(server, service, "GeoDataServer", identity, userInfo));
         }
 
         public esriWorkspaceType GetWrappedWorkspaceType()
         {
-            throw new NotImplementedException();
+            return Answer(SiteData.Read<esriWorkspaceType>(context, "WorkspaceType.xml"));
         }
 
         public string GetDefaultWorkingVersion()
         {
-            throw new NotImplementedException();
+            return Answer(SiteData.Read<string>(context, "DefaultWorkingVersion.xml"));
         }
 
         public GPVersionInfo[] GetVersions()
         {
-            throw new NotImplementedException();
+            return Answer(SiteData.Read<GPVersionInfo[]>(context, "Versions.xml"));
         }
 
         public GPReplica[] GetReplicas()
         {
-            throw new NotImplementedException();
+            return Answer(SiteData.Read<GPReplica[]>(context, "Replicas.xml"));
         }
 
         public void Dispose()
@@ -351,8 +361,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public class GeoDataServerDcomProxy : GeoDataServerProxy
     {
         public GeoDataServerDcomProxy(IServerContext serverContext, bool releaseContext)
+            : base(serverContext)
         {
-            throw new NotImplementedException();
         }
     }
 
@@ -416,26 +426,34 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
     public enum esriReplicaAccessType
     {
+        esriReplicaAccessFull,
     }
 
     public enum esriReplicaModelType
     {
+        esriModelTypeFullGeodatabase,
     }
 
     public enum esriReplicaReconcilePolicyType
     {
+        esriReplicaResolveConflictsNone,
     }
 
     public enum esriReplicaRole
     {
+        esriReplicaRoleParent,
     }
 
     public enum esriReplicaState
     {
+        esriReplicaStateReady,
     }
 
     public enum esriVersionAccess
     {
+        esriVersionAccessPublic,
+        esriVersionAccessProtected,
+        esriVersionAccessPrivate,
     }
 
     public enum esriTransportType

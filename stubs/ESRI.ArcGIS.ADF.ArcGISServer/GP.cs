@@ -129,16 +129,45 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class GlobeServerProxy : IDisposable
+    public class GlobeServerProxy : ETagSupport, IDisposable
     {
-        public static GlobeServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
+        // The globe service's data: services/[folder/]name.GlobeServer/Layers.xml, the layers'
+        // GlobeLayerInfos in order, each with its parent layer's id (-1: top) as attribute parentLayerID.
+        [NonSerialized]
+        private readonly ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext context;
+
+        /// <summary>
+        /// The objects that the REST app's layer file (f=lyr) asks of a globe service's context: the
+        /// map service's, a group layer and globe service layers.
+        /// </summary>
+        static GlobeServerProxy()
         {
-            throw new NotImplementedException();
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MapServerProxy).TypeHandle);
+            ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.ObjectFactories["esriCarto.GroupLayer.1"] = () => new ESRI.ArcGIS.Carto.GroupLayer();
+            ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.ObjectFactories["esriGlobeCore.GlobeServerLayer.1"] = () => new ESRI.ArcGIS.GlobeCore.GlobeServerLayer();
         }
 
+        internal GlobeServerProxy(IServerContext serverContext)
+        {
+            context = SiteData.Context(serverContext);
+        }
+
+        public static GlobeServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
+        {
+            return new GlobeServerProxy(ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.Open(server, service, "GlobeServer", identity, userInfo));
+        }
+
+        /// <summary>
+        /// The layers under that parent (-1: the top layers), in data order.
+        /// </summary>
         public GlobeLayerInfo[] GetLayerInfos(int parentLayerID)
         {
-            throw new NotImplementedException();
+            System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(GlobeLayerInfo));
+            System.Collections.Generic.List<GlobeLayerInfo> layers = new System.Collections.Generic.List<GlobeLayerInfo>();
+            foreach (System.Xml.Linq.XElement layer in System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(context.DataPath, "Layers.xml")).Root.Elements())
+                if ((int)layer.Attribute("parentLayerID") == parentLayerID)
+                    layers.Add((GlobeLayerInfo)serializer.Deserialize(layer.CreateReader()));
+            return Answer(layers.ToArray());
         }
 
         public void Dispose()
@@ -223,8 +252,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public class GlobeServerDcomProxy : GlobeServerProxy
     {
         public GlobeServerDcomProxy(IServerContext serverContext, bool releaseContext)
+            : base(serverContext)
         {
-            throw new NotImplementedException();
         }
     }
 

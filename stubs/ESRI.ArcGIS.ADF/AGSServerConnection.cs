@@ -94,6 +94,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         internal SiteServerObjects(GISServerSite.Site site, string userInfo)
         {
             this.site = site;
+            // With the site's security off, every user may use everything, as a service connection.
             if (userInfo != null && site.SecurityEnabled)
             {
                 string[] parts = userInfo.Split(new char[] { ';' }, 2);
@@ -180,7 +181,10 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             XElement service = Configuration(name, typeName).Service;
             if ((string)service.Attribute("status") != "Started")
                 throw new InvalidOperationException("The service " + name + " (" + typeName + ") is not started.");
-            return new SiteServerContext(service);
+            SiteServerContext context = new SiteServerContext(service);
+            if ((string)service.Attribute("type") == "GlobeServer")
+                context.ServerObject = new SiteGlobeServer();
+            return context;
         }
 
         public IServerObjectConfigurationInfo GetConfigurationInfo(string name, string typeName)
@@ -264,7 +268,15 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IPropertySet Properties
         {
-            get { return ToPropertySet(GISServerSite.Site.ReadValues(service, "Properties")); }
+            get
+            {
+                // A service's cache and output directories resolve against the site folder, as the server sees them.
+                IDictionary<string, string> values = GISServerSite.Site.ReadValues(service, "Properties");
+                foreach (string key in new[] { "CacheDir", "OutputDir" })
+                    if (values.ContainsKey(key))
+                        values[key] = GISServerSite.Site.ResolvePath(values[key]);
+                return ToPropertySet(values);
+            }
         }
 
         /// <summary>
