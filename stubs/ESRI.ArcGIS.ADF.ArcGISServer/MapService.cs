@@ -496,6 +496,17 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             };
         }
 
+        /// <summary>A result's shape in the map's spatial reference, generalized or left out as the layer's result options say.</summary>
+        private static Geometry ResultShape(Geometry shape, SpatialReference from, SpatialReference mapSR, LayerDescription description)
+        {
+            LayerResultOptions options = description == null ? null : description.LayerResultOptions;
+            if (shape == null || (options != null && !options.IncludeGeometry))
+                return null;
+            Geometry projected = GeometryEngine.Project(shape, from, mapSR);
+            double offset = options == null || options.GeometryResultOptions == null ? 0 : options.GeometryResultOptions.MaximumAllowableOffset;
+            return offset > 0 ? RecordSelection.Generalize(projected, offset) : projected;
+        }
+
         private static string DisplayValue(Fields fields, Record record, string displayField)
         {
             int index = RecordSelection.FieldIndex(fields, displayField ?? "");
@@ -528,7 +539,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                     LayerID = layer.ID,
                     Name = DisplayValue(rows.Fields, r, layer.DisplayField),
                     Properties = Properties(rows.Fields, r),
-                    Shape = GeometryEngine.Project(RecordSelection.Shape(rows.Fields, r), from, mapSR),
+                    Shape = ResultShape(RecordSelection.Shape(rows.Fields, r), from, mapSR, description),
                 }));
                 if (identifyOption == esriIdentifyOption.esriIdentifyTop && found.Length > 0)
                     break;
@@ -570,7 +581,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                             FieldName = string.IsNullOrEmpty(fields[i].AliasName) ? fields[i].Name : fields[i].AliasName,
                             Value = value,
                             Properties = Properties(rows.Fields, row),
-                            Shape = GeometryEngine.Project(RecordSelection.Shape(rows.Fields, row), from, mapSR),
+                            Shape = ResultShape(RecordSelection.Shape(rows.Fields, row), from, mapSR, description),
                         });
                     }
                 }
