@@ -188,7 +188,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                 return new[] { simple.Label ?? "" };
             UniqueValueRenderer unique = renderer as UniqueValueRenderer;
             if (unique != null)
-                return unique.UniqueValueInfos.Select(u => u.Label ?? u.Value);
+                return unique.UniqueValueInfos.Select(u => u.Label ?? u.Value).Concat(unique.DefaultSymbol == null ? new string[0] : new[] { unique.DefaultLabel ?? "" });
             ClassBreaksRenderer breaks = renderer as ClassBreaksRenderer;
             if (breaks != null)
                 return breaks.ClassBreakInfos.Select(b => b.Label ?? "");
