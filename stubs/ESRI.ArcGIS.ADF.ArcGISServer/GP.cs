@@ -1,5 +1,8 @@
 // Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of the geoprocessing, mobile and globe services.
+// The geoprocessing proxies answer from the service's data through GPService.
 using System;
+using System.Xml.Serialization;
+using ESRI.ArcGIS.ADF.Connection.AGS;
 using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.ArcGISServer
@@ -38,54 +41,64 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     [Serializable]
     public class GPServerProxy : IDisposable
     {
+        private readonly GPService service;
+
+        /// <summary>
+        /// A proxy that answers from the service of a stand-in's server context (GPService).
+        /// </summary>
+        protected GPServerProxy(SiteServerContext context)
+        {
+            service = new GPService(context);
+        }
+
         public static GPServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
         {
-            throw new NotImplementedException();
+            return new GPServerProxy(SiteServerContext.Open(server, service, "GPServer", identity, userInfo));
         }
 
         public GPToolInfo[] GetTaskInfos()
         {
-            throw new NotImplementedException();
+            return service.TaskInfos;
         }
 
         public string GetResultMapServerName()
         {
-            throw new NotImplementedException();
+            return service.ResultMapServerName;
         }
 
         public esriExecutionType GetExecutionType()
         {
-            throw new NotImplementedException();
+            return service.ExecutionType;
         }
 
         public GPResult Execute(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment)
         {
-            throw new NotImplementedException();
+            return service.Execute(toolName, values, options, environment);
         }
 
         public string SubmitJob(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment)
         {
-            throw new NotImplementedException();
+            return service.SubmitJob(toolName, values, options, environment);
         }
 
         public esriJobStatus GetJobStatus(string jobID)
         {
-            throw new NotImplementedException();
+            return service.GetJobStatus(jobID);
         }
 
         public GPResult GetJobResult(string jobID, string[] parameterNames, GPResultOptions options)
         {
-            throw new NotImplementedException();
+            return service.GetJobResult(jobID, parameterNames, options);
         }
 
         public GPValue[] GetJobInputValues(string jobID, string[] parameterNames)
         {
-            throw new NotImplementedException();
+            return service.GetJobInputValues(jobID, parameterNames);
         }
 
         public JobMessage[] GetJobMessages(string jobID)
         {
-            throw new NotImplementedException();
+            return service.GetJobMessages(jobID);
         }
 
         public void Dispose()
@@ -214,8 +227,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public class GPServerDcomProxy : GPServerProxy
     {
         public GPServerDcomProxy(IServerContext serverContext, bool releaseContext)
+            : base(SiteData.Context(serverContext))
         {
-            throw new NotImplementedException();
         }
     }
 
@@ -246,15 +259,18 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public enum esriGPParameterDirection
     {
         esriGPParameterDirectionInput,
+        esriGPParameterDirectionOutput,
     }
 
     public enum esriGPParameterType
     {
         esriGPParameterTypeRequired,
+        esriGPParameterTypeOptional,
     }
 
     public enum esriJobMessageType
     {
+        esriJobMessageTypeInformative,
     }
 
     [Serializable]
@@ -309,6 +325,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(GPBoolean)), XmlInclude(typeof(GPDataFile)), XmlInclude(typeof(GPDate)), XmlInclude(typeof(GPDouble)), XmlInclude(typeof(GPLinearUnit)), XmlInclude(typeof(GPLong))]
+    [XmlInclude(typeof(GPRasterData)), XmlInclude(typeof(GPString)), XmlInclude(typeof(GPFeatureRecordSetLayer)), XmlInclude(typeof(GPMultiValue)), XmlInclude(typeof(GPRasterDataLayer)), XmlInclude(typeof(GPRecordSet))]
     public abstract class GPValue
     {
     }

@@ -57,14 +57,14 @@ namespace ESRI.ArcGIS.REST.GPServer
             
 
             //------check job details form
+            WriteLine("<form name=\"checkDetails\" onsubmit='document.forms[\"checkDetails\"].action = \"" + ScriptStringEncode(jobUrl) + "\" + document.getElementById(\"jobId\").value;'>");
             WriteLine("<table style=\"border:1px solid #000;\">");
             WriteLine("<tr>");
             WriteLine(string.Format("<td><b>{0} </b></td>", GetString("Rest_CheckJobDetailsLabel")));
             WriteLine("<td>");
-            WriteLine(string.Format("<input type=\"text\" name=\"jobId\" size=\"50\" value=\"{0}\" ", HttpUtility.HtmlEncode(handler.JobID)));
+            WriteLine(string.Format("<input type=\"text\" id=\"jobId\" name=\"jobId\" size=\"50\" value=\"{0}\" />", HttpUtility.HtmlEncode(handler.JobID)));
             WriteLine("</td>");
             WriteLine("</tr>");
-            WriteLine("<form name=\"checkDetails\" onsubmit='document.forms[\"checkDetails\"].action = \"" + ScriptStringEncode(jobUrl) + "\" + document.getElementById(\"jobId\").value;'>");
             WriteLine("<tr>");
             WriteLine(string.Format("<td>{0}</td>", GetString("Rest_ReturnMessagesLabel")));
             WriteLine("<td>");
@@ -76,8 +76,8 @@ namespace ESRI.ArcGIS.REST.GPServer
             WriteLine("<tr><td colspan=\"2\">");
             WriteLine(string.Format("<input type=\"submit\" value=\"{0}\" />", GetString("Rest_Check")));
             WriteLine("</td></tr>");
-            WriteLine("</form>");
             WriteLine("</table>");
+            WriteLine("</form>");
 
             WriteBreakingLine();
             //------check job details form end

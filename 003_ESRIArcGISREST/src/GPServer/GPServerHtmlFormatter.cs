@@ -37,7 +37,7 @@ namespace ESRI.ArcGIS.REST.GPServer
       foreach(ESRI.ArcGIS.ADF.ArcGISServer.GPToolInfo tool in handler.Tasks)
       {
         WriteLine(string.Format("<li><a href=\"{0}/{1}\">{1}</a></li>",
-          handler.RawUrl, tool.DisplayName));
+          handler.ServicesPath + "/" + handler.RawRestUriEncoded, tool.DisplayName));
       }
       WriteLine("</ul>");
 

@@ -22,7 +22,7 @@ namespace ESRI.ArcGIS.REST.GPServer
             : base(context, folder,GPServiceName)
         {
             this.taskName = taskName;
-            if (ToolInfo == null)
+            if (Errors.Count == 0 && ToolInfo == null)
             {
                 string msg = string.Format(GetString("Rest_GPTaskNotAvailable"), taskName); 
                 Errors.Add(msg);
@@ -40,7 +40,7 @@ namespace ESRI.ArcGIS.REST.GPServer
         public GPToolInfo ToolInfo
         {
             get {
-                if (toolInfo == null)
+                if (toolInfo == null && GPServiceInfo != null)
                 {
                     // Tasks are matched by exact, case-sensitive display name; the first match
                     // wins.

@@ -145,11 +145,9 @@ namespace ESRI.ArcGIS.REST.GPServer
 
             WriteBreakingLine("</table>");
 
-            // The caption test is on Synchronous, yet the synchronous case gets the submit-job
-            // captions; the caption pairs depend on this test as written.
-            string getCaption = (handler.ExecutionType == esriExecutionType.esriExecutionTypeSynchronous) ?
+            string getCaption = (handler.ExecutionType == esriExecutionType.esriExecutionTypeAsynchronous) ?
                 GetString("Rest_SubmitJobGET") : GetString("Rest_ExecuteTaskGET");
-            string postCaption = (handler.ExecutionType == esriExecutionType.esriExecutionTypeSynchronous) ?
+            string postCaption = (handler.ExecutionType == esriExecutionType.esriExecutionTypeAsynchronous) ?
                 GetString("Rest_SubmitJobPOST") : GetString("Rest_ExecuteTaskPOST");
             WriteLine(string.Format("<input type=\"submit\" value=\"{0}\" />", getCaption));
             // Both buttons post to the same action; the second switches the form method to POST

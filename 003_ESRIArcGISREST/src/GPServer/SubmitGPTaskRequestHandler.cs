@@ -186,7 +186,7 @@ namespace ESRI.ArcGIS.REST.GPServer
       {
         // Query names are compared against the lower-cased parameter name, so this match works
         // only when the incoming name is already lower case.
-        foreach (GPParameterInfo param in ToolInfo.ParameterInfo)
+        foreach (GPParameterInfo param in (ToolInfo == null ? new GPParameterInfo[0] : ToolInfo.ParameterInfo))
         {
           string paramName = param.Name;
           if (paramName.ToLower() == name)
@@ -251,6 +251,8 @@ namespace ESRI.ArcGIS.REST.GPServer
       PropertySet envProps;
       GPValue[] valArray;
       GetTaskParameters(out options, out envProps, out valArray);
+      if (Errors.Count > 0)
+        return;
       using (GPServerProxy proxy = GetProxy())
       {
         jobID = proxy.SubmitJob(ToolInfo.Name, valArray, options, envProps);
@@ -263,6 +265,8 @@ namespace ESRI.ArcGIS.REST.GPServer
       PropertySet envProps;
       GPValue[] valArray;
       GetTaskParameters(out options, out envProps, out valArray);
+      if (Errors.Count > 0)
+        return;
 
       if (Format == "kmz")
       {
@@ -343,9 +347,9 @@ namespace ESRI.ArcGIS.REST.GPServer
         {
           bool required = param.ParamType == esriGPParameterType.esriGPParameterTypeRequired;
           string paramName = param.Name;
-          // The indexer throws KeyNotFoundException for an input the user never supplied, because
-          // SetInputParameter adds only non-null values.
-          GPValue userValue = userInputs[paramName];
+          // An input the user never supplied is null: SetInputParameter adds only non-null values.
+          GPValue userValue;
+          userInputs.TryGetValue(paramName, out userValue);
           GPValue defaultValue = param.Value;
           // A missing required value uses the default when one exists and otherwise records an
           // error; optional parameters are passed through as given.
@@ -370,6 +374,9 @@ namespace ESRI.ArcGIS.REST.GPServer
 
     internal void ValidateRequest()
     {
+      // An unavailable service is an error recorded already.
+      if (GPServiceInfo == null)
+        return;
       if (IsAsyncRequest)
       {
         // If 'Submit Job' is not allowed, throw the exception
