@@ -104,7 +104,18 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         private static void RunJob(string file, GPRun run, string jobDirectory, string jobUrl)
         {
             UpdateJob(file, job => job.SetAttributeValue("status", esriJobStatus.esriJobExecuting.ToString()));
-            run.Run(jobDirectory, jobUrl);
+            try
+            {
+                run.Run(jobDirectory, jobUrl);
+            }
+            catch (Exception e)
+            {
+                // The checked inputs let the rule run; should it fail all the same, the job keeps
+                // executing (the statuses the REST app knows have no failure) and says why.
+                run.Messages.Add(new JobMessage { MessageType = esriJobMessageType.esriJobMessageTypeInformative, MessageDesc = e.Message });
+                UpdateJob(file, job => job.Element("Messages").ReplaceNodes(ToXml(run.Messages.ToArray())));
+                return;
+            }
             UpdateJob(file, job =>
             {
                 job.Element("Messages").ReplaceNodes(ToXml(run.Messages.ToArray()));
