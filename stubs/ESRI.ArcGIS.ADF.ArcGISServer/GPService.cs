@@ -71,7 +71,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             GPRun run = new GPRun((string)task.Attribute("rule"), tool, Inputs(tool, values), OutSR(options), ProcessSR(environment));
             run.Check();
             run.Run(null, null);
-            return new GPResult { Values = run.Results, Messages = run.Messages.ToArray() };
+            GPResult result = new GPResult { Values = run.Results, Messages = run.Messages.ToArray() };
+            return GPResultFormats.Format(tool.ParameterInfo.Where(p => p.Direction == esriGPParameterDirection.esriGPParameterDirectionOutput).ToArray(), result, options);
         }
 
         internal string SubmitJob(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment)
@@ -174,7 +175,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                 throw new InvalidOperationException("The job " + jobID + " has not succeeded.");
             GPToolInfo tool = FromXml<GPToolInfo>(Task((string)job.Attribute("task")).Element("GPToolInfo"));
             GPValue[] values = Pick(tool, esriGPParameterDirection.esriGPParameterDirectionOutput, FromXml<GPValue[]>(job.Element("Results").Elements().First()), parameterNames);
-            return new GPResult { Values = values, Messages = GetJobMessages(jobID) };
+            GPParameterInfo[] infos = parameterNames.Select(n => tool.ParameterInfo.First(p => p.Name == n)).ToArray();
+            return GPResultFormats.FormatEach(infos, new GPResult { Values = values, Messages = GetJobMessages(jobID) }, options);
         }
 
         /// <summary>

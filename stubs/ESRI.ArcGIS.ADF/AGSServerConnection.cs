@@ -85,14 +85,15 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         private readonly GISServerSite.Site site;
 
         /// <summary>
-        /// The user and roles of a user connection, null for a service connection (which sees all).
+        /// The user and roles of a user connection, null for a service connection or a site with
+        /// security off (which see all).
         /// </summary>
         private readonly string[] principals;
 
         internal SiteServerObjects(GISServerSite.Site site, string userInfo)
         {
             this.site = site;
-            if (userInfo != null)
+            if (userInfo != null && site.SecurityEnabled)
             {
                 string[] parts = userInfo.Split(new char[] { ';' }, 2);
                 principals = new string[] { parts[0] }.Concat(parts.Length > 1 ? parts[1].Split(',') : new string[0])

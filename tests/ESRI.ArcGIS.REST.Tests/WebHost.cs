@@ -215,7 +215,8 @@ namespace ESRI.ArcGIS.REST.Tests
 
             public override void EndOfRequest()
             {
-                Response.Body = Encoding.UTF8.GetString(output.ToArray());
+                Response.Bytes = output.ToArray();
+                Response.Body = Encoding.UTF8.GetString(Response.Bytes);
                 Done.Set();
             }
         }
@@ -230,6 +231,7 @@ namespace ESRI.ArcGIS.REST.Tests
         public int Status = 200;
         public List<string> Headers = new List<string>();
         public string Body = "";
+        public byte[] Bytes = new byte[0];
 
         /// <summary>
         /// The value of the first header of that name, or null.
