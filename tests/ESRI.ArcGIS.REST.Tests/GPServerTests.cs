@@ -123,6 +123,14 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Fact]
+        public void JobLinksItselfForKml()
+        {
+            string id = SubmitJob(host, Points + "&" + Km);
+            string kml = Encoding.UTF8.GetString(Unzip(host.Send("GET", BufferJob + "jobs/" + id + "/kml/job.kmz", null).Bytes));
+            Assert.Contains("/rest/services/GP/BufferJob/GPServer/BufferPoints/jobs/" + id + "?f=kmz</href>", kml);
+        }
+
+        [Fact]
         public void JobGivesEachResultAndInput()
         {
             string id = SubmitJob(host, Points + "&" + Km);
@@ -164,16 +172,18 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Theory]
-        [InlineData("", 10, 50)]
-        [InlineData("&env:outSR=102100", 1113194.9, 6446275.8)]
-        public void BufferPolygonsAreInTheOutputSpatialReferenceElseTheInputs(string outSR, double x, double y)
+        [InlineData("", 10, 50, 0.01797)]
+        [InlineData("&env:outSR=102100", 1113194.9, 6446275.8, 2000)]
+        [InlineData("&env:processSR=32632", 10, 50, 0.02790)]
+        public void BufferIsMadeInTheProcessingSpatialReferenceAndGivenInTheOutputOneElseTheInputs(string env, double x, double y, double width)
         {
-            dynamic result = Json(host.Send("GET", Buffer + "execute?f=json&" + Points + "&" + Km + outSR, null).Body);
+            dynamic result = Json(host.Send("GET", Buffer + "execute?f=json&" + Points + "&" + Km + env, null).Body);
             dynamic ring = result["results"][0]["value"]["features"][0]["geometry"]["rings"][0];
             double[] xs = ((object[])ring).Select(p => Convert.ToDouble(((object[])p)[0])).ToArray();
             double[] ys = ((object[])ring).Select(p => Convert.ToDouble(((object[])p)[1])).ToArray();
             Assert.Equal(x, (xs.Min() + xs.Max()) / 2, 0);
             Assert.Equal(y, (ys.Min() + ys.Max()) / 2, 0);
+            Assert.Equal(width, xs.Max() - xs.Min(), 5);
         }
 
         [Fact]
