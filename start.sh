@@ -42,9 +42,9 @@ sed -i -e "/<Port>[0-9]*<\/Port>/d" -e "s#</Config>#  <Port>$PORT</Port>\n</Conf
 grep -q "<SoapUrl>" "$RUN_DIR/instance/rest/rest.config" || \
   sed -i "s#</ServerName>#&\n    <SoapUrl>http://127.0.0.1:$PORT/ArcGIS/services</SoapUrl>#" "$RUN_DIR/instance/rest/rest.config"
 # The site's server directories get absolute urls on this port (the REST app downloads from them), and
-# nginx serves the output and cache directories at those urls.
+# nginx serves the output, cache and jobs directories at those urls.
 sed -i -E "s#(<ServerDirectory [^>]*url=\")(http://127\.0\.0\.1:[0-9]+)?/#\1http://127.0.0.1:$PORT/#" "$RUN_DIR/site/site.xml"
-DIR_LOCATIONS=$(sed -n -E "s#.*<ServerDirectory path=\"([^\"/][^\"]*)\" type=\"esriSDT(Output|Cache)\" url=\"http://127\.0\.0\.1:[0-9]+(/[^\"]*)\".*#    location \3/ { alias $RUN_DIR/site/\1/; }#p" "$RUN_DIR/site/site.xml")
+DIR_LOCATIONS=$(sed -n -E "s#.*<ServerDirectory path=\"([^\"/][^\"]*)\" type=\"esriSDT(Output|Cache|Jobs)\" url=\"http://127\.0\.0\.1:[0-9]+(/[^\"]*)\".*#    location \3/ { alias $RUN_DIR/site/\1/; }#p" "$RUN_DIR/site/site.xml")
 
 export GIS_SITE_DIR="$RUN_DIR/site"
 export MONO_IOMAP=all

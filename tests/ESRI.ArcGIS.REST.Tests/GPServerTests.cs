@@ -139,7 +139,30 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Equal(TwoBuffers, (double)Amf3.Read(host.Send("GET", job + "results/Total_Area?f=amf", null).Bytes)["value"], 0);
             Assert.Equal(2, ((object[])Json(host.Send("GET", job + "results/Output_Polygons?f=json&returnType=data", null).Body)["value"]["features"]).Length);
             Assert.Equal("/ArcGIS/jobs/" + id + "/report.csv", Json(host.Send("GET", job + "results/Report?f=json", null).Body)["value"]["url"]);
+            Assert.Equal(2, ((object[])Json(host.Send("GET", job + "inputs/Input_Points?f=json", null).Body)["value"]["features"]).Length);
             Assert.Equal("esriKilometers", Json(host.Send("GET", job + "inputs/Distance?f=json", null).Body)["value"]["units"]);
+        }
+
+        [Fact]
+        public void PolygonsResultIsTheResultMapServicesImage()
+        {
+            string polygons = BufferJob + "jobs/" + SubmitJob(host, Points + "&" + Km) + "/results/Output_Polygons";
+            dynamic image = Json(host.Send("GET", polygons + "?f=json", null).Body)["value"]["mapImage"];
+            Assert.Equal("0 60 400", image["extent"]["xmin"] + " " + image["extent"]["ymax"] + " " + image["width"]);
+            Response png = host.Send("GET", polygons + "?f=image&size=300,200", null);
+            // The PNG header's width and height, big-endian at bytes 16 and 20.
+            Assert.Equal("image/png 300x200", png.Header("Content-Type") + " " + (png.Bytes[18] << 8 | png.Bytes[19]) + "x" + (png.Bytes[22] << 8 | png.Bytes[23]));
+            Assert.Contains("<LatLonBox>", Encoding.UTF8.GetString(Unzip(host.Send("GET", polygons + "?f=kmz", null).Bytes)));
+        }
+
+        [Fact]
+        public void PolygonsResultLinksTheMapImageForKml()
+        {
+            string id = SubmitJob(host, Points + "&" + Km);
+            string kml = Encoding.UTF8.GetString(Unzip(host.Send("GET", BufferJob + "jobs/" + id + "/results/Output_Polygons/kml/mapImage.kmz?minLodPixels=64", null).Bytes));
+            Assert.Contains("<LookAt><longitude>10</longitude><latitude>50</latitude>", kml.Replace(" ", "").Replace("\n", "").Replace("\r", ""));
+            Assert.Contains("<LatLonAltBox><north>90</north><south>-90</south><east>180</east><west>-180</west></LatLonAltBox><Lod><minLodPixels>64</minLodPixels><maxLodPixels>-1</maxLodPixels>", kml.Replace(" ", "").Replace("\n", "").Replace("\r", ""));
+            Assert.Contains("/jobs/" + id + "/results/Output_Polygons</href>", kml);
         }
 
         [Theory]
