@@ -64,12 +64,22 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             throw new ArgumentException("The task " + toolName + " is not in the service " + context.Name + ".");
         }
 
-        internal GPResult Execute(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment)
+        /// <summary>
+        /// A run of the task on checked inputs.
+        /// </summary>
+        private GPRun Prepare(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment, out GPToolInfo tool)
         {
             XElement task = Task(toolName);
-            GPToolInfo tool = FromXml<GPToolInfo>(task.Element("GPToolInfo"));
+            tool = FromXml<GPToolInfo>(task.Element("GPToolInfo"));
             GPRun run = new GPRun((string)task.Attribute("rule"), tool, Inputs(tool, values), OutSR(options), ProcessSR(environment));
             run.Check();
+            return run;
+        }
+
+        internal GPResult Execute(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment)
+        {
+            GPToolInfo tool;
+            GPRun run = Prepare(toolName, values, options, environment, out tool);
             run.Run(null, null);
             GPResult result = new GPResult { Values = run.Results, Messages = run.Messages.ToArray() };
             return GPResultFormats.Format(tool.ParameterInfo.Where(p => p.Direction == esriGPParameterDirection.esriGPParameterDirectionOutput).ToArray(), result, options);
@@ -77,10 +87,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
 
         internal string SubmitJob(string toolName, GPValue[] values, GPResultOptions options, PropertySet environment)
         {
-            XElement task = Task(toolName);
-            GPToolInfo tool = FromXml<GPToolInfo>(task.Element("GPToolInfo"));
-            GPRun run = new GPRun((string)task.Attribute("rule"), tool, Inputs(tool, values), OutSR(options), ProcessSR(environment));
-            run.Check();
+            GPToolInfo tool;
+            GPRun run = Prepare(toolName, values, options, environment, out tool);
 
             string id = "j" + Guid.NewGuid().ToString("N");
             XElement directory = JobsDirectory();
