@@ -237,6 +237,9 @@ namespace ESRI.ArcGIS.REST.Tests
             int jobs = Directory.Exists(Path.Combine(host.SiteDir, "jobs")) ? Directory.GetDirectories(Path.Combine(host.SiteDir, "jobs")).Length : 0;
             Assert.Contains("The parameter Distance is not specified.", host.Send("GET", Buffer + "execute?f=json&" + Points, null).Body);
             Assert.Contains("The parameter Distance is not specified.", host.Send("GET", BufferJob + "submitJob?f=json&" + Points, null).Body);
+            Response form = host.Send("GET", BufferJob + "submitJob?f=html&" + Points, null);
+            Assert.Null(form.Header("Location"));
+            Assert.Contains("The parameter Distance is not specified.", form.Body);
             Assert.Equal(jobs, Directory.Exists(Path.Combine(host.SiteDir, "jobs")) ? Directory.GetDirectories(Path.Combine(host.SiteDir, "jobs")).Length : 0);
         }
 

@@ -392,7 +392,7 @@ namespace ESRI.ArcGIS.REST.GPServer
             SubmitJob();
 
             // if format is html, redirect to the job page
-            if (Format == "html")
+            if (Format == "html" && JobID != null)
             {
               // The redirect replaces the trailing "submitJob" segment, so
               // ".../Task/submitJob?x=1" becomes ".../Task/jobs/<jobID>". The URL must contain
