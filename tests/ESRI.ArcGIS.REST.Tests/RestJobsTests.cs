@@ -23,7 +23,7 @@ namespace ESRI.ArcGIS.REST.Tests
         [Fact]
         public void ServicesDirectoryListsTheStartedWebServices()
         {
-            Assert.Equal("{\"currentVersion\":10.01,\"folders\":[\"Folder1\",\"Secure\"],\"services\":["
+            Assert.Equal("{\"currentVersion\":10.01,\"folders\":[\"Folder1\",\"GP\",\"Secure\"],\"services\":["
                 + "{\"name\":\"Map1\",\"type\":\"MapServer\"},{\"name\":\"Map1\",\"type\":\"FeatureServer\"},{\"name\":\"Geometry\",\"type\":\"GeometryServer\"},"
                 + "{\"name\":\"Addresses\",\"type\":\"GeocodeServer\"},{\"name\":\"Network\",\"type\":\"MapServer\"},{\"name\":\"Network\",\"type\":\"NAServer\"}]}",
                 host.Send("GET", "services?f=json", null).Body);
