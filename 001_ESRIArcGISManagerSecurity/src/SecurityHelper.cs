@@ -374,7 +374,7 @@ namespace ESRI.ArcGIS.Manager.Security
 		/// </summary>
 		public static void UpdateTokenPage(string oldTokenTime, string newTokenTime)
 		{
-			string tokenPage = HttpContext.Current.Server.MapPath(AGSInstanceUtil.GetTokensVirtualPath());
+			string tokenPage = AGSInstanceUtil.GetWebApplicationForTokensDirectory().PhysicalPath;
 			tokenPage += "gettoken.html";
 
 			SecurityPermission sp = new SecurityPermission(SecurityPermissionFlag.UnmanagedCode);
@@ -423,7 +423,7 @@ namespace ESRI.ArcGIS.Manager.Security
 		/// </summary>
 		public static void UpdatePasswordPage(string fromEmailAddress)
 		{
-			string passwordPage = HttpContext.Current.Server.MapPath(AGSInstanceUtil.GetSecurityVirtualPath());
+			string passwordPage = AGSInstanceUtil.GetWebApplicationForSecurityDirectory().PhysicalPath;
 			passwordPage += "passwordmanager.aspx";
 
 			SecurityPermission sp = new SecurityPermission(SecurityPermissionFlag.UnmanagedCode);

@@ -5,9 +5,10 @@ using ESRI.ArcGIS.Server;
 namespace ESRI.ArcGIS.Manager.ServerManager
 {
     /// <summary>
-    /// The server as a whole, through its admin and server object manager.
+    /// The server as a whole, through its admin and server object manager; its permissions and
+    /// security switch through the admin.
     /// </summary>
-    internal class ArcGISServerManager : ServerManagerBase, IArcGISServerManager
+    internal class ArcGISServerManager : ServerManagerBase, IArcGISServerManager, IPermissionsManager
     {
         private const int BingMapsStatusValid = 0;
         private const int BingMapsKeyNotFound = 1;
@@ -70,6 +71,46 @@ namespace ESRI.ArcGIS.Manager.ServerManager
             object status = info.GetProperty("BingMapsStatus");
             retCode = status == null ? BingMapsKeyNotFound : Convert.ToInt32(status);
             key = retCode == BingMapsStatusValid ? info.GetProperty("BingMapsAppID") as string ?? string.Empty : string.Empty;
+        }
+
+        private ESRI.ArcGIS.Server.IPermissionsManager Permissions
+        {
+            get { return (ESRI.ArcGIS.Server.IPermissionsManager)_svrAdmin; }
+        }
+
+        public void AllowPermission(string principal, string resource, string operation)
+        {
+            Permissions.AllowPermission(principal, resource, operation);
+        }
+
+        public void DenyPermission(string principal, string resource, string operation)
+        {
+            Permissions.DenyPermission(principal, resource, operation);
+        }
+
+        public bool CheckPermission(string principal, string resource, string operation)
+        {
+            return Permissions.CheckPermission(principal, resource, operation);
+        }
+
+        public string[] GetPrincipalsWithPermissionOnResource(string resource, string operation)
+        {
+            return Permissions.GetPrincipalsWithPermissionOnResource(resource, operation);
+        }
+
+        public bool CheckForDescendantsWithDifferentPermissions(string principal, string resource, string operation)
+        {
+            return Permissions.CheckForDescendentsWithDifferentPermissions(principal, resource, operation);
+        }
+
+        public bool IsSecurityEnabled()
+        {
+            return ((IServerObjectAdmin4)_svrAdmin).IsSecurityEnabled;
+        }
+
+        public void EnableSecurity(bool enableSecurity)
+        {
+            ((IServerObjectAdmin4)_svrAdmin).IsSecurityEnabled = enableSecurity;
         }
     }
 }

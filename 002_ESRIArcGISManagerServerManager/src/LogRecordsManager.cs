@@ -35,7 +35,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
             {
                 log.Add(new XElement("Msg",
                     new XAttribute("time", record.Time.ToString("s", CultureInfo.InvariantCulture)),
-                    new XAttribute("type", record.Level),
+                    new XAttribute("type", record.Level == (int)LogLevelEnum.Error ? "ERROR" : ((LogLevelEnum)record.Level).ToString()),
                     new XAttribute("code", record.Code),
                     new XAttribute("target", record.Target ?? string.Empty),
                     new XAttribute("thread", record.Thread ?? string.Empty),

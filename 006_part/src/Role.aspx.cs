@@ -351,13 +351,12 @@ public partial class Security_Role : ManagerWebPage
         m_roleProvider.RemoveUsersFromRoles(addUsers.ToArray(), roleNames);
 
       success = true;
-      // An update reports the "created" message, and AddRole reports the "updated" one.
-      resultMsg = Resources.ManagerResources.RoleCreatedMsg;
+      resultMsg = Resources.ManagerResources.RoleUpdatedMsg;
     }
     catch (Exception ex)
     {
       success = false;
-      resultMsg = Resources.ManagerResources.RoleCreatedFailedMsg + " " + ex.Message;
+      resultMsg = Resources.ManagerResources.RoleUpdatedFailedMsg + " " + ex.Message;
     }
     SetResultMessage(resultMsg);
     return success;
@@ -407,12 +406,12 @@ public partial class Security_Role : ManagerWebPage
         m_roleProvider.AddUsersToRoles(lb2List.ToArray(), roleNames);
       }
 
-      resultMsg = Resources.ManagerResources.RoleUpdatedMsg;
+      resultMsg = Resources.ManagerResources.RoleCreatedMsg;
     }
     catch (Exception ex)
     {
       success = false;
-      resultMsg = Resources.ManagerResources.RoleUpdatedFailedMsg + " " + ex.Message;
+      resultMsg = Resources.ManagerResources.RoleCreatedFailedMsg + " " + ex.Message;
     }
     SetResultMessage(resultMsg);
     return success;

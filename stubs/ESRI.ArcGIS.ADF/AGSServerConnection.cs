@@ -160,6 +160,11 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         public bool IsSecurityEnabled
         {
             get { return site.SecurityEnabled; }
+            set
+            {
+                site.SecurityEnabled = value;
+                site.Save();
+            }
         }
 
         public bool IsAdminUser(string userName)

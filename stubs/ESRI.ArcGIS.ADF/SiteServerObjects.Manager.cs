@@ -295,7 +295,9 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         public void AddServerDirectory(IServerDirectory3 directory)
         {
             GISServerSite.Site site = GISServerSite.Site.Load();
-            if (string.IsNullOrEmpty(directory.Path) || site.ServerDirectory(directory.Path) != null)
+            if (string.IsNullOrEmpty(directory.Path))
+                throw new ArgumentException("The directory path is required.");
+            if (site.ServerDirectory(directory.Path) != null)
                 throw new ArgumentException("The directory " + directory.Path + " is already a server directory.");
             XElement element = new XElement("ServerDirectory");
             WriteServerDirectory(element, directory);

@@ -58,7 +58,7 @@ namespace ESRI.ArcGIS.Server
 
     public partial interface IServerObjectAdmin4
     {
-        bool IsSecurityEnabled { get; }
+        bool IsSecurityEnabled { get; set; }
     }
 
     public partial interface IServerObjectAdmin7

@@ -124,7 +124,7 @@ namespace GISServerSite
             AddElement(new XElement("LogRecord",
                 new XAttribute("time", DateTime.Now.ToString("s", CultureInfo.InvariantCulture)),
                 new XAttribute("level", level), new XAttribute("code", code), new XAttribute("target", target ?? string.Empty),
-                new XAttribute("machine", Environment.MachineName), message));
+                new XAttribute("machine", ServerName), message));
             foreach (XElement old in LogRecords.Reverse().Skip(MaxLogRecords).ToList())
                 old.Remove();
         }

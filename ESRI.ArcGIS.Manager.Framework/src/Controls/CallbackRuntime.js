@@ -38,10 +38,21 @@ var CallbackButton = {
         WebForm_DoCallback(uniqueId, parts.join("&"), CallbackButton.ApplyResults, clientId, CallbackButton.OnError, true);
     },
 
+    // ASP.NET's callback loop clears a pending callback only after this returns, and a callback
+    // started meanwhile re-enters that loop: the results are applied once the loop is done, each on
+    // its own so that one that throws leaves the others (and later callbacks) working.
     ApplyResults: function (text, context) {
         var results = text ? JSON.parse(text) : [];
-        for (var i = 0; i < results.length; i++)
-            CallbackButton.ApplyResult(results[i]);
+        setTimeout(function () {
+            for (var i = 0; i < results.length; i++) {
+                try {
+                    CallbackButton.ApplyResult(results[i]);
+                } catch (e) {
+                    if (window.console)
+                        console.error(e);
+                }
+            }
+        }, 0);
     },
 
     ApplyResult: function (result) {

@@ -22,6 +22,8 @@ namespace ESRI.ArcGIS.Manager.Framework.Controls
 
         private readonly CallbackResultCollection callbackResults = new CallbackResultCollection();
 
+        private Exception callbackError;
+
         /// <summary>
         /// The arguments of the current callback by name; a name the client did not send gives null.
         /// </summary>
@@ -49,11 +51,23 @@ namespace ESRI.ArcGIS.Manager.Framework.Controls
         {
             callbackArguments = HttpUtility.ParseQueryString(eventArgument ?? string.Empty);
             callbackResults.Clear();
-            OnCallback();
+            callbackError = null;
+            // Mono sends a failed callback's message with the results glued on: the failure is
+            // thrown again from GetCallbackResult, whose message goes alone.
+            try
+            {
+                OnCallback();
+            }
+            catch (Exception e)
+            {
+                callbackError = e;
+            }
         }
 
         string ICallbackEventHandler.GetCallbackResult()
         {
+            if (callbackError != null)
+                throw callbackError;
             return callbackResults.ToString();
         }
 
