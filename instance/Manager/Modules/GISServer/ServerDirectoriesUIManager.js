@@ -48,15 +48,23 @@ var ServerDirectoriesUIManager = {
     EditServerDirectoryDetails: function (index) {
         var dir = ServerDirectoriesUIManager.Directories[index];
         ServerDirectoriesUIManager.EditedIndex = index;
-        document.getElementById("lblInformation").textContent = ServerDirectoriesUIManager.EditExistingDirectoryMessage;
-        document.getElementById("txtPath").value = dir.Path;
+        ServerDirectoriesUIManager.ShowDialog(ServerDirectoriesUIManager.EditExistingDirectoryMessage, dir);
+    },
+
+    // Opens the edit panel over a directory (its path fixed) or, with none, empty for a new one.
+    ShowDialog: function (title, dir) {
+        ServerDirectoriesUIManager.ClearOperationError();
+        document.getElementById("lblInformation").textContent = title;
+        var path = document.getElementById("txtPath");
+        path.value = dir.Path || "";
+        path.readOnly = ServerDirectoriesUIManager.EditedIndex >= 0;
         var types = document.getElementById("lstDirectoryTypes");
-        types.value = String(dir.Type);
-        ServerDirectoriesUIManager.ChangeInputType(types);
+        types.value = ServerDirectoriesUIManager.EditedIndex >= 0 ? String(dir.Type) : ServerDirectoriesUIManager.DirectoryType();
         document.getElementById("txtUrl").value = dir.Url || "";
         document.getElementById("txtDescription").value = dir.Description || "";
         document.getElementById("lstCleaningModeTypes").value = String(dir.CleaningMode || 0);
         document.getElementById("txtMaxFileAge").value = dir.MaxFileAge || 0;
+        ServerDirectoriesUIManager.ChangeInputType(types);
         var popup = $find("ServerDirectoryPopupExtender");
         if (popup)
             popup.show();
@@ -108,10 +116,7 @@ document.addEventListener("DOMContentLoaded", function () {
     document.getElementById("btnOk").onclick = function () { ServerDirectoriesUIManager.OnOkClick(); return false; };
     document.getElementById("cmdEditDirectory").onclick = function () {
         ServerDirectoriesUIManager.EditedIndex = -1;
-        document.getElementById("lblInformation").textContent = ServerDirectoriesUIManager.AddNewDirectoryMessage;
-        var popup = $find("ServerDirectoryPopupExtender");
-        if (popup)
-            popup.show();
+        ServerDirectoriesUIManager.ShowDialog(ServerDirectoriesUIManager.AddNewDirectoryMessage, {});
         return false;
     };
     ServerDirectoriesUIManager.ChangeDirectoryType(document.getElementById("ddlServerDirectoryTypes"));
