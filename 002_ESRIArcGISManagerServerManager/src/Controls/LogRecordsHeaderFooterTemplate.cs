@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
+using System.Web.UI.WebControls;
 
 namespace ESRI.ArcGIS.Manager.ServerManager.Controls
 {
@@ -51,6 +52,21 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
         protected override int[] ColumnWidths
         {
             get { return ShownColumns(_mask).ConvertAll(i => Constants.GetLogColumnHeaders()[i] == "Msg_Text" ? 400 : 100).ToArray(); }
+        }
+
+        /// <summary>
+        /// The column titles sort the list on their column (LogRecordsUIManager.SortBy).
+        /// </summary>
+        protected override TableRow CreateHeaderRow()
+        {
+            TableRow row = base.CreateHeaderRow();
+            List<int> shown = ShownColumns(_mask);
+            for (int i = 0; i < row.Cells.Count && i < shown.Count; i++)
+            {
+                row.Cells[i].CssClass = "list-header sortable";
+                row.Cells[i].Attributes["onclick"] = string.Format("LogRecordsUIManager.SortBy('{0}');", Constants.GetLogColumnHeaders()[shown[i]]);
+            }
+            return row;
         }
 
         protected override string NoItemsMessage

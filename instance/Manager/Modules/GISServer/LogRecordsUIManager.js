@@ -5,6 +5,9 @@
 var LogRecordsUIManager = {
     CurrentLogMask: "11111100000",
     PageNumber: 0,
+    // The column the list is sorted on ("" unsorted) and its order (ASC or DESC).
+    SortColumn: "",
+    SortOrder: "",
 
     Value: function (id) {
         var element = document.getElementById(id);
@@ -17,8 +20,8 @@ var LogRecordsUIManager = {
         CallbackButton.Invoke("btnRefreshLog", {
             pageNum: pageNum,
             logMask: LogRecordsUIManager.CurrentLogMask,
-            sort: "",
-            sortorder: "",
+            sort: LogRecordsUIManager.SortColumn,
+            sortorder: LogRecordsUIManager.SortOrder,
             level: LogRecordsUIManager.Value("ddlLevel"),
             host: LogRecordsUIManager.Value("ddlHost"),
             config: LogRecordsUIManager.Value("ddlConfiguration"),
@@ -39,6 +42,24 @@ var LogRecordsUIManager = {
         LogRecordsUIManager.GoToPage(0);
     },
 
+    // A column title: sorts on its column, the other way round on a second click.
+    SortBy: function (column) {
+        LogRecordsUIManager.SortOrder = column === LogRecordsUIManager.SortColumn && LogRecordsUIManager.SortOrder === "ASC" ? "DESC" : "ASC";
+        LogRecordsUIManager.SortColumn = column;
+        LogRecordsUIManager.GoToPage(0);
+    },
+
+    // The log settings' Save: path, size, level and maximum number of files to btnSaveLogSettings.
+    SaveLogSettings: function () {
+        document.getElementById("lblLogSettingsError").textContent = "";
+        CallbackButton.Invoke("btnSaveLogSettings", {
+            logpath: LogRecordsUIManager.Value("txtLogFilePath"),
+            logsize: LogRecordsUIManager.Value("txtLogFileSize"),
+            loglevel: LogRecordsUIManager.Value("ddlLogLevel"),
+            logMaxFiles: LogRecordsUIManager.Value("txtLogMaxFiles")
+        });
+    },
+
     // A changed filter shows the first page of the records it selects.
     ConstrainOnLevel: function () { LogRecordsUIManager.GoToPage(0); },
     ConstrainOnHost: function () { LogRecordsUIManager.GoToPage(0); },
@@ -50,8 +71,15 @@ var LogRecordsUIManager = {
     },
 
     OnLogSettingsSaveError: function (message) {
-        alert(message);
+        document.getElementById("lblLogSettingsError").textContent = message;
     }
 };
 
-document.addEventListener("DOMContentLoaded", function () { LogRecordsUIManager.GoToPage(0); });
+document.addEventListener("DOMContentLoaded", function () {
+    // The server's log settings as the page's script gives them.
+    if (LogRecordsUIManager.ServerLogFilePath !== undefined)
+        document.getElementById("txtLogFilePath").value = LogRecordsUIManager.ServerLogFilePath;
+    if (LogRecordsUIManager.LogMaxFiles !== undefined)
+        document.getElementById("txtLogMaxFiles").value = LogRecordsUIManager.LogMaxFiles;
+    LogRecordsUIManager.GoToPage(0);
+});
