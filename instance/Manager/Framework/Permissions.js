@@ -44,3 +44,10 @@ function switchview(domain) {
         listBox2: listNames(document.getElementById(allowedRolesClientID))
     });
 }
+
+// Before the user and role pages post: the names in their available and assigned lists go into the
+// hidden fields listBox1Values and listBox2Values, which their code-behind reads.
+function writeListValues(available, assigned) {
+    document.getElementById("listBox1Values").value = listNames(available);
+    document.getElementById("listBox2Values").value = listNames(assigned);
+}

@@ -1,19 +1,12 @@
 <%@ Control Language="C#" Inherits="Security_UserControls_RolesCollapsibleListView" %>
 <%@ Register TagPrefix="uc" TagName="SearchFor" Src="~/Modules/Security/UserControls/SearchFor.ascx" %>
-<asp:Image ID="Image2" runat="server" />
-<asp:HyperLink ID="cmdAddRole" runat="server" Text="Add Role" />
-<table><tr id="cmdBar" runat="server"><td></td></tr></table>
-<uc:SearchFor ID="SearchPanel" runat="server" />
-<asp:Label ID="Label1" runat="server" />
-<asp:RadioButton ID="rbLocal" runat="server" />
-<asp:RadioButton ID="rbDomain" runat="server" />
-<table><tr id="domainBar" runat="server"><td></td></tr></table>
-<asp:Repeater ID="dtlRoles" runat="server" />
-<asp:Panel ID="RolesPanel" runat="server"></asp:Panel>
-<asp:Label ID="lblProviderErrorMsg" runat="server" />
-<div id="divProviderError" runat="server"></div>
-<asp:Label ID="lblErrMsg" runat="server" />
+<script type="text/javascript" src="<%= ResolveUrl("~/Modules/Security/UserControls/SecurityList.js") %>"></script>
+<table><tr id="cmdBar" runat="server"><td><asp:Image ID="Image2" runat="server" ImageUrl="~/Framework/images/edit_16x16.png" /> <asp:HyperLink ID="cmdAddRole" runat="server" Text="Add Role" NavigateUrl="~/Modules/Security/Role.aspx" /></td><td><uc:SearchFor ID="SearchPanel" runat="server" /></td></tr></table>
+<table><tr id="domainBar" runat="server"><td><asp:Label ID="Label1" runat="server" Text="Show:" /> <asp:RadioButton ID="rbLocal" runat="server" GroupName="view" Text="Local" Checked="true" /> <asp:RadioButton ID="rbDomain" runat="server" GroupName="view" Text="Domain" /></td></tr></table>
+<div id="divProviderError" runat="server" visible="false"><asp:Label ID="lblProviderErrorMsg" runat="server" CssClass="error" /></div>
+<asp:Label ID="lblErrMsg" runat="server" CssClass="error" />
 <asp:Panel ID="ErrorMessage" runat="server"></asp:Panel>
+<asp:Panel ID="RolesPanel" runat="server"><table cellpadding="0" cellspacing="0" width="94%"><tbody><asp:Repeater ID="dtlRoles" runat="server" /></tbody></table></asp:Panel>
 <mgr:CallbackButton style="display:none" ID="cbtnDelete" runat="server" Text="Delete" OnClick="btnDelete_Click" />
 <mgr:CallbackButton style="display:none" ID="cbtnSearch" runat="server" Text="Search" OnClick="btnSearch_Click" />
 <mgr:CallbackButton style="display:none" ID="btnSwitchPageNumber" runat="server" Text="Switch Page Number" OnClick="SwitchPageNumber" />
