@@ -48,11 +48,10 @@ function onEnter(event, textBoxId) {
     return true;
 }
 
-// pageNumber: zero-based, of the last search's results (the users list reads searchString, the
-// roles list searchstring).
+// pageNumber: zero-based, of the last search's results.
 function switchPageNumber(pageNumber) {
     document.body.style.cursor = "wait";
-    CallbackButton.Invoke(btnSwitchPageNumberClientID, { pagenumber: pageNumber, searchString: currentSearchString, searchstring: currentSearchString, arg2: isDomainView() });
+    CallbackButton.Invoke(btnSwitchPageNumberClientID, { pagenumber: pageNumber, searchString: currentSearchString, arg2: isDomainView() });
 }
 
 function switchview(domain) {
