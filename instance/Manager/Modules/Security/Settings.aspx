@@ -8,11 +8,12 @@
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<asp:Label ID="Label1" runat="server" />
-<asp:Label ID="Label2" runat="server" />
-<asp:Label ID="Label3" runat="server" />
-<asp:TextBox ID="txtProviderName" runat="server" />
-<asp:Button ID="btnLaunchSecuritySettingsWizard" runat="server" Text="Launch Security Settings Wizard" />
+<fieldset><legend><asp:Label ID="Label1" runat="server" Text="Users and roles" /></legend>
+<asp:Label ID="Label2" runat="server" Text="The GIS server's users and roles are kept in:" AssociatedControlID="txtProviderName" />
+<asp:TextBox ID="txtProviderName" runat="server" ReadOnly="true" Columns="50" />
+<asp:Label ID="Label3" runat="server" Text="The wizard changes where they are kept, how users log in and the e-mail settings." />
+<asp:Button ID="btnLaunchSecuritySettingsWizard" runat="server" Text="Change Security Settings..." OnClientClick="SecurityWizard.Open();return false;" />
+</fieldset>
 <uc:SecuritySettings ID="SecuritySettings2" runat="server" />
 <uc:SecuritySettingsWizard ID="SecuritySettings1" runat="server" />
 </form>
