@@ -20,6 +20,14 @@ namespace ESRI.ArcGIS.Manager.Tests
         /// <summary>
         /// A new app; change may alter the copied web root before the app starts.
         /// </summary>
+        /// <summary>
+        /// The copied site folder the app's GIS server keeps its store in.
+        /// </summary>
+        public string SiteDir
+        {
+            get { return host.SiteDir; }
+        }
+
         public static ManagerHost Create(Action<string> change = null)
         {
             string site = WebHost.CopyFromRepository("site");
