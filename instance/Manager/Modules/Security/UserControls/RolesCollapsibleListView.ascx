@@ -4,7 +4,7 @@
 <table><tr id="cmdBar" runat="server"><td><asp:Image ID="Image2" runat="server" ImageUrl="~/Framework/images/edit_16x16.png" /> <asp:HyperLink ID="cmdAddRole" runat="server" Text="Add Role" NavigateUrl="~/Modules/Security/Role.aspx" /></td><td><uc:SearchFor ID="SearchPanel" runat="server" /></td></tr></table>
 <table><tr id="domainBar" runat="server"><td><asp:Label ID="Label1" runat="server" Text="Show:" /> <asp:RadioButton ID="rbLocal" runat="server" GroupName="view" Text="Local" Checked="true" /> <asp:RadioButton ID="rbDomain" runat="server" GroupName="view" Text="Domain" /></td></tr></table>
 <div id="divProviderError" runat="server" visible="false"><asp:Label ID="lblProviderErrorMsg" runat="server" CssClass="error" /></div>
-<asp:Label ID="lblErrMsg" runat="server" CssClass="error" />
+<div class="error"><asp:Label ID="lblErrMsg" runat="server" /></div>
 <asp:Panel ID="ErrorMessage" runat="server"></asp:Panel>
 <asp:Panel ID="RolesPanel" runat="server"><table cellpadding="0" cellspacing="0" width="94%"><tbody><asp:Repeater ID="dtlRoles" runat="server" /></tbody></table></asp:Panel>
 <mgr:CallbackButton style="display:none" ID="cbtnDelete" runat="server" Text="Delete" OnClick="btnDelete_Click" />
