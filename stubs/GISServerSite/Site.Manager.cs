@@ -117,7 +117,7 @@ namespace GISServerSite
         }
 
         /// <summary>
-        /// Adds a record to the log, now, from this machine.
+        /// Adds a record to the log, now, from the site's machine (its server name).
         /// </summary>
         public void Log(int level, int code, string target, string message)
         {
