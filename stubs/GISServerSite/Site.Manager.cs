@@ -117,14 +117,14 @@ namespace GISServerSite
         }
 
         /// <summary>
-        /// Adds a record to the log, now, from this machine.
+        /// Adds a record to the log, now, from the site's machine (its server name).
         /// </summary>
         public void Log(int level, int code, string target, string message)
         {
             AddElement(new XElement("LogRecord",
                 new XAttribute("time", DateTime.Now.ToString("s", CultureInfo.InvariantCulture)),
                 new XAttribute("level", level), new XAttribute("code", code), new XAttribute("target", target ?? string.Empty),
-                new XAttribute("machine", Environment.MachineName), message));
+                new XAttribute("machine", ServerName), message));
             foreach (XElement old in LogRecords.Reverse().Skip(MaxLogRecords).ToList())
                 old.Remove();
         }
