@@ -66,6 +66,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
+    [XmlInclude(typeof(DomainInfo))]
     public class DataObjectType
     {
         public object TypeID { get; set; }
@@ -90,104 +91,6 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         public bool Succeeded { get; set; }
         public int Code { get; set; }
         public string Description { get; set; }
-    }
-
-    [Serializable]
-    public class FeatureServerProxy : IDisposable
-    {
-        public static FeatureServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
-        {
-            throw new NotImplementedException();
-        }
-
-        public GraphicFeatureLayer[] GetLayers(ServerSymbolOutputOptions options)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataObjectTable[] GetTables(ServerSymbolOutputOptions options, bool flag)
-        {
-            throw new NotImplementedException();
-        }
-
-        public ServiceData Query(int tableID, string version, QueryFilter filter, ServiceDataOptions options)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int[] QueryIDs(int tableID, string version, QueryFilter filter)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int GetCount(int tableID, string version, QueryFilter filter)
-        {
-            throw new NotImplementedException();
-        }
-
-        public ServiceData QueryRelatedObjects(int tableID, int[] objectIDs, int relationshipID, string definitionExpression, string outFields, bool flag, SpatialReference outputSpatialReference, TimeReference outputTimeReference, ServiceDataOptions options)
-        {
-            throw new NotImplementedException();
-        }
-
-        public string[] QueryHTMLPopups(int tableID, int[] objectIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public EditResult[] Add(int tableID, DataObjects dataObjects)
-        {
-            throw new NotImplementedException();
-        }
-
-        public EditResult[] Update(int tableID, DataObjects dataObjects)
-        {
-            throw new NotImplementedException();
-        }
-
-        public EditResult[] DeleteByID(int tableID, int[] objectIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int tableID, string version, QueryFilter filter)
-        {
-            throw new NotImplementedException();
-        }
-
-        public TableEditResult[] ApplyEdits(TableEdit[] tableEdits)
-        {
-            throw new NotImplementedException();
-        }
-
-        public AttachmentInfo[] QueryAttachmentInfos(int tableID, int[] objectIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public AttachmentData[] QueryAttachmentData(int tableID, int[] attachmentIDs, esriTransportType transportType)
-        {
-            throw new NotImplementedException();
-        }
-
-        public EditResult[] AddAttachments(int tableID, AttachmentData[] attachments)
-        {
-            throw new NotImplementedException();
-        }
-
-        public EditResult[] UpdateAttachments(int tableID, AttachmentData[] attachments)
-        {
-            throw new NotImplementedException();
-        }
-
-        public EditResult[] DeleteAttachments(int tableID, int[] attachmentIDs)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void Dispose()
-        {
-        }
     }
 
     [Serializable]
@@ -297,6 +200,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     {
         public string Name { get; set; }
         public string Description { get; set; }
+        // The code names no tool, so the enum has no members and the data file can't hold one.
+        [XmlIgnore]
         public esriFeatureEditTool DefaultTool { get; set; }
         public DataObject Prototype { get; set; }
     }
@@ -329,12 +234,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class FeatureServerDcomProxy : FeatureServerProxy
+    public partial class FeatureServerDcomProxy : FeatureServerProxy
     {
-        public FeatureServerDcomProxy(IServerContext serverContext, bool releaseContext)
-        {
-            throw new NotImplementedException();
-        }
     }
 
     [Serializable]

@@ -178,14 +178,9 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     }
 
     [Serializable]
-    public class MobileServerProxy : IDisposable
+    public partial class MobileServerProxy : IDisposable
     {
         public static MobileServerProxy Create(string server, string service, Identity identity, string userInfo, object options)
-        {
-            throw new NotImplementedException();
-        }
-
-        public MobileMapInfo GetMobileMapInfo()
         {
             throw new NotImplementedException();
         }
@@ -239,7 +234,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     {
         public MobileServerDcomProxy(IServerContext serverContext)
         {
-            throw new NotImplementedException();
+            Open(serverContext);
         }
     }
 

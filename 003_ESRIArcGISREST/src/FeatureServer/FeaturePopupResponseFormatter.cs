@@ -52,7 +52,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
     }
 
     /// <summary>
-    /// For "html", a popup of type URL gets the raw formatter. An empty format falls back to HTML,
+    /// For "html", a popup of HTML text gets the raw formatter. An empty format falls back to HTML,
     /// and any other value gets HTML carrying a 400 error.
     /// </summary>
     protected override ResponseFormatter GetFormatter()
@@ -60,7 +60,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
       switch (outFormat)
       {
         case "html":
-          if (HTMLPopupType == esriServerHTMLPopupType.esriServerHTMLPopupTypeAsURL)
+          if (HTMLPopupType == esriServerHTMLPopupType.esriServerHTMLPopupTypeAsHTMLText)
             return new FeaturePopupRawHtmlFormatter(this);
           else
             return new FeaturePopupHtmlFormatter(this);
