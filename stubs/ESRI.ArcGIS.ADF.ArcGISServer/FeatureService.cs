@@ -407,47 +407,54 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             data.AttachmentInfo.Size = (data.Data ?? new byte[0]).Length;
         }
 
-        /// <summary>Adds each attachment with a new id to its feature, which must exist.</summary>
-        public EditResult[] AddAttachments(int tableID, AttachmentData[] attachments)
+        /// <summary>
+        /// Writes each attachment that place puts among the table's attachment infos (it answers
+        /// null, else why not) and saves the infos.
+        /// </summary>
+        private EditResult[] WriteAttachments(int tableID, AttachmentData[] attachments, Func<List<AttachmentInfo>, AttachmentInfo, string> place)
         {
             List<AttachmentInfo> infos = Attachments(tableID);
-            RecordSet rows = Rows(tableID);
             List<EditResult> results = new List<EditResult>();
             foreach (AttachmentData data in attachments)
             {
-                if (Find(rows, data.AttachmentInfo.ParentID) == null)
+                string error = place(infos, data.AttachmentInfo);
+                if (error != null)
                 {
-                    results.Add(Failed(-1, 1019, "There is no feature " + data.AttachmentInfo.ParentID + "."));
+                    results.Add(Failed(data.AttachmentInfo.AttachmentID, 1019, error));
                     continue;
                 }
-                data.AttachmentInfo.AttachmentID = infos.Select(a => a.AttachmentID).DefaultIfEmpty(0).Max() + 1;
                 WriteAttachment(tableID, data);
-                infos.Add(data.AttachmentInfo);
                 results.Add(new EditResult { OID = data.AttachmentInfo.AttachmentID, Succeeded = true });
             }
             SiteData.Write(context, AttachmentsFile(tableID), infos.ToArray());
             return results.ToArray();
         }
 
+        /// <summary>Adds each attachment with a new id to its feature, which must exist.</summary>
+        public EditResult[] AddAttachments(int tableID, AttachmentData[] attachments)
+        {
+            RecordSet rows = Rows(tableID);
+            return WriteAttachments(tableID, attachments, (infos, info) =>
+            {
+                if (Find(rows, info.ParentID) == null)
+                    return "There is no feature " + info.ParentID + ".";
+                info.AttachmentID = infos.Select(a => a.AttachmentID).DefaultIfEmpty(0).Max() + 1;
+                infos.Add(info);
+                return null;
+            });
+        }
+
         /// <summary>Replaces the attachments that AttachmentInfo.AttachmentID names.</summary>
         public EditResult[] UpdateAttachments(int tableID, AttachmentData[] attachments)
         {
-            List<AttachmentInfo> infos = Attachments(tableID);
-            List<EditResult> results = new List<EditResult>();
-            foreach (AttachmentData data in attachments)
+            return WriteAttachments(tableID, attachments, (infos, info) =>
             {
-                int index = infos.FindIndex(a => a.AttachmentID == data.AttachmentInfo.AttachmentID && a.ParentID == data.AttachmentInfo.ParentID);
+                int index = infos.FindIndex(a => a.AttachmentID == info.AttachmentID && a.ParentID == info.ParentID);
                 if (index < 0)
-                {
-                    results.Add(Failed(data.AttachmentInfo.AttachmentID, 1019, "The feature " + data.AttachmentInfo.ParentID + " has no attachment " + data.AttachmentInfo.AttachmentID + "."));
-                    continue;
-                }
-                WriteAttachment(tableID, data);
-                infos[index] = data.AttachmentInfo;
-                results.Add(new EditResult { OID = data.AttachmentInfo.AttachmentID, Succeeded = true });
-            }
-            SiteData.Write(context, AttachmentsFile(tableID), infos.ToArray());
-            return results.ToArray();
+                    return "The feature " + info.ParentID + " has no attachment " + info.AttachmentID + ".";
+                infos[index] = info;
+                return null;
+            });
         }
 
         public EditResult[] DeleteAttachments(int tableID, int[] attachmentIDs)

@@ -24,7 +24,7 @@ namespace ESRI.ArcGIS.REST.Tests
         public void ServicesDirectoryListsTheStartedWebServices()
         {
             Assert.Equal("{\"currentVersion\":10.01,\"folders\":[\"Folder1\",\"Secure\"],\"services\":["
-                + "{\"name\":\"Map1\",\"type\":\"MapServer\"},{\"name\":\"Map1\",\"type\":\"FeatureServer\"},{\"name\":\"Geometry\",\"type\":\"GeometryServer\"}]}",
+                + "{\"name\":\"Map1\",\"type\":\"MapServer\"},{\"name\":\"Map1\",\"type\":\"FeatureServer\"},{\"name\":\"Map1\",\"type\":\"MobileServer\"},{\"name\":\"Geometry\",\"type\":\"GeometryServer\"}]}",
                 host.Send("GET", "services?f=json", null).Body);
         }
 
@@ -162,7 +162,7 @@ namespace ESRI.ArcGIS.REST.Tests
         public void LoginGivesATokenForWhatTheAccountsRolesMaySee()
         {
             string token = host.Send("POST", "login", "username=viewer&password=viewer").Cookie("agstoken");
-            Assert.Equal("{\"currentVersion\":10.01,\"folders\":[\"Folder1\"],\"services\":[{\"name\":\"Map1\",\"type\":\"MapServer\"},{\"name\":\"Map1\",\"type\":\"FeatureServer\"}]}",
+            Assert.Equal("{\"currentVersion\":10.01,\"folders\":[\"Folder1\"],\"services\":[{\"name\":\"Map1\",\"type\":\"MapServer\"},{\"name\":\"Map1\",\"type\":\"FeatureServer\"},{\"name\":\"Map1\",\"type\":\"MobileServer\"}]}",
                 host.Send("GET", "services?f=json", null, "Cookie: agstoken=" + token, "Referer: http://localhost/rest/services").Body);
             Assert.Equal("", host.Send("GET", "logout", null, "Cookie: agstoken=" + token).Cookie("agstoken"));
         }
