@@ -42,14 +42,22 @@ namespace ESRI.ArcGIS.REST.Tests
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/output/");
             listener.Start();
+            // The listener closes with the test domain, which can't unload while a thread waits on it.
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => listener.Close();
             new Thread(() =>
             {
-                while (true)
+                try
                 {
-                    HttpListenerContext context = listener.GetContext();
-                    byte[] data = File.ReadAllBytes(Path.Combine(site, "output", Path.GetFileName(context.Request.Url.AbsolutePath)));
-                    context.Response.OutputStream.Write(data, 0, data.Length);
-                    context.Response.Close();
+                    while (true)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        byte[] data = File.ReadAllBytes(Path.Combine(site, "output", Path.GetFileName(context.Request.Url.AbsolutePath)));
+                        context.Response.OutputStream.Write(data, 0, data.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
+                {
                 }
             }) { IsBackground = true }.Start();
             WebHost web = WebHost.Create("/rest", webRoot, site);
