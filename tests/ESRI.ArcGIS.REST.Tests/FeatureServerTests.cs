@@ -2,10 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Web;
 using System.Xml.Linq;
 using Xunit;
@@ -24,45 +21,10 @@ namespace ESRI.ArcGIS.REST.Tests
 
         private static readonly WebHost host = CreateHost();
 
-        /// <summary>
-        /// The REST host as RestHost makes it, with a low MaxUploadSize (1 KB) in its rest.config and
-        /// the site's output directory served over HTTP at the url site.xml gives it (the attachment
-        /// formatter downloads what the feature service puts there).
-        /// </summary>
+        /// <summary>The REST host with a low MaxUploadSize (1 KB) and the output directory served over HTTP.</summary>
         private static WebHost CreateHost()
         {
-            string site = WebHost.CopyFromRepository("site");
-            string webRoot = WebHost.CopyFromRepository(Path.Combine("instance", "rest"));
-            string restConfig = Path.Combine(webRoot, "rest.config");
-            File.WriteAllText(restConfig, File.ReadAllText(restConfig).Replace("</Config>", "<MaxUploadSize>1</MaxUploadSize></Config>"));
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/output/");
-            listener.Start();
-            // The listener closes with the test domain, which can't unload while a thread waits on it.
-            AppDomain.CurrentDomain.DomainUnload += (sender, e) => listener.Close();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        HttpListenerContext context = listener.GetContext();
-                        byte[] data = File.ReadAllBytes(Path.Combine(site, "output", Path.GetFileName(context.Request.Url.AbsolutePath)));
-                        context.Response.OutputStream.Write(data, 0, data.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
-                {
-                }
-            }) { IsBackground = true }.Start();
-            WebHost web = WebHost.Create("/rest", webRoot, site);
-            EditSite(web, s => s.Elements("ServerDirectory").Single(d => (string)d.Attribute("type") == "esriSDTOutput").SetAttributeValue("url", "http://127.0.0.1:" + port + "/output"));
-            return web;
+            return OutputHost.Create(config => config.Replace("</Config>", "<MaxUploadSize>1</MaxUploadSize></Config>"));
         }
 
         /// <summary>Changes the host's site.xml and clears the REST app's cache (it keeps the service infos).</summary>

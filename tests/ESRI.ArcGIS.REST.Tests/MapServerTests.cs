@@ -32,32 +32,7 @@ namespace ESRI.ArcGIS.REST.Tests
         /// </summary>
         private static WebHost CreateHost()
         {
-            string site = WebHost.CopyFromRepository("site");
-            string webRoot = WebHost.CopyFromRepository(Path.Combine("instance", "rest"));
-            string restConfig = Path.Combine(webRoot, "rest.config");
-            File.WriteAllText(restConfig, File.ReadAllText(restConfig).Replace("</ServerName>", "</ServerName><SoapUrl>http://localhost/ArcGIS/services</SoapUrl>"));
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            string output = Path.Combine(site, "output");
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/output/");
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    byte[] data = File.ReadAllBytes(Path.Combine(output, Path.GetFileName(context.Request.Url.AbsolutePath)));
-                    context.Response.ContentLength64 = data.Length;
-                    context.Response.OutputStream.Write(data, 0, data.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
-            WebHost web = WebHost.Create("/rest", webRoot, site);
-            EditSite(web, s => s.Elements("ServerDirectory").Single(d => (string)d.Attribute("type") == "esriSDTOutput").SetAttributeValue("url", "http://127.0.0.1:" + port + "/output"));
-            return web;
+            return OutputHost.Create(config => config.Replace("</ServerName>", "</ServerName><SoapUrl>http://localhost/ArcGIS/services</SoapUrl>"));
         }
 
         private static void EditSite(WebHost web, Action<XElement> edit)
@@ -186,7 +161,7 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Theory]
-        [InlineData("/1/1?f=json", "{\"feature\":{\"attributes\":{\"OBJECTID\":1,\"NAME\":\"Paris\",\"POP\":2148000},\"geometry\":{\"x\":2.35,\"y\":48.85}}}")]
+        [InlineData("/1/1?f=json", "{\"feature\":{\"attributes\":{\"OBJECTID\":1,\"NAME\":\"Paris\",\"POP\":2148000,\"KIND\":1,\"CLIMATE\":\"O\"},\"geometry\":{\"x\":2.35,\"y\":48.85}}}")]
         [InlineData("/1/1/attachments?f=json", "{\"attachmentInfos\":[{\"id\":1,\"contentType\":\"image/png\",\"size\":75,\"name\":\"photo.png\"}]}")]
         [InlineData("/1/1/htmlPopup?f=json", "\"htmlPopupType\":\"esriServerHTMLPopupTypeAsHTMLText\",\"content\":\"\\u003ctable\\u003e")]
         [InlineData("/1/1/htmlPopup?f=html", "<tr><th>City name</th><td>Paris</td></tr>")]
@@ -222,7 +197,7 @@ namespace ESRI.ArcGIS.REST.Tests
         [Fact]
         public void IdentifyKeepsAnSrThatFollowsTheLayers()
         {
-            Assert.Contains("\"value\":\"Paris\",\"displayFieldName\":\"City name\",\"attributes\":{\"OBJECTID\":1,\"Shape\":\"Point\",\"City name\":\"Paris\",\"Population\":2148000},\"geometryType\":\"esriGeometryPoint\",\"geometry\":{\"x\":261600.8033",
+            Assert.Contains("\"value\":\"Paris\",\"displayFieldName\":\"City name\",\"attributes\":{\"OBJECTID\":1,\"Shape\":\"Point\",\"City name\":\"Paris\",\"Population\":2148000,\"Kind\":1,\"Climate\":\"O\"},\"geometryType\":\"esriGeometryPoint\",\"geometry\":{\"x\":261600.8033",
                 Get(Identify + "&layers=all:1&tolerance=5&sr=3857&geometry=261600.8,6249447.75"));
         }
 
