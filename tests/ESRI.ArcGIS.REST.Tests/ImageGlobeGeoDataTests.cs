@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 using Xunit;
 
@@ -17,28 +15,11 @@ namespace ESRI.ArcGIS.REST.Tests
     /// </summary>
     public class ImageGlobeGeoDataTests
     {
-        private static readonly WebHost host = WithSoapUrl(RestHost.Create());
-
         /// <summary>
-        /// Runs inside the web app.
+        /// The app with the SOAP URL that layer files name (start.sh writes it into rest.config), and the
+        /// site's output directory served over HTTP (the file formatter downloads what the service puts there).
         /// </summary>
-        private static class InApp
-        {
-            internal static string WebRoot()
-            {
-                return System.Web.HttpRuntime.AppDomainAppPath;
-            }
-        }
-
-        /// <summary>
-        /// The app with the SOAP URL that layer files name (start.sh writes it into rest.config).
-        /// </summary>
-        private static WebHost WithSoapUrl(WebHost web)
-        {
-            string restConfig = Path.Combine(web.Run(typeof(InApp), "WebRoot", "services", ""), "rest.config");
-            File.WriteAllText(restConfig, File.ReadAllText(restConfig).Replace("</ServerName>", "</ServerName><SoapUrl>http://localhost/services</SoapUrl>"));
-            return web;
-        }
+        private static readonly WebHost host = OutputHost.Create(config => config.Replace("</ServerName>", "</ServerName><SoapUrl>http://localhost/services</SoapUrl>"));
 
         private const string Image = "services/Folder1/Image/ImageServer";
         private const string Globe = "services/Folder1/Globe/GlobeServer";
@@ -188,35 +169,9 @@ namespace ESRI.ArcGIS.REST.Tests
         [Fact]
         public void FileComesAsAnAttachment()
         {
-            // The server's output directory at an absolute URL of a small web server over it.
-            string output = Path.Combine(host.SiteDir, "output");
-            Directory.CreateDirectory(output);
-            int port = 18000 + new Random().Next(1000);
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/output/");
-            listener.Start();
-            Thread server = new Thread(() =>
-            {
-                HttpListenerContext request = listener.GetContext();
-                byte[] data = File.ReadAllBytes(Path.Combine(output, request.Request.Url.AbsolutePath.Substring("/output/".Length)));
-                request.Response.OutputStream.Write(data, 0, data.Length);
-                request.Response.Close();
-            });
-            server.Start();
-            string siteXml = Path.Combine(host.SiteDir, "site.xml");
-            XDocument site = XDocument.Load(siteXml);
-            site.Root.Elements("ServerDirectory").First(d => (string)d.Attribute("type") == "esriSDTOutput").SetAttributeValue("url", "http://127.0.0.1:" + port + "/output");
-            site.Save(siteXml);
-            try
-            {
-                Response response = Get(Image + "/file?id=West.tif");
-                Assert.Equal("attachment; filename=\"West.tif\"; ", response.Header("Content-Disposition"));
-                Assert.Equal(126, response.Bytes.Length);
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            Response response = Get(Image + "/file?id=West.tif");
+            Assert.Equal("attachment; filename=\"West.tif\"; ", response.Header("Content-Disposition"));
+            Assert.Equal(126, response.Bytes.Length);
         }
 
         [Theory]

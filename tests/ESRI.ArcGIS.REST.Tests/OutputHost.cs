@@ -37,7 +37,7 @@ namespace ESRI.ArcGIS.REST.Tests
                     while (true)
                     {
                         HttpListenerContext context = listener.GetContext();
-                        byte[] data = File.ReadAllBytes(Path.Combine(site, "output", Path.GetFileName(context.Request.Url.AbsolutePath)));
+                        byte[] data = File.ReadAllBytes(Path.Combine(site, "output", context.Request.Url.AbsolutePath.Substring("/output/".Length)));
                         context.Response.ContentLength64 = data.Length;
                         context.Response.OutputStream.Write(data, 0, data.Length);
                         context.Response.Close();
