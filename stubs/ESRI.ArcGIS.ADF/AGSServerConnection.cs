@@ -82,7 +82,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
     /// </summary>
     internal partial class SiteServerObjects : IServerObjectManager2, IServerObjectAdmin, IServerObjectAdmin4, IServerObjectAdmin7, IPermissionsManager
     {
-        private readonly GISServerSite.Site site;
+        private GISServerSite.Site site;
 
         /// <summary>
         /// The user and roles of a user connection, null for a service connection (which sees all).
@@ -199,6 +199,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IServerObjectConfigurationStatus GetConfigurationStatus(string name, string typeName)
         {
+            site = GISServerSite.Site.Load();
             return Configuration(name, typeName);
         }
 

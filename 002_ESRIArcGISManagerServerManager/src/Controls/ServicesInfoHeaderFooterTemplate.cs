@@ -1,3 +1,5 @@
+using System.Web.UI.WebControls;
+
 namespace ESRI.ArcGIS.Manager.ServerManager.Controls
 {
     /// <summary>
@@ -20,13 +22,28 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
             get
             {
                 return new[] { string.Empty, Resources.ManagerResources.Name, Resources.ManagerResources.Type, Resources.ManagerResources.Status,
-                    Resources.ManagerResources.Instances, string.Empty };
+                    Resources.ManagerResources.Instances, string.Empty, string.Empty };
             }
         }
 
         protected override int[] ColumnWidths
         {
-            get { return new[] { 5, 250, 150, 100, 100, 20 }; }
+            get { return new[] { 5, 250, 150, 100, 100, 20, 20 }; }
+        }
+
+        /// <summary>
+        /// The name, type, status and instances titles sort the list (ServicesManager.SortBy).
+        /// </summary>
+        protected override TableRow CreateHeaderRow()
+        {
+            TableRow row = base.CreateHeaderRow();
+            string[] columns = { "Name", "Type", "Status", "Instances" };
+            for (int i = 0; i < columns.Length; i++)
+            {
+                row.Cells[i + 1].CssClass = "list-header sortable";
+                row.Cells[i + 1].Attributes["onclick"] = string.Format("ServicesManager.SortBy('{0}');", columns[i]);
+            }
+            return row;
         }
 
         protected override string NoItemsMessage

@@ -39,8 +39,8 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
             string shortName = service.Name.Substring(service.Name.LastIndexOf('/') + 1);
             TableRow row = new TableRow();
 
-            CheckBox check = new CheckBox();
-            check.InputAttributes["name"] = string.Format("{0}_{1}", service.Name, service.TypeName);
+            LiteralControl check = new LiteralControl(string.Format("<input type=\"checkbox\" name=\"{0}_{1}\" />",
+                HttpUtility.HtmlAttributeEncode(service.Name), HttpUtility.HtmlAttributeEncode(service.TypeName)));
             row.Cells.Add(Cell(check, 5, "CheckBox_Service"));
 
             Label name = new Label();
@@ -60,8 +60,26 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
                 HttpUtility.UrlEncode(service.Name), HttpUtility.UrlEncode(service.TypeName), HttpUtility.UrlEncode(_folder ?? string.Empty));
             row.Cells.Add(Cell(edit, 20, "Edit_Service"));
 
+            Image permissions = new Image();
+            permissions.ID = null;
+            permissions.Attributes["id"] = string.Format("ServiceRow_EditPermissions_{0}_{1}", service.Name, service.TypeName);
+            permissions.ImageUrl = string.Format("~/Modules/Security/images/service-{0}_16x16.gif", LockType(service));
+            permissions.AlternateText = "Permissions";
+            permissions.Attributes["style"] = "cursor:pointer";
+            permissions.Attributes["onclick"] = string.Format("ServicesManager.ShowServicePermissions('{0}', '{1}');",
+                HttpUtility.JavaScriptStringEncode(service.Name), HttpUtility.JavaScriptStringEncode(service.TypeName));
+            row.Cells.Add(Cell(permissions, 20, "Permissions_Service"));
+
             container.Controls.Add(row);
             _ctr++;
+        }
+
+        // "unlocked" with security off, "locked" when someone may use the service, else "problem".
+        private static string LockType(IServiceInfo service)
+        {
+            if (!ESRI.ArcGIS.Manager.Framework.ServerSecurityHelper.IsSecurityEnabled())
+                return "unlocked";
+            return ESRI.ArcGIS.Manager.Framework.ServerSecurityHelper.HasPermissions(string.Empty, service.Name + "." + service.TypeName) ? "locked" : "problem";
         }
 
         private TableCell Cell(Control content, int width, string name)

@@ -1,0 +1,90 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Xunit;
+
+namespace ESRI.ArcGIS.Manager.Tests
+{
+    /// <summary>
+    /// The services pages' jobs as their page scripts send them (the callbacks, their answers and the
+    /// site store they change), the service objects the Manager reads and the command rules.
+    /// </summary>
+    public class ServicesPagesTests
+    {
+        private const string Organize = "Modules/Services/OrganizeServices.aspx";
+
+        private static ManagerHost LoggedIn()
+        {
+            ManagerHost manager = ManagerHost.Create();
+            manager.LogIn("localhost", "gisadmin", "gisadmin");
+            return manager;
+        }
+
+        private static string Callback(ManagerHost manager, string page, string control, string argument)
+        {
+            return Regex.Unescape(manager.Callback(page, manager.Send("GET", page), control, argument).Body);
+        }
+
+        private static XElement Service(ManagerHost manager, string name, string type, string folder = "")
+        {
+            return XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Service").FirstOrDefault(s =>
+                (string)s.Attribute("name") == name && (string)s.Attribute("type") == type && (string)s.Attribute("folder") == folder);
+        }
+
+        // Start only stopped or paused services, stop running or paused ones, pause running ones;
+        // restart starts a service in any state; the list shows the status right after the change.
+        [Theory]
+        [InlineData("stop", "Map1_MapServer", "Started", "Stopped", "Stopped")]
+        [InlineData("start", "Locator_GeocodeServer", "Stopped", "Started", "Running")]
+        [InlineData("pause", "Geometry_GeometryServer", "Started", "Paused", "Paused")]
+        [InlineData("pause", "Locator_GeocodeServer", "Stopped", "Stopped", "Stopped")]
+        [InlineData("restart", "Locator_GeocodeServer", "Stopped", "Started", "Running")]
+        public void ManageServicesRunsACommandOnTheTickedServices(string operation, string ticked, string before, string after, string shown)
+        {
+            ManagerHost manager = LoggedIn();
+            string[] nameType = ticked.Split('_');
+            Assert.Equal(before, (string)Service(manager, nameType[0], nameType[1]).Attribute("status"));
+            string answer = Callback(manager, Organize, "btnExecuteCommand",
+                "foldername=&operation=" + operation + "&names=" + ticked + "&pagenumber=0&sortexpression=");
+            Assert.Equal(after, (string)Service(manager, nameType[0], nameType[1]).Attribute("status"));
+            Assert.Matches("name=\"" + ticked + "\".*?>" + nameType[0] + "<.*?<td[^>]*>" + shown + "</td>", answer);
+        }
+
+        [Fact]
+        public void ManageServicesDeletesAService()
+        {
+            ManagerHost manager = LoggedIn();
+            string answer = Callback(manager, Organize, "btnExecuteCommand", "foldername=&operation=delete&names=Internal_MapServer&pagenumber=0&sortexpression=Name,DESC");
+            Assert.Null(Service(manager, "Internal", "MapServer"));
+            Assert.DoesNotContain("Internal_MapServer", answer);
+            Assert.True(answer.IndexOf("Map1_MapServer") < answer.IndexOf("Geometry_GeometryServer"));
+        }
+
+        [Theory]
+        [InlineData("", "ServicesManager.DisplayFolderCreationError('Enter a folder name.'")]
+        [InlineData("Folder2", "ServicesManager.SyncFolders(")]
+        public void ManageServicesCreatesAFolder(string name, string answer)
+        {
+            ManagerHost manager = LoggedIn();
+            string callback = Callback(manager, Organize, "btnNewFolderOkCallback", "newfolder=" + name);
+            Assert.Contains(answer, callback);
+            Assert.Equal(name.Length > 0, XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Folder").Any(f => (string)f.Attribute("name") == "Folder2"));
+        }
+
+        [Fact]
+        public void ManageServicesShowsTwelveServicesOnTwoPages()
+        {
+            ManagerHost manager = LoggedIn();
+            string file = Path.Combine(manager.SiteDir, "site.xml");
+            XElement site = XElement.Load(file);
+            for (int i = 0; i < 8; i++)
+                site.Add(new XElement("Service", new XAttribute("name", "Extra" + i), new XAttribute("type", "GeometryServer"),
+                    new XAttribute("folder", ""), new XAttribute("status", "Stopped"), new XAttribute("pooled", "true"), new XAttribute("description", "")));
+            site.Save(file);
+            string second = Callback(manager, Organize, "btnChangePage", "foldername=&pagenumber=1&sortexpression=Name");
+            Assert.Contains(" 11 - 12 of 12 ", second);
+            Assert.Contains("ServicesManager.GoToPage(0)", second);
+        }
+    }
+}
