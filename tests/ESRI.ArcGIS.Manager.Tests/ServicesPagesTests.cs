@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using ESRI.ArcGIS.REST.Tests;
 using Xunit;
 
 namespace ESRI.ArcGIS.Manager.Tests
@@ -85,6 +86,27 @@ namespace ESRI.ArcGIS.Manager.Tests
             string second = Callback(manager, Organize, "btnChangePage", "foldername=&pagenumber=1&sortexpression=Name");
             Assert.Contains(" 11 - 12 of 12 ", second);
             Assert.Contains("ServicesManager.GoToPage(0)", second);
+        }
+
+        // Folder1's users are denied on Image.ImageServer inside it: the save asks first, and the
+        // confirmed save applies the roles to Folder1.
+        [Fact]
+        public void PermissionsDialogSavesAFolderAfterTheWarning()
+        {
+            ManagerHost manager = LoggedIn();
+            Response page = manager.Send("GET", Organize);
+            string site = "&sitename=Folder1&siteid=Folder1&isservice=true&enableappsecurity=false";
+            string load = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$loadPermissions", "sitename=Folder1&siteid=Folder1&isservice=true&domain=false").Body);
+            Assert.Matches("(?s)Permissions1_lstAllowedRoles.*users.*Permissions1_lstAvailableRoles.*agsadmin", load);
+            string first = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$btnSavePermissions", "listBox2=agsadmin&updateDescendants=false" + site).Body);
+            Assert.Contains("showWarningModalDialog();", first);
+            string confirmed = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$btnSavePermissions", "listBox2=agsadmin&updateDescendants=true" + site).Body);
+            Assert.Contains("updateFolderLockIcon('unlocked');refreshServices();", confirmed);
+            Assert.Contains("Permissions_Saved('');", confirmed);
+            XElement[] permissions = XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Permission")
+                .Where(p => (string)p.Attribute("resource") == "Folder1").ToArray();
+            Assert.Contains(permissions, p => (string)p.Attribute("principal") == "agsadmin" && (string)p.Attribute("allow") == "true");
+            Assert.Contains(permissions, p => (string)p.Attribute("principal") == "users" && (string)p.Attribute("allow") == "false");
         }
     }
 }

@@ -65,7 +65,8 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
             permissions.Attributes["id"] = string.Format("ServiceRow_EditPermissions_{0}_{1}", service.Name, service.TypeName);
             permissions.ImageUrl = string.Format("~/Modules/Security/images/service-{0}_16x16.gif", LockType(service));
             permissions.AlternateText = "Permissions";
-            permissions.Attributes["style"] = "cursor:pointer";
+            permissions.CssClass = "lock-icon";
+            permissions.ToolTip = "Permissions";
             permissions.Attributes["onclick"] = string.Format("ServicesManager.ShowServicePermissions('{0}', '{1}');",
                 HttpUtility.JavaScriptStringEncode(service.Name), HttpUtility.JavaScriptStringEncode(service.TypeName));
             row.Cells.Add(Cell(permissions, 20, "Permissions_Service"));

@@ -51,3 +51,54 @@ function writeListValues(available, assigned) {
     document.getElementById("listBox1Values").value = listNames(available);
     document.getElementById("listBox2Values").value = listNames(assigned);
 }
+
+// Opens the dialog on PermissionsDialog's site: its lists and title come from loadPermissions.
+function showPermissionsDialog() {
+    document.getElementById(lblPErrorMessageClientID).textContent = "";
+    document.getElementById(allowedRolesClientID).options.length = 0;
+    document.getElementById(availableRolesClientID).options.length = 0;
+    CallbackButton.Invoke(loadPermissionsClientID, {
+        sitename: PermissionsDialog.SiteName,
+        siteid: PermissionsDialog.SiteID,
+        isservice: PermissionsDialog.IsService,
+        domain: false
+    });
+    document.getElementById(btnLaunchPermissionsModalPopupClientID).click();
+}
+
+// The dialog's OK (updateDescendants: the warning's Yes, which applies the roles to the
+// services and folders inside too).
+function savePermissions(updateDescendants) {
+    var security = document.getElementById(chkEnableApplicationSecurityClientID);
+    CallbackButton.Invoke(btnSavePermissionsClientID, {
+        listBox2: listNames(document.getElementById(allowedRolesClientID)),
+        updateDescendants: updateDescendants,
+        sitename: PermissionsDialog.SiteName,
+        siteid: PermissionsDialog.SiteID,
+        isservice: PermissionsDialog.IsService,
+        enableappsecurity: security ? security.checked : false
+    });
+}
+
+// The save's answer: an empty message closes the dialog, another is shown in it.
+function Permissions_Saved(message) {
+    if (message) {
+        document.getElementById(lblPErrorMessageClientID).textContent = message;
+        document.getElementById(btnLaunchPermissionsModalPopupClientID).click();
+    } else {
+        $find("PermissionsPopupExtender").hide();
+    }
+}
+
+// Services or folders inside have other permissions: the warning asks whether to apply the roles to them.
+function showWarningModalDialog() {
+    $find("PermissionsPopupExtender").hide();
+    document.getElementById(btnLaunchWarningModalPopupClientID).click();
+}
+
+// A web application's security check box (1 or 0).
+function SetSecurityEnabled(enabled) {
+    document.getElementById(enableApplicationSecurityClientID).style.display = "";
+    document.getElementById(chkEnableApplicationSecurityClientID).checked = enabled === "1" || enabled === 1;
+    enableApplicationSecurity();
+}

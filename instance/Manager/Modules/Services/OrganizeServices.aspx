@@ -15,7 +15,7 @@
 <mgr:CallbackButton style="display:none" ID="btnChangePage" runat="server" Text="Change Page" OnClick="ChangePageForServicesDisplayed" />
 <div class="folder-bar">Folder: <asp:Label ID="CurrentFolder" runat="server" />
 <asp:Image ID="imgDropDown" runat="server" ImageUrl="~/Framework/images/expand.gif" AlternateText="Folders" ToolTip="Folders" style="cursor:pointer" />
-<asp:Image ID="imgFolderPermissions" runat="server" AlternateText="Folder permissions" />
+<asp:Image ID="imgFolderPermissions" runat="server" AlternateText="Folder permissions" ToolTip="Folder permissions" CssClass="lock-icon" onclick="ServicesManager.ShowFolderPermissions(1);" />
 <asp:Image ID="imgPermissionsContextMenu" runat="server" ImageUrl="~/Framework/images/expand.gif" AlternateText="Folder menu" style="display:none" /></div>
 <asp:Panel ID="pnlDropdown" runat="server" CssClass="dialog" style="display:none;position:absolute;z-index:50"><asp:Repeater ID="lstFolders" runat="server" /></asp:Panel>
 <div class="command-bar">
