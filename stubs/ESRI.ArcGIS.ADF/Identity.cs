@@ -1,5 +1,6 @@
 // Stand-in for the SDK's Identity: a user name, password and domain.
 using System;
+using System.Linq;
 using System.Text;
 
 namespace ESRI.ArcGIS.ADF
@@ -83,7 +84,8 @@ namespace ESRI.ArcGIS.ADF
             before = System.Threading.Thread.CurrentPrincipal;
             string name = string.IsNullOrEmpty(domain) ? userName : domain + "\\" + userName;
             System.Threading.Thread.CurrentPrincipal = new System.Security.Principal.GenericPrincipal(
-                new System.Security.Principal.GenericIdentity(name), site.GroupsOf(userName));
+                new System.Security.Principal.GenericIdentity(name),
+                site.GroupsOf(userName).Concat(site.IsMachineAdministrator(userName) ? new[] { "Administrators" } : new string[0]).ToArray());
             return true;
         }
 

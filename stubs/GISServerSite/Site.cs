@@ -117,6 +117,16 @@ namespace GISServerSite
         /// <summary>
         /// The groups (roles) of an account, none for a name the site doesn't know.
         /// </summary>
+        /// <summary>
+        /// An account that administers the machine (machineAdmin="true"): the machine's
+        /// Administrators group has it.
+        /// </summary>
+        public bool IsMachineAdministrator(string name)
+        {
+            XElement account = Account(name ?? string.Empty);
+            return account != null && (bool?)account.Attribute("machineAdmin") == true;
+        }
+
         public string[] GroupsOf(string name)
         {
             XElement account = Account(name ?? string.Empty);

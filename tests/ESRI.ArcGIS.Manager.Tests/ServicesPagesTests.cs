@@ -108,5 +108,45 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Contains(permissions, p => (string)p.Attribute("principal") == "agsadmin" && (string)p.Attribute("allow") == "true");
             Assert.Contains(permissions, p => (string)p.Attribute("principal") == "users" && (string)p.Attribute("allow") == "false");
         }
+
+        [Theory]
+        [InlineData("gisadmin", "showVEOperationFailure('No Bing Maps key was found.');")]
+        [InlineData("viewer", "showVEOperationFailure('The account is not an administrator of this machine.');")]
+        public void ServerSettingsMapKeyDialogChecksTheAccount(string user, string answer)
+        {
+            ManagerHost manager = LoggedIn();
+            Assert.Contains(answer, Callback(manager, "Modules/Services/Settings.aspx", "btnGetVEAccountDetails", "uName=" + user + "&password=" + user));
+        }
+
+        // Change (not held back by the password validator) opens the password row; OK saves a
+        // valid account into services.config.
+        [Theory]
+        [InlineData("viewer", "dmlld2Vy:dmlld2Vy:")]
+        [InlineData("wrong", null)]
+        public void ServerSettingsChangesTheAccount(string password, string saved)
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/Settings.aspx";
+            Response change = manager.Send("POST", page, Hidden(manager.Send("GET", page)) + "&__EVENTTARGET=btnChange&__EVENTARGUMENT=");
+            Assert.Contains("id=\"txtPassword\"", change.Body);
+            Response ok = manager.Send("POST", page, Hidden(change) + "&txtUserName=viewer&txtPassword=" + password + "&btnOK=OK");
+            string config = File.ReadAllText(Path.Combine(Path.GetDirectoryName(manager.WebRoot), "services.config"));
+            if (saved != null)
+            {
+                Assert.Equal(302, ok.Status);
+                Assert.Contains(saved, config);
+            }
+            else
+            {
+                Assert.Contains("The user name or password is not valid.", ok.Body);
+                Assert.DoesNotContain("dmlld2Vy", config);
+            }
+        }
+
+        private static string Hidden(Response page)
+        {
+            return string.Join("&", Regex.Matches(page.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                .Select(m => m.Groups[1].Value + "=" + System.Web.HttpUtility.UrlEncode(System.Web.HttpUtility.HtmlDecode(m.Groups[2].Value))));
+        }
     }
 }
