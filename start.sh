@@ -68,6 +68,7 @@ http {
   server {
     listen 127.0.0.1:$PORT;
 $DIR_LOCATIONS
+    location /ArcGIS/kml/ { alias $RUN_DIR/instance/kml/; }
     location /ArcGIS/ {
       alias $RUN_DIR/instance/;
       include /etc/nginx/fastcgi_params;

@@ -44,9 +44,9 @@ namespace ESRI.ArcGIS.Manager.Tests
             return Send("POST", "Login.aspx", "server=" + server + "&user=" + user + "&password=" + password);
         }
 
-        public Response Send(string method, string page, string body = null)
+        public Response Send(string method, string page, string body = null, params string[] headers)
         {
-            Response response = host.Send(method, page, body, "Cookie: " + string.Join("; ", cookies.Select(c => c.Key + "=" + c.Value)));
+            Response response = host.Send(method, page, body, headers.Concat(new[] { "Cookie: " + string.Join("; ", cookies.Select(c => c.Key + "=" + c.Value)) }).ToArray());
             foreach (string line in response.Headers.Where(h => h.StartsWith("Set-Cookie: ", StringComparison.OrdinalIgnoreCase)))
             {
                 string cookie = line.Substring(12).Split(';')[0];

@@ -143,6 +143,27 @@ namespace ESRI.ArcGIS.Manager.Tests
             }
         }
 
+        // The upload frame's form posted with a file, as the browser sends it.
+        [Theory]
+        [InlineData("world.kmz", "UploadSuccess('The file was uploaded.');")]
+        [InlineData("notes.txt", "UploadFailure('The file is not a valid KMZ file.');")]
+        public void KmlUploadPublishesAKmzFile(string file, string answer)
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceInterfaces/KMLFileUpload.aspx";
+            Response form = manager.Send("GET", page);
+            string body = string.Concat(Regex.Matches(form.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                    .Select(m => "--b\r\nContent-Disposition: form-data; name=\"" + m.Groups[1].Value + "\"\r\n\r\n" + System.Web.HttpUtility.HtmlDecode(m.Groups[2].Value) + "\r\n"))
+                + "--b\r\nContent-Disposition: form-data; name=\"uploadKMZ\"; filename=\"" + file + "\"\r\nContent-Type: application/octet-stream\r\n\r\nPK-kmz\r\n"
+                + "--b\r\nContent-Disposition: form-data; name=\"btnUpload\"\r\n\r\nUpload\r\n--b--\r\n";
+            Response upload = manager.Send("POST", page, body, "Content-Type: multipart/form-data; boundary=b");
+            Assert.Contains(answer, upload.Body);
+            string kml = Path.Combine(Path.GetDirectoryName(manager.WebRoot), "kml");
+            Assert.Equal(file.EndsWith(".kmz"), File.Exists(Path.Combine(kml, file)));
+            if (file.EndsWith(".kmz"))
+                Assert.Contains("UploadFailure('A file of that name already exists.');", manager.Send("POST", page, body, "Content-Type: multipart/form-data; boundary=b").Body);
+        }
+
         private static string Hidden(Response page)
         {
             return string.Join("&", Regex.Matches(page.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()

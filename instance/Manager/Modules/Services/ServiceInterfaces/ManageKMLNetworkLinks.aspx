@@ -13,9 +13,9 @@
 <asp:LinkButton ID="cmdDelete" runat="server" Text="Delete" />
 <asp:Panel ID="KMLLinksListingPanel" runat="server"></asp:Panel>
 <ajaxToolkit:ModalPopupExtender ID="KMLModalPopup" runat="server" TargetControlID="btnDummyLaunchDialog" PopupControlID="UploadKMLFilePanel" />
-<asp:Button ID="btnDummyLaunchDialog" runat="server" Text="Dummy Launch Dialog" />
-<asp:Panel ID="UploadKMLFilePanel" runat="server"><iframe src="KMLFileUpload.aspx" title="Upload"></iframe><asp:Button ID="btnReturn" runat="server" Text="Return" /></asp:Panel>
-<asp:Panel ID="KMLInsufficientPrivilegesPanel" runat="server"><asp:Button ID="btnOK" runat="server" Text="OK" /></asp:Panel>
+<asp:Button ID="btnDummyLaunchDialog" runat="server" Text="Dummy Launch Dialog" style="display:none" />
+<asp:Panel ID="UploadKMLFilePanel" runat="server" CssClass="dialog" style="display:none"><div class="dialog-title">Publish a KMZ file</div><iframe id="frmUploadKML" src="KMLFileUpload.aspx" title="Upload" style="width:460px;height:110px;border:0"></iframe><div class="dialog-buttons"><asp:Button ID="btnReturn" runat="server" Text="Return" UseSubmitBehavior="false" /></div></asp:Panel>
+<asp:Panel ID="KMLInsufficientPrivilegesPanel" runat="server" CssClass="dialog" style="display:none"><div>You have no permission to publish KML files here.</div><div class="dialog-buttons"><asp:Button ID="btnOK" runat="server" Text="OK" UseSubmitBehavior="false" /></div></asp:Panel>
 </form>
 </body>
 </html>
