@@ -271,9 +271,9 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         {
             get
             {
-                // A service's cache and output directories resolve against the site folder, as the server sees them.
+                // A service's cache and output directories and its data document resolve against the site folder, as the server sees them.
                 IDictionary<string, string> values = GISServerSite.Site.ReadValues(service, "Properties");
-                foreach (string key in new[] { "CacheDir", "OutputDir" })
+                foreach (string key in new[] { "CacheDir", "OutputDir", "FilePath" })
                     if (values.ContainsKey(key))
                         values[key] = GISServerSite.Site.ResolvePath(values[key]);
                 return ToPropertySet(values);

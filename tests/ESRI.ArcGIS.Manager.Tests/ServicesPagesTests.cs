@@ -164,6 +164,25 @@ namespace ESRI.ArcGIS.Manager.Tests
                 Assert.Contains("UploadFailure('A file of that name already exists.');", manager.Send("POST", page, body, "Content-Type: multipart/form-data; boundary=b").Body);
         }
 
+        // The edit page's ServiceInfo with the description and maximum instances changed, as the
+        // tabs' inputs write it, sent by "Save and Restart".
+        [Fact]
+        public void ServiceWizardEditsAndRestartsMap1()
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceWizard.aspx?Service=Map1&Type=MapServer&Folder=";
+            Response wizard = manager.Send("GET", page);
+            string info = Regex.Match(wizard.Body, "ServiceWizard.ServiceInfo = (.*);").Groups[1].Value;
+            Assert.Contains("documents/World.mxd", info);
+            info = info.Replace("\"Description\":\"Countries and cities of the world\"", "\"Description\":\"World countries\"").Replace("\"MaxInstances\":2", "\"MaxInstances\":4");
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "btnFinishWizard",
+                "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=MapServer&isEdit=true&start=true&currentFolder=").Body);
+            Assert.Contains("ServiceWizard.OnSuccessfulPublish();", answer);
+            XElement map1 = Service(manager, "Map1", "MapServer");
+            Assert.Equal(new[] { "World countries", "4", "Started" },
+                new[] { (string)map1.Attribute("description"), (string)map1.Attribute("maxInstances"), (string)map1.Attribute("status") });
+        }
+
         private static string Hidden(Response page)
         {
             return string.Join("&", Regex.Matches(page.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()

@@ -8,6 +8,7 @@
 <!DOCTYPE html>
 <html>
 <head id="Head1" runat="server"><title>Service</title><link rel="stylesheet" href="../../Manager.css" />
+<script type="text/javascript" src="../../Framework/ClientSideMessageDisplay.js"></script>
 <script type="text/javascript" src="ServiceWizard.js"></script>
 <script type="text/javascript" src="ServiceParameters.js"></script>
 <script type="text/javascript" src="Wizard/ParametersTabControls/SearchServiceParameters.js"></script></head>
@@ -97,10 +98,10 @@
 <asp:Button ID="btnNext" runat="server" Text="Next" />
 <asp:Button ID="btnFinish" runat="server" Text="Finish" />
 <asp:Button ID="btnCancel" runat="server" Text="Cancel" />
-<asp:Button ID="btnBrowser" runat="server" Text="Browser" />
+<asp:Button ID="btnBrowser" runat="server" Text="Browser" style="display:none" />
 <asp:Panel ID="browserPanel" runat="server"></asp:Panel>
 <ajaxToolkit:ModalPopupExtender ID="browserModalDialogExtender" runat="server" TargetControlID="btnBrowser" PopupControlID="browserPanel" />
-<asp:Button ID="sldBrowserBtn" runat="server" Text="sld Browser Btn" />
+<asp:Button ID="sldBrowserBtn" runat="server" Text="sld Browser Btn" style="display:none" />
 <asp:Panel ID="sldBrowserPanel" runat="server"></asp:Panel>
 <ajaxToolkit:ModalPopupExtender ID="sldBrowserModalDialogExtender" runat="server" TargetControlID="sldBrowserBtn" PopupControlID="sldBrowserPanel" />
 </form>

@@ -44,6 +44,7 @@ var ServiceWizard = {
     },
 
     ValidateBeforeNextStep: function () {
+        ServiceWizard.ReadInputs();
         var step = ServiceWizard.Tabs().get_activeTabIndex();
         if (step === 0 && !ServiceWizard.IsEditMode)
             CallbackButton.Invoke("btnValidateServiceName", { name: ServiceWizard.ServiceName });
@@ -53,7 +54,66 @@ var ServiceWizard = {
             ServiceWizard.GoToNextStepWithDelay();
     },
 
+    // The tabs' inputs from ServiceInfo (when the page opens) and back (before a step is checked).
+    LoadInputs: function () {
+        var info = ServiceWizard.ServiceInfo;
+        var set = function (id, value) { var e = document.getElementById(id); if (e) e.value = value === null || value === undefined ? "" : value; };
+        set("txtServiceName", (ServiceWizard.ServiceName || info.Name || "").replace(/^.*\//, ""));
+        document.getElementById("txtServiceName").readOnly = ServiceWizard.IsEditMode;
+        set("txtServiceDescription", info.Description);
+        set("txtResourcePath", info.FilePath || (info.Properties || {}).FilePath);
+        document.getElementById("chkWebEnabled").checked = !!info.WebEnabled;
+        document.getElementById(info.IsPooled ? "rbPooled" : "rbNotPooled").checked = true;
+        set("txtMinInstances", info.MinInstances);
+        set("txtMaxInstances", info.MaxInstances);
+        set("txtWaitTimeout", info.WaitTimeout);
+        set("txtUsageTimeout", info.UsageTimeout);
+        set("ddlIsolation", info.IsolationLevel);
+        set("txtInstancesPerContainer", info.InstancesPerContainer);
+        set("txtRecycleInterval", info.RecycleInterval);
+        set("txtRecycleStartTime", info.RecycleStartTime);
+        var panel = document.getElementById("pnlExtensions");
+        panel.innerHTML = "";
+        (info.Extensions || []).forEach(function (ext, i) {
+            if (ext.TypeName === ServiceWizard.CurrentServiceType)
+                return;
+            var row = document.createElement("div");
+            row.innerHTML = '<input type="checkbox" id="chkExtension' + i + '" /><label for="chkExtension' + i + '"></label>';
+            row.firstChild.checked = !!ext.Enabled;
+            row.lastChild.textContent = ext.DisplayName;
+            panel.appendChild(row);
+        });
+    },
+
+    ReadInputs: function () {
+        var info = ServiceWizard.ServiceInfo;
+        var value = function (id) { return document.getElementById(id).value; };
+        var number = function (id, old) { var n = parseInt(value(id), 10); return isNaN(n) ? old : n; };
+        if (!ServiceWizard.IsEditMode)
+            ServiceWizard.ServiceName = value("txtServiceName").trim();
+        info.Description = value("txtServiceDescription");
+        info.FilePath = value("txtResourcePath").trim();
+        info.Properties = info.Properties || {};
+        info.Properties.FilePath = info.FilePath;
+        info.WebEnabled = document.getElementById("chkWebEnabled").checked;
+        info.IsPooled = document.getElementById("rbPooled").checked;
+        info.MinInstances = number("txtMinInstances", info.MinInstances);
+        info.MaxInstances = number("txtMaxInstances", info.MaxInstances);
+        info.WaitTimeout = number("txtWaitTimeout", info.WaitTimeout);
+        info.UsageTimeout = number("txtUsageTimeout", info.UsageTimeout);
+        info.IsolationLevel = number("ddlIsolation", info.IsolationLevel);
+        info.InstancesPerContainer = number("txtInstancesPerContainer", info.InstancesPerContainer);
+        info.RecycleInterval = number("txtRecycleInterval", info.RecycleInterval);
+        info.RecycleStartTime = value("txtRecycleStartTime") || info.RecycleStartTime;
+        (info.Extensions || []).forEach(function (ext, i) {
+            var box = document.getElementById("chkExtension" + i);
+            if (box)
+                ext.Enabled = box.checked;
+        });
+    },
+
     ValidateBeforeFinish: function () {
+        ServiceWizard.ReadInputs();
         CallbackButton.Invoke("btnValidateResourceBeforeFinish", ServiceWizard.ResourceArguments());
     },
 
@@ -77,7 +137,7 @@ var ServiceWizard = {
     },
 
     OnPublishFail: function (message) {
-        alert(message);
+        ClientSideMessageDisplay.DisplayErrorMessageInModalDialog("server", message, null);
     },
 
     // The service type list: a new service of the chosen type (its ServiceInfo comes back).
@@ -87,10 +147,12 @@ var ServiceWizard = {
     },
 
     DisplayServiceNameError: function (message) {
-        alert(message);
+        ServiceWizard.GoToStep(0);
+        document.getElementById("lblServiceNameError").textContent = message;
     },
 
     ClearServiceNameError: function () {
+        document.getElementById("lblServiceNameError").textContent = "";
     },
 
     // display: the function that shows the error (DisplayResourceNameError, DisplayResourcePathError).
@@ -115,12 +177,18 @@ var ServiceWizard = {
 };
 
 function DisplayResourceNameError() {
-    alert(Constants.ResourceNameRequired);
+    ServiceWizard.GoToStep(1);
+    document.getElementById("lblResourceError").textContent = Constants.ResourceNameRequired;
 }
 
 function DisplayResourcePathError() {
-    alert(Constants.ResourcePathInvalid);
+    ServiceWizard.GoToStep(1);
+    document.getElementById("lblResourceError").textContent = Constants.ResourcePathInvalid;
 }
 
 function ClearAllErrors() {
+    document.getElementById("lblResourceError").textContent = "";
+    ServiceWizard.ClearServiceNameError();
 }
+
+document.addEventListener("DOMContentLoaded", function () { ServiceWizard.LoadInputs(); });

@@ -42,3 +42,7 @@
 <asp:Literal ID="litEmpty" runat="server" />
 <asp:Panel ID="allowedListPanel" runat="server"></asp:Panel>
 <ajaxToolkit:ModalPopupExtender ID="allowedListModalPopup" runat="server" TargetControlID="btnAllowedList" PopupControlID="allowedListPanel" />
+<table class="wizard-step">
+<tr><td><label for="txtResourcePath">Resource (file path):</label></td><td><input type="text" id="txtResourcePath" size="60" /></td></tr>
+</table>
+<span id="lblResourceError" class="error"></span>
