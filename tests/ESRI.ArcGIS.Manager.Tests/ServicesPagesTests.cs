@@ -183,6 +183,49 @@ namespace ESRI.ArcGIS.Manager.Tests
                 new[] { (string)map1.Attribute("description"), (string)map1.Attribute("maxInstances"), (string)map1.Attribute("status") });
         }
 
+        [Theory]
+        [InlineData("", "ServiceWizard.DisplayServiceNameError('Enter a name.');")]
+        [InlineData("Map1", "ServiceWizard.DisplayServiceNameError('A service of that name and type already exists.');")]
+        [InlineData("World", "ServiceWizard.GoToNextStepWithDelay();")]
+        public void ServiceWizardChecksTheNewServiceName(string name, string answer)
+        {
+            Assert.Contains(answer, Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "btnValidateServiceName", "name=" + name));
+        }
+
+        // A new map service over the seed map document, its data frame read from the document,
+        // KML and WMS on.
+        [Fact]
+        public void ServiceWizardAddsAMapService()
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceWizard.aspx";
+            string document = Path.Combine(manager.SiteDir, "documents", "World.mxd");
+            Response wizard = manager.Send("GET", page);
+            Assert.Contains("ServiceWizard.ServiceInfo.DataFrame='Layers';", Regex.Unescape(manager.Callback(page, wizard, "btnRetrieveMapActiveDataFrame", "mappath=" + document).Body));
+            string info = new Regex("\"Name\":(null|\"[^\"]*\")").Replace(Regex.Match(wizard.Body, "ServiceWizard.ServiceInfo = (.*);").Groups[1].Value, "\"Name\":\"World\"", 1)
+                .Replace("\"FilePath\":\"\"", "\"FilePath\":\"" + document.Replace("\\", "\\\\") + "\"").Replace("\"DataFrame\":\"\"", "\"DataFrame\":\"Layers\"")
+                .Replace("\"TypeName\":\"KmlServer\",\"DisplayName\":\"KML\",\"Enabled\":false", "\"TypeName\":\"KmlServer\",\"DisplayName\":\"KML\",\"Enabled\":true")
+                .Replace("\"TypeName\":\"WMSServer\",\"DisplayName\":\"WMS\",\"Enabled\":false", "\"TypeName\":\"WMSServer\",\"DisplayName\":\"WMS\",\"Enabled\":true");
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "btnFinishWizard",
+                "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=MapServer&isEdit=false&start=true&currentFolder=").Body);
+            Assert.Contains("ServiceWizard.OnSuccessfulPublish();", answer);
+            XElement world = Service(manager, "World", "MapServer");
+            Assert.Equal("Started", (string)world.Attribute("status"));
+            Assert.Equal(new[] { "true", "true" }, new[] { "KmlServer", "WMSServer" }.Select(t => (string)world.Elements("Extension").Single(x => (string)x.Attribute("type") == t).Attribute("enabled")));
+        }
+
+        // The map document's data frames; a file that isn't there answers none.
+        [Theory]
+        [InlineData("World.mxd", "ServiceWizard.AddMapLayerDataFrames('Layers,Inset');")]
+        [InlineData("Missing.mxd", null)]
+        public void ServiceWizardReadsTheMapDocumentsDataFrames(string file, string answer)
+        {
+            ManagerHost manager = LoggedIn();
+            string callback = Callback(manager, "Modules/Services/ServiceWizard.aspx", "btnRetrieveMapDataFrames", "mappath=" + Path.Combine(manager.SiteDir, "documents", file));
+            Assert.Contains("disabled=false;", callback);
+            Assert.Equal(answer != null, callback.Contains(answer ?? "AddMapLayerDataFrames"));
+        }
+
         private static string Hidden(Response page)
         {
             return string.Join("&", Regex.Matches(page.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()

@@ -62,6 +62,8 @@ var ServiceWizard = {
         document.getElementById("txtServiceName").readOnly = ServiceWizard.IsEditMode;
         set("txtServiceDescription", info.Description);
         set("txtResourcePath", info.FilePath || (info.Properties || {}).FilePath);
+        if (info.DataFrame)
+            ServiceWizard.AddMapLayerDataFrames(info.DataFrame);
         document.getElementById("chkWebEnabled").checked = !!info.WebEnabled;
         document.getElementById(info.IsPooled ? "rbPooled" : "rbNotPooled").checked = true;
         set("txtMinInstances", info.MinInstances);
@@ -95,6 +97,7 @@ var ServiceWizard = {
         info.FilePath = value("txtResourcePath").trim();
         info.Properties = info.Properties || {};
         info.Properties.FilePath = info.FilePath;
+        info.DataFrame = value("ddlDataFrame") || info.DataFrame;
         info.WebEnabled = document.getElementById("chkWebEnabled").checked;
         info.IsPooled = document.getElementById("rbPooled").checked;
         info.MinInstances = number("txtMinInstances", info.MinInstances);
@@ -142,6 +145,7 @@ var ServiceWizard = {
 
     // The service type list: a new service of the chosen type (its ServiceInfo comes back).
     OnChangeServiceType: function (list) {
+        ServiceWizard.ReadInputs();
         ServiceWizard.CurrentServiceType = list.value;
         CallbackButton.Invoke("btnChangeServiceType", { serviceType: list.value });
     },
@@ -165,9 +169,23 @@ var ServiceWizard = {
         ServiceWizard.MapServiceForGPService = mapServiceName || "";
     },
 
-    // dataFrames: the map document's data frames, comma-separated.
+    // The data frames of the map document in the resource path (btnRetrieveMapDataFrames), then
+    // its active one (btnRetrieveMapActiveDataFrame).
+    RetrieveDataFrames: function () {
+        var path = document.getElementById("txtResourcePath").value.trim();
+        if (path)
+            CallbackButton.Invoke("btnRetrieveMapDataFrames", { mappath: path });
+    },
+
+    // dataFrames: the map document's data frames, comma-separated; the list offers them after
+    // the document's active one.
     AddMapLayerDataFrames: function (dataFrames) {
         ServiceWizard.DataFrames = dataFrames ? dataFrames.split(",") : [];
+        var list = document.getElementById("ddlDataFrame");
+        list.options.length = 0;
+        list.add(new Option(Constants.ActiveDataFrameString || "(active)", ""));
+        ServiceWizard.DataFrames.forEach(function (frame) { list.add(new Option(frame, frame)); });
+        CallbackButton.Invoke("btnRetrieveMapActiveDataFrame", { mappath: document.getElementById("txtResourcePath").value.trim() });
     },
 
     // A text box for a whole number: lets digits and editing keys through.

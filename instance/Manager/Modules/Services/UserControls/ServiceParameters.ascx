@@ -5,7 +5,7 @@
 <asp:Label ID="Label2" runat="server" />
 <asp:Label ID="lblResourceTip" runat="server" />
 <asp:Label ID="Label40" runat="server" />
-<asp:Button ID="btnChangeDataFrame" runat="server" Text="Change Data Frame" />
+<asp:Button ID="btnChangeDataFrame" runat="server" Text="Read the data frames" OnClientClick="ServiceWizard.RetrieveDataFrames();return false;" UseSubmitBehavior="false" />
 <asp:Label ID="Label41" runat="server" />
 <asp:Label ID="Label42" runat="server" />
 <asp:Label ID="Label43" runat="server" />
@@ -43,6 +43,7 @@
 <asp:Panel ID="allowedListPanel" runat="server"></asp:Panel>
 <ajaxToolkit:ModalPopupExtender ID="allowedListModalPopup" runat="server" TargetControlID="btnAllowedList" PopupControlID="allowedListPanel" />
 <table class="wizard-step">
-<tr><td><label for="txtResourcePath">Resource (file path):</label></td><td><input type="text" id="txtResourcePath" size="60" /></td></tr>
+<tr><td><label for="txtResourcePath">Resource (file path):</label></td><td><input type="text" id="txtResourcePath" size="60" onchange="ServiceWizard.RetrieveDataFrames();" /></td></tr>
+<tr><td><label for="ddlDataFrame">Data frame:</label></td><td><select id="ddlDataFrame"></select></td></tr>
 </table>
 <span id="lblResourceError" class="error"></span>
