@@ -226,6 +226,33 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Equal(answer != null, callback.Contains(answer ?? "AddMapLayerDataFrames"));
         }
 
+        // Next1 checks the resource, name and folder; Finish publishes with the service JSON the
+        // check gave.
+        [Theory]
+        [InlineData("World.mxd", "Countries", "Folder1", false, null)]
+        [InlineData("", "Countries", "Folder1", false, "Enter the path of the resource to publish.")]
+        [InlineData("World.mxd", "", "Folder1", false, "Enter a name for the service.")]
+        [InlineData("World.mxd", "Countries", "Folder1", true, "A folder of that name already exists.")]
+        public void PublishGISResourcePublishesAMapDocument(string file, string name, string folder, bool isNewFolder, string error)
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/PublishGISResource.aspx";
+            Response wizard = manager.Send("GET", page);
+            string path = file.Length == 0 ? "" : Path.Combine(manager.SiteDir, "documents", file);
+            string arguments = "name=" + name + "&path=" + System.Web.HttpUtility.UrlEncode(path) + "&folder=" + folder + "&isNewFolder=" + isNewFolder + "&isRDS=false&isToolbox=false";
+            string check = Regex.Unescape(manager.Callback(page, wizard, "PublishWizard$btnValidateGISResource", arguments + "&serviceJSON=").Body);
+            if (error != null)
+            {
+                Assert.Contains("PublishWizard.DisplayResourceError('" + error + "');", check);
+                return;
+            }
+            string json = Regex.Match(check, "PublishWizard.OnValidationSuccess\\('MapServer',(.*), '[^']*'\\);").Groups[1].Value;
+            Assert.Contains("\"DataFrame\":\"Layers\"", json);
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "PublishWizard$btnFinishWizard", arguments + "&serviceType=MapServer&serviceJSON=" + System.Web.HttpUtility.UrlEncode(json)).Body);
+            Assert.Contains("PublishWizard.OnSuccessfulPublish(", answer);
+            Assert.Equal("Started", (string)Service(manager, "Countries", "MapServer", "Folder1").Attribute("status"));
+        }
+
         private static string Hidden(Response page)
         {
             return string.Join("&", Regex.Matches(page.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
