@@ -6,6 +6,8 @@
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
+<h3>OGC Services</h3>
+<div id="OGCServicesListingPanel"></div>
 
 </form>
 </body>
