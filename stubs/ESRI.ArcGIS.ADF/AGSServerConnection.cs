@@ -184,7 +184,10 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             XElement service = Configuration(name, typeName).Service;
             if ((string)service.Attribute("status") != "Started")
                 throw new InvalidOperationException("The service " + name + " (" + typeName + ") is not started.");
-            return new SiteServerContext(service);
+            SiteServerContext context = new SiteServerContext(service);
+            if (typeName == "MapServer")
+                context.ServerObject = new SiteMapServer(context.DataPath);
+            return context;
         }
 
         public IServerObjectConfigurationInfo GetConfigurationInfo(string name, string typeName)

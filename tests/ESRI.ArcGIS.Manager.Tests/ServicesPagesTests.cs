@@ -253,6 +253,50 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Equal("Started", (string)Service(manager, "Countries", "MapServer", "Folder1").Attribute("status"));
         }
 
+        private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
+        {
+            string file = Path.Combine(manager.SiteDir, "site.xml");
+            XElement site = XElement.Load(file);
+            change(site.Elements("Service").First(s => (string)s.Attribute("name") == "Map1" && (string)s.Attribute("folder") == ""));
+            site.Save(file);
+        }
+
+        [Fact]
+        public void OgcServicesListsMap1WithWms()
+        {
+            ManagerHost manager = LoggedIn();
+            ChangeMap1(manager, map1 => map1.Add(new XElement("Extension", new XAttribute("type", "WMSServer"), new XAttribute("enabled", "true"))));
+            string page = manager.Send("GET", "Modules/Services/ServiceInterfaces/OGCServices.aspx").Body;
+            Assert.Contains("OGCServicesUIManager.Services = [{\"ServiceName\":\"Map1\",\"ServiceType\":\"mapserver\",\"OGCType\":\"WMSServer\"}];", page);
+            Assert.Contains("OGCServicesUIManager.ServicesRoot = 'http://", page);
+        }
+
+        // The KML page's service choice: the map server object's layers (a group with its two
+        // layers) and the centre of its full extent; a stopped service fails as the server does.
+        [Theory]
+        [InlineData("Started", null)]
+        [InlineData("Stopped", "The service Map1 (MapServer) is not started.")]
+        public void CreateKmlShowsTheMapServicesLayersAndCentre(string status, string error)
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceInterfaces/CreateKML.aspx";
+            Response kml = manager.Send("GET", page);
+            int index = Regex.Matches(Regex.Match(kml.Body, "<select[^>]*ServicesAndLayers_ddlServices.*?</select>", RegexOptions.Singleline).Value, "<option[^>]*value=\"([^\"]*)\"")
+                .Cast<Match>().Select(m => m.Groups[1].Value).ToList().IndexOf("Map1");
+            ChangeMap1(manager, map1 => map1.SetAttributeValue("status", status));
+            string answer = Regex.Unescape(manager.Callback(page, kml, "ServicesAndLayers$btnShowLayersForService", "servicename=" + index).Body);
+            if (error == null)
+            {
+                Assert.Matches("(?s)Places.*Cities.*Countries", answer);
+                Assert.Contains("KmlWizard.KmlLinkInfo.Longitude='12.75';KmlWizard.KmlLinkInfo.Latitude='38.5';KmlWizard.KmlLinkInfo.Range='4953717.75';", answer);
+            }
+            else
+            {
+                Assert.Contains(error, answer);
+                Assert.DoesNotContain("KmlLinkInfo.Longitude", answer);
+            }
+        }
+
         private static string Hidden(Response page)
         {
             return string.Join("&", Regex.Matches(page.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
