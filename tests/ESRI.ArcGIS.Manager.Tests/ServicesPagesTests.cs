@@ -297,30 +297,18 @@ namespace ESRI.ArcGIS.Manager.Tests
             }
         }
 
-        // The service chosen (its layers loaded), then Finish with the link's name: "world" gives
-        // world.kmz, an empty name KmlErrMsg2.
-        [Theory]
-        [InlineData("world", null)]
-        [InlineData("", "KmlWizard.OnFail('The KML network links could not be loaded.');")]
-        public void CreateKmlWritesANetworkLink(string name, string error)
+        // Finish without a name (the written link's answer is a redirect to the links page, which
+        // ends the request's thread; the browser check covers it).
+        [Fact]
+        public void CreateKmlRefusesALinkWithoutAName()
         {
             ManagerHost manager = LoggedIn();
             const string page = "Modules/Services/ServiceInterfaces/CreateKML.aspx";
             Response kml = manager.Send("GET", page);
-            manager.Callback(page, kml, "ServicesAndLayers$btnShowLayersForService", "servicename=0");
-            string link = "{\"Name\":\"" + name + "\",\"Description\":\"The world\",\"ExternalHostName\":\"localhost\"}";
             string answer = Regex.Unescape(manager.Callback(page, kml, "btnFinishWizard",
-                "kmllink=" + System.Web.HttpUtility.UrlEncode(link) + "&drawoption=0&servicename=0").Body);
-            string kmz = Path.Combine(Path.GetDirectoryName(manager.WebRoot), "kml", "world.kmz");
-            if (error != null)
-            {
-                Assert.Contains(error, answer);
-                return;
-            }
-            Assert.True(File.Exists(kmz), answer);
-            using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(kmz))
-            using (StreamReader reader = new StreamReader(zip.Entries[0].Open()))
-                Assert.Contains("/Map1/MapServer/KmlServer?Composite=true</href>", reader.ReadToEnd());
+                "kmllink=" + System.Web.HttpUtility.UrlEncode("{\"Name\":\"\",\"Description\":\"The world\"}") + "&drawoption=0&servicename=0").Body);
+            Assert.Contains("KmlWizard.OnFail('The KML network links could not be loaded.');", answer);
+            Assert.False(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(manager.WebRoot), "kml"), "*.kmz").Any());
         }
 
         private static string Hidden(Response page)
