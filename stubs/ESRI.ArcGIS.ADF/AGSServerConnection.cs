@@ -83,7 +83,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
     /// </summary>
     internal partial class SiteServerObjects : IServerObjectManager2, IServerObjectAdmin, IServerObjectAdmin4, IServerObjectAdmin7, IPermissionsManager
     {
-        private readonly GISServerSite.Site site;
+        private GISServerSite.Site site;
 
         /// <summary>
         /// The user and roles of a user connection, null for a service connection or a site without
@@ -189,6 +189,8 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             SiteServerContext context = new SiteServerContext(service);
             if ((string)service.Attribute("type") == "GlobeServer")
                 context.ServerObject = new SiteGlobeServer();
+            else if ((string)service.Attribute("type") == "MapServer")
+                context.ServerObject = new SiteMapServer(context.DataPath);
             return context;
         }
 
@@ -204,6 +206,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IServerObjectConfigurationStatus GetConfigurationStatus(string name, string typeName)
         {
+            site = GISServerSite.Site.Load();
             return Configuration(name, typeName);
         }
 
@@ -275,9 +278,9 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         {
             get
             {
-                // A service's cache and output directories resolve against the site folder, as the server sees them.
+                // A service's cache and output directories and its data document resolve against the site folder, as the server sees them.
                 IDictionary<string, string> values = GISServerSite.Site.ReadValues(service, "Properties");
-                foreach (string key in new[] { "CacheDir", "OutputDir" })
+                foreach (string key in new[] { "CacheDir", "OutputDir", "FilePath" })
                     if (values.ContainsKey(key))
                         values[key] = GISServerSite.Site.ResolvePath(values[key]);
                 return ToPropertySet(values);

@@ -1,0 +1,320 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using ESRI.ArcGIS.REST.Tests;
+using Xunit;
+
+namespace ESRI.ArcGIS.Manager.Tests
+{
+    /// <summary>
+    /// The services pages' jobs as their page scripts send them (the callbacks, their answers and the
+    /// site store they change), the service objects the Manager reads and the command rules.
+    /// </summary>
+    public class ServicesPagesTests
+    {
+        private const string Organize = "Modules/Services/OrganizeServices.aspx";
+
+        private static ManagerHost LoggedIn()
+        {
+            ManagerHost manager = ManagerHost.Create();
+            manager.LogIn("localhost", "gisadmin", "gisadmin");
+            return manager;
+        }
+
+        private static string Callback(ManagerHost manager, string page, string control, string argument)
+        {
+            return Regex.Unescape(manager.Callback(page, manager.Send("GET", page), control, argument).Body);
+        }
+
+        private static XElement Service(ManagerHost manager, string name, string type, string folder = "")
+        {
+            return XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Service").FirstOrDefault(s =>
+                (string)s.Attribute("name") == name && (string)s.Attribute("type") == type && (string)s.Attribute("folder") == folder);
+        }
+
+        // Start only stopped or paused services, stop running or paused ones, pause running ones;
+        // restart starts a service in any state; the list shows the status right after the change.
+        [Theory]
+        [InlineData("stop", "Map1_MapServer", "Started", "Stopped", "Stopped")]
+        [InlineData("start", "Locator_GeocodeServer", "Stopped", "Started", "Running")]
+        [InlineData("pause", "Geometry_GeometryServer", "Started", "Paused", "Paused")]
+        [InlineData("pause", "Locator_GeocodeServer", "Stopped", "Stopped", "Stopped")]
+        [InlineData("restart", "Locator_GeocodeServer", "Stopped", "Started", "Running")]
+        public void ManageServicesRunsACommandOnTheTickedServices(string operation, string ticked, string before, string after, string shown)
+        {
+            ManagerHost manager = LoggedIn();
+            string[] nameType = ticked.Split('_');
+            Assert.Equal(before, (string)Service(manager, nameType[0], nameType[1]).Attribute("status"));
+            string answer = Callback(manager, Organize, "btnExecuteCommand",
+                "foldername=&operation=" + operation + "&names=" + ticked + "&pagenumber=0&sortexpression=");
+            Assert.Equal(after, (string)Service(manager, nameType[0], nameType[1]).Attribute("status"));
+            Assert.Matches("name=\"" + ticked + "\".*?>" + nameType[0] + "<.*?<td[^>]*>" + shown + "</td>", answer);
+        }
+
+        [Fact]
+        public void ManageServicesDeletesAService()
+        {
+            ManagerHost manager = LoggedIn();
+            string answer = Callback(manager, Organize, "btnExecuteCommand", "foldername=&operation=delete&names=Internal_MapServer&pagenumber=0&sortexpression=Name,DESC");
+            Assert.Null(Service(manager, "Internal", "MapServer"));
+            Assert.DoesNotContain("Internal_MapServer", answer);
+            Assert.True(answer.IndexOf("Map1_MapServer") < answer.IndexOf("Geometry_GeometryServer"));
+        }
+
+        [Theory]
+        [InlineData("", "ServicesManager.DisplayFolderCreationError('Enter a folder name.'")]
+        [InlineData("Folder2", "ServicesManager.SyncFolders(")]
+        public void ManageServicesCreatesAFolder(string name, string answer)
+        {
+            ManagerHost manager = LoggedIn();
+            string callback = Callback(manager, Organize, "btnNewFolderOkCallback", "newfolder=" + name);
+            Assert.Contains(answer, callback);
+            Assert.Equal(name.Length > 0, XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Folder").Any(f => (string)f.Attribute("name") == "Folder2"));
+        }
+
+        [Fact]
+        public void ManageServicesShowsTwelveServicesOnTwoPages()
+        {
+            ManagerHost manager = LoggedIn();
+            string file = Path.Combine(manager.SiteDir, "site.xml");
+            XElement site = XElement.Load(file);
+            for (int i = 0; i < 8; i++)
+                site.Add(new XElement("Service", new XAttribute("name", "Extra" + i), new XAttribute("type", "GeometryServer"),
+                    new XAttribute("folder", ""), new XAttribute("status", "Stopped"), new XAttribute("pooled", "true"), new XAttribute("description", "")));
+            site.Save(file);
+            string second = Callback(manager, Organize, "btnChangePage", "foldername=&pagenumber=1&sortexpression=Name");
+            Assert.Contains(" 11 - 12 of 12 ", second);
+            Assert.Contains("ServicesManager.GoToPage(0)", second);
+        }
+
+        // Folder1's users are denied on Image.ImageServer inside it: the save asks first, and the
+        // confirmed save applies the roles to Folder1.
+        [Fact]
+        public void PermissionsDialogSavesAFolderAfterTheWarning()
+        {
+            ManagerHost manager = LoggedIn();
+            Response page = manager.Send("GET", Organize);
+            string site = "&sitename=Folder1&siteid=Folder1&isservice=true&enableappsecurity=false";
+            string load = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$loadPermissions", "sitename=Folder1&siteid=Folder1&isservice=true&domain=false").Body);
+            Assert.Matches("(?s)Permissions1_lstAllowedRoles.*users.*Permissions1_lstAvailableRoles.*agsadmin", load);
+            string first = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$btnSavePermissions", "listBox2=agsadmin&updateDescendants=false" + site).Body);
+            Assert.Contains("showWarningModalDialog();", first);
+            string confirmed = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$btnSavePermissions", "listBox2=agsadmin&updateDescendants=true" + site).Body);
+            Assert.Contains("updateFolderLockIcon('unlocked');refreshServices();", confirmed);
+            Assert.Contains("Permissions_Saved('');", confirmed);
+            XElement[] permissions = XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Permission")
+                .Where(p => (string)p.Attribute("resource") == "Folder1").ToArray();
+            Assert.Contains(permissions, p => (string)p.Attribute("principal") == "agsadmin" && (string)p.Attribute("allow") == "true");
+            Assert.Contains(permissions, p => (string)p.Attribute("principal") == "users" && (string)p.Attribute("allow") == "false");
+        }
+
+        [Theory]
+        [InlineData("gisadmin", "showVEOperationFailure('No Bing Maps key was found.');")]
+        [InlineData("viewer", "showVEOperationFailure('The account is not an administrator of this machine.');")]
+        public void ServerSettingsMapKeyDialogChecksTheAccount(string user, string answer)
+        {
+            ManagerHost manager = LoggedIn();
+            Assert.Contains(answer, Callback(manager, "Modules/Services/Settings.aspx", "btnGetVEAccountDetails", "uName=" + user + "&password=" + user));
+        }
+
+        // Change (not held back by the password validator) opens the password row; OK saves a
+        // valid account into services.config.
+        [Theory]
+        [InlineData("viewer", "dmlld2Vy:dmlld2Vy:")]
+        [InlineData("wrong", null)]
+        public void ServerSettingsChangesTheAccount(string password, string saved)
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/Settings.aspx";
+            Response change = manager.Send("POST", page, Hidden(manager.Send("GET", page)) + "&__EVENTTARGET=btnChange&__EVENTARGUMENT=");
+            Assert.Contains("id=\"txtPassword\"", change.Body);
+            Response ok = manager.Send("POST", page, Hidden(change) + "&txtUserName=viewer&txtPassword=" + password + "&btnOK=OK");
+            string config = File.ReadAllText(Path.Combine(Path.GetDirectoryName(manager.WebRoot), "services.config"));
+            if (saved != null)
+            {
+                Assert.Equal(302, ok.Status);
+                Assert.Contains(saved, config);
+            }
+            else
+            {
+                Assert.Contains("The user name or password is not valid.", ok.Body);
+                Assert.DoesNotContain("dmlld2Vy", config);
+            }
+        }
+
+        // The upload frame's form posted with a file, as the browser sends it.
+        [Theory]
+        [InlineData("world.kmz", "UploadSuccess('The file was uploaded.');")]
+        [InlineData("notes.txt", "UploadFailure('The file is not a valid KMZ file.');")]
+        public void KmlUploadPublishesAKmzFile(string file, string answer)
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceInterfaces/KMLFileUpload.aspx";
+            Response form = manager.Send("GET", page);
+            string body = string.Concat(Regex.Matches(form.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                    .Select(m => "--b\r\nContent-Disposition: form-data; name=\"" + m.Groups[1].Value + "\"\r\n\r\n" + System.Web.HttpUtility.HtmlDecode(m.Groups[2].Value) + "\r\n"))
+                + "--b\r\nContent-Disposition: form-data; name=\"uploadKMZ\"; filename=\"" + file + "\"\r\nContent-Type: application/octet-stream\r\n\r\nPK-kmz\r\n"
+                + "--b\r\nContent-Disposition: form-data; name=\"btnUpload\"\r\n\r\nUpload\r\n--b--\r\n";
+            Response upload = manager.Send("POST", page, body, "Content-Type: multipart/form-data; boundary=b");
+            Assert.Contains(answer, upload.Body);
+            string kml = Path.Combine(Path.GetDirectoryName(manager.WebRoot), "kml");
+            Assert.Equal(file.EndsWith(".kmz"), File.Exists(Path.Combine(kml, file)));
+            if (file.EndsWith(".kmz"))
+                Assert.Contains("UploadFailure('A file of that name already exists.');", manager.Send("POST", page, body, "Content-Type: multipart/form-data; boundary=b").Body);
+        }
+
+        // The edit page's ServiceInfo with the description and maximum instances changed, as the
+        // tabs' inputs write it, sent by "Save and Restart".
+        [Fact]
+        public void ServiceWizardEditsAndRestartsMap1()
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceWizard.aspx?Service=Map1&Type=MapServer&Folder=";
+            Response wizard = manager.Send("GET", page);
+            string info = Regex.Match(wizard.Body, "ServiceWizard.ServiceInfo = (.*);").Groups[1].Value;
+            Assert.Contains("documents/World.mxd", info);
+            info = info.Replace("\"Description\":\"Countries and cities of the world\"", "\"Description\":\"World countries\"").Replace("\"MaxInstances\":2", "\"MaxInstances\":4");
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "btnFinishWizard",
+                "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=MapServer&isEdit=true&start=true&currentFolder=").Body);
+            Assert.Contains("ServiceWizard.OnSuccessfulPublish();", answer);
+            XElement map1 = Service(manager, "Map1", "MapServer");
+            Assert.Equal(new[] { "World countries", "4", "Started" },
+                new[] { (string)map1.Attribute("description"), (string)map1.Attribute("maxInstances"), (string)map1.Attribute("status") });
+        }
+
+        [Theory]
+        [InlineData("", "ServiceWizard.DisplayServiceNameError('Enter a name.');")]
+        [InlineData("Map1", "ServiceWizard.DisplayServiceNameError('A service of that name and type already exists.');")]
+        [InlineData("World", "ServiceWizard.GoToNextStepWithDelay();")]
+        public void ServiceWizardChecksTheNewServiceName(string name, string answer)
+        {
+            Assert.Contains(answer, Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "btnValidateServiceName", "name=" + name));
+        }
+
+        // A new map service over the seed map document, its data frame read from the document,
+        // KML and WMS on.
+        [Fact]
+        public void ServiceWizardAddsAMapService()
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceWizard.aspx";
+            string document = Path.Combine(manager.SiteDir, "documents", "World.mxd");
+            Response wizard = manager.Send("GET", page);
+            Assert.Contains("ServiceWizard.ServiceInfo.DataFrame='Layers';", Regex.Unescape(manager.Callback(page, wizard, "btnRetrieveMapActiveDataFrame", "mappath=" + document).Body));
+            string info = new Regex("\"Name\":(null|\"[^\"]*\")").Replace(Regex.Match(wizard.Body, "ServiceWizard.ServiceInfo = (.*);").Groups[1].Value, "\"Name\":\"World\"", 1)
+                .Replace("\"FilePath\":\"\"", "\"FilePath\":\"" + document.Replace("\\", "\\\\") + "\"").Replace("\"DataFrame\":\"\"", "\"DataFrame\":\"Layers\"")
+                .Replace("\"TypeName\":\"KmlServer\",\"DisplayName\":\"KML\",\"Enabled\":false", "\"TypeName\":\"KmlServer\",\"DisplayName\":\"KML\",\"Enabled\":true")
+                .Replace("\"TypeName\":\"WMSServer\",\"DisplayName\":\"WMS\",\"Enabled\":false", "\"TypeName\":\"WMSServer\",\"DisplayName\":\"WMS\",\"Enabled\":true");
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "btnFinishWizard",
+                "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=MapServer&isEdit=false&start=true&currentFolder=").Body);
+            Assert.Contains("ServiceWizard.OnSuccessfulPublish();", answer);
+            XElement world = Service(manager, "World", "MapServer");
+            Assert.Equal("Started", (string)world.Attribute("status"));
+            Assert.Equal(new[] { "true", "true" }, new[] { "KmlServer", "WMSServer" }.Select(t => (string)world.Elements("Extension").Single(x => (string)x.Attribute("type") == t).Attribute("enabled")));
+        }
+
+        // The map document's data frames; a file that isn't there answers none.
+        [Theory]
+        [InlineData("World.mxd", "ServiceWizard.AddMapLayerDataFrames('Layers,Inset');")]
+        [InlineData("Missing.mxd", null)]
+        public void ServiceWizardReadsTheMapDocumentsDataFrames(string file, string answer)
+        {
+            ManagerHost manager = LoggedIn();
+            string callback = Callback(manager, "Modules/Services/ServiceWizard.aspx", "btnRetrieveMapDataFrames", "mappath=" + Path.Combine(manager.SiteDir, "documents", file));
+            Assert.Contains("disabled=false;", callback);
+            Assert.Equal(answer != null, callback.Contains(answer ?? "AddMapLayerDataFrames"));
+        }
+
+        // Next1 checks the resource, name and folder; Finish publishes with the service JSON the
+        // check gave.
+        [Theory]
+        [InlineData("World.mxd", "Countries", "Folder1", false, null)]
+        [InlineData("", "Countries", "Folder1", false, "Enter the path of the resource to publish.")]
+        [InlineData("World.mxd", "", "Folder1", false, "Enter a name for the service.")]
+        [InlineData("World.mxd", "Countries", "Folder1", true, "A folder of that name already exists.")]
+        public void PublishGISResourcePublishesAMapDocument(string file, string name, string folder, bool isNewFolder, string error)
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/PublishGISResource.aspx";
+            Response wizard = manager.Send("GET", page);
+            string path = file.Length == 0 ? "" : Path.Combine(manager.SiteDir, "documents", file);
+            string arguments = "name=" + name + "&path=" + System.Web.HttpUtility.UrlEncode(path) + "&folder=" + folder + "&isNewFolder=" + isNewFolder + "&isRDS=false&isToolbox=false";
+            string check = Regex.Unescape(manager.Callback(page, wizard, "PublishWizard$btnValidateGISResource", arguments + "&serviceJSON=").Body);
+            if (error != null)
+            {
+                Assert.Contains("PublishWizard.DisplayResourceError('" + error + "');", check);
+                return;
+            }
+            string json = Regex.Match(check, "PublishWizard.OnValidationSuccess\\('MapServer',(.*), '[^']*'\\);").Groups[1].Value;
+            Assert.Contains("\"DataFrame\":\"Layers\"", json);
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "PublishWizard$btnFinishWizard", arguments + "&serviceType=MapServer&serviceJSON=" + System.Web.HttpUtility.UrlEncode(json)).Body);
+            Assert.Contains("PublishWizard.OnSuccessfulPublish(", answer);
+            Assert.Equal("Started", (string)Service(manager, "Countries", "MapServer", "Folder1").Attribute("status"));
+        }
+
+        private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
+        {
+            string file = Path.Combine(manager.SiteDir, "site.xml");
+            XElement site = XElement.Load(file);
+            change(site.Elements("Service").First(s => (string)s.Attribute("name") == "Map1" && (string)s.Attribute("folder") == ""));
+            site.Save(file);
+        }
+
+        [Fact]
+        public void OgcServicesListsMap1WithWms()
+        {
+            ManagerHost manager = LoggedIn();
+            ChangeMap1(manager, map1 => map1.Add(new XElement("Extension", new XAttribute("type", "WMSServer"), new XAttribute("enabled", "true"))));
+            string page = manager.Send("GET", "Modules/Services/ServiceInterfaces/OGCServices.aspx").Body;
+            Assert.Contains("OGCServicesUIManager.Services = [{\"ServiceName\":\"Map1\",\"ServiceType\":\"mapserver\",\"OGCType\":\"WMSServer\"}];", page);
+            Assert.Contains("OGCServicesUIManager.ServicesRoot = 'http://", page);
+        }
+
+        // The KML page's service choice: the map server object's layers (a group with its two
+        // layers) and the centre of its full extent; a stopped service fails as the server does.
+        [Theory]
+        [InlineData("Started", null)]
+        [InlineData("Stopped", "The service Map1 (MapServer) is not started.")]
+        public void CreateKmlShowsTheMapServicesLayersAndCentre(string status, string error)
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceInterfaces/CreateKML.aspx";
+            Response kml = manager.Send("GET", page);
+            int index = Regex.Matches(Regex.Match(kml.Body, "<select[^>]*ServicesAndLayers_ddlServices.*?</select>", RegexOptions.Singleline).Value, "<option[^>]*value=\"([^\"]*)\"")
+                .Cast<Match>().Select(m => m.Groups[1].Value).ToList().IndexOf("Map1");
+            ChangeMap1(manager, map1 => map1.SetAttributeValue("status", status));
+            string answer = Regex.Unescape(manager.Callback(page, kml, "ServicesAndLayers$btnShowLayersForService", "servicename=" + index).Body);
+            if (error == null)
+            {
+                Assert.Matches("(?s)Places.*Cities.*Countries", answer);
+                Assert.Contains("KmlWizard.KmlLinkInfo.Longitude='12.75';KmlWizard.KmlLinkInfo.Latitude='38.5';KmlWizard.KmlLinkInfo.Range='4953717.75';", answer);
+            }
+            else
+            {
+                Assert.Contains(error, answer);
+                Assert.DoesNotContain("KmlLinkInfo.Longitude", answer);
+            }
+        }
+
+        // Finish without a name (the written link's answer is a redirect to the links page, which
+        // ends the request's thread; the browser check covers it).
+        [Fact]
+        public void CreateKmlRefusesALinkWithoutAName()
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceInterfaces/CreateKML.aspx";
+            Response kml = manager.Send("GET", page);
+            string answer = Regex.Unescape(manager.Callback(page, kml, "btnFinishWizard",
+                "kmllink=" + System.Web.HttpUtility.UrlEncode("{\"Name\":\"\",\"Description\":\"The world\"}") + "&drawoption=0&servicename=0").Body);
+            Assert.Contains("KmlWizard.OnFail('The KML network links could not be loaded.');", answer);
+            Assert.False(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(manager.WebRoot), "kml"), "*.kmz").Any());
+        }
+
+        private static string Hidden(Response page)
+        {
+            return string.Join("&", Regex.Matches(page.Body, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                .Select(m => m.Groups[1].Value + "=" + System.Web.HttpUtility.UrlEncode(System.Web.HttpUtility.HtmlDecode(m.Groups[2].Value))));
+        }
+    }
+}
