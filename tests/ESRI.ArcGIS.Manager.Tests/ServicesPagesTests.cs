@@ -79,7 +79,8 @@ namespace ESRI.ArcGIS.Manager.Tests
             ManagerHost manager = LoggedIn();
             string file = Path.Combine(manager.SiteDir, "site.xml");
             XElement site = XElement.Load(file);
-            for (int i = 0; i < 8; i++)
+            int root = site.Elements("Service").Count(s => (string)s.Attribute("folder") == "");
+            for (int i = root; i < 12; i++)
                 site.Add(new XElement("Service", new XAttribute("name", "Extra" + i), new XAttribute("type", "GeometryServer"),
                     new XAttribute("folder", ""), new XAttribute("status", "Stopped"), new XAttribute("pooled", "true"), new XAttribute("description", "")));
             site.Save(file);
