@@ -215,6 +215,25 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Equal(new[] { "true", "true" }, new[] { "KmlServer", "WMSServer" }.Select(t => (string)world.Elements("Extension").Single(x => (string)x.Attribute("type") == t).Attribute("enabled")));
         }
 
+        // The Summary tab: the service as the tabs' inputs give it, enabled extensions with their
+        // properties.
+        [Fact]
+        public void ServiceWizardSummarisesTheNewService()
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceWizard.aspx";
+            Response wizard = manager.Send("GET", page);
+            string info = new Regex("\"Name\":(null|\"[^\"]*\")").Replace(Regex.Match(wizard.Body, "ServiceWizard.ServiceInfo = (.*);").Groups[1].Value, "\"Name\":\"World\"", 1)
+                .Replace("\"MaxInstances\":2", "\"MaxInstances\":3")
+                .Replace("\"TypeName\":\"KmlServer\",\"DisplayName\":\"KML\",\"Enabled\":false", "\"TypeName\":\"KmlServer\",\"DisplayName\":\"KML\",\"Enabled\":true");
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "btnGetServiceSummary",
+                "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=MapServer").Body);
+            Assert.Matches("\"lblName\".*\"params\":\\[\"World\"\\]", answer);
+            Assert.Matches("\"lblMaxInstances\".*\"params\":\\[\"3\"\\]", answer);
+            Assert.Contains("<li>KML<ul", answer);
+            Assert.DoesNotContain("<li>WMS<ul", answer);
+        }
+
         // The map document's data frames; a file that isn't there answers none.
         [Theory]
         [InlineData("World.mxd", "ServiceWizard.AddMapLayerDataFrames('Layers,Inset');")]

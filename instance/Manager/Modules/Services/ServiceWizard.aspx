@@ -29,7 +29,7 @@
 <mgr:CallbackButton style="display:none" ID="btnGetTilingSchemeInfo" runat="server" Text="Get Tiling Scheme Info" OnClick="GetTilingSchemeInfo" />
 <mgr:CallbackButton style="display:none" ID="btnGetSuggestedScaleLevels" runat="server" Text="Get Suggested Scale Levels" OnClick="GetSuggestedScaleLevels" />
 <mgr:CallbackButton style="display:none" ID="btnImageServiceParams" runat="server" Text="Image Service Params" OnClick="EnableDisableImageServiceParams" />
-<ajaxToolkit:TabContainer ID="ServiceWizardTabContainer" runat="server">
+<ajaxToolkit:TabContainer ID="ServiceWizardTabContainer" runat="server" OnClientActiveTabChanged="ServiceWizard.OnActiveTabChanged();">
 <ajaxToolkit:TabPanel ID="General" runat="server" HeaderText="General">
 <uc:ServiceGeneral ID="ServiceGeneralUC" runat="server" />
 </ajaxToolkit:TabPanel>
@@ -50,48 +50,44 @@
 <uc:ServiceCaching ID="ServiceCachingUC" runat="server" />
 </ajaxToolkit:TabPanel>
 <ajaxToolkit:TabPanel ID="Summary" runat="server" HeaderText="Summary">
+<div class="wizard-step">
 <asp:Label ID="Label1" runat="server" />
 <asp:Label ID="Label24" runat="server" />
-<asp:Label ID="Label25" runat="server" />
-<asp:Label ID="Label26" runat="server" />
-<asp:Label ID="lblName" runat="server" />
-<asp:Label ID="Label27" runat="server" />
-<asp:Label ID="lblType" runat="server" />
-<asp:Label ID="Label28" runat="server" />
-<asp:Label ID="lblDescription" runat="server" />
-<asp:Label ID="Label29" runat="server" />
-<asp:Label ID="lblStartUpType" runat="server" />
-<asp:Label ID="Label31" runat="server" />
+<asp:Label ID="Label25" runat="server" Text="General" Font-Bold="true" />
+<table>
+<tr><td><asp:Label ID="Label26" runat="server" Text="Name:" /></td><td><asp:Label ID="lblName" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label27" runat="server" Text="Type:" /></td><td><asp:Label ID="lblType" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label28" runat="server" Text="Description:" /></td><td><asp:Label ID="lblDescription" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label29" runat="server" Text="Startup type:" /></td><td><asp:Label ID="lblStartUpType" runat="server" /></td></tr>
+</table>
+<asp:Label ID="Label31" runat="server" Text="Parameters" Font-Bold="true" />
 <asp:Panel ID="literalParameters" runat="server"></asp:Panel>
-<asp:Label ID="Label30" runat="server" />
-<asp:Label ID="Label9" runat="server" />
-<asp:Label ID="lblWebEnabled" runat="server" />
-<asp:Label ID="Label10" runat="server" />
-<asp:Label ID="lblWebCapabilities" runat="server" />
+<asp:Label ID="Label30" runat="server" Text="Capabilities" Font-Bold="true" />
+<table>
+<tr><td><asp:Label ID="Label9" runat="server" Text="Web access:" /></td><td><asp:Label ID="lblWebEnabled" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label10" runat="server" Text="Web capabilities:" /></td><td><asp:Label ID="lblWebCapabilities" runat="server" /></td></tr>
+</table>
 <asp:Panel ID="literalCapabilities" runat="server"></asp:Panel>
-<asp:Label ID="Label32" runat="server" />
-<asp:Label ID="Label4" runat="server" />
-<asp:Label ID="lblIsPooled" runat="server" />
-<asp:Label ID="Label5" runat="server" />
-<asp:Label ID="lblMaxInstances" runat="server" />
-<asp:Label ID="Label6" runat="server" />
-<asp:Label ID="lblMinInstances" runat="server" />
-<asp:Label ID="Label7" runat="server" />
-<asp:Label ID="lblMaxUsageTime" runat="server" />
-<asp:Label ID="Label8" runat="server" />
-<asp:Label ID="lblMaxWaitTime" runat="server" />
-<asp:Label ID="Label33" runat="server" />
-<asp:Label ID="Label34" runat="server" />
-<asp:Label ID="lblIsolationLevel" runat="server" />
-<asp:Label ID="Label35" runat="server" />
-<asp:Label ID="lblRecycleInterval" runat="server" />
-<asp:Label ID="Label36" runat="server" />
-<asp:Label ID="lblRecycleStartTime" runat="server" />
+<asp:Label ID="Label32" runat="server" Text="Pooling" Font-Bold="true" />
+<table>
+<tr><td><asp:Label ID="Label4" runat="server" Text="Pooled:" /></td><td><asp:Label ID="lblIsPooled" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label5" runat="server" Text="Maximum instances:" /></td><td><asp:Label ID="lblMaxInstances" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label6" runat="server" Text="Minimum instances:" /></td><td><asp:Label ID="lblMinInstances" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label7" runat="server" Text="Maximum usage time:" /></td><td><asp:Label ID="lblMaxUsageTime" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label8" runat="server" Text="Maximum wait time:" /></td><td><asp:Label ID="lblMaxWaitTime" runat="server" /></td></tr>
+</table>
+<asp:Label ID="Label33" runat="server" Text="Processes" Font-Bold="true" />
+<table>
+<tr><td><asp:Label ID="Label34" runat="server" Text="Isolation:" /></td><td><asp:Label ID="lblIsolationLevel" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label35" runat="server" Text="Recycle interval:" /></td><td><asp:Label ID="lblRecycleInterval" runat="server" /></td></tr>
+<tr><td><asp:Label ID="Label36" runat="server" Text="Recycle start time:" /></td><td><asp:Label ID="lblRecycleStartTime" runat="server" /></td></tr>
+</table>
 <asp:Panel ID="pnlServiceSummaryPanel" runat="server"></asp:Panel>
 <asp:Label ID="Label37" runat="server" />
 <asp:Label ID="Label2" runat="server" />
 <asp:Label ID="Label3" runat="server" />
 <asp:Panel ID="StartOptionsPanel" runat="server"></asp:Panel>
+</div>
 </ajaxToolkit:TabPanel>
 </ajaxToolkit:TabContainer>
 <asp:Button ID="btnPrevious" runat="server" Text="Previous" />

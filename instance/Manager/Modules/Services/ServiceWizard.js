@@ -135,6 +135,16 @@ var ServiceWizard = {
         });
     },
 
+    // The Summary tab (the last) shows the service as its inputs stand (btnGetServiceSummary).
+    OnActiveTabChanged: function () {
+        var tabs = ServiceWizard.Tabs();
+        if (tabs.get_activeTabIndex() !== tabs.get_tabs().length - 1)
+            return;
+        ServiceWizard.ReadInputs();
+        ServiceWizard.ServiceInfo.Name = ServiceWizard.ServiceName;
+        CallbackButton.Invoke("btnGetServiceSummary", { service: JSON.stringify(ServiceWizard.ServiceInfo), serviceType: ServiceWizard.CurrentServiceType });
+    },
+
     OnSuccessfulPublish: function () {
         location.href = "OrganizeServices.aspx";
     },
