@@ -234,6 +234,20 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.DoesNotContain("<li>WMS<ul", answer);
         }
 
+        // Opening another extension's panel saves the open one's inputs (WFS: its title), the
+        // new one's panel coming back with the ids it reads.
+        [Fact]
+        public void ServiceWizardSavesAnExtensionsPanelAndOpensAnother()
+        {
+            string request = System.Web.HttpUtility.UrlEncode("{\"WFSExtensionConfigurator_rbProperties\":\"checked\",\"WFSExtensionConfigurator_Property_Title\":\"World countries\"}");
+            string answer = Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "btnLoadSaveConfigurator",
+                "serviceName=World&serviceType=MapServer&extensionTypeName=WCSServer&enabled=true&prevExt=WFSServer&prevExtEnabled=true&request=" + request + "&finish=false");
+            Assert.Matches("(?s)\"ExtensionPropertyPage\".*WCSExtensionConfigurator_Property_Title", answer);
+            Assert.Contains("ExtensionConfigurator.IDsToMonitor = [\"WCSExtensionConfigurator_rbProperties\"", answer);
+            Assert.Matches("ExtensionConfigurator.SavePropertiesForExtension\\('WFSServer',\\{[^}]*\"Title\":\"World countries\"", answer);
+            Assert.DoesNotContain("InitiateWizardFinish", answer);
+        }
+
         // The map document's data frames; a file that isn't there answers none.
         [Theory]
         [InlineData("World.mxd", "ServiceWizard.AddMapLayerDataFrames('Layers,Inset');")]

@@ -6,7 +6,93 @@
 
 // Texts, ids and file-type tables that the wizard's startup script sets for the wizard's steps.
 var Constants = {};
-var ExtensionConfigurator = {};
+// The capabilities tab's extension panel (btnLoadSaveConfigurator): the open extension, the ids of
+// its inputs that the configurator reads back, and what to do once its properties are saved.
+var ExtensionConfigurator = {
+    Current: "",
+    IDsToMonitor: [],
+    AfterSave: null,
+
+    // The open panel's inputs by id: a box or option "checked" or "", others their value.
+    Request: function () {
+        var request = {};
+        ExtensionConfigurator.IDsToMonitor.forEach(function (id) {
+            var e = document.getElementById(id);
+            if (e)
+                request[id] = e.type === "checkbox" || e.type === "radio" ? (e.checked ? "checked" : "") : e.value;
+        });
+        return JSON.stringify(request);
+    },
+
+    Enabled: function (typeName) {
+        var found = false;
+        (ServiceWizard.ServiceInfo.Extensions || []).forEach(function (ext, i) {
+            var box = document.getElementById("chkExtension" + i);
+            if (ext.TypeName === typeName && box)
+                found = box.checked;
+        });
+        return found;
+    },
+
+    // An extension's web capabilities as boxes that set them (those the user may not change shown
+    // always on).
+    ShowCapabilities: function (ext, container) {
+        container.innerHTML = "";
+        (ext.WebCapabilities || []).forEach(function (capability) {
+            var row = document.createElement("div");
+            row.innerHTML = '<label><input type="checkbox" /><span></span></label>';
+            var box = row.getElementsByTagName("input")[0];
+            box.checked = !!capability.Enabled;
+            box.disabled = !capability.AllowChange;
+            box.onclick = function () { capability.Enabled = box.checked; };
+            row.getElementsByTagName("span")[0].textContent = (capability.DisplayName || capability.Name) + (capability.AllowChange ? "" : " " + (ExtensionConfigurator.LblAlwaysEnabled || ""));
+            container.appendChild(row);
+        });
+    },
+
+    // Saves the open panel (if any) and opens typeName's (none: the open one stays); finish: the
+    // wizard's Finish follows the save.
+    LoadSave: function (typeName, finish) {
+        ServiceWizard.ReadInputs();
+        var previous = ExtensionConfigurator.Current;
+        ExtensionConfigurator.Current = typeName || previous;
+        (ServiceWizard.ServiceInfo.Extensions || []).forEach(function (ext) {
+            if (typeName && ext.TypeName === typeName)
+                ExtensionConfigurator.ShowCapabilities(ext, document.getElementById("ExtensionCapabilities"));
+        });
+        CallbackButton.Invoke("btnLoadSaveConfigurator", {
+            serviceName: ServiceWizard.ServiceName,
+            serviceType: ServiceWizard.CurrentServiceType,
+            extensionTypeName: finish ? "" : ExtensionConfigurator.Current,
+            enabled: ExtensionConfigurator.Enabled(ExtensionConfigurator.Current),
+            prevExt: previous,
+            prevExtEnabled: previous ? ExtensionConfigurator.Enabled(previous) : false,
+            request: previous ? ExtensionConfigurator.Request() : "{}",
+            finish: !!finish
+        });
+    },
+
+    // Saves the open panel, then goes on (at once without one).
+    Save: function (then) {
+        if (!ExtensionConfigurator.Current)
+            return then();
+        ExtensionConfigurator.AfterSave = then;
+        ExtensionConfigurator.LoadSave(null, false);
+    },
+
+    SavePropertiesForExtension: function (typeName, properties, info) {
+        (ServiceWizard.ServiceInfo.Extensions || []).forEach(function (ext) {
+            if (ext.TypeName === typeName) {
+                ext.Properties = properties;
+                ext.Info = info;
+            }
+        });
+        var then = ExtensionConfigurator.AfterSave;
+        ExtensionConfigurator.AfterSave = null;
+        if (then)
+            then();
+    }
+};
 var FileExtensionValidator = {};
 
 var ServiceWizard = {
@@ -78,10 +164,12 @@ var ServiceWizard = {
         panel.innerHTML = "";
         (info.Extensions || []).forEach(function (ext, i) {
             if (ext.TypeName === ServiceWizard.CurrentServiceType)
-                return;
+                return ExtensionConfigurator.ShowCapabilities(ext, document.getElementById("pnlWebCapabilities"));
             var row = document.createElement("div");
             row.innerHTML = '<input type="checkbox" id="chkExtension' + i + '" /><label for="chkExtension' + i + '"></label>';
             row.firstChild.checked = !!ext.Enabled;
+            row.firstChild.onclick = function () { ExtensionConfigurator.LoadSave(ext.TypeName, false); };
+            row.lastChild.onclick = function (e) { e.preventDefault(); ExtensionConfigurator.LoadSave(ext.TypeName, false); };
             row.lastChild.textContent = ext.DisplayName;
             panel.appendChild(row);
         });
@@ -120,8 +208,12 @@ var ServiceWizard = {
         CallbackButton.Invoke("btnValidateResourceBeforeFinish", ServiceWizard.ResourceArguments());
     },
 
+    // The open extension panel is saved first; its answer then finishes.
     FinishWizardWithDelay: function () {
-        setTimeout(ServiceWizard.InitiateWizardFinish, 0);
+        if (ExtensionConfigurator.Current)
+            setTimeout(function () { ExtensionConfigurator.LoadSave(null, true); }, 0);
+        else
+            setTimeout(ServiceWizard.InitiateWizardFinish, 0);
     },
 
     InitiateWizardFinish: function () {
@@ -142,7 +234,9 @@ var ServiceWizard = {
             return;
         ServiceWizard.ReadInputs();
         ServiceWizard.ServiceInfo.Name = ServiceWizard.ServiceName;
-        CallbackButton.Invoke("btnGetServiceSummary", { service: JSON.stringify(ServiceWizard.ServiceInfo), serviceType: ServiceWizard.CurrentServiceType });
+        ExtensionConfigurator.Save(function () {
+            CallbackButton.Invoke("btnGetServiceSummary", { service: JSON.stringify(ServiceWizard.ServiceInfo), serviceType: ServiceWizard.CurrentServiceType });
+        });
     },
 
     OnSuccessfulPublish: function () {
@@ -157,6 +251,8 @@ var ServiceWizard = {
     OnChangeServiceType: function (list) {
         ServiceWizard.ReadInputs();
         ServiceWizard.CurrentServiceType = list.value;
+        ExtensionConfigurator.Current = "";
+        document.getElementById("ExtensionPropertyPage").innerHTML = document.getElementById("ExtensionCapabilities").innerHTML = "";
         CallbackButton.Invoke("btnChangeServiceType", { serviceType: list.value });
     },
 
