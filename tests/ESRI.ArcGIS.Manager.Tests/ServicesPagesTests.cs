@@ -248,6 +248,18 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.DoesNotContain("InitiateWizardFinish", answer);
         }
 
+        // The resource path's browser (gdbBrowser) lists the site's input directory and picks a
+        // document in it.
+        [Fact]
+        public void ServiceWizardBrowsesForTheResource()
+        {
+            ManagerHost manager = LoggedIn();
+            string documents = Path.Combine(manager.SiteDir, "documents");
+            Assert.Contains(">World.mxd</a>", Callback(manager, "Modules/Services/ServiceWizard.aspx", "gb", "action=list&path=" + documents + "&type="));
+            Assert.Contains(string.Format("FileBrowser.Picked('gb', '{0}', 8);", Path.Combine(documents, "World.mxd")),
+                Callback(manager, "Modules/Services/ServiceWizard.aspx", "gb", "action=pick&path=" + Path.Combine(documents, "World.mxd") + "&type=8"));
+        }
+
         // The map document's data frames; a file that isn't there answers none.
         [Theory]
         [InlineData("World.mxd", "ServiceWizard.AddMapLayerDataFrames('Layers,Inset');")]

@@ -95,8 +95,12 @@
 <asp:Button ID="btnFinish" runat="server" Text="Finish" />
 <asp:Button ID="btnCancel" runat="server" Text="Cancel" />
 <asp:Button ID="btnBrowser" runat="server" Text="Browser" style="display:none" />
+<asp:Panel ID="browserDialog" runat="server" CssClass="dialog" style="display:none">
+<div class="dialog-title">Choose the resource</div>
 <asp:Panel ID="browserPanel" runat="server"></asp:Panel>
-<ajaxToolkit:ModalPopupExtender ID="browserModalDialogExtender" runat="server" TargetControlID="btnBrowser" PopupControlID="browserPanel" />
+<div class="dialog-buttons"><asp:Button ID="btnBrowserCancel" runat="server" Text="Cancel" UseSubmitBehavior="false" /></div>
+</asp:Panel>
+<ajaxToolkit:ModalPopupExtender ID="browserModalDialogExtender" runat="server" TargetControlID="btnBrowser" PopupControlID="browserDialog" CancelControlID="btnBrowserCancel" />
 <asp:Button ID="sldBrowserBtn" runat="server" Text="sld Browser Btn" style="display:none" />
 <asp:Panel ID="sldBrowserPanel" runat="server"></asp:Panel>
 <ajaxToolkit:ModalPopupExtender ID="sldBrowserModalDialogExtender" runat="server" TargetControlID="sldBrowserBtn" PopupControlID="sldBrowserPanel" />

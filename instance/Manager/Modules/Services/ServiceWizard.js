@@ -294,6 +294,19 @@ var ServiceWizard = {
         CallbackButton.Invoke("btnRetrieveMapActiveDataFrame", { mappath: document.getElementById("txtResourcePath").value.trim() });
     },
 
+    // The resource path's browse image: the file browser (gdbBrowser) in its modal panel; a
+    // picked resource fills the path and reads its data frames.
+    ShowFileBrowserComponent: function () {
+        FileBrowser.SetHandler(ServiceWizard.FileBrowserComponentID, ServiceWizard.OnResourcePicked);
+        $find("browserModalDialogExtender").show();
+    },
+
+    OnResourcePicked: function (path) {
+        $find("browserModalDialogExtender").hide();
+        document.getElementById("txtResourcePath").value = path;
+        ServiceWizard.RetrieveDataFrames();
+    },
+
     // A text box for a whole number: lets digits and editing keys through.
     OnKeyDownValidateDigit: function (e) {
         return e.key.length !== 1 || (e.key >= "0" && e.key <= "9");

@@ -43,7 +43,7 @@
 <asp:Panel ID="allowedListPanel" runat="server"></asp:Panel>
 <ajaxToolkit:ModalPopupExtender ID="allowedListModalPopup" runat="server" TargetControlID="btnAllowedList" PopupControlID="allowedListPanel" />
 <table class="wizard-step">
-<tr><td><label for="txtResourcePath">Resource (file path):</label></td><td><input type="text" id="txtResourcePath" size="60" onchange="ServiceWizard.RetrieveDataFrames();" /></td></tr>
+<tr><td><label for="txtResourcePath">Resource (file path):</label></td><td><input type="text" id="txtResourcePath" size="60" onchange="ServiceWizard.RetrieveDataFrames();" /> <img id="imgBrowseResource" src="../../Framework/images/expand.gif" alt="Browse" title="Browse" class="lock-icon" onclick="ServiceWizard.ShowFileBrowserComponent();" /></td></tr>
 <tr><td><label for="ddlDataFrame">Data frame:</label></td><td><select id="ddlDataFrame"></select></td></tr>
 </table>
 <span id="lblResourceError" class="error"></span>
