@@ -115,13 +115,22 @@ var ServiceWizard = {
             tabs.set_activeTabIndex(index);
     },
 
+    // The next shown tab in the direction (+1 or -1); a hidden one (Caching on a new service) is
+    // passed over.
+    Step: function (direction) {
+        var tabs = ServiceWizard.Tabs(), all = tabs.get_tabs(), index = tabs.get_activeTabIndex() + direction;
+        while (index > 0 && index < all.length - 1 && !all[index].get_enabled())
+            index += direction;
+        ServiceWizard.GoToStep(index);
+    },
+
     GoToPreviousStep: function () {
-        ServiceWizard.GoToStep(ServiceWizard.Tabs().get_activeTabIndex() - 1);
+        ServiceWizard.Step(-1);
     },
 
     // Moves on once the callback that checked the step has returned.
     GoToNextStepWithDelay: function () {
-        setTimeout(function () { ServiceWizard.GoToStep(ServiceWizard.Tabs().get_activeTabIndex() + 1); }, 0);
+        setTimeout(function () { ServiceWizard.Step(1); }, 0);
     },
 
     ResourceArguments: function () {
