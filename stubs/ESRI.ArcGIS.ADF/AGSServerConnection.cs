@@ -190,7 +190,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             if ((string)service.Attribute("type") == "GlobeServer")
                 context.ServerObject = new SiteGlobeServer();
             else if ((string)service.Attribute("type") == "MapServer")
-                context.ServerObject = new SiteMapServer(context.DataPath);
+                context.ServerObject = new SiteMapServer(context.DataPath, service);
             return context;
         }
 

@@ -1,7 +1,11 @@
 // Stand-in for the GIS server's map server object (IMapServer), the ServerObject of a started map
 // service's server context as the Manager reads it: its default map's layers (ID, name, parent,
 // composite), full extent and map units, from the service's MapServerInfo.xml and MapName.xml in its
-// data folder (the map service data layout of stubs/ESRI.ArcGIS.ADF.ArcGISServer).
+// data folder (the map service data layout of stubs/ESRI.ArcGIS.ADF.ArcGISServer); a cached map's tiling
+// scheme (tile cache, tile image and storage info) from its CacheDescriptionInfo.xml and
+// CacheStorageInfo.xml, its cache directory from the service's CacheDir property; and the map cooker
+// (esriCartoX.MapCookerX) that the Manager's caching reads a map server's tiling scheme through. A map
+// name that a caller leaves empty (no DataFrame property) is the default map.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,19 +13,27 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.CartoX;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.Server;
 
 namespace ESRI.ArcGIS.ADF.Connection.AGS
 {
-    internal class SiteMapServer : IServerObject, IMapServer
+    internal class SiteMapServer : IServerObject, IMapServer, ITiledMapServer3, IMapServerInit2
     {
         private readonly string dataPath;
+        private readonly XElement service;
 
-        internal SiteMapServer(string dataPath)
+        static SiteMapServer()
+        {
+            SiteServerContext.ObjectFactories["esriCartoX.MapCookerX"] = () => new SiteMapCooker();
+        }
+
+        internal SiteMapServer(string dataPath, XElement service)
         {
             this.dataPath = dataPath;
+            this.service = service;
         }
 
         public string DefaultMapName
@@ -31,9 +43,262 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IMapServerInfo GetServerInfo(string mapName)
         {
-            if (mapName != DefaultMapName)
-                throw new ArgumentException("The map " + mapName + " does not exist.");
+            CheckMap(mapName);
             return new SiteMapServerInfo(XElement.Load(Path.Combine(dataPath, "MapServerInfo.xml")));
+        }
+
+        public string SOMCacheDirectory
+        {
+            get
+            {
+                string cacheDir;
+                return GISServerSite.Site.ReadValues(service, "Properties").TryGetValue("CacheDir", out cacheDir) ? cacheDir : string.Empty;
+            }
+        }
+
+        public string PhysicalCacheDirectory
+        {
+            get { return SOMCacheDirectory.Length == 0 ? string.Empty : Path.Combine(GISServerSite.Site.Directory, SOMCacheDirectory); }
+        }
+
+        public bool IsFixedScaleMap(string mapName)
+        {
+            return Cache(mapName) != null;
+        }
+
+        public bool HasSingleFusedMapCache(string mapName)
+        {
+            XElement cache = Cache(mapName);
+            return cache != null && (string)cache.Element("ServiceType") == "SingleFusedMapCache";
+        }
+
+        public bool HasLayerCache(string mapName, int layerID)
+        {
+            return IsFixedScaleMap(mapName) && !HasSingleFusedMapCache(mapName);
+        }
+
+        public ITileCacheInfo GetTileCacheInfo(string mapName)
+        {
+            XElement cache = Cache(mapName);
+            return cache == null ? null : new SiteTileCacheInfo(cache.Element("TileCacheInfo"), GetServerInfo(mapName).FullExtent);
+        }
+
+        public ITileImageInfo GetTileImageInfo(string mapName)
+        {
+            XElement cache = Cache(mapName);
+            return cache == null ? null : new SiteTileImageInfo(cache.Element("TileImageInfo"));
+        }
+
+        public ICacheStorageInfo GetCacheStorageInfo(string mapName)
+        {
+            string file = Path.Combine(dataPath, "CacheStorageInfo.xml");
+            return Cache(mapName) == null || !File.Exists(file) ? null : new SiteCacheStorageInfo(XElement.Load(file));
+        }
+
+        /// <summary>The map's CacheDescriptionInfo.xml, or null for a map without a cache.</summary>
+        private XElement Cache(string mapName)
+        {
+            CheckMap(mapName);
+            string file = Path.Combine(dataPath, "CacheDescriptionInfo.xml");
+            return File.Exists(file) ? XElement.Load(file) : null;
+        }
+
+        private void CheckMap(string mapName)
+        {
+            if (mapName != null && mapName != DefaultMapName)
+                throw new ArgumentException("The map " + mapName + " does not exist.");
+        }
+    }
+
+    /// <summary>
+    /// The map cooker over a map server: its tile cache info is the server's, or for a map without a
+    /// cache one with the default tile size and no levels.
+    /// </summary>
+    internal class SiteMapCooker : IMapCookerX, IMapCooker
+    {
+        public ITileCacheInfo TileCacheInfo { get; private set; }
+
+        public void ConnectX(string cacheDirectory, string mapName, IMapServer mapServer)
+        {
+            SiteMapServer server = (SiteMapServer)mapServer;
+            TileCacheInfo = server.GetTileCacheInfo(mapName) ?? new SiteTileCacheInfo(null, server.GetServerInfo(mapName).FullExtent);
+        }
+
+        public void Connect(string cacheDirectory, string mapName, IMap map)
+        {
+            throw new NotSupportedException("The map cooker works on a map server, not on a map object.");
+        }
+
+        public void SetDefaultLODInfos(int levels)
+        {
+            throw new NotSupportedException("The map cooker suggests no levels.");
+        }
+    }
+
+    /// <summary>
+    /// A TileCacheInfo element of a cache description (null: 256 by 256 tiles at 96 dpi, no levels),
+    /// its spatial reference's domain being the map's full extent.
+    /// </summary>
+    internal class SiteTileCacheInfo : ITileCacheInfo, ILODInfos
+    {
+        private readonly XElement info;
+        private readonly List<XElement> lods;
+
+        internal SiteTileCacheInfo(XElement info, IEnvelope extent)
+        {
+            this.info = info ?? new XElement("TileCacheInfo");
+            lods = this.info.Elements("LODInfos").Elements("LODInfo").ToList();
+            XElement sr = this.info.Element("SpatialReference");
+            SpatialReference = new SiteSpatialReference(sr == null ? string.Empty : (string)sr.Element("WKT"), extent);
+        }
+
+        public ISpatialReference SpatialReference { get; private set; }
+
+        public ILODInfos LODInfos
+        {
+            get { return this; }
+        }
+
+        public int Dpi
+        {
+            get { return (int?)info.Element("DPI") ?? 96; }
+        }
+
+        public IPoint Origin
+        {
+            get
+            {
+                XElement origin = info.Element("TileOrigin");
+                if (origin == null)
+                    return null;
+                SitePoint point = new SitePoint();
+                point.PutCoords(Value(origin, "X"), Value(origin, "Y"));
+                return point;
+            }
+        }
+
+        public int TileCols
+        {
+            get { return (int?)info.Element("TileCols") ?? 256; }
+        }
+
+        public int TileRows
+        {
+            get { return (int?)info.Element("TileRows") ?? 256; }
+        }
+
+        public int Count
+        {
+            get { return lods.Count; }
+        }
+
+        public ILODInfo get_Element(int index)
+        {
+            return new SiteLODInfo(Value(lods[index], "Scale"));
+        }
+
+        internal static double Value(XElement element, string name)
+        {
+            return double.Parse((string)element.Element(name), CultureInfo.InvariantCulture);
+        }
+    }
+
+    internal class SiteLODInfo : ILODInfo
+    {
+        internal SiteLODInfo(double scale)
+        {
+            Scale = scale;
+        }
+
+        public double Scale { get; private set; }
+    }
+
+    internal class SiteTileImageInfo : ITileImageInfo2
+    {
+        private readonly XElement info;
+
+        internal SiteTileImageInfo(XElement info)
+        {
+            this.info = info;
+        }
+
+        public string Format
+        {
+            get { return (string)info.Element("CacheTileFormat"); }
+        }
+
+        public int CompressionQuality
+        {
+            get { return (int?)info.Element("CompressionQuality") ?? 0; }
+        }
+
+        public bool Antialiasing
+        {
+            get { return string.Equals((string)info.Element("Antialiasing"), "true", StringComparison.OrdinalIgnoreCase); }
+        }
+    }
+
+    internal class SiteCacheStorageInfo : ICacheStorageInfo
+    {
+        private readonly XElement info;
+
+        internal SiteCacheStorageInfo(XElement info)
+        {
+            this.info = info;
+        }
+
+        /// <summary>The SDK's esriMapCacheStorageFormat... text as this library's storage mode.</summary>
+        public esriMapCacheStorageFormat StorageFormat
+        {
+            get { return ((string)info.Element("StorageFormat")).EndsWith("Compact") ? esriMapCacheStorageFormat.esriMapCacheStorageModeCompact : esriMapCacheStorageFormat.esriMapCacheStorageModeExploded; }
+        }
+
+        public int PacketSize
+        {
+            get { return (int?)info.Element("PacketSize") ?? 0; }
+        }
+    }
+
+    /// <summary>A spatial reference by its WKT name, its domain being the extent given.</summary>
+    internal class SiteSpatialReference : ISpatialReference
+    {
+        private readonly string wkt;
+        private readonly IEnvelope domain;
+
+        internal SiteSpatialReference(string wkt, IEnvelope domain)
+        {
+            this.wkt = wkt;
+            this.domain = domain;
+        }
+
+        public string Name
+        {
+            get
+            {
+                int start = wkt.IndexOf('"');
+                return start < 0 ? string.Empty : wkt.Substring(start + 1, wkt.IndexOf('"', start + 1) - start - 1);
+            }
+        }
+
+        public void GetDomain(out double xMin, out double xMax, out double yMin, out double yMax)
+        {
+            xMin = domain.XMin;
+            xMax = domain.XMax;
+            yMin = domain.YMin;
+            yMax = domain.YMax;
+        }
+    }
+
+    internal class SitePoint : IPoint
+    {
+        public double X { get; private set; }
+
+        public double Y { get; private set; }
+
+        public void PutCoords(double x, double y)
+        {
+            X = x;
+            Y = y;
         }
     }
 

@@ -254,6 +254,17 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Equal("Started", (string)Service(manager, "Countries", "MapServer", "Folder1").Attribute("status"));
         }
 
+        // The Caching tab asks for the edited service's tiling scheme: Folder1/Map1's cache, Map1 none.
+        [Theory]
+        [InlineData("Folder1/Map1", "\"TileOriginX\":-20037508.342787,\"TileOriginY\":20037508.342787", "ServiceCachedCheck(true,false);")]
+        [InlineData("Map1", "\"ScaleLevels\":[]", "ServiceCachedCheck(false,false);")]
+        public void CachingTabShowsTheServicesTilingScheme(string service, string scheme, string check)
+        {
+            string answer = Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "btnGetTilingSchemeInfo", "servicename=" + service);
+            Assert.Contains(scheme, answer);
+            Assert.Contains(check, answer);
+        }
+
         private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
         {
             string file = Path.Combine(manager.SiteDir, "site.xml");
