@@ -112,16 +112,21 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
     /// <summary>
     /// The map cooker over a map server: its tile cache info is the server's, or for a map without a
-    /// cache one with the default tile size and no levels.
+    /// cache one with the default tile size and no levels. Default levels: the first shows the map's
+    /// full extent in one tile, each next one at half the scale.
     /// </summary>
     internal class SiteMapCooker : IMapCookerX, IMapCooker
     {
+        private const double MetresPerDegree = 111319.490793;
+        private IMapServerInfo info;
+
         public ITileCacheInfo TileCacheInfo { get; private set; }
 
         public void ConnectX(string cacheDirectory, string mapName, IMapServer mapServer)
         {
             SiteMapServer server = (SiteMapServer)mapServer;
-            TileCacheInfo = server.GetTileCacheInfo(mapName) ?? new SiteTileCacheInfo(null, server.GetServerInfo(mapName).FullExtent);
+            info = server.GetServerInfo(mapName);
+            TileCacheInfo = server.GetTileCacheInfo(mapName) ?? new SiteTileCacheInfo(null, info.FullExtent);
         }
 
         public void Connect(string cacheDirectory, string mapName, IMap map)
@@ -131,7 +136,15 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public void SetDefaultLODInfos(int levels)
         {
-            throw new NotSupportedException("The map cooker suggests no levels.");
+            IEnvelope extent = info.FullExtent;
+            double size = Math.Max(extent.XMax - extent.XMin, extent.YMax - extent.YMin);
+            double metres = ((SiteMapServerInfo)info).MapUnits == esriUnits.esriDecimalDegrees ? size * MetresPerDegree : size;
+            double scale = metres / TileCacheInfo.TileCols * TileCacheInfo.Dpi / 0.0254;
+            XElement lods = new XElement("LODInfos");
+            for (int level = 0; level < levels; level++)
+                lods.Add(new XElement("LODInfo", new XElement("LevelID", level), new XElement("Scale", (scale / Math.Pow(2, level)).ToString("R", CultureInfo.InvariantCulture))));
+            XElement cacheInfo = new XElement("TileCacheInfo", new XElement("TileCols", TileCacheInfo.TileCols), new XElement("TileRows", TileCacheInfo.TileRows), new XElement("DPI", TileCacheInfo.Dpi), lods);
+            TileCacheInfo = new SiteTileCacheInfo(cacheInfo, extent);
         }
     }
 

@@ -265,6 +265,15 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Contains(check, answer);
         }
 
+        // "Suggest" asks for Map1's levels: the predefined scales from the one above its extent's in one
+        // tile (about 1:73 million) down.
+        [Fact]
+        public void CachingTabSuggestsMap1sLevels()
+        {
+            string answer = Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "btnGetSuggestedScaleLevels", "servicename=Map1&numlevels=3");
+            Assert.Contains("OnSuggestedScaleLevelsLoad([125000000,64000000,32000000]);", answer);
+        }
+
         private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
         {
             string file = Path.Combine(manager.SiteDir, "site.xml");
