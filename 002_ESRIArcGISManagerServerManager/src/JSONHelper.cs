@@ -85,8 +85,8 @@ namespace ESRI.ArcGIS.Manager.ServerManager
                 scheme.TileCacheInfo = serializer.ConvertToType<TileCacheInfo>(value);
             if (dict.TryGetValue("CacheStorageInfo", out value) && value != null)
                 scheme.CacheStorageInfo = serializer.ConvertToType<CacheStorageInfo>(value);
-            if (dict.TryGetValue("CacheLayerInfo", out value) && value != null)
-                scheme.CacheLayerInfo = serializer.ConvertToType<List<CachedLayerInfo>>(value);
+            if (dict.TryGetValue("CacheLayerInfo", out value) && value is object[])
+                scheme.CacheLayerInfo = ((object[])value).Select(v => serializer.ConvertToType<CachedLayerInfo>(v)).ToList();
             scheme.IsFixedScaleMap = dict.TryGetValue("IsFixedScaleMap", out value) && Convert.ToBoolean(value);
             scheme.HasSingleFusedMapCache = dict.TryGetValue("HasSingleFusedMapCache", out value) && Convert.ToBoolean(value);
             scheme.SupportsMultiLayerCache = dict.TryGetValue("SupportsMultiLayerCache", out value) && Convert.ToBoolean(value);

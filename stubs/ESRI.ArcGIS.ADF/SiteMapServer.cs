@@ -4,7 +4,9 @@
 // data folder (the map service data layout of stubs/ESRI.ArcGIS.ADF.ArcGISServer); a cached map's tiling
 // scheme (tile cache, tile image and storage info) from its CacheDescriptionInfo.xml and
 // CacheStorageInfo.xml, its cache directory from the service's CacheDir property; and the map cooker
-// (esriCartoX.MapCookerX) that the Manager's caching reads a map server's tiling scheme through. A map
+// (esriCartoX.MapCookerX) that the Manager's caching reads a map server's tiling scheme through; at a
+// start, the cache configuration the Manager wrote (Layers/conf.xml in the CacheDir) becomes the cache
+// description in the service's data. A map
 // name that a caller leaves empty (no DataFrame property) is the default map.
 using System;
 using System.Collections.Generic;
@@ -95,6 +97,50 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             return Cache(mapName) == null || !File.Exists(file) ? null : new SiteCacheStorageInfo(XElement.Load(file));
         }
 
+        /// <summary>
+        /// What a map server does as its service starts: a cache configuration in the service's
+        /// cache directory (CacheDir under the site: Layers/conf.xml, as the Manager writes it)
+        /// becomes the cache description and storage info in the service's data, in the SDK's XML
+        /// form, with the map's spatial reference and each level's resolution in map units.
+        /// </summary>
+        internal static void LoadCacheConfiguration(XElement service)
+        {
+            IDictionary<string, string> properties = GISServerSite.Site.ReadValues(service, "Properties");
+            string cacheDir;
+            if (!properties.TryGetValue("CacheDir", out cacheDir))
+                return;
+            string conf = Path.Combine(Path.Combine(GISServerSite.Site.Directory, cacheDir), Path.Combine("Layers", "conf.xml"));
+            if (!File.Exists(conf))
+                return;
+            string dataPath = new SiteServerContext(service).DataPath;
+            XElement cache = XElement.Load(conf);
+            XElement tiles = cache.Element("TileCacheInfo");
+            XElement image = cache.Element("TileImageInfo");
+            XElement info = XElement.Load(Path.Combine(dataPath, "MapServerInfo.xml"));
+            XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
+            double unitsPerMetre = (string)info.Element("Units") == "esriDecimalDegrees" ? 1 / SiteMapCooker.MetresPerDegree : 1;
+            double dpi = (double)tiles.Element("DPI");
+            string clientCaching;
+            XElement description = new XElement("CacheDescriptionInfo", new XAttribute(XNamespace.Xmlns + "xsi", xsi),
+                new XElement("ServiceType", "SingleFusedMapCache"),
+                new XElement("TileCacheInfo",
+                    new XElement(info.Element("SpatialReference")),
+                    new XElement("TileOrigin", new XAttribute(xsi + "type", "PointN"), tiles.Element("TileOrigin").Elements()),
+                    tiles.Element("TileCols"), tiles.Element("TileRows"), tiles.Element("DPI"),
+                    new XElement("LODInfos", tiles.Element("LODInfos").Elements("LODInfo").Select(lod => new XElement("LODInfo",
+                        lod.Element("LevelID"),
+                        new XElement("Resolution", ((double)lod.Element("Scale") * 0.0254 / dpi * unitsPerMetre).ToString("R", CultureInfo.InvariantCulture)),
+                        lod.Element("Scale"))))),
+                new XElement("TileImageInfo", image.Element("CacheTileFormat"), image.Element("CompressionQuality"), image.Element("Antialiasing")),
+                new XElement("CacheControlInfo", new XElement("ClientCachingAllowed",
+                    properties.TryGetValue("ClientCachingAllowed", out clientCaching) ? clientCaching : "true")));
+            description.Save(Path.Combine(dataPath, "CacheDescriptionInfo.xml"));
+            XElement storage = tiles.Element("CacheStorageInfo");
+            new XElement("CacheStorageInfo",
+                new XElement("StorageFormat", ((string)storage.Element("StorageFormat")).EndsWith("Compact") ? "esriMapCacheStorageModeCompact" : "esriMapCacheStorageFormatExploded"),
+                storage.Element("PacketSize")).Save(Path.Combine(dataPath, "CacheStorageInfo.xml"));
+        }
+
         /// <summary>The map's CacheDescriptionInfo.xml, or null for a map without a cache.</summary>
         private XElement Cache(string mapName)
         {
@@ -117,7 +163,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
     /// </summary>
     internal class SiteMapCooker : IMapCookerX, IMapCooker
     {
-        private const double MetresPerDegree = 111319.490793;
+        internal const double MetresPerDegree = 111319.490793;
         private IMapServerInfo info;
 
         public ITileCacheInfo TileCacheInfo { get; private set; }

@@ -128,6 +128,8 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         public void StartConfiguration(string name, string typeName)
         {
             SetStatus(name, typeName, "Started");
+            if (typeName == "MapServer")
+                SiteMapServer.LoadCacheConfiguration(ExistingService(GISServerSite.Site.Load(), name, typeName));
         }
 
         public void StopConfiguration(string name, string typeName)

@@ -274,6 +274,30 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Contains("OnSuggestedScaleLevelsLoad([125000000,64000000,32000000]);", answer);
         }
 
+        // "Save and Restart" of Folder1/Map1 with a third level in its scheme: the cache settings go to
+        // the service's properties and its cache configuration, which the restarted service serves (the
+        // cache description that the REST app reads).
+        [Fact]
+        public void CachingTabSavesFolder1Map1sScheme()
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceWizard.aspx?Service=Folder1/Map1&Type=MapServer&Folder=Folder1";
+            Response wizard = manager.Send("GET", page);
+            string scheme = Regex.Match(Regex.Unescape(manager.Callback(page, wizard, "btnGetTilingSchemeInfo", "servicename=Folder1/Map1").Body), "TilingScheme = (.*);ServiceCachedCheck").Groups[1].Value
+                .Replace("295828763.795777]", "295828763.795777,147914381.897889]");
+            string cache = Path.Combine(manager.SiteDir, "cache");
+            string info = Regex.Match(wizard.Body, "ServiceWizard.ServiceInfo = (.*);").Groups[1].Value
+                .Replace("\"TilingScheme\":null", "\"TilingScheme\":" + scheme).Replace("\"SOMCacheDir\":\"\"", "\"SOMCacheDir\":\"" + cache + "\"")
+                .Replace("\"Properties\":{\"CacheDir\"", "\"Properties\":{\"IsCached\":\"true\",\"CacheDir\"");
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "btnFinishWizard",
+                "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=MapServer&isEdit=true&start=true&currentFolder=Folder1").Body);
+            Assert.Contains("ServiceWizard.OnSuccessfulPublish();", answer);
+            XElement map1 = Service(manager, "Map1", "MapServer", "Folder1");
+            Assert.Equal(new[] { "true", "Started" }, new[] { (string)map1.Element("Properties").Element("IsCached"), (string)map1.Attribute("status") });
+            XElement served = XElement.Load(Path.Combine(manager.SiteDir, "services", "Folder1", "Map1.MapServer", "CacheDescriptionInfo.xml"));
+            Assert.Equal(new[] { "591657527.591555", "295828763.795777", "147914381.897889" }, served.Descendants("Scale").Select(e => e.Value));
+        }
+
         private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
         {
             string file = Path.Combine(manager.SiteDir, "site.xml");
