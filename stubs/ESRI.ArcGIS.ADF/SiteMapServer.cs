@@ -208,7 +208,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             this.info = info ?? new XElement("TileCacheInfo");
             lods = this.info.Elements("LODInfos").Elements("LODInfo").ToList();
             XElement sr = this.info.Element("SpatialReference");
-            SpatialReference = new SiteSpatialReference(sr == null ? string.Empty : (string)sr.Element("WKT"), extent);
+            SpatialReference = SiteSpatialReference.Create(sr, extent);
         }
 
         public ISpatialReference SpatialReference { get; private set; }
@@ -318,25 +318,47 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         }
     }
 
-    /// <summary>A spatial reference by its WKT name, its domain being the extent given.</summary>
+    internal class SiteMapDescription : IMapDescription
+    {
+        internal SiteMapDescription(ISpatialReference spatialReference)
+        {
+            SpatialReference = spatialReference;
+        }
+
+        public ISpatialReference SpatialReference { get; private set; }
+    }
+
+    /// <summary>
+    /// A spatial reference by its WKT (its name the first quoted word), its domain being the extent
+    /// given; a projected one also names its projection (PROJECTION["..."]).
+    /// </summary>
     internal class SiteSpatialReference : ISpatialReference
     {
-        private readonly string wkt;
+        protected readonly string wkt;
         private readonly IEnvelope domain;
 
-        internal SiteSpatialReference(string wkt, IEnvelope domain)
+        protected SiteSpatialReference(string wkt, IEnvelope domain)
         {
             this.wkt = wkt;
             this.domain = domain;
         }
 
+        /// <summary>A SpatialReference element of the SDK's XML form (null: none known).</summary>
+        internal static SiteSpatialReference Create(XElement spatialReference, IEnvelope domain)
+        {
+            string wkt = spatialReference == null ? string.Empty : (string)spatialReference.Element("WKT") ?? string.Empty;
+            return wkt.StartsWith("PROJCS") ? new SiteProjectedCoordinateSystem(wkt, domain) : new SiteSpatialReference(wkt, domain);
+        }
+
         public string Name
         {
-            get
-            {
-                int start = wkt.IndexOf('"');
-                return start < 0 ? string.Empty : wkt.Substring(start + 1, wkt.IndexOf('"', start + 1) - start - 1);
-            }
+            get { return Quoted(wkt.IndexOf('"')); }
+        }
+
+        /// <summary>The quoted text that starts at the quote at index start ("" for none).</summary>
+        protected string Quoted(int start)
+        {
+            return start < 0 ? string.Empty : wkt.Substring(start + 1, wkt.IndexOf('"', start + 1) - start - 1);
         }
 
         public void GetDomain(out double xMin, out double xMax, out double yMin, out double yMax)
@@ -345,6 +367,28 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
             xMax = domain.XMax;
             yMin = domain.YMin;
             yMax = domain.YMax;
+        }
+    }
+
+    internal class SiteProjectedCoordinateSystem : SiteSpatialReference, IProjectedCoordinateSystem, IProjection
+    {
+        internal SiteProjectedCoordinateSystem(string wkt, IEnvelope domain)
+            : base(wkt, domain)
+        {
+        }
+
+        public IProjection Projection
+        {
+            get { return this; }
+        }
+
+        string IProjection.Name
+        {
+            get
+            {
+                int projection = wkt.IndexOf("PROJECTION[", StringComparison.Ordinal);
+                return projection < 0 ? string.Empty : Quoted(wkt.IndexOf('"', projection));
+            }
         }
     }
 
@@ -379,7 +423,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IMapDescription DefaultMapDescription
         {
-            get { return null; }
+            get { return new SiteMapDescription(SiteSpatialReference.Create(info.Element("DefaultMapDescription").Element("SpatialReference"), FullExtent)); }
         }
 
         public IEnvelope FullExtent

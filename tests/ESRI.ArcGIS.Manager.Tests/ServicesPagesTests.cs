@@ -298,6 +298,17 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Equal(new[] { "591657527.591555", "295828763.795777", "147914381.897889" }, served.Descendants("Scale").Select(e => e.Value));
         }
 
+        // A well-known scheme checks the map's projection: Folder1/Map1 is in Web Mercator, Map1 in
+        // geographic coordinates gets the message.
+        [Theory]
+        [InlineData("Folder1/Map1", "WellKnownTilingScheme_OnValidate(true,\"AGOL_VE_GM\",")]
+        [InlineData("Map1", "WellKnownTilingScheme_OnValidate(false,\"AGOL_VE_GM\",'The tiling scheme does not match the projection of the map.');")]
+        public void CachingTabChecksTheWellKnownSchemesProjection(string service, string answer)
+        {
+            string callback = Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "ServiceCachingUC$btnCheckProjectionForWellKnownTilingScheme", "serviceName=" + service + "&schemeType=AGOL_VE_GM");
+            Assert.Contains(answer, callback);
+        }
+
         private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
         {
             string file = Path.Combine(manager.SiteDir, "site.xml");
