@@ -309,6 +309,21 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Contains(answer, callback);
         }
 
+        // "Load tiling scheme" from a file picked in the share browser.
+        [Fact]
+        public void CachingTabLoadsASchemeFromAnXmlFile()
+        {
+            ManagerHost manager = LoggedIn();
+            string file = Path.Combine(manager.SiteDir, "data", "Scheme.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "<CacheInfo><TileCacheInfo><TileOrigin><X>-180</X><Y>90</Y></TileOrigin><TileCols>512</TileCols><TileRows>512</TileRows><DPI>96</DPI>"
+                + "<LODInfos><LODInfo><LevelID>0</LevelID><Scale>8000</Scale></LODInfo><LODInfo><LevelID>1</LevelID><Scale>4000</Scale></LODInfo></LODInfos></TileCacheInfo>"
+                + "<TileImageInfo><CacheTileFormat>JPEG</CacheTileFormat><CompressionQuality>75</CompressionQuality></TileImageInfo></CacheInfo>");
+            string answer = Callback(manager, "Modules/Services/ServiceWizard.aspx", "ServiceCachingUC$shareBrowser", "action=pick&type=22&path=" + file);
+            Assert.Contains("TilingSchemeFromXmlFileOnLoad({\"ScaleLevels\":[8000,4000],\"TileImageInfo\":{\"ImageFormat\":\"JPEG\",\"CompressionQuality\":75", answer);
+            Assert.Contains("\"TileOriginX\":-180,\"TileOriginY\":90,\"TileCols\":512", answer);
+        }
+
         private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
         {
             string file = Path.Combine(manager.SiteDir, "site.xml");
