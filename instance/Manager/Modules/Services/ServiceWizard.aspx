@@ -11,6 +11,7 @@
 <script type="text/javascript" src="../../Framework/ClientSideMessageDisplay.js"></script>
 <script type="text/javascript" src="ServiceWizard.js"></script>
 <script type="text/javascript" src="ServiceParameters.js"></script>
+<script type="text/javascript" src="Wizard/ServiceCaching.js"></script>
 <script type="text/javascript" src="Wizard/ParametersTabControls/SearchServiceParameters.js"></script></head>
 <body>
 <form id="form1" runat="server">

@@ -113,6 +113,8 @@ var ServiceWizard = {
             if (box)
                 ext.Enabled = box.checked;
         });
+        if (document.getElementById("chkIsCached"))
+            ServiceCaching.Keep();
     },
 
     ValidateBeforeFinish: function () {

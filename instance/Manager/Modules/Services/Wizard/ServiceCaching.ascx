@@ -1,6 +1,9 @@
 <%@ Control Language="C#" Inherits="Modules_Services_Wizard_ServiceCaching" %>
 <%@ Register TagPrefix="uc" TagName="ArcGISDataSourceDiscovery" Src="~/Modules/Services/UserControls/ArcGISDataSourceDiscovery.ascx" %>
 <mgr:CallbackButton style="display:none" ID="btnCheckProjectionForWellKnownTilingScheme" runat="server" Text="Check Projection For Well Known Tiling Scheme" OnClick="CheckProjectionForWellKnownTilingScheme" />
+<div><label><input type="checkbox" id="chkIsCached" /> Cached</label> <span id="cachingMessage"></span></div>
+<pre id="cachingScheme"></pre>
+<div>Levels <input type="text" id="txtCacheNumLevels" value="4" size="3" /> <input type="button" value="Suggest" onclick="ServiceCaching.Suggest()" /> <input type="button" value="Check the online tiling scheme" onclick="ServiceCaching.CheckWellKnownScheme()" /></div>
 <uc:ArcGISDataSourceDiscovery ID="dataSourceDiscovery" runat="server" OnServicePicked="dataSourceDiscovery_ServicePicked" />
 <asp:Label ID="Label7" runat="server" />
 <asp:Label ID="Label12" runat="server" />
