@@ -299,6 +299,76 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Equal("Started", (string)Service(manager, "Countries", "MapServer", "Folder1").Attribute("status"));
         }
 
+        // The Caching tab asks for the edited service's tiling scheme: Folder1/Map1's cache, Map1 none.
+        [Theory]
+        [InlineData("Folder1/Map1", "\"TileOriginX\":-20037508.342787,\"TileOriginY\":20037508.342787", "ServiceCachedCheck(true,false);")]
+        [InlineData("Map1", "\"ScaleLevels\":[]", "ServiceCachedCheck(false,false);")]
+        public void CachingTabShowsTheServicesTilingScheme(string service, string scheme, string check)
+        {
+            string answer = Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "btnGetTilingSchemeInfo", "servicename=" + service);
+            Assert.Contains(scheme, answer);
+            Assert.Contains(check, answer);
+        }
+
+        // "Suggest" asks for Map1's levels: the predefined scales from the one above its extent's in one
+        // tile (about 1:73 million) down.
+        [Fact]
+        public void CachingTabSuggestsMap1sLevels()
+        {
+            string answer = Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "btnGetSuggestedScaleLevels", "servicename=Map1&numlevels=3");
+            Assert.Contains("OnSuggestedScaleLevelsLoad([125000000,64000000,32000000]);", answer);
+        }
+
+        // "Save and Restart" of Folder1/Map1 with a third level in its scheme: the cache settings go to
+        // the service's properties and its cache configuration, which the restarted service serves (the
+        // cache description that the REST app reads).
+        [Fact]
+        public void CachingTabSavesFolder1Map1sScheme()
+        {
+            ManagerHost manager = LoggedIn();
+            const string page = "Modules/Services/ServiceWizard.aspx?Service=Folder1/Map1&Type=MapServer&Folder=Folder1";
+            Response wizard = manager.Send("GET", page);
+            string scheme = Regex.Match(Regex.Unescape(manager.Callback(page, wizard, "btnGetTilingSchemeInfo", "servicename=Folder1/Map1").Body), "TilingScheme = (.*);ServiceCachedCheck").Groups[1].Value
+                .Replace("295828763.795777]", "295828763.795777,147914381.897889]");
+            string cache = Path.Combine(manager.SiteDir, "cache");
+            string info = Regex.Match(wizard.Body, "ServiceWizard.ServiceInfo = (.*);").Groups[1].Value
+                .Replace("\"TilingScheme\":null", "\"TilingScheme\":" + scheme).Replace("\"SOMCacheDir\":\"\"", "\"SOMCacheDir\":\"" + cache + "\"")
+                .Replace("\"Properties\":{\"CacheDir\"", "\"Properties\":{\"IsCached\":\"true\",\"CacheDir\"");
+            string answer = Regex.Unescape(manager.Callback(page, wizard, "btnFinishWizard",
+                "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=MapServer&isEdit=true&start=true&currentFolder=Folder1").Body);
+            Assert.Contains("ServiceWizard.OnSuccessfulPublish();", answer);
+            XElement map1 = Service(manager, "Map1", "MapServer", "Folder1");
+            Assert.Equal(new[] { "true", "Started" }, new[] { (string)map1.Element("Properties").Element("IsCached"), (string)map1.Attribute("status") });
+            XElement served = XElement.Load(Path.Combine(manager.SiteDir, "services", "Folder1", "Map1.MapServer", "CacheDescriptionInfo.xml"));
+            Assert.Equal(new[] { "591657527.591555", "295828763.795777", "147914381.897889" }, served.Descendants("Scale").Select(e => e.Value));
+        }
+
+        // A well-known scheme checks the map's projection: Folder1/Map1 is in Web Mercator, Map1 in
+        // geographic coordinates gets the message.
+        [Theory]
+        [InlineData("Folder1/Map1", "WellKnownTilingScheme_OnValidate(true,\"AGOL_VE_GM\",")]
+        [InlineData("Map1", "WellKnownTilingScheme_OnValidate(false,\"AGOL_VE_GM\",'The tiling scheme does not match the projection of the map.');")]
+        public void CachingTabChecksTheWellKnownSchemesProjection(string service, string answer)
+        {
+            string callback = Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "ServiceCachingUC$btnCheckProjectionForWellKnownTilingScheme", "serviceName=" + service + "&schemeType=AGOL_VE_GM");
+            Assert.Contains(answer, callback);
+        }
+
+        // "Load tiling scheme" from a file picked in the share browser.
+        [Fact]
+        public void CachingTabLoadsASchemeFromAnXmlFile()
+        {
+            ManagerHost manager = LoggedIn();
+            string file = Path.Combine(manager.SiteDir, "data", "Scheme.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "<CacheInfo><TileCacheInfo><TileOrigin><X>-180</X><Y>90</Y></TileOrigin><TileCols>512</TileCols><TileRows>512</TileRows><DPI>96</DPI>"
+                + "<LODInfos><LODInfo><LevelID>0</LevelID><Scale>8000</Scale></LODInfo><LODInfo><LevelID>1</LevelID><Scale>4000</Scale></LODInfo></LODInfos></TileCacheInfo>"
+                + "<TileImageInfo><CacheTileFormat>JPEG</CacheTileFormat><CompressionQuality>75</CompressionQuality></TileImageInfo></CacheInfo>");
+            string answer = Callback(manager, "Modules/Services/ServiceWizard.aspx", "ServiceCachingUC$shareBrowser", "action=pick&type=22&path=" + file);
+            Assert.Contains("TilingSchemeFromXmlFileOnLoad({\"ScaleLevels\":[8000,4000],\"TileImageInfo\":{\"ImageFormat\":\"JPEG\",\"CompressionQuality\":75", answer);
+            Assert.Contains("\"TileOriginX\":-180,\"TileOriginY\":90,\"TileCols\":512", answer);
+        }
+
         private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
         {
             string file = Path.Combine(manager.SiteDir, "site.xml");

@@ -210,6 +210,8 @@ var ServiceWizard = {
             if (box)
                 ext.Enabled = box.checked;
         });
+        if (document.getElementById("chkIsCached"))
+            ServiceCaching.Keep();
     },
 
     ValidateBeforeFinish: function () {
