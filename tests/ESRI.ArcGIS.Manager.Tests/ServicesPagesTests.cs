@@ -359,7 +359,7 @@ namespace ESRI.ArcGIS.Manager.Tests
         public void CachingTabLoadsASchemeFromAnXmlFile()
         {
             ManagerHost manager = LoggedIn();
-            string file = Path.Combine(manager.SiteDir, "data", "Scheme.xml");
+            string file = Path.Combine(manager.SiteDir, "documents", "Scheme.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, "<CacheInfo><TileCacheInfo><TileOrigin><X>-180</X><Y>90</Y></TileOrigin><TileCols>512</TileCols><TileRows>512</TileRows><DPI>96</DPI>"
                 + "<LODInfos><LODInfo><LevelID>0</LevelID><Scale>8000</Scale></LODInfo><LODInfo><LevelID>1</LevelID><Scale>4000</Scale></LODInfo></LODInfos></TileCacheInfo>"
