@@ -288,7 +288,8 @@ public class Modules_Services_ServiceWizard : ManagerWebPage, System.Web.Session
             }
             else
             {                
-                Session["PageNumber"] = Session["PageNumber"] + ":E";
+                if (Session["PageNumber"] != null)
+                    Session["PageNumber"] = Session["PageNumber"] + ":E";
                 CurrentService = servicesManager.GetService(ServiceName, ServiceTypeName);
                 if (CurrentService.Status == ServiceStatusEnum.Started)
                 {

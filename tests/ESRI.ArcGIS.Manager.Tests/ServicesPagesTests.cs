@@ -182,6 +182,8 @@ namespace ESRI.ArcGIS.Manager.Tests
             XElement map1 = Service(manager, "Map1", "MapServer");
             Assert.Equal(new[] { "World countries", "4", "Started" },
                 new[] { (string)map1.Attribute("description"), (string)map1.Attribute("maxInstances"), (string)map1.Attribute("status") });
+            // Back on Manage Services (the edit page was this session's first): the list shows.
+            Assert.Contains("name=\"Map1_MapServer\"", Callback(manager, Organize, "btnShowServicesInFolder", "foldername=&pagenumber=0&sortexpression="));
         }
 
         [Theory]
