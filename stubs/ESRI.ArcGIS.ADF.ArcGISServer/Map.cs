@@ -432,10 +432,12 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         SingleFusedMapCache,
     }
 
+    // The values are those of the server's own storage format (exploded 0, compact 1), which the
+    // Manager's caching tab takes from a map service's storage info as a number.
     public enum esriMapCacheStorageFormat
     {
-        esriMapCacheStorageModeCompact,
         esriMapCacheStorageFormatExploded,
+        esriMapCacheStorageModeCompact,
     }
 
     public enum esriFindOption

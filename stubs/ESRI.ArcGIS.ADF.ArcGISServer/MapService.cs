@@ -123,16 +123,24 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             return Answer(layerID < 0 ? url : url + "/" + layerID.ToString(CultureInfo.InvariantCulture));
         }
 
+        /// <summary>The cache's tiling scheme; a service without a cache fails.</summary>
         public TileCacheInfo GetTileCacheInfo(string mapName)
         {
-            CacheDescriptionInfo info = GetCacheDescriptionInfo(mapName);
-            return info == null ? null : info.TileCacheInfo;
+            return CacheOf(mapName).TileCacheInfo;
         }
 
+        /// <summary>The cache's tile image settings; a service without a cache fails.</summary>
         public TileImageInfo GetTileImageInfo(string mapName)
         {
+            return CacheOf(mapName).TileImageInfo;
+        }
+
+        private CacheDescriptionInfo CacheOf(string mapName)
+        {
             CacheDescriptionInfo info = GetCacheDescriptionInfo(mapName);
-            return info == null ? null : info.TileImageInfo;
+            if (info == null)
+                throw new InvalidOperationException("The map service has no cache.");
+            return info;
         }
 
         /// <summary>A blank tile of the cache's tile size in the format asked for (or the cache's).</summary>
