@@ -22,7 +22,7 @@
 
 <%-- The dialogs, each opened through its hidden target button. --%>
 <asp:Button ID="btnLaunchTilingSchemeWindow" runat="server" Text="Launch Tiling Scheme Window" style="display:none" />
-<asp:Panel ID="tilingSchemeOptions" runat="server" CssClass="dialog" style="display:none">
+<asp:Panel ID="tilingSchemeOptions" runat="server" CssClass="dialog" style="display:none;max-width:480px">
 <div class="dialog-title"><asp:Label ID="Label15" runat="server" Text="Load a tiling scheme" /></div>
 <div><asp:Label ID="Label5" runat="server" Text="From:" /> <asp:DropDownList ID="lstTilingSchemeOptions" runat="server" onchange="ServiceCaching.OnSchemeOptionChanged()">
 <asp:ListItem Value="MapService" Text="An existing cached map service" />
