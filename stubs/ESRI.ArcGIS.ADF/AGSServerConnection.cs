@@ -278,9 +278,9 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         {
             get
             {
-                // A service's cache and output directories and its data document resolve against the site folder, as the server sees them.
+                // A service's cache and output directories and its data document or raster resolve against the site folder, as the server sees them.
                 IDictionary<string, string> values = GISServerSite.Site.ReadValues(service, "Properties");
-                foreach (string key in new[] { "CacheDir", "OutputDir", "FilePath" })
+                foreach (string key in new[] { "CacheDir", "OutputDir", "FilePath", "Path" })
                     if (values.ContainsKey(key))
                         values[key] = GISServerSite.Site.ResolvePath(values[key]);
                 return ToPropertySet(values);

@@ -80,7 +80,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
         /// The progIDs that CreateObject knows, with a factory each.
         /// </summary>
         public static readonly System.Collections.Generic.Dictionary<string, Func<object>> ObjectFactories =
-            new System.Collections.Generic.Dictionary<string, Func<object>>(StringComparer.OrdinalIgnoreCase) { { "esriCarto.MapDocument", () => new SiteMapDocument() } };
+            new System.Collections.Generic.Dictionary<string, Func<object>>(StringComparer.OrdinalIgnoreCase) { { "esriCarto.MapDocument", () => new SiteMapDocument() }, { "esriDataSourcesRaster.MosaicDefinition", () => new SiteMosaicDefinition() } };
 
         public void ReleaseContext()
         {

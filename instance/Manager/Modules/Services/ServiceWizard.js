@@ -134,8 +134,7 @@ var ServiceWizard = {
     },
 
     ResourceArguments: function () {
-        var properties = ServiceWizard.ServiceInfo.Properties || {};
-        return { resourceFileName: properties.FilePath || "", currentServiceType: ServiceWizard.CurrentServiceType, isEdit: ServiceWizard.IsEditMode };
+        return { resourceFileName: ServiceParameters.ResourcePath(), currentServiceType: ServiceWizard.CurrentServiceType, isEdit: ServiceWizard.IsEditMode };
     },
 
     ValidateBeforeNextStep: function () {
@@ -156,7 +155,7 @@ var ServiceWizard = {
         set("txtServiceName", (ServiceWizard.ServiceName || info.Name || "").replace(/^.*\//, ""));
         document.getElementById("txtServiceName").readOnly = ServiceWizard.IsEditMode;
         set("txtServiceDescription", info.Description);
-        set("txtResourcePath", info.FilePath || (info.Properties || {}).FilePath);
+        ServiceParameters.Load(info);
         if (info.DataFrame)
             ServiceWizard.AddMapLayerDataFrames(info.DataFrame);
         document.getElementById("chkWebEnabled").checked = !!info.WebEnabled;
@@ -191,10 +190,8 @@ var ServiceWizard = {
         if (!ServiceWizard.IsEditMode)
             ServiceWizard.ServiceName = value("txtServiceName").trim();
         info.Description = value("txtServiceDescription");
-        info.FilePath = value("txtResourcePath").trim();
-        info.Properties = info.Properties || {};
-        info.Properties.FilePath = info.FilePath;
         info.DataFrame = value("ddlDataFrame") || info.DataFrame;
+        ServiceParameters.Read(info);
         info.WebEnabled = document.getElementById("chkWebEnabled").checked;
         info.IsPooled = document.getElementById("rbPooled").checked;
         info.MinInstances = number("txtMinInstances", info.MinInstances);
@@ -264,6 +261,7 @@ var ServiceWizard = {
         ServiceWizard.CurrentServiceType = list.value;
         ExtensionConfigurator.Current = "";
         document.getElementById("ExtensionPropertyPage").innerHTML = document.getElementById("ExtensionCapabilities").innerHTML = "";
+        ServiceWizard.TypeChanging = true;
         CallbackButton.Invoke("btnChangeServiceType", { serviceType: list.value });
     },
 
@@ -315,7 +313,7 @@ var ServiceWizard = {
     OnResourcePicked: function (path) {
         $find("browserModalDialogExtender").hide();
         document.getElementById("txtResourcePath").value = path;
-        ServiceWizard.RetrieveDataFrames();
+        ServiceParameters.OnResourceChanged();
     },
 
     // A text box for a whole number: lets digits and editing keys through.
@@ -338,5 +336,23 @@ function ClearAllErrors() {
     document.getElementById("lblResourceError").textContent = "";
     ServiceWizard.ClearServiceNameError();
 }
+
+// The type list's answer (btnChangeServiceType) is a new ServiceInfo: the tabs show it, with the
+// name and description typed so far.
+(function () {
+    var info = ServiceWizard.ServiceInfo;
+    Object.defineProperty(ServiceWizard, "ServiceInfo", {
+        get: function () { return info; },
+        set: function (value) {
+            var old = info;
+            info = value;
+            if (ServiceWizard.TypeChanging && value) {
+                ServiceWizard.TypeChanging = false;
+                value.Description = value.Description || old.Description;
+                ServiceWizard.LoadInputs();
+            }
+        }
+    });
+})();
 
 document.addEventListener("DOMContentLoaded", function () { ServiceWizard.LoadInputs(); });
