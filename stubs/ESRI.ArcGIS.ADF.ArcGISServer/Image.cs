@@ -90,6 +90,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         internal ImageServerProxy(IServerContext serverContext)
         {
             context = SiteData.Context(serverContext);
+            ImageRaster.LayOut(context);
         }
 
         public static ImageServerProxy Create(string server, string service, Identity identity, string userInfo, object options)

@@ -74,15 +74,17 @@ var ServiceParameters = {
             label.textContent = Constants[prompt];
     },
 
-    // A list of server directories of a type (0 output, 1 cache, 2 jobs), with "none" and the
-    // value itself when it isn't one of them.
+    // A list of server directories of a type (0 output, 1 cache, 2 jobs), with "none", the first
+    // of them ("::use_first", a new service's default) and the value itself when it isn't one of them.
     FillDirectories: function (list, value) {
         var type = parseInt(list.getAttribute("data-directory"), 10);
+        var directories = (ServiceWizard.ServerDirectories || []).filter(function (directory) { return directory.Type === type; });
         list.options.length = 0;
         list.add(new Option(Constants.ServerDirectoryNone || "None", ""));
-        (ServiceWizard.ServerDirectories || []).forEach(function (directory) {
-            if (directory.Type === type)
-                list.add(new Option(directory.Path, directory.Path));
+        if (value === "::use_first" && directories.length)
+            list.add(new Option(directories[0].Path + " (the first)", value));
+        directories.forEach(function (directory) {
+            list.add(new Option(directory.Path, directory.Path));
         });
         ServiceParameters.Select(list, value);
     },
@@ -214,6 +216,8 @@ var ServiceParameters = {
             row.lastChild.textContent = value;
             items.appendChild(row);
         });
+        if (!offered.length)
+            items.textContent = "Choose the image data source first: its values are listed here.";
         document.getElementById("allowedListTitle").textContent = ServiceParameters[list[1]] || name;
         ServiceParameters.AllowedListName = name;
         $find(ServiceParameters.AllowedListModalPopupId).show();

@@ -19,7 +19,7 @@
 <asp:Label ID="lblOpDirectory" runat="server" />
 <asp:Label ID="lblOpVirtualDirectory" runat="server" />
 <asp:Literal ID="litEmpty" runat="server" />
-<table class="wizard-step" id="tblServiceParameters">
+<div class="wizard-step"><table id="tblServiceParameters">
 <tr data-types="MapServer GlobeServer GeoDataServer GPServer GeocodeServer ImageServer"><td><asp:Label ID="Label39" runat="server" Text="Resource (file path):" /></td><td><input type="text" id="txtResourcePath" size="60" onchange="ServiceParameters.OnResourceChanged();" /> <img id="imgBrowseResource" src="../../Framework/images/expand.gif" alt="Browse" title="Browse" class="lock-icon" onclick="ServiceWizard.ShowFileBrowserComponent();" /></td></tr>
 <tr data-types="MapServer GeoDataServer GPServer"><td><asp:Label ID="Label40" runat="server" Text="Data frame:" /></td><td><select id="ddlDataFrame"></select> <asp:Button ID="btnChangeDataFrame" runat="server" Text="Read the data frames" OnClientClick="ServiceWizard.RetrieveDataFrames();return false;" UseSubmitBehavior="false" /></td></tr>
 <tr data-types="GPServer"><td><label for="ddlJobsDirectory">Jobs directory:</label></td><td><select id="ddlJobsDirectory" data-property="JobsDirectory" data-directory="2" data-virtual="txtJobsVirtualDirectory"></select></td></tr>
@@ -46,7 +46,7 @@
 <tr data-types="GeometryServer"><td colspan="2">This type of service has no parameters.</td></tr>
 <tr data-types="SearchServer"><td colspan="2"><uc:SearchServiceParameters ID="SearchServiceParameters" runat="server" /></td></tr>
 </table>
-<span id="lblResourceError" class="error"></span>
+<span id="lblResourceError" class="error"></span></div>
 <asp:Button ID="btnAllowedList" runat="server" Text="Allowed List" style="display:none" />
 <asp:Panel ID="allowedListPanel" runat="server" CssClass="dialog" style="display:none">
 <div class="dialog-title" id="allowedListTitle"><asp:Label ID="lblALHeader" runat="server" /></div>
