@@ -1,9 +1,9 @@
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Xml.Linq;
-using ESRI.ArcGIS.REST.Tests;
+using System.Text.RegularExpressions;
 using Xunit;
+using ESRI.ArcGIS.REST.Tests;
 
 namespace ESRI.ArcGIS.Manager.Tests
 {
@@ -16,13 +16,6 @@ namespace ESRI.ArcGIS.Manager.Tests
     {
         private const string Wizard = "Modules/Services/ServiceWizard.aspx";
 
-        private static ManagerHost LoggedIn()
-        {
-            ManagerHost manager = ManagerHost.Create();
-            manager.LogIn("localhost", "gisadmin", "gisadmin");
-            return manager;
-        }
-
         // The seed raster (8-bit, one band, georeferenced) allows JPEG and full item metadata; a
         // missing file fails as the server's mosaic definition does.
         [Theory]
@@ -30,7 +23,7 @@ namespace ESRI.ArcGIS.Manager.Tests
         [InlineData("Missing.tif", "The raster dataset ")]
         public void ImageParametersAreReadFromTheResource(string file, string answer)
         {
-            ManagerHost manager = LoggedIn();
+            ManagerHost manager = ServicesPagesTests.LoggedIn();
             string path = Path.Combine(manager.SiteDir, "documents", file);
             Response response = manager.Callback(Wizard, manager.Send("GET", Wizard + "?Type=ImageServer"), "btnImageServiceParams",
                 "resourceFileName=" + path + "&serviceType=ImageServer");
@@ -52,7 +45,7 @@ namespace ESRI.ArcGIS.Manager.Tests
         [Fact]
         public void WizardAddsAnImageService()
         {
-            ManagerHost manager = LoggedIn();
+            ManagerHost manager = ServicesPagesTests.LoggedIn();
             Response wizard = manager.Send("GET", Wizard + "?Type=ImageServer");
             string raster = Path.Combine(manager.SiteDir, "documents", "Elevation.tif").Replace("\\", "\\\\");
             string info = new Regex("\"Name\":(null|\"[^\"]*\")").Replace(Regex.Match(wizard.Body, "ServiceWizard.ServiceInfo = (.*);").Groups[1].Value, "\"Name\":\"Elevation2\"", 1);

@@ -15,7 +15,7 @@ namespace ESRI.ArcGIS.Manager.Tests
     {
         private const string Organize = "Modules/Services/OrganizeServices.aspx";
 
-        private static ManagerHost LoggedIn()
+        internal static ManagerHost LoggedIn()
         {
             ManagerHost manager = ManagerHost.Create();
             manager.LogIn("localhost", "gisadmin", "gisadmin");

@@ -142,7 +142,7 @@ var ServiceWizard = {
         var step = ServiceWizard.Tabs().get_activeTabIndex();
         if (step === 0 && !ServiceWizard.IsEditMode)
             CallbackButton.Invoke("btnValidateServiceName", { name: ServiceWizard.ServiceName });
-        else if (step === 1)
+        else if (step === 1 && ServiceParameters.ResourceProperty())
             CallbackButton.Invoke("btnValidateResourceBeforeNext", ServiceWizard.ResourceArguments());
         else
             ServiceWizard.GoToNextStepWithDelay();
@@ -213,6 +213,9 @@ var ServiceWizard = {
 
     ValidateBeforeFinish: function () {
         ServiceWizard.ReadInputs();
+        // A type without a resource (geometry, search) has none to check.
+        if (!ServiceParameters.ResourceProperty())
+            return ServiceWizard.FinishWizardWithDelay();
         CallbackButton.Invoke("btnValidateResourceBeforeFinish", ServiceWizard.ResourceArguments());
     },
 
