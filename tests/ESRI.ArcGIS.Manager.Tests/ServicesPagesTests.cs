@@ -425,7 +425,7 @@ namespace ESRI.ArcGIS.Manager.Tests
             Response kml = manager.Send("GET", page);
             string answer = Regex.Unescape(manager.Callback(page, kml, "btnFinishWizard",
                 "kmllink=" + System.Web.HttpUtility.UrlEncode("{\"Name\":\"\",\"Description\":\"The world\"}") + "&drawoption=0&servicename=0").Body);
-            Assert.Contains("KmlWizard.OnFail('The KML network links could not be loaded.');", answer);
+            Assert.Contains("KmlWizard.OnFail('Enter a name for the KML network link, without a folder.');", answer);
             Assert.False(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(manager.WebRoot), "kml"), "*.kmz").Any());
         }
 
