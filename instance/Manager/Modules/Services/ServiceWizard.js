@@ -156,8 +156,9 @@ var ServiceWizard = {
         document.getElementById("txtServiceName").readOnly = ServiceWizard.IsEditMode;
         set("txtServiceDescription", info.Description);
         ServiceParameters.Load(info);
-        if (info.DataFrame)
-            ServiceWizard.AddMapLayerDataFrames(info.DataFrame);
+        // The edited service's document: its data frames, the service's own selected.
+        if (ServiceWizard.IsEditMode && ServiceParameters.Shown(document.getElementById("ddlDataFrame")))
+            ServiceWizard.RetrieveDataFrames();
         document.getElementById("chkWebEnabled").checked = !!info.WebEnabled;
         document.getElementById(info.IsPooled ? "rbPooled" : "rbNotPooled").checked = true;
         set("txtMinInstances", info.MinInstances);
@@ -296,14 +297,18 @@ var ServiceWizard = {
     },
 
     // dataFrames: the map document's data frames, comma-separated; the list offers them after
-    // the document's active one.
+    // the document's active one, the service's own frame selected (else the active one is read).
     AddMapLayerDataFrames: function (dataFrames) {
         ServiceWizard.DataFrames = dataFrames ? dataFrames.split(",") : [];
         var list = document.getElementById("ddlDataFrame");
         list.options.length = 0;
         list.add(new Option(Constants.ActiveDataFrameString || "(active)", ""));
         ServiceWizard.DataFrames.forEach(function (frame) { list.add(new Option(frame, frame)); });
-        CallbackButton.Invoke("btnRetrieveMapActiveDataFrame", { mappath: document.getElementById("txtResourcePath").value.trim() });
+        var current = ServiceWizard.ServiceInfo.DataFrame;
+        if (current && ServiceWizard.DataFrames.indexOf(current) >= 0)
+            list.value = current;
+        else
+            CallbackButton.Invoke("btnRetrieveMapActiveDataFrame", { mappath: document.getElementById("txtResourcePath").value.trim() });
     },
 
     // The resource path's browse image: the file browser (gdbBrowser) in its modal panel; a
