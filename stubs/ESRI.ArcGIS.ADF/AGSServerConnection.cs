@@ -191,6 +191,8 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
                 context.ServerObject = new SiteGlobeServer();
             else if ((string)service.Attribute("type") == "MapServer")
                 context.ServerObject = new SiteMapServer(context.DataPath, service);
+            else if ((string)service.Attribute("type") == "SearchServer")
+                context.ServerObject = new SiteSearchServer(context.DataPath, context.SiteDirectory);
             return context;
         }
 

@@ -139,6 +139,8 @@ var ServiceParameters = {
         });
         if (isImage)
             ServiceParameters.EnableRows(ServiceParameters.ImageType);
+        if (ServiceParameters.Type() === "SearchServer")
+            SearchServiceParameters.Load(info);
     },
 
     // ServiceInfo from the shown inputs (a property that ServiceInfo also carries at its top
@@ -162,6 +164,8 @@ var ServiceParameters = {
             if (ServiceParameters.Shown(input))
                 set(input.getAttribute("data-property"), input.value.trim());
         });
+        if (ServiceParameters.Type() === "SearchServer")
+            SearchServiceParameters.Read(info);
     },
 
     // A typed or picked resource: an image's parameters (btnImageServiceParams), a map

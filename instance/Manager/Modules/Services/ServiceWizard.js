@@ -144,6 +144,8 @@ var ServiceWizard = {
             CallbackButton.Invoke("btnValidateServiceName", { name: ServiceWizard.ServiceName });
         else if (step === 1 && ServiceParameters.ResourceProperty())
             CallbackButton.Invoke("btnValidateResourceBeforeNext", ServiceWizard.ResourceArguments());
+        else if (step === 1 && ServiceWizard.CurrentServiceType === "SearchServer" && !SearchServiceParameters.Validate())
+            return;
         else
             ServiceWizard.GoToNextStepWithDelay();
     },
@@ -213,6 +215,8 @@ var ServiceWizard = {
 
     ValidateBeforeFinish: function () {
         ServiceWizard.ReadInputs();
+        if (ServiceWizard.CurrentServiceType === "SearchServer" && !SearchServiceParameters.Validate())
+            return;
         // A type without a resource (geometry, search) has none to check.
         if (!ServiceParameters.ResourceProperty())
             return ServiceWizard.FinishWizardWithDelay();
