@@ -21,9 +21,9 @@ var SearchServiceParameters = {
 
     Load: function (info) {
         SearchServiceParameters.RegisteredFoldersAndConnections = info.DataSources || [];
-        SearchServiceParameters.IndexingOptions = info.IndexingOptions;
         SearchServiceParameters.IndexingStatus = null;
         SearchServiceParameters.Disabled = ServiceWizard.IsEditMode && !info.DataSources && info.Status !== 0;
+        SearchServiceParameters.IndexingOptions = SearchServiceParameters.Disabled ? null : info.IndexingOptions;
         document.getElementById("lblSearchSettingsDisabled").textContent = SearchServiceParameters.Disabled ? SearchServiceParameters.SettingsDisabledMsg : "";
         ["RegisteredFoldersAndConnectionsPanelId", "IndexingOptionsPanelId"].forEach(function (panel) {
             Array.prototype.forEach.call(SearchServiceParameters.Element(panel).querySelectorAll("input, select"), function (input) {
