@@ -340,7 +340,16 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                 results.Add(new EditResult { OID = id, Succeeded = true });
             }
             Save(tableID, rows);
+            DeleteAttachmentsOf(tableID, results.Where(r => r.Succeeded).Select(r => r.OID));
             return results.ToArray();
+        }
+
+        // A deleted row's attachments go with it.
+        private void DeleteAttachmentsOf(int tableID, IEnumerable<int> objectIDs)
+        {
+            int[] attachmentIDs = Attachments(tableID).Where(a => objectIDs.Contains(a.ParentID)).Select(a => a.AttachmentID).ToArray();
+            if (attachmentIDs.Length > 0)
+                DeleteAttachments(tableID, attachmentIDs);
         }
 
         /// <summary>Deletes the rows that the filter selects.</summary>
@@ -350,6 +359,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             Record[] selected = Select(tableID, filter, out rows);
             rows.Records = rows.Records.Except(selected).ToArray();
             Save(tableID, rows);
+            DeleteAttachmentsOf(tableID, selected.Select(r => RecordSelection.ObjectId(rows.Fields, r)));
         }
 
         public TableEditResult[] ApplyEdits(TableEdit[] tableEdits)

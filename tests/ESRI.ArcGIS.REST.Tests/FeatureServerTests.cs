@@ -152,7 +152,11 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("\"updateResults\":[{\"objectId\":" + id + ",\"globalId\" : null,\"success\":true}",
                 Post(F + "/1/updateFeatures", "f=json&features=" + HttpUtility.UrlEncode("[{\"attributes\":{\"OBJECTID\":" + id + ",\"POP\":1950000}}]")));
             Assert.Contains("\"NAME\":\"Vienna\",\"POP\":1950000", Get("services/Map1/MapServer/1/query?where=OBJECTID=" + id + "&outFields=NAME,POP&f=json"));
+            string attachment = Regex.Match(Upload(F + "/1/" + id + "/addAttachment", "note.txt", "hello", "f=json").Body, "\"objectId\":(\\d+)").Groups[1].Value;
             Assert.Equal("{\"success\":true}", Post(F + "/1/deleteFeatures", "f=json&where=NAME='Vienna'"));
+            // The deleted feature's attachments go with it.
+            Assert.False(Directory.Exists(Path.Combine(DataFile("attachments"), "1", attachment)));
+            Assert.DoesNotContain("<AttachmentID>" + attachment + "<", File.ReadAllText(DataFile("Attachments1.xml")));
             Assert.Equal("{\"addResults\":[],\"updateResults\":[{\"objectId\":99,\"globalId\" : null,\"success\":false,\"error\":{\"code\":1019,\"description\":\"The Cities has no object 99.\"}}],\"deleteResults\":[]}",
                 Post(F + "/1/applyEdits", "f=json&updates=" + HttpUtility.UrlEncode("[{\"attributes\":{\"OBJECTID\":99,\"POP\":1}}]")));
             Assert.DoesNotContain("Vienna", Get(F + "/1/query?where=1=1&outFields=NAME&f=json"));
