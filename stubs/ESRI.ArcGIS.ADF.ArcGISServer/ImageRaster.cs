@@ -63,11 +63,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                 },
                 Records = new[]
                 {
-                    new Record { Values = new object[] { 1, new PolygonN { SpatialReference = sr, RingArray = new[] { new Ring { PointArray = new Point[]
-                    {
-                        new PointN { X = extent.XMin, Y = extent.YMin }, new PointN { X = extent.XMin, Y = extent.YMax }, new PointN { X = extent.XMax, Y = extent.YMax },
-                        new PointN { X = extent.XMax, Y = extent.YMin }, new PointN { X = extent.XMin, Y = extent.YMin }
-                    } } } }, name } }
+                    new Record { Values = new object[] { 1, GeometryEngine.FromNts(GeometryEngine.ToNts(extent), sr), name } }
                 }
             });
             SiteData.Write(context, "ServiceInfo.xml", new ImageServiceInfo
@@ -81,7 +77,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
                 MinValues = bands.Select(b => b.Min()).ToArray(),
                 MaxValues = bands.Select(b => b.Max()).ToArray(),
                 MeanValues = bands.Select(b => b.Average()).ToArray(),
-                StdvValues = bands.Select(b => Math.Sqrt(b.Average(v => (v - b.Average()) * (v - b.Average())))).ToArray(),
+                StdvValues = bands.Select(b => { double mean = b.Average(); return Math.Sqrt(b.Average(v => (v - mean) * (v - mean))); }).ToArray(),
                 MaxDownloadImageCount = int.TryParse((string)context.Service.Element("Properties").Element("MaxDownloadImageCount"), out max) ? max : 1
             });
         }
