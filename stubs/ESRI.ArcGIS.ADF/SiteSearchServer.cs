@@ -82,7 +82,12 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         public IIndexingOptions GetIndexingOptions()
         {
-            XElement options = Load().Element("IndexingOptions");
+            return Options(Load());
+        }
+
+        private static IIndexingOptions Options(XElement data)
+        {
+            XElement options = data.Element("IndexingOptions");
             if (options == null)
                 return null;
             return new IndexingOptionsClass
@@ -115,7 +120,7 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
                     items.Add(path);
             }
             Status status = new Status { ItemsIndexed = items.Count, NextFullIndexingStartTime = string.Empty, NextIncrementalIndexingStartTime = string.Empty };
-            IIndexingOptions options = GetIndexingOptions();
+            IIndexingOptions options = Options(data);
             DateTime start;
             if (options != null && DateTime.TryParseExact(options.StartTime, "s", CultureInfo.InvariantCulture, DateTimeStyles.None, out start))
             {
