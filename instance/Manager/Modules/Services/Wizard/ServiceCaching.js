@@ -120,6 +120,16 @@ var ServiceCaching = {
             $find("TilingSchemeOptionsPopup").hide();
     },
 
+    // An answer to the options dialog's pick: a refusal's message is shown in the dialog, else
+    // the dialog closes; true when taken.
+    OptionAnswered: function (taken, message) {
+        if (!taken)
+            document.getElementById("schemeOptionsMessage").textContent = message;
+        else
+            $find("TilingSchemeOptionsPopup").hide();
+        return taken;
+    },
+
     BrowseXmlFile: function () {
         $find("TilingSchemeOptionsPopup").hide();
         FileBrowser.SetHandler(shareBrowserComponentID, function () { $find(shareBrowserModalExtenderID).hide(); });
@@ -194,11 +204,8 @@ function TilingSchemeFromXmlFileOnLoad(scheme) {
 }
 
 function TilingSchemeFromMapServiceOnLoad(scheme, isCached, message) {
-    if (!isCached) {
-        document.getElementById("schemeOptionsMessage").textContent = message;
+    if (!ServiceCaching.OptionAnswered(isCached, message))
         return;
-    }
-    $find("TilingSchemeOptionsPopup").hide();
     TilingScheme = scheme;
     ServiceCaching.Changed("");
 }
@@ -207,11 +214,8 @@ function TilingSchemeFromMapServiceOnLoad(scheme, isCached, message) {
 // 96 dpi, 20 levels from 1:591657527.591555 down, each half the one before; the image format and
 // storage stay as they are.
 function WellKnownTilingScheme_OnValidate(isValid, schemeType, message) {
-    if (!isValid) {
-        document.getElementById("schemeOptionsMessage").textContent = message;
+    if (!ServiceCaching.OptionAnswered(isValid, message))
         return;
-    }
-    $find("TilingSchemeOptionsPopup").hide();
     var s = ServiceCaching.Scheme();
     s.TileCacheInfo = { TileOriginX: -20037508.342787, TileOriginY: 20037508.342787, TileCols: 256, TileRows: 256, Dpi: 96 };
     s.ScaleLevels = [];
