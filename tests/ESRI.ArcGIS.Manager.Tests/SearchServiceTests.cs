@@ -37,8 +37,7 @@ namespace ESRI.ArcGIS.Manager.Tests
         {
             ManagerHost manager = ServicesPagesTests.LoggedIn();
             string documents = AddSearch1(manager);
-            XElement service = XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Service")
-                .Single(s => (string)s.Attribute("name") == "Search1" && (string)s.Attribute("type") == "SearchServer");
+            XElement service = ServicesPagesTests.Service(manager, "Search1", "SearchServer");
             Assert.Equal("Started", (string)service.Attribute("status"));
             XElement data = XElement.Load(Path.Combine(manager.SiteDir, "services", "Search1.SearchServer.xml"));
             XElement source = data.Elements("DataSource").Single();

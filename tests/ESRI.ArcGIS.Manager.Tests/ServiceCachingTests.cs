@@ -28,8 +28,7 @@ namespace ESRI.ArcGIS.Manager.Tests
         [InlineData("Map1", "TilingSchemeFromMapServiceOnLoad({\"ScaleLevels\":[],", "\"TileOriginX\":0", "},false,'The service has not been cached.');")]
         public void CachingTabLoadsTheSchemeOfAPickedMapService(string picked, string levels, string part, string end)
         {
-            ManagerHost manager = ManagerHost.Create();
-            manager.LogIn("localhost", "gisadmin", "gisadmin");
+            ManagerHost manager = ServicesPagesTests.LoggedIn();
             string answer = PickService(manager, manager.Send("GET", EditMap1), picked);
             Assert.Contains(levels, answer);
             Assert.Contains(part, answer);
@@ -43,8 +42,7 @@ namespace ESRI.ArcGIS.Manager.Tests
         [Fact]
         public void CachingTabSavesAnEditedSchemeOntoAServiceWithoutCache()
         {
-            ManagerHost manager = ManagerHost.Create();
-            manager.LogIn("localhost", "gisadmin", "gisadmin");
+            ManagerHost manager = ServicesPagesTests.LoggedIn();
             Response wizard = manager.Send("GET", EditMap1);
             string scheme = Regex.Match(PickService(manager, wizard, "Folder1/Map1"), "TilingSchemeFromMapServiceOnLoad\\((.*),true,''\\);").Groups[1].Value
                 .Replace("295828763.795777]", "295828763.795777,147914381.897889]").Replace("\"ImageFormat\":\"PNG\"", "\"ImageFormat\":\"JPEG\"")
@@ -57,8 +55,7 @@ namespace ESRI.ArcGIS.Manager.Tests
                 "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=MapServer&isEdit=true&start=true&currentFolder=").Body);
             Assert.Contains("alert('Tiles are created only when the cache is built.');", answer);
             Assert.Contains("ServiceWizard.OnSuccessfulPublish();", answer);
-            XElement properties = XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Service")
-                .First(s => (string)s.Attribute("name") == "Map1" && (string)s.Attribute("folder") == "").Element("Properties");
+            XElement properties = ServicesPagesTests.Service(manager, "Map1", "MapServer").Element("Properties");
             Assert.Equal(new[] { "true", cache + "/Map1" }, new[] { (string)properties.Element("IsCached"), (string)properties.Element("CacheDir") });
             string data = Path.Combine(manager.SiteDir, "services", "Map1.MapServer");
             XElement served = XElement.Load(Path.Combine(data, "CacheDescriptionInfo.xml"));

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -53,8 +52,7 @@ namespace ESRI.ArcGIS.Manager.Tests
             string answer = Regex.Unescape(manager.Callback(Wizard, wizard, "btnFinishWizard",
                 "service=" + System.Web.HttpUtility.UrlEncode(info) + "&serviceType=ImageServer&isEdit=false&start=true&currentFolder=").Body);
             Assert.Contains("ServiceWizard.OnSuccessfulPublish();", answer);
-            XElement service = XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Service")
-                .Single(s => (string)s.Attribute("name") == "Elevation2" && (string)s.Attribute("type") == "ImageServer");
+            XElement service = ServicesPagesTests.Service(manager, "Elevation2", "ImageServer");
             Assert.Equal("Started", (string)service.Attribute("status"));
             XElement properties = service.Element("Properties");
             Assert.Equal(new[] { raster.Replace("\\\\", "\\"), "1000", "None,LZ77" },

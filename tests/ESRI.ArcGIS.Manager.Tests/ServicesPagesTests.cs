@@ -27,7 +27,7 @@ namespace ESRI.ArcGIS.Manager.Tests
             return Regex.Unescape(manager.Callback(page, manager.Send("GET", page), control, argument).Body);
         }
 
-        private static XElement Service(ManagerHost manager, string name, string type, string folder = "")
+        internal static XElement Service(ManagerHost manager, string name, string type, string folder = "")
         {
             return XElement.Load(Path.Combine(manager.SiteDir, "site.xml")).Elements("Service").FirstOrDefault(s =>
                 (string)s.Attribute("name") == name && (string)s.Attribute("type") == type && (string)s.Attribute("folder") == folder);
