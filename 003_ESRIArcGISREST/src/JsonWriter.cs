@@ -3202,6 +3202,9 @@ namespace ESRI.ArcGIS.REST
 				case esriGeometryType.esriGeometryMultipoint:
 					WriteMultiPointArray(geometry);
 					break;
+				case esriGeometryType.esriGeometryEnvelope:
+					WriteExtentArray(geometry);
+					break;
 			}
 			EndArrayIndented();
 		}
@@ -3211,14 +3214,18 @@ namespace ESRI.ArcGIS.REST
 			StartPropertyIndented(name);
 			WriteIndentedLine();
 			StartArray();
+			WriteExtentArray(envelope);
+			EndArrayIndented();
+		}
+
+		private void WriteExtentArray(Geometry[] envelope)
+		{
 			for (int i = 0; i < envelope.Length; i++)
 			{
 				if (i > 0)
 					AddSeparator();
 				WriteExtentProperty(null, (EnvelopeN)envelope[i]);
 			}
-
-			EndArrayIndented();
 		}
 
 		private void WritePointArray(Geometry[] geometry)

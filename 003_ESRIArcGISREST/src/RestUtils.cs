@@ -1325,7 +1325,7 @@ namespace ESRI.ArcGIS.REST
 
     public static ESRI.ArcGIS.ADF.ArcGISServer.Geometry[] JsonToGeometries(string json, out esriGeometryType geomType)
     {
-      geomType = esriGeometryType.esriGeometryPoint;
+      geomType = esriGeometryType.esriGeometryEnvelope;
       esriGeometryType? parsedType;
       ESRI.ArcGIS.ADF.ArcGISServer.Geometry[] geometries = JsonToGeometries2(json, true, out parsedType);
       if (parsedType.HasValue)

@@ -344,9 +344,12 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             return results.ToArray();
         }
 
-        // A deleted row's attachments go with it.
+        // A deleted row's attachments go with it; a table without attachments has none to delete.
         private void DeleteAttachmentsOf(int tableID, IEnumerable<int> objectIDs)
         {
+            DataObjectTable table = Table(tableID);
+            if (!table.HasAttachmentsSpecified || !table.HasAttachments)
+                return;
             int[] attachmentIDs = Attachments(tableID).Where(a => objectIDs.Contains(a.ParentID)).Select(a => a.AttachmentID).ToArray();
             if (attachmentIDs.Length > 0)
                 DeleteAttachments(tableID, attachmentIDs);

@@ -243,6 +243,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         esriJobExecuting,
         esriJobSubmitted,
         esriJobSucceeded,
+        esriJobFailed,
     }
 
     public delegate void ETagCallBackType(string etag);

@@ -113,23 +113,23 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         private static void RunJob(string file, GPRun run, string jobDirectory, string jobUrl)
         {
             UpdateJob(file, job => job.SetAttributeValue("status", esriJobStatus.esriJobExecuting.ToString()));
+            esriJobStatus status = esriJobStatus.esriJobSucceeded;
             try
             {
                 run.Run(jobDirectory, jobUrl);
             }
             catch (Exception e)
             {
-                // The checked inputs let the rule run; should it fail all the same, the job keeps
-                // executing (the statuses the REST app knows have no failure) and says why.
+                // The checked inputs let the rule run; should it fail all the same, the job fails and says why.
                 run.Messages.Add(new JobMessage { MessageType = esriJobMessageType.esriJobMessageTypeInformative, MessageDesc = e.Message });
-                UpdateJob(file, job => job.Element("Messages").ReplaceNodes(ToXml(run.Messages.ToArray())));
-                return;
+                status = esriJobStatus.esriJobFailed;
             }
             UpdateJob(file, job =>
             {
                 job.Element("Messages").ReplaceNodes(ToXml(run.Messages.ToArray()));
-                job.Add(new XElement("Results", ToXml(run.Results)));
-                job.SetAttributeValue("status", esriJobStatus.esriJobSucceeded.ToString());
+                if (status == esriJobStatus.esriJobSucceeded)
+                    job.Add(new XElement("Results", ToXml(run.Results)));
+                job.SetAttributeValue("status", status.ToString());
             });
         }
 

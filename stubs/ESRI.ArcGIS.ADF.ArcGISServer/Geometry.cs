@@ -149,6 +149,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         esriGeometryNull,
         esriGeometryPolygon,
         esriGeometryPolyline,
+        esriGeometryEnvelope,
     }
 
     [Serializable]

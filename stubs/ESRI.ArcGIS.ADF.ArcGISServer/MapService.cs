@@ -111,7 +111,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             return Answer(Has("CacheStorageInfo.xml") ? Read<CacheStorageInfo>("CacheStorageInfo.xml") : null);
         }
 
-        /// <summary>The url of a cached map's tiles: the site's cache directory url + the cache folder (CacheDir's last part) + map name (+ layer).</summary>
+        /// <summary>The url of a cached map's tiles: the site's cache directory url + the cache folder (CacheDir's last part) + map name + the layer's folder (`_alllayers` for -1).</summary>
         public string GetVirtualCacheDirectory(string mapName, int layerID)
         {
             Info(mapName);
@@ -120,7 +120,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             string cacheDir = GISServerSite.Site.ReadValues(context.Service, "Properties")["CacheDir"];
             var directory = GISServerSite.Site.Load().ServerDirectories.First(d => (string)d.Attribute("type") == "esriSDTCache");
             string url = ((string)directory.Attribute("url")).TrimEnd('/') + "/" + System.IO.Path.GetFileName(cacheDir.TrimEnd('/', '\\')) + "/" + Read<string>("MapName.xml");
-            return Answer(layerID < 0 ? url : url + "/" + layerID.ToString(CultureInfo.InvariantCulture));
+            return Answer(layerID < 0 ? url + "/_alllayers" : url + "/" + layerID.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>The cache's tiling scheme; a service without a cache fails.</summary>

@@ -115,6 +115,7 @@ namespace ESRI.ArcGIS.REST.Tests
 
         [Theory]
         [InlineData("where=POP>3000000&outFields=NAME&returnGeometry=false&f=json", "\"features\":[{\"attributes\":{\"NAME\":\"Berlin\"}},{\"attributes\":{\"NAME\":\"Madrid\"}},{\"attributes\":{\"NAME\":\"Cairo\"}}]}")]
+        [InlineData("objectIds=2&outFields=*&returnGeometry=false&f=json", "\"features\":[{\"attributes\":{\"OBJECTID\":2,\"NAME\":\"Berlin\",\"POP\":3645000,\"KIND\":1,\"CLIMATE\":\"C\"}}]}")]
         [InlineData("objectIds=2&outFields=NAME,KIND&f=json", "\"features\":[{\"attributes\":{\"NAME\":\"Berlin\",\"KIND\":1},\"geometry\":{\"x\":13.4,\"y\":52.52}}]}")]
         [InlineData("geometry=-10,40,10,50&geometryType=esriGeometryEnvelope&spatialRel=esriSpatialRelContains&inSR=4326&outSR=3857&outFields=NAME&f=json", "\"spatialReference\":{\"wkid\":3857},\"features\":[{\"attributes\":{\"NAME\":\"Paris\"},\"geometry\":{\"x\":261600.803")]
         [InlineData("where=CLIMATE='M'&returnIdsOnly=true&f=json", "{\"objectIdFieldName\":\"OBJECTID\",\"objectIds\":[3,4]}")]
@@ -160,6 +161,14 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Equal("{\"addResults\":[],\"updateResults\":[{\"objectId\":99,\"globalId\" : null,\"success\":false,\"error\":{\"code\":1019,\"description\":\"The Cities has no object 99.\"}}],\"deleteResults\":[]}",
                 Post(F + "/1/applyEdits", "f=json&updates=" + HttpUtility.UrlEncode("[{\"attributes\":{\"OBJECTID\":99,\"POP\":1}}]")));
             Assert.DoesNotContain("Vienna", Get(F + "/1/query?where=1=1&outFields=NAME&f=json"));
+        }
+
+        [Fact]
+        public void TableWithoutAttachmentsIsEdited()
+        {
+            Assert.Equal("{\"addResults\":[{\"objectId\":5,\"globalId\" : null,\"success\":true}],\"updateResults\":[],\"deleteResults\":[]}",
+                Post(F + "/3/applyEdits", "f=json&adds=" + HttpUtility.UrlEncode("[{\"attributes\":{\"CITY_ID\":2,\"NAME\":\"E. Weber\"}}]")));
+            Assert.Equal("{\"success\":true}", Post(F + "/3/deleteFeatures", "f=json&where=NAME='E. Weber'"));
         }
 
         [Fact]

@@ -144,9 +144,23 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Fact]
+        public void JobWhoseRuleFailsEndsFailedAndSaysWhy()
+        {
+            string points = "Input_Points=" + Uri.EscapeDataString("{\"features\":[{\"geometry\":{\"x\":10,\"y\":50}}],\"spatialReference\":{\"wkid\":27700}}");
+            string id = (string)Json(host.Send("GET", BufferJob + "submitJob?f=json&" + points + "&" + Km, null).Body)["jobId"];
+            string job = "";
+            for (int i = 0; i < 100 && !job.Contains("esriJobFailed"); i++, Thread.Sleep(100))
+                job = host.Send("GET", BufferJob + "jobs/" + id + "?f=json", null).Body;
+            Assert.Contains("\"jobStatus\":\"esriJobFailed\"", job);
+            Assert.Contains("27700", job);
+        }
+
+        [Fact]
         public void PolygonsResultIsTheResultMapServicesImage()
         {
             string polygons = BufferJob + "jobs/" + SubmitJob(host, Points + "&" + Km) + "/results/Output_Polygons";
+            // A bbox asked once is not kept for the image asked without one.
+            host.Send("GET", polygons + "?f=json&bbox=-5,39,12,51", null);
             dynamic image = Json(host.Send("GET", polygons + "?f=json", null).Body)["value"]["mapImage"];
             Assert.Equal("0 60 400", image["extent"]["xmin"] + " " + image["extent"]["ymax"] + " " + image["width"]);
             Response png = host.Send("GET", polygons + "?f=image&size=300,200", null);
@@ -169,6 +183,7 @@ namespace ESRI.ArcGIS.REST.Tests
         [InlineData("BufferJob/GPServer/BufferPoints/execute?f=json", "Execute is not allowed on this task.")]
         [InlineData("Buffer/GPServer/BufferPoints/submitJob?f=json", "Submit job is not allowed on this task.")]
         [InlineData("Buffer/GPServer/Nope?f=json", "Task Nope is not available.")]
+        [InlineData("Buffer/GPServer/Nope/execute?f=json", "Task Nope is not available.")]
         [InlineData("Buffer/GPServer/BufferPoints/nope?f=json", "Unsupported operation: nope")]
         [InlineData("BufferJob/GPServer/BufferPoints/jobs/jnope?f=json", "Job jnope is not available.")]
         [InlineData("Buffer/GPServer/BufferPoints/execute?f=json&Distance=%7B%22distance%22%3A1%7D", "Invalid value for the parameter Distance.")]

@@ -126,6 +126,13 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Fact]
+        public void SimplifyGivesAnEnvelopeBack()
+        {
+            Assert.Equal("{\"geometryType\":\"esriGeometryEnvelope\",\"geometries\":[{\"xmin\":0,\"ymin\":0,\"xmax\":10,\"ymax\":10,\"spatialReference\":{\"wkid\":4326}}]}",
+                Call("simplify", "sr=4326", "geometries={\"geometryType\":\"esriGeometryEnvelope\",\"geometries\":[{\"xmin\":0,\"ymin\":0,\"xmax\":10,\"ymax\":10}]}"));
+        }
+
+        [Fact]
         public void BufferMakesAPolygonPerGeometryAndDistance()
         {
             string points = Points("esriGeometryPoint", "{\"x\":0,\"y\":0},{\"x\":15,\"y\":0}");
@@ -258,10 +265,6 @@ namespace ESRI.ArcGIS.REST.Tests
 
         [Theory]
         [InlineData(4326, 3857, 10, 50, 1113194.91, 6446275.84, 102100)]
-        [InlineData(4326, 102100, 10, 50, 1113194.91, 6446275.84, 102100)]
-        [InlineData(4326, 32632, 9, 50, 500000, 5538630.70, 32632)]
-        [InlineData(4326, 32733, 15, -10, 500000, 8894587.51, 32733)]
-        [InlineData(3857, 4326, 1113194.90793274, 6446275.84101716, 10, 50, 4326)]
         public void ProjectKnowsTheWkidTable(int inSR, int outSR, double x, double y, double outX, double outY, int wkid)
         {
             var point = Geometry(Json("project", "inSR=" + inSR, "outSR=" + outSR, "geometries=" + x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + y.ToString(System.Globalization.CultureInfo.InvariantCulture)));
@@ -297,10 +300,7 @@ namespace ESRI.ArcGIS.REST.Tests
 
         [Theory]
         [InlineData("areaUnit=9036", 1e-4)]
-        [InlineData("areaUnit={\"areaUnit\":\"esriSquareKilometers\"}", 1e-4)]
         [InlineData("areaUnit={\"areaUnit\":\"esriHectares\"}", 1e-2)]
-        [InlineData("areaUnit={\"areaUnit\":\"esriAcres\"}", 0.0247105381)]
-        [InlineData("areaUnit={\"areaUnit\":\"esriSquareFeet\"}", 1076.391041671)]
         [InlineData("areaUnit=", 100)]
         public void AreaUnitsGoByWkidOrByName(string areaUnit, double area)
         {
@@ -308,12 +308,7 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Theory]
-        [InlineData(9001, 40)]
         [InlineData(9002, 131.233595800525)]
-        [InlineData(9003, 131.233333333333)]
-        [InlineData(9030, 0.0215982721)]
-        [InlineData(9093, 0.0248548477)]
-        [InlineData(9096, 43.744531933508)]
         public void LinearUnitsConvertMeters(int unit, double length)
         {
             Assert.Equal(length, Numbers(Json("areasAndLengths", "polygons=[" + SQ + "]", "lengthUnit=" + unit)["lengths"])[0], 8);

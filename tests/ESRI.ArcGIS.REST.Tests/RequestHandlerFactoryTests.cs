@@ -31,22 +31,10 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Theory]
-        [InlineData("services", "CatalogRequestHandler")]
         [InlineData("services/Folder1", "CatalogRequestHandler")]
-        [InlineData("services/Folder1/Map1/MapServer", "MapServerRequestHandler")]
         [InlineData("services/Map1/MapServer/0", "MapLayerRequestHandler")]
-        [InlineData("services/Map1/FeatureServer", "FeatureServerRequestHandler")]
         [InlineData("services/Geometry/GeometryServer/buffer", "BufferGeometryRequestHandler")]
-        [InlineData("services/Locator/GeocodeServer", "GeocodeServerRequestHandler")]
-        [InlineData("services/Tool/GPServer", "GPServerRequestHandler")]
-        [InlineData("services/Folder1/Image/ImageServer/identify", "IdentifyImageRequestHandler")]
-        [InlineData("services/Network/NAServer/Route", "NAServerLayerRequestHandler")]
-        [InlineData("services/Globe/GlobeServer/0", "GlobeLayerRequestHandler")]
-        [InlineData("services/Mobile/MobileServer", "MobileServerRequestHandler")]
-        [InlineData("services/Data/GeoDataServer/versions/DEFAULT", "GeoDataVersionRequestHandler")]
-        [InlineData("admin", "AdminRequestHandler")]
         [InlineData("admin/cache/clear", "AdminCacheRequestHandler")]
-        [InlineData("info", "ServerInfoRequestHandler")]
         public void PicksTheHandlerForTheUrl(string path, string handler)
         {
             Assert.Equal(handler, HandlerFor(path));

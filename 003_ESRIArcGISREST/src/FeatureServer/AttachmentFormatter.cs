@@ -59,7 +59,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
         string attachmentUrl = handler.attData[0].URL;
 
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(attachmentUrl);
-        HttpWebResponse attachmentResponse = (HttpWebResponse)request.GetResponse();
+        using HttpWebResponse attachmentResponse = (HttpWebResponse)request.GetResponse();
         long lDataLength = attachmentResponse.ContentLength;
 
         string attName = handler.attData[0].AttachmentInfo.Name;
@@ -74,7 +74,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
         }
 
         //get the attachment response stream
-        Stream responseStream = attachmentResponse.GetResponseStream();
+        using Stream responseStream = attachmentResponse.GetResponseStream();
 
         //send the headers
         Hashtable headers = new Hashtable();

@@ -321,6 +321,12 @@ namespace ESRI.ArcGIS.REST.FeatureServer
                 outFieldsStr += "," + geometryFieldName;
               } 
             }
+            else if (graphicFeatureLayer != null && outFieldsStr == "*")
+            {
+              //without geometry, "*" stands for every field but the geometry field
+              PropertyInfo[] fields = Array.FindAll(graphicFeatureLayer.PropertyInfos, p => string.Compare(p.Name, geometryFieldName, true) != 0);
+              outFieldsStr = string.Join(",", Array.ConvertAll(fields, p => p.Name));
+            }
             filter.SubFields = outFieldsStr;
           }
           

@@ -374,8 +374,8 @@ namespace ESRI.ArcGIS.REST.GPServer
 
     internal void ValidateRequest()
     {
-      // An unavailable service is an error recorded already.
-      if (GPServiceInfo == null)
+      // An unavailable service or task is an error recorded already.
+      if (GPServiceInfo == null || ToolInfo == null)
         return;
       if (IsAsyncRequest)
       {

@@ -52,8 +52,6 @@ namespace ESRI.ArcGIS.REST.GeometryServer
                 // placeholder for the count.
                 string fstr = String.Format("&nbsp;(<i>{0}</i>)<br/>", GetString("Rest_NumSimplifiedGeometies"));
                 WriteBreakingLine(String.Format(fstr, outGeometries.Length));
-                // Here GeometryType is not nullable, so there is no envelope branch as in the
-                // project page.
                 esriGeometryType geomType = handler.GeometryType;
                 switch (geomType)
                 {
@@ -79,6 +77,12 @@ namespace ESRI.ArcGIS.REST.GeometryServer
                         foreach (Geometry geometry in outGeometries)
                         {
                             WritePolygon((PolygonN)geometry);
+                        }
+                        break;
+                    case esriGeometryType.esriGeometryEnvelope:
+                        foreach (Geometry geometry in outGeometries)
+                        {
+                            WriteEnvelope((EnvelopeN)geometry, false);
                         }
                         break;
                     default:

@@ -78,7 +78,7 @@ namespace ESRI.ArcGIS.REST.MapServer
         /// </summary>
         public ExportMapRequestHandler(GPServer.GPParameterRequestHandler gpHandler) : base(gpHandler.Context, gpHandler.FolderName, gpHandler.ResultMapServerName)
         {
-            this.bbox = MapInfo.InitialExtent;
+            this.bbox = RestUtils.Copy(MapInfo.InitialExtent);
 
             foreach (string key in this.Context.Request.QueryString.AllKeys)
             {

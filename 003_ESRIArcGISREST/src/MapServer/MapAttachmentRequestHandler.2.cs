@@ -220,9 +220,9 @@ namespace ESRI.ArcGIS.REST.MapServer
             //download the attachment and output the bytes
             string attachmentUrl = handler.attData[0].URL; ;
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(attachmentUrl);
-            WebResponse resp = req.GetResponse();
+            using WebResponse resp = req.GetResponse();
             HttpWebResponse httpResp = (HttpWebResponse)resp;
-            System.IO.Stream s = httpResp.GetResponseStream();
+            using System.IO.Stream s = httpResp.GetResponseStream();
 
             //set file name and content length to the header
             string fileName = handler.attData[0].AttachmentInfo.Name;

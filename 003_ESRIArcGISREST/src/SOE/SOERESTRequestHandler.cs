@@ -254,7 +254,8 @@ namespace ESRI.ArcGIS.REST.SOE
 
                     if (Context.Request.HttpMethod == "GET")
                     {
-                        nameValues = URLMatchResult.QueryParameters;
+                        // As the request decodes them: on Mono UriTemplateMatch.QueryParameters leaves '+' undecoded.
+                        nameValues = Context.Request.QueryString;
                     }
                     else if (Context.Request.HttpMethod == "POST")
                     {

@@ -280,7 +280,7 @@ namespace ESRI.ArcGIS.REST.SOE
     }
 
     /// <summary>
-    /// A node in the resource tree read from JSON. Name lookups here ignore case (Contains keeps it) and search
+    /// A node in the resource tree read from JSON. Name lookups here ignore case and search
     /// depth-first, with this node before its children.
     /// </summary>
     class ResourceSchema
@@ -375,9 +375,8 @@ namespace ESRI.ArcGIS.REST.SOE
         {            
             bool contains = false;
             // With several matching names, the first found depth-first wins. A null name matches
-            // only a node whose Name is also null. The case counts: an operation may be named like
-            // its extension (exts/Echo/echo).
-            if (String.Compare(resourceName, Name, false) == 0)
+            // only a node whose Name is also null.
+            if (String.Compare(resourceName, Name, true) == 0)
             {
                 contains = true;
             }
