@@ -12,11 +12,18 @@ var PublishWizard = {
     AntiAliasing: "",
     TextAntiAliasing: "",
 
-    // The resource browse image: shows the file browser's modal panel.
+    // The resource browse image: the file browser (gdbBrowser) in its modal panel; a picked
+    // resource fills the path.
     ShowFileBrowserComponent: function () {
+        FileBrowser.SetHandler(PublishWizard.FileBrowserComponentID, PublishWizard.OnResourcePicked);
         var popup = $find(PublishWizard.FileBrowserModalExtenderID);
         if (popup)
             popup.show();
+    },
+
+    OnResourcePicked: function (path) {
+        $find(PublishWizard.FileBrowserModalExtenderID).hide();
+        document.getElementById("txtPublishResource").value = path;
     },
 
     ShowStep: function (step) {

@@ -28,5 +28,9 @@
 <span id="lblPublishError" class="error"></span>
 </asp:Panel>
 <asp:Button ID="btnBrowser" runat="server" Text="Browser" style="display:none" />
-<asp:Panel ID="browserPanel" runat="server" CssClass="dialog" style="display:none"></asp:Panel>
-<ajaxToolkit:ModalPopupExtender ID="browserModalDialogExtender" runat="server" TargetControlID="btnBrowser" PopupControlID="browserPanel" />
+<asp:Panel ID="browserDialog" runat="server" CssClass="dialog" style="display:none">
+<div class="dialog-title">Choose the resource</div>
+<asp:Panel ID="browserPanel" runat="server"></asp:Panel>
+<div class="dialog-buttons"><asp:Button ID="btnBrowserCancel" runat="server" Text="Cancel" UseSubmitBehavior="false" /></div>
+</asp:Panel>
+<ajaxToolkit:ModalPopupExtender ID="browserModalDialogExtender" runat="server" TargetControlID="btnBrowser" PopupControlID="browserDialog" CancelControlID="btnBrowserCancel" />
