@@ -301,6 +301,19 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Equal("Started", (string)Service(manager, "Countries", "MapServer", "Folder1").Attribute("status"));
         }
 
+        // Back from step 2, Next1 sends the service JSON with the capabilities chosen there: the check
+        // hands it back as it is.
+        [Fact]
+        public void PublishGISResourceKeepsTheChosenCapabilities()
+        {
+            const string json = "{\"Extensions\":[{\"TypeName\":\"KmlServer\",\"Enabled\":false}]}";
+            ManagerHost manager = LoggedIn();
+            string check = Callback(manager, "Modules/Services/PublishGISResource.aspx", "PublishWizard$btnValidateGISResource",
+                "name=Countries&path=" + System.Web.HttpUtility.UrlEncode(Path.Combine(manager.SiteDir, "documents", "World.mxd"))
+                + "&folder=Folder1&isNewFolder=false&isRDS=false&isToolbox=false&serviceJSON=" + System.Web.HttpUtility.UrlEncode(json));
+            Assert.Contains("PublishWizard.OnValidationSuccess('MapServer'," + json + ",", check);
+        }
+
         // The Caching tab asks for the edited service's tiling scheme: Folder1/Map1's cache, Map1 none.
         [Theory]
         [InlineData("Folder1/Map1", "\"TileOriginX\":-20037508.342787,\"TileOriginY\":20037508.342787", "ServiceCachedCheck(true,false);")]

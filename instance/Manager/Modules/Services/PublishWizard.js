@@ -51,12 +51,20 @@ var PublishWizard = {
         };
     },
 
+    // Back at step 1 with the resource checked before: the check hands back its service JSON with
+    // the capabilities as step 2 left them.
     Next1: function () {
         document.getElementById("lblPublishError").textContent = "";
-        CallbackButton.Invoke(g_btnValidateGISResourceClientID, PublishWizard.Arguments());
+        var args = PublishWizard.Arguments();
+        if (PublishWizard.ServiceJSON && args.path === PublishWizard.ResourcePath) {
+            PublishWizard.ReadCapabilities();
+            args.serviceJSON = JSON.stringify(PublishWizard.ServiceJSON);
+        }
+        CallbackButton.Invoke(g_btnValidateGISResourceClientID, args);
     },
 
     OnValidationSuccess: function (serviceType, serviceJSON, disallowedCapabilities) {
+        PublishWizard.ResourcePath = document.getElementById("txtPublishResource").value.trim();
         PublishWizard.ServiceType = serviceType;
         PublishWizard.ServiceJSON = serviceJSON;
         PublishWizard.DisallowedCapabilities = disallowedCapabilities;
@@ -76,7 +84,8 @@ var PublishWizard = {
         PublishWizard.ShowStep(2);
     },
 
-    Next2: function () {
+    // The step 2 boxes into the service JSON; answers the names of the capabilities on.
+    ReadCapabilities: function () {
         var names = [];
         (PublishWizard.ServiceJSON.Extensions || []).forEach(function (ext, i) {
             var box = document.getElementById("chkPublishCapability" + i);
@@ -85,6 +94,11 @@ var PublishWizard = {
             if (ext.Enabled && ext.TypeName !== PublishWizard.ServiceType)
                 names.push(ext.DisplayName);
         });
+        return names;
+    },
+
+    Next2: function () {
+        var names = PublishWizard.ReadCapabilities();
         var args = PublishWizard.Arguments();
         var lines = ["Name: " + args.name, "Folder: " + args.folder, "Type: " + PublishWizard.ServiceType, "Resource: " + args.path,
             (PublishWizard.PublishSummaryWebServicesText || "Capabilities") + ": " + names.join(", ")];
