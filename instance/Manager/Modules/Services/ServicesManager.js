@@ -99,10 +99,15 @@ var ServicesManager = {
         $find("NewFolderPopupExtender").show();
     },
 
-    // The new-folder dialog's OK (the popup's OnOkScript): a name that the folder list has is
-    // refused here, others go to the server, which checks them again.
+    // The new-folder dialog's OK (the popup's OnOkScript): a name that the folder list has, or that
+    // holds a character the server's check names (btnNewFolderOk_Click), is refused here, others go
+    // to the server, which checks them again.
     AddNewFolder: function (textBoxId, errorLabelId, callbackId, alreadyExists, invalidName, nameRequired) {
         var name = document.getElementById(textBoxId).value.trim();
+        if (/[\/:*?'"<>|\s]/.test(name)) {
+            ServicesManager.DisplayFolderCreationError(invalidName, errorLabelId);
+            return;
+        }
         for (var i = 0; i < ServicesManager.Folders.length; i++) {
             if (ServicesManager.Folders[i].FolderName.toLowerCase() === name.toLowerCase()) {
                 ServicesManager.DisplayFolderCreationError(alreadyExists, errorLabelId);
