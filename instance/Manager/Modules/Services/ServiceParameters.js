@@ -168,10 +168,12 @@ var ServiceParameters = {
             SearchServiceParameters.Read(info);
     },
 
-    // A typed or picked resource: an image's parameters (btnImageServiceParams), a map
-    // document's data frames.
+    // A typed or picked resource: one of another file type is refused, an image's parameters
+    // (btnImageServiceParams), a map document's data frames.
     OnResourceChanged: function () {
         var path = document.getElementById("txtResourcePath").value.trim();
+        if (!FileExtensionValidator.Validate(path))
+            return;
         if (ServiceParameters.Type() === "ImageServer") {
             if (path)
                 CallbackButton.Invoke("btnImageServiceParams", { resourceFileName: path, serviceType: "ImageServer" });

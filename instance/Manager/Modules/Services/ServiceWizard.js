@@ -93,7 +93,19 @@ var ExtensionConfigurator = {
             then();
     }
 };
-var FileExtensionValidator = {};
+// The file types of each service type's resource (FileExtensionMapping, which the startup script
+// sets): a resource of another type is refused with the resource path error (a type without any
+// takes every resource).
+var FileExtensionValidator = {
+    Validate: function (path) {
+        var extensions = FileExtensionValidator.FileExtensionMapping[ServiceWizard.CurrentServiceType] || [];
+        var extension = (/\.[^.\\\/]*$/.exec(path) || [""])[0].toLowerCase();
+        if (!path || !extensions.length || extensions.some(function (e) { return e.toLowerCase() === extension; }))
+            return true;
+        DisplayResourcePathError();
+        return false;
+    }
+};
 
 var ServiceWizard = {
     ServiceInfo: {},
@@ -142,6 +154,8 @@ var ServiceWizard = {
         var step = ServiceWizard.Tabs().get_activeTabIndex();
         if (step === 0 && !ServiceWizard.IsEditMode)
             CallbackButton.Invoke("btnValidateServiceName", { name: ServiceWizard.ServiceName });
+        else if (step === 1 && ServiceParameters.ResourceProperty() && !FileExtensionValidator.Validate(ServiceParameters.ResourcePath()))
+            return;
         else if (step === 1 && ServiceParameters.ResourceProperty())
             CallbackButton.Invoke("btnValidateResourceBeforeNext", ServiceWizard.ResourceArguments());
         else if (step === 1 && ServiceWizard.CurrentServiceType === "SearchServer" && !SearchServiceParameters.Validate())
@@ -221,6 +235,8 @@ var ServiceWizard = {
         // A type without a resource (geometry, search) has none to check.
         if (!ServiceParameters.ResourceProperty())
             return ServiceWizard.FinishWizardWithDelay();
+        if (!FileExtensionValidator.Validate(ServiceParameters.ResourcePath()))
+            return;
         CallbackButton.Invoke("btnValidateResourceBeforeFinish", ServiceWizard.ResourceArguments());
     },
 
