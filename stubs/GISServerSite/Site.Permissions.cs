@@ -22,15 +22,18 @@ namespace GISServerSite
         }
 
         /// <summary>
-        /// The principals with a grant of their own on the resource.
+        /// The principals named on the resource or its folders that CheckPermission lets use it (a
+        /// service without a grant of its own takes its folder's).
         /// </summary>
         public string[] PrincipalsAllowed(string resource)
         {
             string key = FolderKey(resource);
             return root.Elements("Permission")
-                .Where(p => SameName(FolderKey((string)p.Attribute("resource")), key) && ((bool?)p.Attribute("allow") ?? true))
-                .Select(p => (string)p.Attribute("principal"))
+                .Select(p => new { principal = (string)p.Attribute("principal"), on = FolderKey((string)p.Attribute("resource")) })
+                .Where(p => p.on.Length == 0 || (key + "/").StartsWith(p.on + "/", StringComparison.OrdinalIgnoreCase))
+                .Select(p => p.principal)
                 .Distinct(StringComparer.OrdinalIgnoreCase)
+                .Where(principal => CheckPermission(new[] { principal }, key))
                 .ToArray();
         }
     }

@@ -98,7 +98,7 @@ namespace ESRI.ArcGIS.Manager.Tests
             Response page = manager.Send("GET", Organize);
             string site = "&sitename=Folder1&siteid=Folder1&isservice=true&enableappsecurity=false";
             string load = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$loadPermissions", "sitename=Folder1&siteid=Folder1&isservice=true&domain=false").Body);
-            Assert.Matches("(?s)Permissions1_lstAllowedRoles.*users.*Permissions1_lstAvailableRoles.*agsadmin", load);
+            Assert.Matches("(?s)Permissions1_lstAllowedRoles.*users.*Permissions1_lstAvailableRoles", load);
             string first = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$btnSavePermissions", "listBox2=agsadmin&updateDescendants=false" + site).Body);
             Assert.Contains("showWarningModalDialog();", first);
             string confirmed = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$btnSavePermissions", "listBox2=agsadmin&updateDescendants=true" + site).Body);
@@ -108,6 +108,24 @@ namespace ESRI.ArcGIS.Manager.Tests
                 .Where(p => (string)p.Attribute("resource") == "Folder1").ToArray();
             Assert.Contains(permissions, p => (string)p.Attribute("principal") == "agsadmin" && (string)p.Attribute("allow") == "true");
             Assert.Contains(permissions, p => (string)p.Attribute("principal") == "users" && (string)p.Attribute("allow") == "false");
+        }
+
+        // With security on, a service without a grant of its own takes its folder's: Folder1's Map1
+        // is locked for Folder1's users and the root's agsadmin, no service shows the problem lock.
+        [Fact]
+        public void PermissionsOfAServiceAreItsFoldersWithoutItsOwn()
+        {
+            ManagerHost manager = LoggedIn();
+            string file = Path.Combine(manager.SiteDir, "site.xml");
+            XElement site = XElement.Load(file);
+            site.SetAttributeValue("securityEnabled", "true");
+            site.Save(file);
+            Response page = manager.Send("GET", Organize);
+            string load = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$loadPermissions", "sitename=Folder1/Map1.MapServer&siteid=Folder1/Map1.MapServer&isservice=true&domain=false").Body);
+            Assert.Matches("(?s)Permissions1_lstAllowedRoles.*(users.*agsadmin|agsadmin.*users).*Permissions1_lstAvailableRoles", load);
+            string list = Callback(manager, Organize, "btnChangePage", "foldername=Folder1&pagenumber=0&sortexpression=Name");
+            Assert.Contains("service-locked_16x16.gif", list);
+            Assert.DoesNotContain("problem", list);
         }
 
         [Theory]
