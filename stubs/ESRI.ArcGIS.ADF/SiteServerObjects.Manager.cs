@@ -319,7 +319,9 @@ namespace ESRI.ArcGIS.ADF.Connection.AGS
 
         private static void WriteServerDirectory(XElement element, IServerDirectory3 directory)
         {
-            element.SetAttributeValue("path", directory.Path);
+            // A directory that is there keeps its path as the site holds it (a relative one stays relative).
+            if (element.Attribute("path") == null)
+                element.SetAttributeValue("path", directory.Path);
             element.SetAttributeValue("type", directory.Type.ToString());
             element.SetAttributeValue("url", directory.URL ?? string.Empty);
             element.SetAttributeValue("description", directory.Description ?? string.Empty);

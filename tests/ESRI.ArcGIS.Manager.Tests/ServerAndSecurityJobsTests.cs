@@ -82,6 +82,17 @@ namespace ESRI.ArcGIS.Manager.Tests
                 && (string)d.Attribute("description") == "second" && (string)d.Attribute("cleaningMode") == "esriSDCSliding" && (string)d.Attribute("maxFileAge") == "20"));
         }
 
+        // The page sends the path as it lists it, resolved: the edit keeps the site's relative path.
+        [Fact]
+        public void DirectoriesPageEditsAnOutputDirectoryKeepingItsPath()
+        {
+            ManagerHost manager = LoggedIn();
+            string dir = "{\"Path\":\"" + HttpUtility.JavaScriptStringEncode(Path.Combine(manager.SiteDir, "output")) + "\",\"Type\":0,\"Url\":\"/ArcGIS/output\",\"Description\":\"edited\",\"CleaningMode\":1,\"MaxFileAge\":20}";
+            Assert.Contains("OnServerDirectoryOperationSuccess()", Callback(manager, "Modules/GISServer/Directories.aspx", "btnEditDirectoryDetails",
+                "dirtype=0&pageNum=0&isEdit=true&dir=" + HttpUtility.UrlEncode(dir)));
+            Assert.Contains(Site(manager).Elements("ServerDirectory"), d => (string)d.Attribute("path") == "output" && (string)d.Attribute("description") == "edited");
+        }
+
         [Theory]
         [InlineData("host2", "4", null)]
         [InlineData("host3", "abc", "The capacity must be a whole number greater than zero.")]
