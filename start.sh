@@ -38,6 +38,8 @@ mkdir -p "$RUN_DIR/instance/Manager/bin"
 cp ESRI.ArcGIS.Manager.Web/bin/Debug/net48/*.dll "$RUN_DIR/instance/Manager/bin/"
 # The REST app builds its absolute URLs with the port that rest.config names.
 sed -i -e "/<Port>[0-9]*<\/Port>/d" -e "s#</Config>#  <Port>$PORT</Port>\n</Config>#" "$RUN_DIR/instance/rest/rest.config"
+# The Manager's token service URL takes its port from the security app's HttpPort.
+sed -i -E "s#(<add key=\"HttpPort\" value=\")[0-9]*\"#\1$PORT\"#" "$RUN_DIR/instance/Security/web.config"
 # The SOAP url (the layer files name it) as the post-install program writes it, unless the config has one.
 grep -q "<SoapUrl>" "$RUN_DIR/instance/rest/rest.config" || \
   sed -i "s#</ServerName>#&\n    <SoapUrl>http://127.0.0.1:$PORT/ArcGIS/services</SoapUrl>#" "$RUN_DIR/instance/rest/rest.config"
