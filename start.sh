@@ -36,6 +36,9 @@ mkdir -p "$RUN_DIR/instance/rest/bin"
 cp 003_ESRIArcGISREST/bin/Debug/net48/*.dll "$RUN_DIR/instance/rest/bin/"
 mkdir -p "$RUN_DIR/instance/Manager/bin"
 cp ESRI.ArcGIS.Manager.Web/bin/Debug/net48/*.dll "$RUN_DIR/instance/Manager/bin/"
+# The geometry packages (the GIS server stand-in's engine) where the Manager's web.config probes.
+mkdir -p "$RUN_DIR/instance/Manager/bin/geometry"
+cp 003_ESRIArcGISREST/bin/Debug/net48/{NetTopologySuite,ProjNET,System.*}.dll "$RUN_DIR/instance/Manager/bin/geometry/"
 # The REST app builds its absolute URLs with the port that rest.config names.
 sed -i -e "/<Port>[0-9]*<\/Port>/d" -e "s#</Config>#  <Port>$PORT</Port>\n</Config>#" "$RUN_DIR/instance/rest/rest.config"
 # The Manager's token service URL takes its port from the security app's HttpPort.

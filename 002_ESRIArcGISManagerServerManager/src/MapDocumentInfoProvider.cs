@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ESRI.ArcGIS.ADF.ArcGISServer;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
@@ -186,22 +187,32 @@ namespace ESRI.ArcGIS.Manager.ServerManager
         }
 
         /// <summary>
-        /// The centre of the service's full extent and a view range that takes it all in (in
-        /// metres, counting a degree as its length at the equator).
+        /// The centre of the service's full extent in degrees (the extent projected to WGS 84) and a
+        /// view range that takes it all in (in metres, counting a degree as its length at the equator).
         /// </summary>
         public void GetCentroidValues(string serviceName, out double x, out double y, out double range)
         {
-            double[] values = WithMapServerInfo(serviceName, info =>
+            IServerContext context = _svrManager.CreateServerContext(serviceName, "MapServer");
+            try
             {
-                IEnvelope extent = info.FullExtent;
-                double size = Math.Max(extent.XMax - extent.XMin, extent.YMax - extent.YMin);
-                if (info.MapUnits == esriUnits.esriDecimalDegrees)
-                    size *= MetersPerDegree;
-                return new[] { (extent.XMin + extent.XMax) / 2, (extent.YMin + extent.YMax) / 2, size };
-            });
-            x = values[0];
-            y = values[1];
-            range = values[2];
+                using (MapServerDcomProxy proxy = new MapServerDcomProxy(context, true))
+                {
+                    MapServerInfo info = proxy.GetServerInfo(proxy.GetDefaultMapName());
+                    EnvelopeN extent = info.FullExtent;
+                    range = Math.Max(extent.XMax - extent.XMin, extent.YMax - extent.YMin);
+                    if (info.Units == ESRI.ArcGIS.ADF.ArcGISServer.esriUnits.esriDecimalDegrees)
+                        range *= MetersPerDegree;
+                    IEnvelope geographic = (IEnvelope)Converter.ValueObjectToComObject(extent, context);
+                    ISpatialReferenceFactory factory = (ISpatialReferenceFactory)context.CreateObject("esriGeometry.SpatialReferenceEnvironment");
+                    geographic.Project(factory.CreateGeographicCoordinateSystem((int)esriSRGeoCSType.esriSRGeoCS_WGS1984));
+                    x = (geographic.XMin + geographic.XMax) / 2;
+                    y = (geographic.YMin + geographic.YMax) / 2;
+                }
+            }
+            finally
+            {
+                context.ReleaseContext();
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of all the services.
+// Stand-in for the GIS server's SOAP web-service types (ESRI.ArcGIS.ADF.ArcGISServer): those of all the services,
+// and the converter of their envelopes to the server's geometry objects.
 using System;
 using System.Xml.Serialization;
 using ESRI.ArcGIS.Server;
@@ -452,16 +453,66 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         esriGDSTransportObjectRef,
     }
 
+    /// <summary>
+    /// Between the value objects and the server's geometry objects: an envelope (EnvelopeN) becomes
+    /// one that projects through GeometryEngine to a spatial reference of the context's spatial
+    /// reference environment (esriGeometry.SpatialReferenceEnvironment), and back.
+    /// </summary>
     public static class Converter
     {
+        static Converter()
+        {
+            ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext.ObjectFactories["esriGeometry.SpatialReferenceEnvironment"] = () => new SpatialReferenceEnvironment();
+        }
+
         public static object ValueObjectToComObject(object valueObject, IServerContext serverContext)
         {
-            throw new NotImplementedException();
+            return new ComEnvelope { Value = (EnvelopeN)valueObject };
         }
 
         public static object ComObjectToValueObject(object comObject, IServerContext serverContext, Type valueObjectType)
         {
-            throw new NotImplementedException();
+            return ((ComEnvelope)comObject).Value;
+        }
+
+        private class ComEnvelope : ESRI.ArcGIS.Geometry.IEnvelope
+        {
+            public EnvelopeN Value;
+
+            public double XMin => Value.XMin;
+
+            public double XMax => Value.XMax;
+
+            public double YMin => Value.YMin;
+
+            public double YMax => Value.YMax;
+
+            public ESRI.ArcGIS.Geometry.IPoint UpperLeft => throw new NotSupportedException("A converted envelope has no corner points.");
+
+            public void Expand(double dx, double dy, bool asRatio) => throw new NotSupportedException("A converted envelope is not expanded.");
+
+            public void Project(ESRI.ArcGIS.Geometry.ISpatialReference newReferenceSystem)
+            {
+                Value = (EnvelopeN)GeometryEngine.Project(Value, Value.SpatialReference, ((ComSpatialReference)newReferenceSystem).Value);
+            }
+        }
+
+        /// <summary>Geographic coordinate systems by their factory code (esriSRGeoCSType).</summary>
+        private class SpatialReferenceEnvironment : ESRI.ArcGIS.Geometry.ISpatialReferenceFactory
+        {
+            public ESRI.ArcGIS.Geometry.ISpatialReference CreateGeographicCoordinateSystem(int gcsType)
+            {
+                return new ComSpatialReference { Value = GeometryEngine.FromWkid(gcsType) };
+            }
+        }
+
+        private class ComSpatialReference : ESRI.ArcGIS.Geometry.ISpatialReference
+        {
+            public SpatialReference Value;
+
+            public string Name => GeometryEngine.CoordinateSystemOf(Value).Name;
+
+            public void GetDomain(out double xMin, out double xMax, out double yMin, out double yMax) => throw new NotSupportedException("A created spatial reference has no domain.");
         }
     }
 

@@ -19,6 +19,6 @@ namespace ESRI.ArcGIS.Geometry
 
     public enum esriSRGeoCSType
     {
-        esriSRGeoCS_WGS1984,
+        esriSRGeoCS_WGS1984 = 4326,
     }
 }

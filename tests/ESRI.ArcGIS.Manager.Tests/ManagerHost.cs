@@ -33,6 +33,11 @@ namespace ESRI.ArcGIS.Manager.Tests
             string site = WebHost.CopyFromRepository("site");
             string instance = WebHost.CopyFromRepository("instance");
             ManagerHost manager = new ManagerHost { WebRoot = Path.Combine(instance, "Manager") };
+            // The geometry packages of the REST app's build where the web.config probes, as start.sh lays them out.
+            string geometry = Directory.CreateDirectory(Path.Combine(manager.WebRoot, "bin", "geometry")).FullName;
+            foreach (string dll in Directory.GetFiles(WebHost.CopyFromRepository("003_ESRIArcGISREST/bin/Debug/net48"), "*.dll")
+                .Where(f => new[] { "NetTopologySuite", "ProjNET", "System." }.Any(Path.GetFileName(f).StartsWith)))
+                File.Copy(dll, Path.Combine(geometry, Path.GetFileName(dll)));
             if (change != null)
                 change(manager.WebRoot);
             manager.host = WebHost.Create("/ArcGIS/Manager", manager.WebRoot, site);

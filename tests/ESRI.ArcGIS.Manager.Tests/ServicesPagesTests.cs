@@ -389,11 +389,11 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Contains("\"TileOriginX\":-180,\"TileOriginY\":90,\"TileCols\":512", answer);
         }
 
-        private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change)
+        private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change, string name = "Map1")
         {
             string file = Path.Combine(manager.SiteDir, "site.xml");
             XElement site = XElement.Load(file);
-            change(site.Elements("Service").First(s => (string)s.Attribute("name") == "Map1" && (string)s.Attribute("folder") == ""));
+            change(site.Elements("Service").First(s => (string)s.Attribute("name") == name && (string)s.Attribute("folder") == ""));
             site.Save(file);
         }
 
@@ -407,30 +407,25 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Contains("OGCServicesUIManager.ServicesRoot = 'http://", page);
         }
 
-        // The KML page's service choice: the map server object's layers (a group with its two
-        // layers) and the centre of its full extent; a stopped service fails as the server does.
+        // The KML page's service choice: the map server object's layers and the centre of its full
+        // extent in degrees (Network's is in Web Mercator metres); a stopped service fails as the server does.
         [Theory]
-        [InlineData("Started", null)]
-        [InlineData("Stopped", "The service Map1 (MapServer) is not started.")]
-        public void CreateKmlShowsTheMapServicesLayersAndCentre(string status, string error)
+        [InlineData("Map1", "Started", "(?s)Places.*Cities.*Countries.*Longitude='12.75';KmlWizard.KmlLinkInfo.Latitude='38.5';KmlWizard.KmlLinkInfo.Range='4953717.75';")]
+        [InlineData("Network", "Started", "Longitude='-89.64\\d*';KmlWizard.KmlLinkInfo.Latitude='39.81\\d*';KmlWizard.KmlLinkInfo.Range='2000';")]
+        [InlineData("Map1", "Stopped", "The service Map1 \\(MapServer\\) is not started.")]
+        public void CreateKmlShowsTheMapServicesLayersAndCentre(string service, string status, string answerPattern)
         {
             ManagerHost manager = LoggedIn();
+            ChangeMap1(manager, chosen => chosen.Elements("Extension").Where(e => (string)e.Attribute("type") == "KmlServer").Remove(), service);
+            ChangeMap1(manager, chosen => chosen.Add(new XElement("Extension", new XAttribute("type", "KmlServer"), new XAttribute("enabled", "true"))), service);
             const string page = "Modules/Services/ServiceInterfaces/CreateKML.aspx";
             Response kml = manager.Send("GET", page);
             int index = Regex.Matches(Regex.Match(kml.Body, "<select[^>]*ServicesAndLayers_ddlServices.*?</select>", RegexOptions.Singleline).Value, "<option[^>]*value=\"([^\"]*)\"")
-                .Cast<Match>().Select(m => m.Groups[1].Value).ToList().IndexOf("Map1");
-            ChangeMap1(manager, map1 => map1.SetAttributeValue("status", status));
+                .Cast<Match>().Select(m => m.Groups[1].Value).ToList().IndexOf(service);
+            ChangeMap1(manager, chosen => chosen.SetAttributeValue("status", status), service);
             string answer = Regex.Unescape(manager.Callback(page, kml, "ServicesAndLayers$btnShowLayersForService", "servicename=" + index).Body);
-            if (error == null)
-            {
-                Assert.Matches("(?s)Places.*Cities.*Countries", answer);
-                Assert.Contains("KmlWizard.KmlLinkInfo.Longitude='12.75';KmlWizard.KmlLinkInfo.Latitude='38.5';KmlWizard.KmlLinkInfo.Range='4953717.75';", answer);
-            }
-            else
-            {
-                Assert.Contains(error, answer);
-                Assert.DoesNotContain("KmlLinkInfo.Longitude", answer);
-            }
+            Assert.Matches(answerPattern, answer);
+            Assert.Equal(status == "Started", answer.Contains("KmlLinkInfo.Longitude"));
         }
 
         // Finish without a name (the written link's answer is a redirect to the links page, which
