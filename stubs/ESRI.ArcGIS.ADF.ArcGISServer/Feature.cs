@@ -129,13 +129,14 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
     public class GeoDataServerProxy : ETagSupport, IDisposable
     {
         // The geodata service's data: services/[folder/]name.GeoDataServer/ with WorkspaceType.xml,
-        // DefaultWorkingVersion.xml, Versions.xml and Replicas.xml.
+        // DefaultWorkingVersion.xml, Versions.xml and Replicas.xml (laid out for one over a map document, MapDocumentData).
         [NonSerialized]
         private readonly ESRI.ArcGIS.ADF.Connection.AGS.SiteServerContext context;
 
         internal GeoDataServerProxy(IServerContext serverContext)
         {
             context = SiteData.Context(serverContext);
+            MapDocumentData.LayOutGeodatabase(context);
         }
 
         public static GeoDataServerProxy Create(string server, string service, Identity identity, string userInfo, object options)

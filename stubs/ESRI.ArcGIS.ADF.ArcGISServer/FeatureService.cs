@@ -38,6 +38,7 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         internal static SiteServerContext Extension(ESRI.ArcGIS.Server.IServerContext serverContext, string type)
         {
             SiteServerContext site = SiteData.Context(serverContext);
+            MapDocumentData.LayOut(site);
             if (!string.Equals(site.TypeName, "MapServer", StringComparison.OrdinalIgnoreCase) || site.Extension(type) == null || !Directory.Exists(site.DataPath))
                 throw new InvalidOperationException("The service " + site.Name + " has no enabled " + type + " extension.");
             return site;

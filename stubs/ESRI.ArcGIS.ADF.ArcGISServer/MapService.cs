@@ -42,10 +42,11 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
             return proxy;
         }
 
-        /// <summary>Takes a map service's context: it must be a MapServer with data.</summary>
+        /// <summary>Takes a map service's context: it must be a MapServer with data (laid out from its document if it has none).</summary>
         protected void Open(ESRI.ArcGIS.Server.IServerContext serverContext)
         {
             SiteServerContext site = SiteData.Context(serverContext);
+            MapDocumentData.LayOut(site);
             if (!string.Equals(site.TypeName, "MapServer", StringComparison.OrdinalIgnoreCase) || !Directory.Exists(site.DataPath))
                 throw new ArgumentException("The server context holds no map service: " + site.Name);
             context = site;

@@ -2,7 +2,10 @@
 // Manager's map document reader opens it in an empty server context: a map document file of the
 // stand-in is XML, <MapDocument activeMap=".." antialiasing=".." textAntialiasing=".."> with a
 // <Map name=".."> per data frame holding its layers (<FeatureLayer>, <RasterLayer>, <NALayer>,
-// <Layer>) and group layers (<GroupLayer> with layers inside), each with a name.
+// <Layer>) and group layers (<GroupLayer> with layers inside), each with a name; a layer over seed
+// data names its rows (a Table<id>.xml of a map service, a path in the site folder) in data, which a
+// map service over the document lays out its data from (MapDocumentData.cs in ESRI.ArcGIS.ADF.ArcGISServer);
+// the document's geodatabase attribute names the geodata service data folder its data stand in.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -284,6 +284,18 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Fact]
+        public void ServiceOverAMapDocumentAnswersItsFramesLayersAndRows()
+        {
+            EditSite(host, site => site.Add(new XElement("Service", new XAttribute("name", "World"), new XAttribute("type", "MapServer"), new XAttribute("folder", ""),
+                new XAttribute("status", "Started"), new XElement("Info", new XElement("WebEnabled", "true"), new XElement("WebCapabilities", "Map,Query")),
+                new XElement("Properties", new XElement("FilePath", "documents/World.mxd"), new XElement("DataFrame", "Inset")))));
+            string json = Get("services/World/MapServer?f=json");
+            Assert.Contains("\"mapName\":\"Inset\"", json);
+            Assert.Contains("\"layers\":[{\"id\":0,\"name\":\"Boundaries\",\"parentLayerId\":-1,\"defaultVisibility\":true,\"subLayerIds\":[1]", json);
+            Assert.Contains("{\"attributes\":{\"NAME\":\"Egypt\"}", Get("services/World/MapServer/1/query?where=REGION=2&f=json"));
+        }
+
+        [Fact]
         public void StoppedServiceAnswersNoQuery()
         {
             Assert.Contains("Paris", Get(M + "/1/query?objectIds=1&f=json"));
