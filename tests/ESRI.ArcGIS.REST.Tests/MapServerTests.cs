@@ -277,22 +277,24 @@ namespace ESRI.ArcGIS.REST.Tests
         [Theory]
         [InlineData("Nope", "Service Nope (MapServer) is not available.")]
         [InlineData("Geometry", "Service Geometry (MapServer) is not available.")]
-        [InlineData("Internal", "Service Internal (MapServer) is not available.")]
-        public void UnknownWrongTypeOrDatalessServiceIsNotAvailable(string service, string expected)
+        public void UnknownOrWrongTypeServiceIsNotAvailable(string service, string expected)
         {
             Assert.Contains(expected, Get("services/" + service + "/MapServer?f=json"));
         }
 
         [Fact]
-        public void ServiceOverAMapDocumentAnswersItsFramesLayersAndRows()
+        public void ServiceOverAMapDocumentAnswersItsFramesLayersAndRowsOrIsNotAvailableWithoutIt()
         {
-            EditSite(host, site => site.Add(new XElement("Service", new XAttribute("name", "World"), new XAttribute("type", "MapServer"), new XAttribute("folder", ""),
-                new XAttribute("status", "Started"), new XElement("Info", new XElement("WebEnabled", "true"), new XElement("WebCapabilities", "Map,Query")),
-                new XElement("Properties", new XElement("FilePath", "documents/World.mxd"), new XElement("DataFrame", "Inset")))));
+            foreach (string name in new[] { "World", "Lost" })
+                EditSite(host, site => site.Add(new XElement("Service", new XAttribute("name", name), new XAttribute("type", "MapServer"), new XAttribute("folder", ""),
+                    new XAttribute("status", "Started"), new XElement("Info", new XElement("WebEnabled", "true"), new XElement("WebCapabilities", "Map,Query")),
+                    new XElement("Properties", new XElement("FilePath", "documents/" + name + ".mxd"), new XElement("DataFrame", "Inset")))));
             string json = Get("services/World/MapServer?f=json");
             Assert.Contains("\"mapName\":\"Inset\"", json);
             Assert.Contains("\"layers\":[{\"id\":0,\"name\":\"Boundaries\",\"parentLayerId\":-1,\"defaultVisibility\":true,\"subLayerIds\":[1]", json);
             Assert.Contains("{\"attributes\":{\"NAME\":\"Egypt\"}", Get("services/World/MapServer/1/query?where=REGION=2&f=json"));
+            // Without data and without its document a service is not available.
+            Assert.Contains("Service Lost (MapServer) is not available.", Get("services/Lost/MapServer?f=json"));
         }
 
         [Fact]
