@@ -47,9 +47,19 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         internal static void LayOut(SiteServerContext context)
         {
             IDictionary<string, string> properties = GISServerSite.Site.ReadValues(context.Service, "Properties");
-            string path, frame;
+            string path;
             if (context.TypeName != "MapServer" || !properties.TryGetValue("FilePath", out path) || string.IsNullOrEmpty(path) || File.Exists(System.IO.Path.Combine(context.DataPath, "MapServerInfo.xml")))
                 return;
+            LayOut(context, properties, path);
+        }
+
+        /// <summary>
+        /// The layout itself, apart from the check: the Manager, which opens map services too, runs without
+        /// the geometry packages that it needs.
+        /// </summary>
+        private static void LayOut(SiteServerContext context, IDictionary<string, string> properties, string path)
+        {
+            string frame;
             XElement document = XElement.Load(GISServerSite.Site.ResolvePath(path));
             if (!properties.TryGetValue("DataFrame", out frame) || string.IsNullOrEmpty(frame))
                 frame = (string)document.Attribute("activeMap");

@@ -48,8 +48,9 @@ namespace ESRI.ArcGIS.Manager.Tests
                 new[] { "fullIndexInterval", "incrementalIndexInterval", "startTime" }.Select(a => (string)options.Attribute(a)));
         }
 
-        // The documents folder holds three indexable items (two map documents and a raster); the
-        // first full and incremental runs are both at the start, so the next is the full one.
+        // The documents folder holds five indexable items (three map documents, a raster and a
+        // geodatabase connection); the first full and incremental runs are both at the start, so
+        // the next is the full one.
         [Fact]
         public void SettingsAnswerTheStoredSourcesOptionsAndStatus()
         {
@@ -60,7 +61,7 @@ namespace ESRI.ArcGIS.Manager.Tests
                 "ServiceParametersUC$SearchServiceParameters$btnSearchServiceSettings", "servicename=Search1").Body);
             Assert.Contains("SearchServiceParameters.RegisteredFoldersAndConnections = [\"" + documents + "\"];", answer);
             Assert.Contains("SearchServiceParameters.IndexingOptions = {\"RepeatIntervalStartTime\":\"09:30 PM\",\"RepeatIntervalStartDate\":\"2030-01-05\",\"IncrementalIndexIntervalInMinutes\":30,\"FullIndexRepeatIntervalInDays\":2};", answer);
-            Assert.Contains("SearchServiceParameters.IndexingStatus = {\"NextScheduledIndexing\":\"01/05/30 09:30 PM\",\"ItemsIndexed\":3,\"Status\":\"Idle\",\"NextIndexingType\":\"Full\"};SearchServiceParameters.PopulateSearchServiceSettings();", answer);
+            Assert.Contains("SearchServiceParameters.IndexingStatus = {\"NextScheduledIndexing\":\"01/05/30 09:30 PM\",\"ItemsIndexed\":5,\"Status\":\"Idle\",\"NextIndexingType\":\"Full\"};SearchServiceParameters.PopulateSearchServiceSettings();", answer);
         }
     }
 }
