@@ -54,8 +54,8 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         }
 
         /// <summary>
-        /// The layout itself, apart from the check: the Manager, which opens map services too, runs without
-        /// the geometry packages that it needs.
+        /// The layout itself, apart from the check that every other opening stops at (the geometry
+        /// packages it needs are loaded only when a service is laid out).
         /// </summary>
         private static void LayOut(SiteServerContext context, IDictionary<string, string> properties, string path)
         {
