@@ -145,11 +145,22 @@ namespace ESRI.ArcGIS.Manager.ServerManager
         /// </summary>
         private T WithMapServerInfo<T>(string serviceName, Func<IMapServerInfo, T> action)
         {
-            IServerContext context = _svrManager.CreateServerContext(serviceName, "MapServer");
-            try
+            return WithServerContext(serviceName, context =>
             {
                 IMapServer mapServer = (IMapServer)context.ServerObject;
                 return action(mapServer.GetServerInfo(mapServer.DefaultMapName));
+            });
+        }
+
+        /// <summary>
+        /// Runs an action in a server context of a running map service, released afterwards.
+        /// </summary>
+        private T WithServerContext<T>(string serviceName, Func<IServerContext, T> action)
+        {
+            IServerContext context = _svrManager.CreateServerContext(serviceName, "MapServer");
+            try
+            {
+                return action(context);
             }
             finally
             {
@@ -192,27 +203,24 @@ namespace ESRI.ArcGIS.Manager.ServerManager
         /// </summary>
         public void GetCentroidValues(string serviceName, out double x, out double y, out double range)
         {
-            IServerContext context = _svrManager.CreateServerContext(serviceName, "MapServer");
-            try
+            double[] values = WithServerContext(serviceName, context =>
             {
                 using (MapServerDcomProxy proxy = new MapServerDcomProxy(context, true))
                 {
                     MapServerInfo info = proxy.GetServerInfo(proxy.GetDefaultMapName());
                     EnvelopeN extent = info.FullExtent;
-                    range = Math.Max(extent.XMax - extent.XMin, extent.YMax - extent.YMin);
+                    double size = Math.Max(extent.XMax - extent.XMin, extent.YMax - extent.YMin);
                     if (info.Units == ESRI.ArcGIS.ADF.ArcGISServer.esriUnits.esriDecimalDegrees)
-                        range *= MetersPerDegree;
+                        size *= MetersPerDegree;
                     IEnvelope geographic = (IEnvelope)Converter.ValueObjectToComObject(extent, context);
                     ISpatialReferenceFactory factory = (ISpatialReferenceFactory)context.CreateObject("esriGeometry.SpatialReferenceEnvironment");
                     geographic.Project(factory.CreateGeographicCoordinateSystem((int)esriSRGeoCSType.esriSRGeoCS_WGS1984));
-                    x = (geographic.XMin + geographic.XMax) / 2;
-                    y = (geographic.YMin + geographic.YMax) / 2;
+                    return new[] { (geographic.XMin + geographic.XMax) / 2, (geographic.YMin + geographic.YMax) / 2, size };
                 }
-            }
-            finally
-            {
-                context.ReleaseContext();
-            }
+            });
+            x = values[0];
+            y = values[1];
+            range = values[2];
         }
     }
 }
