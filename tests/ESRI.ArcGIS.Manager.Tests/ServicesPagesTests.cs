@@ -402,7 +402,7 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Contains("\"TileOriginX\":-180,\"TileOriginY\":90,\"TileCols\":512", answer);
         }
 
-        private static void ChangeMap1(ManagerHost manager, System.Action<XElement> change, string name = "Map1")
+        private static void ChangeRootService(ManagerHost manager, System.Action<XElement> change, string name = "Map1")
         {
             string file = Path.Combine(manager.SiteDir, "site.xml");
             XElement site = XElement.Load(file);
@@ -414,7 +414,7 @@ namespace ESRI.ArcGIS.Manager.Tests
         public void OgcServicesListsMap1WithWms()
         {
             ManagerHost manager = LoggedIn();
-            ChangeMap1(manager, map1 => map1.Add(new XElement("Extension", new XAttribute("type", "WMSServer"), new XAttribute("enabled", "true"))));
+            ChangeRootService(manager, map1 => map1.Add(new XElement("Extension", new XAttribute("type", "WMSServer"), new XAttribute("enabled", "true"))));
             string page = manager.Send("GET", "Modules/Services/ServiceInterfaces/OGCServices.aspx").Body;
             Assert.Contains("OGCServicesUIManager.Services = [{\"ServiceName\":\"Map1\",\"ServiceType\":\"mapserver\",\"OGCType\":\"WMSServer\"}];", page);
             Assert.Contains("OGCServicesUIManager.ServicesRoot = 'http://", page);
@@ -429,13 +429,16 @@ namespace ESRI.ArcGIS.Manager.Tests
         public void CreateKmlShowsTheMapServicesLayersAndCentre(string service, string status, string answerPattern)
         {
             ManagerHost manager = LoggedIn();
-            ChangeMap1(manager, chosen => chosen.Elements("Extension").Where(e => (string)e.Attribute("type") == "KmlServer").Remove(), service);
-            ChangeMap1(manager, chosen => chosen.Add(new XElement("Extension", new XAttribute("type", "KmlServer"), new XAttribute("enabled", "true"))), service);
+            ChangeRootService(manager, chosen =>
+            {
+                chosen.Elements("Extension").Where(e => (string)e.Attribute("type") == "KmlServer").Remove();
+                chosen.Add(new XElement("Extension", new XAttribute("type", "KmlServer"), new XAttribute("enabled", "true")));
+            }, service);
             const string page = "Modules/Services/ServiceInterfaces/CreateKML.aspx";
             Response kml = manager.Send("GET", page);
             int index = Regex.Matches(Regex.Match(kml.Body, "<select[^>]*ServicesAndLayers_ddlServices.*?</select>", RegexOptions.Singleline).Value, "<option[^>]*value=\"([^\"]*)\"")
                 .Cast<Match>().Select(m => m.Groups[1].Value).ToList().IndexOf(service);
-            ChangeMap1(manager, chosen => chosen.SetAttributeValue("status", status), service);
+            ChangeRootService(manager, chosen => chosen.SetAttributeValue("status", status), service);
             string answer = Regex.Unescape(manager.Callback(page, kml, "ServicesAndLayers$btnShowLayersForService", "servicename=" + index).Body);
             Assert.Matches(answerPattern, answer);
             Assert.Equal(status == "Started", answer.Contains("KmlLinkInfo.Longitude"));
