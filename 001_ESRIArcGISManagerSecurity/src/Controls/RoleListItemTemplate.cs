@@ -68,7 +68,7 @@ namespace ESRI.ArcGIS.Manager.Security.Controls
 			Label lbl = new Label();
 			lbl.Attributes["id"] = string.Format("RoleName_Label_{0}", m_ctr);
 			lbl.CssClass = "field";
-			lbl.Text = roleName;
+			lbl.Text = System.Web.HttpUtility.HtmlEncode(roleName);
 			cell.Controls.Add(lbl);
 
 			row.Cells.Add(cell);
