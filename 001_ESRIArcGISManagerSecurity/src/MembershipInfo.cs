@@ -39,7 +39,7 @@ namespace ESRI.ArcGIS.Manager.Security
 		}
 
 		/// <summary>
-		/// Every key must be present, or the indexer throws KeyNotFoundException. The connection
+		/// Every key except ConnectionStringInfo must be present, or the indexer throws KeyNotFoundException. The connection
 		/// name is always forced to "AgsUserStore", whatever the input carried.
 		/// </summary>
 		private void GetFromDictionary(Dictionary<string, object> dict)
@@ -48,7 +48,13 @@ namespace ESRI.ArcGIS.Manager.Security
 			IsEnabled = Convert.ToBoolean(dict["IsEnabled"]);
 			IsSql = Convert.ToBoolean(dict["IsSql"]);
 			UseExistingCatalog = Convert.ToBoolean(dict["UseExistingCatalog"]);
-			ConnectionStringInfo = new ConnectionStringInfo(dict["ConnectionStringInfo"] as Dictionary<string,object>);
+			object csi;
+			if (!dict.TryGetValue("ConnectionStringInfo", out csi))
+			{
+				ConnectionStringInfo = null;
+				return;
+			}
+			ConnectionStringInfo = new ConnectionStringInfo(csi as Dictionary<string,object>);
 			ConnectionStringInfo.Name = "AgsUserStore";
 		}
 
