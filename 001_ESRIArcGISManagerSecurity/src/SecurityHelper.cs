@@ -488,15 +488,15 @@ namespace ESRI.ArcGIS.Manager.Security
 		}
 
 		/// <summary>
-		/// Four lowercase letters, a number from 1000 to 9998, then two uppercase letters, e.g.
-		/// "qzxa4821KD".
+		/// Twelve lowercase letters, a number from 1000 to 9998, then twelve uppercase letters, e.g.
+		/// "qzxaplmnbvcr4821KDHWQTYUIOPZ".
 		/// </summary>
 		public static string GenerateTokenKey()
 		{
 			StringBuilder sb = new StringBuilder();
-			sb.Append(RandomString(4, true));
+			sb.Append(RandomString(12, true));
 			sb.Append(RandomNumber(1000, 9999));
-			sb.Append(RandomString(2, false));
+			sb.Append(RandomString(12, false));
 			return sb.ToString();
 		}
 
