@@ -55,7 +55,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
             cell = new TableCell();
             cell.CssClass = "list-item";
             Label label = new Label();            
-            label.Text = dir.Path;
+            label.Text = System.Web.HttpUtility.HtmlEncode(dir.Path);
             cell.Controls.Add(label);
 
             cell.Width = new Unit(160);
@@ -67,7 +67,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
             cell.CssClass = "list-item";
             label = new Label();
             // A non-breaking space keeps empty cells from collapsing when the table renders.
-            label.Text = !String.IsNullOrEmpty(dir.Url) ? dir.Url : "&nbsp;";
+            label.Text = !String.IsNullOrEmpty(dir.Url) ? System.Web.HttpUtility.HtmlEncode(dir.Url) : "&nbsp;";
             cell.Controls.Add(label);
 
             cell.Width = new Unit(200);
@@ -78,7 +78,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
             cell = new TableCell();
             cell.CssClass = "list-item";
             label = new Label();
-            string strdesc = !String.IsNullOrEmpty(dir.Description) ? dir.Description : "&nbsp;";
+            string strdesc = !String.IsNullOrEmpty(dir.Description) ? System.Web.HttpUtility.HtmlEncode(dir.Description) : "&nbsp;";
             label.Text = strdesc;
             cell.Controls.Add(label);
             cell.Width = new Unit(300);
