@@ -23,10 +23,10 @@ namespace ESRI.ArcGIS.Manager.ServerManager
         //cache this list into static variable so that we only create it once.
         private static List<IServerObjectType> _serverObjectTypes;
         /// <summary>
-        /// Static, so every instance shares the manager passed to the most recent constructor, and
-        /// Dispose on any instance releases it for all.
+        /// Each instance keeps the manager passed to its own constructor, and Dispose releases
+        /// only that instance's manager.
         /// </summary>
-        private static IServerObjectManager2 _svrManager = null;
+        private IServerObjectManager2 _svrManager = null;
 
         #region Constructors
         public ExtensionManager(IServerObjectAdmin2 svrAdmin, IServerObjectManager2 svrManager)
@@ -311,7 +311,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
         }
         public override void Dispose()
         {
-            // Releases the shared static manager, which leaves other instances without one.
+            // Releases this instance's manager.
             ReleaseComObject(_svrManager);
             _svrManager = null;
             base.Dispose();
