@@ -722,7 +722,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
                     pSpatialReference = m_spatialRefHelper.SpatialReference;
                 }
             
-                if (String.Compare(schemeType, schemeType_agol_ve_gm, true) == 0)
+                if (String.Compare(schemeType, schemeType_agol_ve_gm, true) == 0 || String.Compare(schemeType, schemeType_agsonline, true) == 0)
                 {
                     string sName = pSpatialReference.Name;
 
