@@ -73,10 +73,11 @@ namespace ESRI.ArcGIS.Manager.ServerManager
             get
             {
                 List<string> controlIds = new List<string>();
-                // Unlike the WFS list, the custom file path id is not listed here, though
+                // As in the WFS list, the custom file path id is listed here, since
                 // SaveProperties reads it.
                 controlIds.Add("WCSExtensionConfigurator_rbProperties");
                 controlIds.Add("WCSExtensionConfigurator_rbCapabiltiesFile");
+                controlIds.Add("txtPathToCustomGetCapabilitiesFiles");
 
                 string[] propNames = Constants.GetWCSPropertyNames();
                 foreach (string propName in propNames)
