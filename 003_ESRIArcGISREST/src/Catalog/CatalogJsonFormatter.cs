@@ -28,7 +28,7 @@ namespace ESRI.ArcGIS.REST.Catalog
                 // falls back to the raw configured string.
                 try
                 {
-                    JSON.WriteProperty("currentVersion", double.Parse(handler.RestConfig.CurrentVersion));
+                    JSON.WriteProperty("currentVersion", double.Parse(handler.RestConfig.CurrentVersion, System.Globalization.CultureInfo.InvariantCulture));
                 } catch {
                     JSON.WriteProperty("currentVersion", handler.RestConfig.CurrentVersion);
                 }
