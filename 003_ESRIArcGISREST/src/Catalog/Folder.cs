@@ -242,6 +242,7 @@ namespace ESRI.ArcGIS.REST.Catalog
             catch (Exception ex)
             {
                 Logger.Error("Error retrieving web-encrypted folders", ex);
+                throw;
             }
 
             return ssl;
