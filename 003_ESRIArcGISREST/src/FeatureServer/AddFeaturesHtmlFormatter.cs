@@ -100,7 +100,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
       WriteBreakingLine();
       // Drops the last path segment (the operation name), e.g. ".../FeatureServer/0/addFeatures"
       // becomes ".../FeatureServer/0", so each object ID links to its feature.
-      string parentURL = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/'));
+      string parentURL = System.Web.HttpUtility.HtmlEncode(handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/')));
       WriteEditResults(this, handler.addResults, parentURL);      
     }
 
