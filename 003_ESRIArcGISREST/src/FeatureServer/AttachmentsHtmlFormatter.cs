@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using ESRI.ArcGIS.ADF.ArcGISServer;
 using ESRI.ArcGIS.REST.Utilities;
 using ESRI.ArcGIS.Server.WebServices.Rest;
@@ -73,7 +74,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
                 foreach (AttachmentInfo info in attInfos)
                 {
                     Write("<ul>");
-                    WriteBreakingLine(string.Format("<a href=\"{0}/{1}\">{2}</a>", handler.RawUrl, info.AttachmentID, info.Name));
+                    WriteBreakingLine(string.Format("<a href=\"{0}/{1}\">{2}</a>", HttpUtility.HtmlEncode(handler.RawUrl), info.AttachmentID, HttpUtility.HtmlEncode(info.Name)));
                     WritePropertyLocNoBoldNoBr("Rest_ID", info.AttachmentID.ToString());
                     WritePropertyLocNoBoldNoBr("Rest_ContentType", info.ContentType);
                     WritePropertyLocNoBoldNoBr("Rest_Size", info.Size.ToString());
@@ -136,7 +137,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
             WriteBreakingLine();
             WriteBreakingLine();
 
-            string form = string.Format("<form enctype='multipart/form-data' method='post' action='{0}'>", handler.RawUrl);
+            string form = string.Format("<form enctype='multipart/form-data' method='post' action=\"{0}\">", HttpUtility.HtmlEncode(handler.RawUrl));
             WriteLine(form);
 
             WriteLine("<table class='formTable'>");
@@ -179,7 +180,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
             WriteBreakingLine();
             WriteBreakingLine();
 
-            string featureURL = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/'));
+            string featureURL = HttpUtility.HtmlEncode(handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/')));
             string attachmentsURL = featureURL + "/attachments";
             AddFeaturesHtmlFormatter.WriteEditResults(this, handler.addAttachmentResults, attachmentsURL);
         }
