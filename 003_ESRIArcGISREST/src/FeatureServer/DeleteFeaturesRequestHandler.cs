@@ -219,6 +219,8 @@ namespace ESRI.ArcGIS.REST.FeatureServer
           else
           {
             SpatialFilter filter = new SpatialFilter();
+            if (this.InGeometry == null && this.Errors.Count > 0)
+              return;
             // The spatial relation is applied only along with a geometry. The where clause may be
             // null, leaving a purely spatial filter.
             if (this.InGeometry != null)
