@@ -109,7 +109,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
 
 			// Drops the last path segment, the operation name, so the edit-result links are built
 			// from the layer URL.
-			string folderUrl = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/'));
+			string folderUrl = HttpUtility.HtmlEncode(handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/')));
 			AddFeaturesHtmlFormatter.WriteEditResults(this, handler.updateResults, folderUrl);
 		}
 	}
@@ -246,7 +246,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
 				return null;
 
 			GraphicFeatureLayer fLayer = null;
-			int layerCount = layers.GetLength(0);
+			int layerCount = (layers == null) ? 0 : layers.GetLength(0);
 			for (int i = 0; i < layerCount; i++)
 			{
 				fLayer = layers[i];
@@ -255,7 +255,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
 			}
 
 			DataObjectTable fTable = null;
-			int tableCount = tables.GetLength(0);
+			int tableCount = (tables == null) ? 0 : tables.GetLength(0);
 			for (int i = 0; i < tableCount; i++)
 			{
 				fTable = tables[i];
