@@ -268,7 +268,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
                     }
 
                     ServiceData serviceData = fsProxy.QueryRelatedObjects(
-                        tableID, objectIds, relationshipId.Value, inDefinitionExpressionStr, returnFields, true, outSR, timeRef, dataOptions);
+                        tableID, objectIds, relationshipId.Value, inDefinitionExpressionStr, returnFields, returnGeometry, outSR, timeRef, dataOptions);
                     switch (Format)
                     {
                         case "json":
