@@ -52,7 +52,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
             WriteBreakingLine();
             WriteBreakingLine();
             WriteBreakingLine();
-            string postUrl = string.Format("<form enctype='multipart/form-data' method='post' action='{0}'>", handler.RawUrl);
+            string postUrl = string.Format("<form enctype='multipart/form-data' method='post' action=\"{0}\">", HttpUtility.HtmlEncode(handler.RawUrl));
             WriteLine(postUrl);
             WriteLine("<table class='formTable'>");
 
@@ -92,7 +92,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
             WriteBreakingLine();
             WriteBreakingLine();
 
-            string parentUrl = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/'));
+            string parentUrl = HttpUtility.HtmlEncode(handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/')));
             string attachmentUrl = parentUrl + "/attachments";
             AddFeaturesHtmlFormatter.WriteEditResults(this, handler.updateAttachmentResults, attachmentUrl);
          }
