@@ -47,6 +47,10 @@ namespace ESRI.ArcGIS.REST.FeatureServer
 
     protected override void WriteJsonResponse()
     {
+      if (restException != null)
+      {
+        throw restException;
+      }
       if (handler.Errors.Count > 0)
       {
         throw new RestException(GetString("Rest_CanNotUpdateAttachment"), null, HttpStatusCode.BadRequest);
