@@ -35,7 +35,7 @@ namespace ESRI.ArcGIS.REST.GPServer
 		private string GetNetworkLinkSnippet()
 		{
 			StringBuilder sb = new StringBuilder();
-			sb.AppendLine(string.Format(GetString("Rest_GenericValue"),GetString("Rest_JobID"),handler.JobID));
+			sb.AppendLine(string.Format(GetString("Rest_GenericValue"),GetString("Rest_JobID"),XmlEscape(handler.JobID)));
             sb.AppendLine("<br/>");
             sb.AppendLine(GetString("Rest_RefreshJobNode"));
 		    return sb.ToString();
