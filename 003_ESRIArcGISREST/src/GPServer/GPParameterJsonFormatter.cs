@@ -17,6 +17,7 @@ namespace ESRI.ArcGIS.REST.GPServer
     internal class GPParameterJsonFormatter : JsonFormatter
     {
         GPParameterRequestHandler handler;
+        GPValue currentValue;
 
         public GPParameterJsonFormatter(GPParameterRequestHandler handler)
             : base(handler)
@@ -126,6 +127,7 @@ namespace ESRI.ArcGIS.REST.GPServer
         /// </summary>
         private void WriteGPValue(GPValue v, JsonWriter json, bool isArray)
         {
+            currentValue = v;
             if (v is GPFeatureRecordSetLayer)
             {
                 if (!isArray)    // array caller already wrote a property that is ready for output
@@ -142,8 +144,8 @@ namespace ESRI.ArcGIS.REST.GPServer
             {
                 if (!isArray)    // array caller already wrote a property that is ready for output
                     json.StartAppendPropertyIndented("value");
-                // This always serializes handler.Parameter, not v, so a nested multivalue writes
-                // the top-level parameter again.
+                // This serializes v, held in currentValue, so a nested multivalue writes its own
+                // elements.
                 WriteMultiValueParameter(json);
             }
             else
@@ -162,7 +164,7 @@ namespace ESRI.ArcGIS.REST.GPServer
         private void WriteMultiValueParameter(JsonWriter json)
         {
             json.StartArray();
-            GPMultiValue mul = handler.Parameter as GPMultiValue;
+            GPMultiValue mul = currentValue as GPMultiValue;
             if (mul != null && mul.Values != null)
             {
                 // write each Value in the GPMultiValue
@@ -204,7 +206,7 @@ namespace ESRI.ArcGIS.REST.GPServer
             } // do nothing - this case is if a message told the service not to produce a map image so we should return the feature service
 
             // OTHERWISE, return the feature json...
-            GPFeatureRecordSetLayer gps = handler.Parameter as GPFeatureRecordSetLayer;
+            GPFeatureRecordSetLayer gps = currentValue as GPFeatureRecordSetLayer;
             json.StartObject();
             ESRI.ArcGIS.ADF.ArcGISServer.esriGeometryType geomType;
             ESRI.ArcGIS.ADF.ArcGISServer.SpatialReference spatialRef;
@@ -257,7 +259,7 @@ namespace ESRI.ArcGIS.REST.GPServer
                 }
 
                 // -1 means no geometry; geometry types other than point, polyline or polygon are
-                // left out, while attributes are still appended as if geometry had been written.
+                // left out, and attributes then open the object.
                 if (geometryFieldIndex != -1)
                 {
                     if (r.Values[geometryFieldIndex] is PointN)
@@ -274,7 +276,7 @@ namespace ESRI.ArcGIS.REST.GPServer
                     }
                 }
 
-                if (geometryFieldIndex != -1)
+                if (geometryFieldIndex != -1 && (r.Values[geometryFieldIndex] is PointN || r.Values[geometryFieldIndex] is PolylineN || r.Values[geometryFieldIndex] is PolygonN))
                 {
                     json.StartAppendPropertyIndented("attributes");
                 } else
@@ -310,7 +312,7 @@ namespace ESRI.ArcGIS.REST.GPServer
 
         private void WriteRecordSet(JsonWriter json)
         {
-            GPRecordSet grs = handler.Parameter as GPRecordSet;
+            GPRecordSet grs = currentValue as GPRecordSet;
             json.StartObject();
             // no geometry
             json.StartPropertyIndented("features");
