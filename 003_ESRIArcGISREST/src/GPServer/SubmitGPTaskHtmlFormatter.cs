@@ -130,8 +130,8 @@ namespace ESRI.ArcGIS.REST.GPServer
             // JSON form shows this option as chosen.
             WriteLine(string.Format("<option value=\"{0}\"{1}>{2}</option>",
                 "pjson", handler.Format == "json" ? " selected='true'" : "", GetString("Rest_JSON")));
-            // AMF is offered only for asynchronous services.
-            if (handler.ExecutionType == esriExecutionType.esriExecutionTypeAsynchronous)
+            // AMF is offered only for synchronous services.
+            if (handler.ExecutionType == esriExecutionType.esriExecutionTypeSynchronous)
             {
                 WriteLine(string.Format("<option value=\"{0}\"{1}>{2}</option>",
                     "amf", handler.Format == "amf" ? " selected='true'" : "", GetString("Rest_AMF")));
