@@ -121,7 +121,7 @@ namespace ESRI.ArcGIS.REST
 
                     case "GPDouble":
                         double resultDouble;
-                        if (double.TryParse(inputStr, out resultDouble))
+                        if (double.TryParse(inputStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out resultDouble))
                             return new GPDouble { Value = resultDouble };
                         break;
 
@@ -202,7 +202,7 @@ namespace ESRI.ArcGIS.REST
             {
                 GPRasterDataLayer gpRDValue = new GPRasterDataLayer();
                 gpRDValue.Data = gds;
-                string format = dictionary["format"] as string;
+                string format = dictionary.ContainsKey("format") ? dictionary["format"] as string : null;
                 if (!string.IsNullOrEmpty(format))
                     gpRDValue.Format = format;
                 return gpRDValue;
@@ -218,7 +218,7 @@ namespace ESRI.ArcGIS.REST
             {
                 GPRasterData gpDFValue = new GPRasterData();
                 gpDFValue.Data = gds;
-                string format = dictionary["format"] as string;
+                string format = dictionary.ContainsKey("format") ? dictionary["format"] as string : null;
                 if (!string.IsNullOrEmpty(format))
                     gpDFValue.Format = format;
                 return gpDFValue;
