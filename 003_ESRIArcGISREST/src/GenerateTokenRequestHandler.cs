@@ -110,6 +110,10 @@ namespace ESRI.ArcGIS.REST
     {
       get
       {
+        if (inExpirationString == null && expirationSinceEpoch == 0)
+        {
+          expirationSinceEpoch = Convert.ToInt64(RestUtils.ToMillisecondsSinceEpochUTC(DateTime.Now.ToUniversalTime()) + (expirationTimeInMinutes * 60 * 1000));
+        }
         return expirationSinceEpoch;
       }
     }
