@@ -32,11 +32,11 @@ namespace ESRI.ArcGIS.REST.GeoDataServer
                   writer.AppendPropertyIndented("sibMyGenerationNumber", replica.SibMyGenerationNumber);
                   writer.AppendPropertyIndented("replicaState", Enum.GetName(typeof(esriReplicaState), replica.ReplicaState));
                   writer.AppendPropertyIndented("sibConnectionString", replica.SibConnectionString);
-                  writer.AppendPropertyIndented("modelType", Enum.GetName(typeof(esriReplicaModelType), replica.GPReplicaDescription.ModelType));
 
                   GPReplicaDescription replicaDescription = replica.GPReplicaDescription;
                   if (replicaDescription != null)
                   {
+                      writer.AppendPropertyIndented("modelType", Enum.GetName(typeof(esriReplicaModelType), replicaDescription.ModelType));
                       writer.AppendPropertyIndented("singleGeneration", replicaDescription.SingleGeneration);
                       writer.AppendPropertyIndented("spatialRelation", Enum.GetName(typeof(esriSpatialRelEnum), replicaDescription.SpatialRelation));
 
