@@ -360,6 +360,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
             {
                 String exceptionMessage = GetString("Rest_UnableToPerformQuery");
                 Logger.Error(exceptionMessage, ex);
+                throw new RestException(exceptionMessage, ex, System.Net.HttpStatusCode.InternalServerError);
             }
             finally
             {
