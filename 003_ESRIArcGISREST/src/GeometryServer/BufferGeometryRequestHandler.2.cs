@@ -367,13 +367,13 @@ namespace ESRI.ArcGIS.REST.GeometryServer
         return;
       }
       distancesStr = value;
-      // Distances are parsed with the current culture, unlike the point coordinates, so a locale
-      // with "," decimals cannot be expressed here.
+      // Distances are parsed with the invariant culture, like the point coordinates, so "." is
+      // the decimal separator whatever the server locale.
       string[] distangeStrs = value.Split(new char[]{','});
       double x;
       foreach (string distanceStr in distangeStrs)
       {
-        if (!double.TryParse(distanceStr, out x))
+        if (!double.TryParse(distanceStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x))
         {
           Errors.Add(string.Format(GetString("Rest_ParamInvalid"), RestUtils.DISTANCES_PARAM));
           // Stops at the first bad entry; distances parsed before it stay in the list, so
