@@ -199,9 +199,10 @@ namespace ESRI.ArcGIS.REST.GeometryServer
             }
             else
             {
-                // A null separator splits on whitespace. For example "10 20  30" gives "10", "20",
-                // "", "30", and the empty entry then fails to parse.
-                string[] distStrs = value.Split(null);
+                // A list containing commas is split on commas. Otherwise a null separator splits on
+                // whitespace. For example "10 20  30" gives "10", "20", "", "30", and the empty entry
+                // then fails to parse.
+                string[] distStrs = (value.IndexOf(',') >= 0) ? value.Split(',') : value.Split(null);
                 // Split always returns at least one item, so this branch cannot be reached for a
                 // non-empty value.
                 if ((distStrs == null) || (distStrs.Length == 0))
