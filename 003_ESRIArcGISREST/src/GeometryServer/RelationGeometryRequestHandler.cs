@@ -222,7 +222,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
                     }
                     else if (value.ToLower() == "identical")
                     {
-                        rel = esriSpatialRelationEnum.esriSpatialRelIntersection;
+                        rel = esriSpatialRelationEnum.esriSpatialRelIdentical;
                     }
                     else if (value.ToLower() == "touches")
                     {
