@@ -63,8 +63,8 @@ namespace ESRI.ArcGIS.REST.GlobeServer
                 foreach (LayerNode node in handler.LayerNodes)
                 {
                     WriteLine(" <E2Layer xsi:type=\"esri:E2ServerLayer\">");
-                    // Node names go into the XML without escaping.
-                    WriteLine("  <DisplayName>" + node.Name + "</DisplayName>");
+                    // Node names are escaped before they go into the XML.
+                    WriteLine("  <DisplayName>" + HttpUtility.HtmlEncode(node.Name) + "</DisplayName>");
                     WriteLine("  <Visible>true</Visible>");
                     WriteLine("  <LODTileFetch>true</LODTileFetch>");
                     WriteLine("  <HideFromContents>false</HideFromContents>");
@@ -73,7 +73,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
                     WriteLine("  <GlobeLayerType>0</GlobeLayerType>");
                     WriteLine("  <Url>" + handler.SoapUrl + "</Url>");
                     WriteLine("  <ServiceName>" + sName + "</ServiceName>");
-                    WriteLine("  <SubServiceName>" + node.Name + "</SubServiceName>");
+                    WriteLine("  <SubServiceName>" + HttpUtility.HtmlEncode(node.Name) + "</SubServiceName>");
                     WriteLine("  <E2GlobeLayerProperties xsi:type=\"esri:E2ServerLayerProperties\">");
                     WriteLine("   <MinimumVisibleDistance>" + node.GlobeLayerInfo.MinDistance + "</MinimumVisibleDistance>");
                     WriteLine("   <MaximumVisibleDistance>0</MaximumVisibleDistance>");
@@ -83,7 +83,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
                     {
                         // The layer name is appended to the shared prefix after replacing spaces
                         // and slashes, so the cache name is unique per layer.
-                        WriteLine(string.Format("   <CacheName>{0}{1}</CacheName>", sCacheName, node.Name.Replace(' ', '_').Replace('/', '_')));
+                        WriteLine(string.Format("   <CacheName>{0}{1}</CacheName>", HttpUtility.HtmlEncode(sCacheName), HttpUtility.HtmlEncode(node.Name.Replace(' ', '_').Replace('/', '_'))));
                     }
                     WriteLine("   <CacheType>0</CacheType>");
                     WriteLine("   <CacheUpdateInterval>0</CacheUpdateInterval>");
