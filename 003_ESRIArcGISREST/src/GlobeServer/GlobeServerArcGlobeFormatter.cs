@@ -86,8 +86,8 @@ namespace ESRI.ArcGIS.REST.GlobeServer
         /// <returns>layer file as a byte array</returns>
         protected byte[] CreateLayerFile(GlobeLayerInfo linfo)
         {
-            // Stays null when any step in the server context fails, because the catch below
-            // swallows every exception.
+            // Stays null until the layer file has been read back; any failure in the server
+            // context is rethrown by the catch below as a RestException.
             byte[] layerBytes = null;
             IServerContext serverContext = null;
             string soapUrl = handler.SoapUrl;
@@ -238,12 +238,13 @@ namespace ESRI.ArcGIS.REST.GlobeServer
                     layerBytes = new byte[blobStream.Size];
                     uint bytesRead;
                     // RemoteRead fills the array starting from its first element, so an empty file
-                    // would fail here and return null.
+                    // would fail here.
                     blobStream.RemoteRead(out layerBytes[0], blobStream.Size, out bytesRead);
                 }
-                catch 
+                catch (Exception ex)
                 {
                     // we don't need to log an error here. the caller will handle it.
+                    throw new RestException(ex.Message, ex, HttpStatusCode.InternalServerError);
                 }
                 finally
                 {
@@ -253,8 +254,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
                     }
                 }
 
-                // A null return makes the caller's Write throw a NullReferenceException, not a
-                // RestException.
+                // Failures above reach the caller as a RestException rather than a null return.
                 return layerBytes;
             }
         }
