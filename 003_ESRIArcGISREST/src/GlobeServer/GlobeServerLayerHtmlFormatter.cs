@@ -85,7 +85,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
             string fullUrl = handler.RawUrl;
             // Keeps everything up to and including the last '/', so ".../layers/3" becomes
             // ".../layers/" and a sibling ID can be appended.
-            string layersPath = fullUrl.Substring(0, fullUrl.LastIndexOf('/') + 1);
+            string layersPath = System.Security.SecurityElement.Escape(fullUrl.Substring(0, fullUrl.LastIndexOf('/') + 1));
 
             foreach (LayerNode node in handler.LayerNode.Children)
             {
@@ -100,7 +100,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
             LayerNode parent = handler.LayerNode.Parent;
 
             string fullUrl = handler.RawUrl;
-            string layersPath = fullUrl.Substring(0, fullUrl.LastIndexOf('/') + 1);
+            string layersPath = System.Security.SecurityElement.Escape(fullUrl.Substring(0, fullUrl.LastIndexOf('/') + 1));
 
             string parentUrl = layersPath + parent.LayerID;
             return string.Format("<a href=\"{0}\">{1}</a>", parentUrl, parent.Name);
