@@ -1926,7 +1926,7 @@ namespace ESRI.ArcGIS.REST
         /// <param name="href">link to write out in actual href - will add token</param>
         public string WriteToken(string href)
         {
-            if (!Handler.RestAppConfig.RequireToken)
+            if (!Handler.RestAppConfig.RequireToken || Handler.Token == null)
                 return href;
 
             string token = Handler.Token.ToString();
