@@ -96,7 +96,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
 
             // Links are built relative to the parent of the current URL. For example,
             // ".../ImageServer/download" gives ".../ImageServer".
-            string rootDirectory = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/'));
+            string rootDirectory = handler.RawUrl.Substring(0, handler.RawUrl.Split('?')[0].LastIndexOf('/'));
             foreach (ImageServerDownloadResult result in results)
             {
                 // Compose the file link
@@ -122,12 +122,12 @@ namespace ESRI.ArcGIS.REST.ImageServer
                 WriteLine("<ul>");
                 // Start listing the clipping result attributes
                 string[] segments = result.URI.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
-                WriteLine(String.Format("<a href=\"{0}\">{1}</a>", fileLink, segments[segments.Length - 1]));
+                WriteLine(String.Format("<a href=\"{0}\">{1}</a>", HttpUtility.HtmlAttributeEncode(fileLink), segments[segments.Length - 1]));
                 WriteBreakingLine(String.Format("(<i>Size</i>: {0} bytes)", fileSize));
                 WriteLine("<i>Raster IDs:</i>");
                 for (int i = 0; i < rasterLinks.Length; i++)
                 {
-                    WriteLine(String.Format("<a href=\"{0}\">{1}</a>", rasterLinks[i], result.RasterIDs[i]));
+                    WriteLine(String.Format("<a href=\"{0}\">{1}</a>", HttpUtility.HtmlAttributeEncode(rasterLinks[i]), result.RasterIDs[i]));
                 }
                 WriteLine("</ul>");
             }
