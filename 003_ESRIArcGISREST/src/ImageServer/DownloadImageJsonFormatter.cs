@@ -22,7 +22,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
             bool isFirst = true;
 
             // When results are null or there are errors, nothing is written here at all.
-            if (handler.DownloadResults != null && handler.Errors.Count == 0)
+            if (handler.Errors.Count == 0 && handler.DownloadResults != null)
             {
                 using (JsonWriter json = GetJsonWriter())
                 {

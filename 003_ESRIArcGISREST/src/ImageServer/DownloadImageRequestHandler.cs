@@ -143,10 +143,12 @@ namespace ESRI.ArcGIS.REST.ImageServer
     {
       get
       {
-        // Computed once per request; a null result (no raster IDs) is recomputed on each read.
+        // Computed once per request; a null result (no raster IDs, or errors) is recomputed on each read.
         if (downloadResults == null)
         {
           GetGeometry();
+          if (Errors.Count > 0)
+            return null;
 
           using (ImageServerProxy proxy = GetProxy())
           {
