@@ -82,7 +82,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
       WriteLine("</td>");
 
       // Value column
-      WriteLine(String.Format("<td><input type=\"text\" name=\"{0}\" value=\"{1}\"/></td>", "size", handler.InSize));
+      WriteLine(String.Format("<td><input type=\"text\" name=\"{0}\" value=\"{1}\"/></td>", "size", RestUtils.EscapeFormat(handler.InSize)));
       WriteLine("</tr>");
 
       WriteLine("<tr valign=\"top\">");
@@ -183,7 +183,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
 
       // Value column
       WriteLine(String.Format("<td><input type=\"text\" name=\"{0}\" value=\"{1}\"/></td>", "noData",
-        string.IsNullOrEmpty(handler.InNoData) ? (object)handler.GeoImageDescription.NoData : handler.InNoData));
+        string.IsNullOrEmpty(handler.InNoData) ? (object)handler.GeoImageDescription.NoData : RestUtils.EscapeFormat(handler.InNoData)));
       WriteLine("</tr>");
 
       // interpolation
@@ -216,7 +216,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
 
       // Value column
       WriteLine(String.Format("<td><input type=\"text\" name=\"{0}\" value=\"{1}\"/></td>",
-        "compressionQuality", handler.InCompressionQuality));
+        "compressionQuality", RestUtils.EscapeFormat(handler.InCompressionQuality)));
       WriteLine("</tr>");
 
 
@@ -229,7 +229,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
       WriteLine("</td>");
 
       // Value column
-      WriteLine(String.Format("<td><input type=\"text\" name=\"{0}\" value=\"{1}\"/></td>", "bandIds", handler.InBandIDs));
+      WriteLine(String.Format("<td><input type=\"text\" name=\"{0}\" value=\"{1}\"/></td>", "bandIds", RestUtils.EscapeFormat(handler.InBandIDs)));
       WriteLine("</tr>");
 
       // MosaicRule
