@@ -1,5 +1,6 @@
 using ESRI.ArcGIS.ADF.ArcGISServer;
 using System.Xml;
+using System.Globalization;
 
 namespace ESRI.ArcGIS.REST.ImageServer
 {
@@ -27,10 +28,10 @@ namespace ESRI.ArcGIS.REST.ImageServer
         writer.WriteElementString("href", handler.ImageResult.ImageURL);
         writer.WriteEndElement();
         writer.WriteStartElement("LatLonBox");
-        writer.WriteElementString("north", bbox.YMax.ToString());
-        writer.WriteElementString("south", bbox.YMin.ToString());
-        writer.WriteElementString("east", bbox.XMax.ToString());
-        writer.WriteElementString("west", bbox.XMin.ToString());
+        writer.WriteElementString("north", bbox.YMax.ToString(CultureInfo.InvariantCulture));
+        writer.WriteElementString("south", bbox.YMin.ToString(CultureInfo.InvariantCulture));
+        writer.WriteElementString("east", bbox.XMax.ToString(CultureInfo.InvariantCulture));
+        writer.WriteElementString("west", bbox.XMin.ToString(CultureInfo.InvariantCulture));
         writer.WriteEndElement();
         writer.WriteEndElement();
       }
