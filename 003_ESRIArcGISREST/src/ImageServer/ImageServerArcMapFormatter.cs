@@ -43,6 +43,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
             }
             catch (RestException)
             {
+                throw;
             }
         }
 
@@ -160,8 +161,9 @@ namespace ESRI.ArcGIS.REST.ImageServer
                 {
                     throw e;
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    throw new RestException(e.Message, null, HttpStatusCode.InternalServerError);
                 }
                 finally
                 {
