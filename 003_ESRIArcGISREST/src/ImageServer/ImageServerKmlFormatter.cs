@@ -1,5 +1,6 @@
 using ESRI.ArcGIS.ADF.ArcGISServer;
 using System.Xml;
+using System.Globalization;
 using ESRI.ArcGIS.ADF.Web.DataSources.SOM;
 
 namespace ESRI.ArcGIS.REST.ImageServer
@@ -30,7 +31,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
             // incoming query string is appended so the remaining options carry over.
             string query = string.Format(
                     "f=kmz&bboxSR=4326&imageSR=4326&bbox=[bboxWest],[bboxSouth],[bboxEast],[bboxNorth]&size=[horizPixels],[vertPixels]&{0}",
-                    XmlEscape(this.Context.Request.QueryString.ToString())
+                    this.Context.Request.QueryString.ToString()
                     );
 
             EnvelopeN iExt = handler.ImageServiceRestInfo.GeogExtent;
@@ -43,18 +44,18 @@ namespace ESRI.ArcGIS.REST.ImageServer
             writer.WriteStartElement("LookAt");
             // The view is centered on the middle of the geographic extent; range scales with its
             // width in degrees, so a 2-degree-wide extent gives a range of 130000.
-            writer.WriteElementString("longitude", ((iExt.XMin + iExt.XMax) / 2.0).ToString());
-            writer.WriteElementString("latitude", ((iExt.YMin + iExt.YMax) / 2.0).ToString());
-            writer.WriteElementString("range", ((iExt.XMax - iExt.XMin) * 65000.0).ToString());
+            writer.WriteElementString("longitude", ((iExt.XMin + iExt.XMax) / 2.0).ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("latitude", ((iExt.YMin + iExt.YMax) / 2.0).ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("range", ((iExt.XMax - iExt.XMin) * 65000.0).ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement();
 
             writer.WriteStartElement("Region");
 
             writer.WriteStartElement("LatLonAltBox");
-            writer.WriteElementString("north", iExt.YMax.ToString());
-            writer.WriteElementString("south", iExt.YMin.ToString());
-            writer.WriteElementString("east", iExt.XMax.ToString());
-            writer.WriteElementString("west", iExt.XMin.ToString());
+            writer.WriteElementString("north", iExt.YMax.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("south", iExt.YMin.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("east", iExt.XMax.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("west", iExt.XMin.ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement();
 
             writer.WriteStartElement("Lod");
