@@ -708,11 +708,9 @@ namespace ESRI.ArcGIS.REST.ImageServer
         {
             List<string> names = new List<string>();
             List<Object> values = new List<Object>();
-            // Throws NullReferenceException when the rendering rule JSON had no
-            // rasterFunctionArguments, because jsonArguments is then null.
-            // GetRenderingRuleFromJson has no try/catch, so this reaches the caller rather than
-            // being recorded in Errors.
-            foreach (KeyValuePair<string, object> kvp in jsonArguments)
+            // When the rendering rule JSON had no rasterFunctionArguments, jsonArguments is null
+            // and the Names and Values arrays are left empty so the function uses its defaults.
+            foreach (KeyValuePair<string, object> kvp in jsonArguments ?? new Dictionary<string, object>())
             {
                 string key = kvp.Key;
                 object value = kvp.Value;
