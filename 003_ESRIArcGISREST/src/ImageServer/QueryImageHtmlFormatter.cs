@@ -14,10 +14,10 @@ namespace ESRI.ArcGIS.REST.ImageServer
             : base(handler)
         {
             this.handler = handler;
-            // The parent URL is found by cutting the raw URL at its last '/', so
+            // The parent URL is found by cutting the raw URL at the last '/' before any query string, so
             // ".../ImageServer/query" becomes ".../ImageServer"; OBJECTID links are built relative
             // to it.
-            imageServerURL = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/'));
+            imageServerURL = HttpUtility.HtmlAttributeEncode(handler.RawUrl.Substring(0, handler.RawUrl.Split('?')[0].LastIndexOf('/')));
             // The body is still rendered when errors exist, so the form stays visible.
             emptyBodyIfErrors = false;
         }
@@ -115,7 +115,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
                 WriteBreakingLine(String.Format("OBJECTID: <a href=\"{0}/{1}\">{2}</a>", imageServerURL, objID, objID));
                 foreach (int fldi in attributeIndices)
                 {
-                    WriteBreakingLine(String.Format(GetString("Rest_GenericValue"), fieldNames[fldi], rec.Values[fldi]));
+                    WriteBreakingLine(String.Format(GetString("Rest_GenericValue"), fieldNames[fldi], HttpUtility.HtmlEncode(Convert.ToString(rec.Values[fldi]))));
                 }
                 WriteBreakingLine();
 
