@@ -110,7 +110,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
                 }
                 else
                 {
-                    WriteBreakingLine(string.Format(" &nbsp &nbsp &nbsp {0}: {1}", f.Name, featureRecord.Values[i].ToString()));
+                    WriteBreakingLine(string.Format(" &nbsp &nbsp &nbsp {0}: {1}", f.Name, HttpUtility.HtmlEncode(featureRecord.Values[i].ToString())));
                 }
             }
 
