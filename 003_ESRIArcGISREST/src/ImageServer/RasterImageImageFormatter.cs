@@ -18,6 +18,8 @@ namespace ESRI.ArcGIS.REST.ImageServer
         {
             // The body is written before ContentType is set; this relies on the response being
             // buffered so the header can still change.
+            if (handler.ImageResult == null)
+                throw new RestException(handler.Errors[0], null, System.Net.HttpStatusCode.InternalServerError);
             Context.Response.OutputStream.Write(handler.ImageResult.ImageData, 0, handler.ImageResult.ImageData.Length);
             Context.Response.ContentType = GetContentType(handler.imageFormat);
         }
