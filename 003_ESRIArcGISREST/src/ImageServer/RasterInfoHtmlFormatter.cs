@@ -31,10 +31,11 @@ namespace ESRI.ArcGIS.REST.ImageServer
 
     protected override void WriteBody()
     {
-      // Raster info is read only when there are no errors, since RasterInfo may be unusable then.
+      // Raster info is fetched first and written only when there are no errors, since RasterInfo may be unusable then.
+      RasterInfo rasterInfo = handler.RasterInfo;
       if (Errors.Count == 0)
       {
-        WriteRasterInfo(handler.RasterInfo);
+        WriteRasterInfo(rasterInfo);
         WriteSupportedInterfaces();
       }
     }
