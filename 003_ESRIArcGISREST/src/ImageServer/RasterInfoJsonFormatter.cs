@@ -17,12 +17,13 @@ namespace ESRI.ArcGIS.REST.ImageServer
 
         protected override void WriteJsonResponse()
         {
-            if (handler.RasterCatalogItem != null && handler.Errors.Count == 0)
+            RasterInfo info = handler.RasterCatalogItem != null ? handler.RasterInfo : null;
+            if (info != null && handler.Errors.Count == 0)
             {
                 using (json)
                 {
                     json.StartObject();
-                    WriteRasterInfo(handler.RasterInfo);
+                    WriteRasterInfo(info);
                     json.EndObjectIndented();
                 }
             }
