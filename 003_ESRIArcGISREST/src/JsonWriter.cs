@@ -1653,9 +1653,9 @@ namespace ESRI.ArcGIS.REST
 			else if (gpValue is GPLinearUnit)
 			{
 				GPLinearUnit unitValue = (GPLinearUnit)gpValue;
-				// Array elements use StartAppendObjectIndented, which always writes a leading
-				// separator. Callers must have already written an earlier element.
-				StartAppendObjectIndented();
+				// Array elements use StartObjectIndented, which writes no leading separator.
+				// Callers write the separator between elements.
+				StartObjectIndented();
 				WritePropertyIndented("distance", unitValue.Value);
 				AppendPropertyIndented("units", Enum.GetName(typeof(esriUnits), unitValue.Units));
 				EndObjectIndented();
@@ -1667,7 +1667,7 @@ namespace ESRI.ArcGIS.REST
 				{
 					if (!string.IsNullOrEmpty(file.Data.URL))
 					{
-						StartAppendObjectIndented();
+						StartObjectIndented();
 						WriteProperty("url", file.Data.URL);
 						EndObject();
 					}
@@ -1675,7 +1675,7 @@ namespace ESRI.ArcGIS.REST
 						WriteRawJson(Encoding.UTF8.GetString(file.Data.EmbeddedData));
 					else
 					{
-						StartAppendObjectIndented();
+						StartObjectIndented();
 						WriteProperty("url", "");
 						EndObject();
 					}
@@ -1687,7 +1687,7 @@ namespace ESRI.ArcGIS.REST
 			else if (gpValue is GPRasterData)
 			{
 				GPRasterData rasterValue = (GPRasterData)gpValue;
-				StartAppendObjectIndented();
+				StartObjectIndented();
 				if (rasterValue.Data != null && !string.IsNullOrEmpty(rasterValue.Data.URL))
 					WritePropertyIndented("url", ((GPRasterData)gpValue).Data.URL);
 				else
@@ -1698,7 +1698,7 @@ namespace ESRI.ArcGIS.REST
 			else if (gpValue is GPRasterDataLayer)
 			{
 				GPRasterDataLayer rasterValue = (GPRasterDataLayer)gpValue;
-				StartAppendObjectIndented();
+				StartObjectIndented();
 				if (rasterValue.Data != null && !string.IsNullOrEmpty(rasterValue.Data.URL))
 					WritePropertyIndented("url", ((GPRasterDataLayer)gpValue).Data.URL);
 				else
@@ -1708,13 +1708,13 @@ namespace ESRI.ArcGIS.REST
 			}
 			else if (gpValue is GPFeatureRecordSetLayer)
 			{
-				StartAppendObjectIndented();
+				StartObjectIndented();
 				WriteGPRecordSetProperties(((GPFeatureRecordSetLayer)gpValue).RecordSet);
 				EndObjectIndented();
 			}
 			else if (gpValue is GPRecordSet)
 			{
-				StartAppendObjectIndented();
+				StartObjectIndented();
 				WriteGPRecordSetProperties(((GPRecordSet)gpValue).RecordSet);
 				EndObjectIndented();
 			}
@@ -1754,7 +1754,7 @@ namespace ESRI.ArcGIS.REST
 
 					// The legacy "Fields" key needs a separator only when something was written
 					// before it. The lowercase "fields" is always appended after it.
-					if (containsShape)
+					if (containsShape || pretty)
 						AppendFieldsProperty("Fields", rs.Fields);
 					else
 						WriteFieldsProperty("Fields", rs.Fields);
@@ -2978,7 +2978,7 @@ namespace ESRI.ArcGIS.REST
 					if (v != null)
 					{
 						GPDataFile file = v as GPDataFile;
-						if (file != null && file.Data != null && file.DataType == "JSON")
+						if (file != null && file.Data != null && file.Data.EmbeddedData != null && file.DataType == "JSON")
 						{
 
 							WriteRawJson(Encoding.UTF8.GetString(file.Data.EmbeddedData));
