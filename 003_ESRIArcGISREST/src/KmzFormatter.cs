@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using ESRI.ArcGIS.ADF.ArcGISServer;
@@ -255,7 +256,7 @@ namespace ESRI.ArcGIS.REST
                 writer.WriteStartElement("Point");
                 // KML orders coordinates longitude,latitude,altitude; X is written first and
                 // altitude is always 0.
-                writer.WriteElementString("coordinates", string.Format("{0},{1},0", p.X, p.Y));
+                writer.WriteElementString("coordinates", string.Format(CultureInfo.InvariantCulture, "{0},{1},0", p.X, p.Y));
                 writer.WriteEndElement();
             }
         }
@@ -298,7 +299,7 @@ namespace ESRI.ArcGIS.REST
                             PointN pn = (PointN)point;
                             // Coordinate tuples are separated by a trailing space, as KML
                             // requires, e.g. "1,2,0 3,4,0 ".
-                            writer.WriteRaw(string.Format(string.Format("{0},{1},0 ",pn.X, pn.Y)));
+                            writer.WriteRaw(string.Format(string.Format(CultureInfo.InvariantCulture, "{0},{1},0 ",pn.X, pn.Y)));
                         }
                         writer.WriteEndElement();
                         writer.WriteEndElement();
@@ -312,7 +313,7 @@ namespace ESRI.ArcGIS.REST
                         foreach (Point point in r.PointArray)
                         {
                             PointN pn = (PointN)point;
-                            writer.WriteRaw(string.Format(string.Format("{0},{1},0 ", pn.X, pn.Y)));
+                            writer.WriteRaw(string.Format(string.Format(CultureInfo.InvariantCulture, "{0},{1},0 ", pn.X, pn.Y)));
                         }
                         writer.WriteEndElement();
                         writer.WriteEndElement();
@@ -348,7 +349,7 @@ namespace ESRI.ArcGIS.REST
                         foreach (Point point in path.PointArray)
                         {
                             PointN pn = (PointN)point;
-                            writer.WriteRaw(string.Format(string.Format("{0},{1},0 ", pn.X, pn.Y)));
+                            writer.WriteRaw(string.Format(string.Format(CultureInfo.InvariantCulture, "{0},{1},0 ", pn.X, pn.Y)));
                         }
                         writer.WriteEndElement();
                         writer.WriteEndElement();
@@ -370,7 +371,7 @@ namespace ESRI.ArcGIS.REST
                     PointN pn = (PointN)point;
                     writer.WriteStartElement("Point");
                     writer.WriteStartElement("coordinates");
-                    writer.WriteRaw(string.Format(string.Format("{0},{1},0 ", pn.X, pn.Y)));
+                    writer.WriteRaw(string.Format(string.Format(CultureInfo.InvariantCulture, "{0},{1},0 ", pn.X, pn.Y)));
                     writer.WriteEndElement();
                     writer.WriteEndElement();
                 }
