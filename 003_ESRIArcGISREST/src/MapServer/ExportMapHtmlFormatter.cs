@@ -33,7 +33,7 @@ namespace ESRI.ArcGIS.REST.MapServer
 
     private void WriteForm()
     {
-      WriteLine(string.Format("<form action=\"{0}/{1}\">", handler.ServicesPath, handler.RawRestUri));
+      WriteLine(string.Format("<form action=\"{0}/{1}\">", handler.ServicesPath, HttpUtility.HtmlEncode(handler.RawRestUri)));
       WriteLine("<table style=\"border:1px solid #000000;\">");
       WriteLine("</tr>");
       WriteLine("<tr valign=\"top\">");
