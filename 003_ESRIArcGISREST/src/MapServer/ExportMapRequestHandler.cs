@@ -484,10 +484,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                         definitionExpression = definitionExpression.Trim();
                         if (!string.IsNullOrEmpty(definitionExpression))
                         {
-                            if (!definitionExpression.StartsWith("("))
-                            {
-                                definitionExpression = "(" + definitionExpression + ")";
-                            }
+                            definitionExpression = "(" + definitionExpression + ")";
 
                             if (string.IsNullOrEmpty(mapLayerDescription.DefinitionExpression))
                             {
@@ -496,7 +493,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                             }
                             else
                             {
-                                mapLayerDescription.DefinitionExpression = mapLayerDescription.DefinitionExpression + " AND " + definitionExpression;
+                                mapLayerDescription.DefinitionExpression = "(" + mapLayerDescription.DefinitionExpression + ") AND " + definitionExpression;
                             }
                         }
                     }
