@@ -1,3 +1,4 @@
+using System;
 using System.Web;
 
 namespace ESRI.ArcGIS.REST.MapServer
@@ -72,19 +73,19 @@ namespace ESRI.ArcGIS.REST.MapServer
 				WriteBreakingLine("</i><br/>");
 				foreach (ADF.ArcGISServer.MapServerFindResult result in results)
 				{
-					WriteBreakingLine(string.Format("<i>{0}</i>", result.Value));                    
+					WriteBreakingLine(string.Format("<i>{0}</i>", HttpUtility.HtmlEncode(Convert.ToString(result.Value))));                    
 					Write("&nbsp&nbsp&nbsp&nbsp;");
 					WriteBreakingLine(string.Format(GetString("Rest_GenericValue"), GetString("Rest_FeatureID"), result.FeatureID));
 					Write("&nbsp&nbsp&nbsp&nbsp;");
-					WriteBreakingLine(string.Format(GetString("Rest_GenericValue"), GetString("Rest_FieldName"), result.FieldName));
+					WriteBreakingLine(string.Format(GetString("Rest_GenericValue"), GetString("Rest_FieldName"), HttpUtility.HtmlEncode(result.FieldName)));
 					Write("&nbsp&nbsp&nbsp&nbsp;");
-					WriteBreakingLine(string.Format(GetString("Rest_GenericValue"), GetString("Rest_Layer"), RestUtils.GetLayerNameFromID(handler.MapLayerInfos, result.LayerID)));
+					WriteBreakingLine(string.Format(GetString("Rest_GenericValue"), GetString("Rest_Layer"), HttpUtility.HtmlEncode(RestUtils.GetLayerNameFromID(handler.MapLayerInfos, result.LayerID))));
 					if (result.Properties != null && result.Properties.PropertyArray != null)
 					{
 						foreach (ADF.ArcGISServer.PropertySetProperty property in result.Properties.PropertyArray)
 						{
 							Write("&nbsp&nbsp&nbsp&nbsp;");
-							WriteBreakingLine(string.Format(GetString("Rest_GenericValue"), property.Key, property.Value));
+							WriteBreakingLine(string.Format(GetString("Rest_GenericValue"), HttpUtility.HtmlEncode(property.Key), HttpUtility.HtmlEncode(Convert.ToString(property.Value))));
 						}
 					}
 					if (handler.ReturnGeometry)
