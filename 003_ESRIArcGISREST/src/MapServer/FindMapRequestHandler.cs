@@ -91,7 +91,8 @@ namespace ESRI.ArcGIS.REST.MapServer
         inMaxAllowableOffsetString = value;
         if (!string.IsNullOrEmpty(value))
         {
-          maxAllowableOffset = Double.Parse(inMaxAllowableOffsetString);
+          if (!Double.TryParse(inMaxAllowableOffsetString, NumberStyles.Float, CultureInfo.InvariantCulture, out maxAllowableOffset))
+            Errors.Add(String.Format(GetString("Rest_ParamInvalid"), "maxAllowableOffset"));
         }
       }
       else if (string.Compare(name, "sr", true) == 0)
@@ -311,17 +312,14 @@ namespace ESRI.ArcGIS.REST.MapServer
             def = def.Trim();
             if (!String.IsNullOrEmpty(def))
             {
-              if (!def.StartsWith("("))
-              {
-                def = "(" + def + ")";
-              }
+              def = "(" + def + ")";
               if (String.IsNullOrEmpty(ldesc.DefinitionExpression))
               {
                 ldesc.DefinitionExpression = def;
               }
               else
               {
-                ldesc.DefinitionExpression = ldesc.DefinitionExpression + " AND " + def;
+                ldesc.DefinitionExpression = "(" + ldesc.DefinitionExpression + ") AND " + def;
               }
             }
           }
