@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 using ESRI.ArcGIS.ADF.ArcGISServer;
@@ -41,9 +42,9 @@ namespace ESRI.ArcGIS.REST.MapServer
             writer.WriteElementString("open", "1"); // Open
             writer.WriteElementString("name", XmlEscape(handler.DocName)); // name
             writer.WriteStartElement("LookAt");
-            writer.WriteElementString("longitude", lng.ToString());
-            writer.WriteElementString("latitude", lat.ToString());
-            writer.WriteElementString("range", alt.ToString());
+            writer.WriteElementString("longitude", lng.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("latitude", lat.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("range", alt.ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement(); // Lookat
 
             writer.WriteElementString("Snippet", XmlEscape(handler.MapServiceInfo.ServiceDescription));
