@@ -190,7 +190,8 @@ namespace ESRI.ArcGIS.REST.MapServer
                 inMaxAllowableOffsetString = value;
                 if (!String.IsNullOrEmpty(value))
                 {
-                    maxAllowableOffset = double.Parse(inMaxAllowableOffsetString);
+                    if (!double.TryParse(inMaxAllowableOffsetString, NumberStyles.Float, CultureInfo.InvariantCulture, out maxAllowableOffset))
+                        Errors.Add(string.Format(GetString("Rest_ParamInvalid"), "maxAllowableOffset"));
                 }
             } 
             else if (string.Compare(name, "tolerance", true) == 0)
@@ -642,9 +643,10 @@ namespace ESRI.ArcGIS.REST.MapServer
             for (int j = 0; j < layerIds.Count; j++)
             {
                 int layerIndex = layerIds[j];
-                if (layerDescriptions != null && layerIndex >= 0 && layerIndex < layerDescriptions.Length)
+                LayerDescription ld = layerDescriptions != null ? RestUtils.GetLayerDescriptionById(layerDescriptions, layerIndex) : null;
+                if (ld != null)
                 {
-                    layerDescriptions[layerIndex].Visible = true;
+                    ld.Visible = true;
                 }
                 else
                 {
@@ -701,17 +703,14 @@ namespace ESRI.ArcGIS.REST.MapServer
                         definition = definition.Trim();
                         if (!string.IsNullOrEmpty(definition))
                         {
-                            if (!definition.StartsWith("("))
-                            {
-                                definition = "(" + definition + ")";
-                            }
+                            definition = "(" + definition + ")";
                             if (string.IsNullOrEmpty(lyr.DefinitionExpression))
                             {
                                 lyr.DefinitionExpression = definition;
                             }
                             else
                             {
-                                lyr.DefinitionExpression = lyr.DefinitionExpression + " AND " + definition;
+                                lyr.DefinitionExpression = "(" + lyr.DefinitionExpression + ") AND " + definition;
                             }
                         }
                     }
