@@ -104,9 +104,9 @@ namespace ESRI.ArcGIS.REST.MapServer
                         break;
                     case esriServerHTMLPopupType.esriServerHTMLPopupTypeAsURL:
 
-                        // The popup URL is put into both the href and the link text without
-                        // encoding.
-                        WriteProperty(GetString("Rest_ContentUrl"), string.Format("<a href=\"{0}\">{0}</a>", this.handler.PopupString));
+                        // The popup URL is put into both the href and the link text, escaped
+                        // for HTML.
+                        WriteProperty(GetString("Rest_ContentUrl"), string.Format("<a href=\"{0}\">{0}</a>", System.Security.SecurityElement.Escape(this.handler.PopupString)));
 
                         break;
                 }
