@@ -214,14 +214,15 @@ internal class MapInfo
     {
         get
         {
-            // Built on first use; throws if no drawing descriptions were fetched, because the
-            // array is then null. Duplicate layer IDs make Add throw.
+            // Built on first use; stays empty if no drawing descriptions were fetched, and null
+            // entries are skipped. Duplicate layer IDs make Add throw.
             if (this.id2LayerDrawingDescription == null)
             {
                 this.id2LayerDrawingDescription = new Dictionary<int, FeatureLayerDrawingDescription>();
-                foreach (FeatureLayerDrawingDescription desc in this.layerDrawingDescriptions)
+                foreach (FeatureLayerDrawingDescription desc in this.layerDrawingDescriptions ?? new FeatureLayerDrawingDescription[0])
                 {
-                    this.id2LayerDrawingDescription.Add(desc.SourceLayerID, desc);
+                    if (desc != null)
+                        this.id2LayerDrawingDescription.Add(desc.SourceLayerID, desc);
                 }
             }
             return this.id2LayerDrawingDescription;
@@ -546,6 +547,10 @@ internal class MapInfo
     private int[] GetIDs4LayersContainDrawingDescription()
     {
         List<int> l = new List<int>();
+        if (this.MapServerInfo.MapLayerInfos == null)
+        {
+            return l.ToArray();
+        }
         foreach (MapLayerInfo info in this.MapServerInfo.MapLayerInfos)
         {
             if (info.HasLayerDrawingDescription)
@@ -929,9 +934,10 @@ internal class MapInfo
                 // The web cache is asked for the lock file itself; only a 200 response counts, and
                 // a 404 raises a WebException that the catch turns into false.
                 WebRequest request = WebRequest.Create(this.virtualCacheDir + "/" + relativePath);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-                return response.StatusCode == HttpStatusCode.OK;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    return response.StatusCode == HttpStatusCode.OK;
+                }
             }
         }
         catch
