@@ -177,12 +177,11 @@ namespace ESRI.ArcGIS.REST.MapServer
         public String LayerDefinitionExpression {
             get {
                 if (String.IsNullOrEmpty(definitionExpressionString)) {
-                    // Layers are found by indexing LayerDescriptions with the layer ID, which
-                    // assumes the array position equals the ID. Tables are searched by their ID
-                    // instead.
+                    // Layers are found through the LayerDescription lookup by ID. Tables are
+                    // searched by their ID as well.
                     if (!IsStandAloneTable) {
                         // Get the layer definition expression by doing a lookup with the layer ID
-                        return this.definitionExpressionString = this.LayerDescriptions[LayerID].DefinitionExpression ?? "";
+                        return this.definitionExpressionString = this.LayerDescription.DefinitionExpression ?? "";
                     }
                     else {
                         for (int i = 0; i < this.StandaloneTableDescriptions.Length; i++) {
