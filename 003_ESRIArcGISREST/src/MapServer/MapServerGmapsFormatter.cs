@@ -1,4 +1,5 @@
 using System.Web;
+using System.Globalization;
 using System.ServiceModel.Syndication;
 
 using ESRI.ArcGIS.Geometry;
@@ -65,7 +66,7 @@ namespace ESRI.ArcGIS.REST.MapServer
           handler.ServicesApplicationPath, WriteToken(handler.RawRestUriEncoded), minResolution));
       WriteLine("}");
       WriteLine("function addTiledMap(gTileLayer) {");
-      WriteLine(string.Format("  var centerat = new GLatLng({0}, {1});", (gi.YMin + gi.YMax) / (double)2, (gi.XMin + gi.XMax) / (double)2));
+      WriteLine(string.Format(CultureInfo.InvariantCulture, "  var centerat = new GLatLng({0}, {1});", (gi.YMin + gi.YMax) / (double)2, (gi.XMin + gi.XMax) / (double)2));
       WriteLine("  var tilelayers = [G_SATELLITE_MAP.getTileLayers()[0], gTileLayer];");
       WriteLine(string.Format("  var gMapType = new GMapType(tilelayers, new GMercatorProjection(20), \"{0}\", {{errorMessage:\"{1}\"}});",
         GetString("Rest_GMapsMapType"), GetString("Rest_GMapsError")));
