@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 using ESRI.ArcGIS.ADF.ArcGISServer;
@@ -93,8 +94,8 @@ namespace ESRI.ArcGIS.REST.MapServer
             double latitude = (yMax + yMin) / 2.0;
 
             writer.WriteStartElement("LookAt");
-            writer.WriteElementString("longitude", string.Format("{0}", longitude.ToString()));
-            writer.WriteElementString("latitude", string.Format("{0}", latitude.ToString()));
+            writer.WriteElementString("longitude", string.Format("{0}", longitude.ToString(CultureInfo.InvariantCulture)));
+            writer.WriteElementString("latitude", string.Format("{0}", latitude.ToString(CultureInfo.InvariantCulture)));
             writer.WriteElementString("altitude", "0");
             writer.WriteElementString("range", string.Format("{0}", Convert.ToInt32(range * 122315.00).ToString()));
             writer.WriteElementString("tilt", "0");
@@ -131,10 +132,10 @@ namespace ESRI.ArcGIS.REST.MapServer
                 writer.WriteElementString("href", cell.URL);
                 writer.WriteEndElement();
                 writer.WriteStartElement("LatLonBox");
-                writer.WriteElementString("north", env.YMax.ToString());
-                writer.WriteElementString("south", env.YMin.ToString());
-                writer.WriteElementString("east", env.XMax.ToString());
-                writer.WriteElementString("west", env.XMin.ToString());
+                writer.WriteElementString("north", env.YMax.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("south", env.YMin.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("east", env.XMax.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("west", env.XMin.ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
                 writer.WriteEndElement();
             }
@@ -154,10 +155,10 @@ namespace ESRI.ArcGIS.REST.MapServer
 			writer.WriteElementString("minFadeExtent", minFadeExtent.ToString());
 			writer.WriteElementString("maxFadeExtent", maxFadeExtent.ToString()); 			writer.WriteEndElement();
 			writer.WriteStartElement("LatLonAltBox");
-			writer.WriteElementString("north", env.YMax.ToString());
-			writer.WriteElementString("south", env.YMin.ToString());
-			writer.WriteElementString("east", env.XMax.ToString());
-			writer.WriteElementString("west", env.XMin.ToString());
+			writer.WriteElementString("north", env.YMax.ToString(CultureInfo.InvariantCulture));
+			writer.WriteElementString("south", env.YMin.ToString(CultureInfo.InvariantCulture));
+			writer.WriteElementString("east", env.XMax.ToString(CultureInfo.InvariantCulture));
+			writer.WriteElementString("west", env.XMin.ToString(CultureInfo.InvariantCulture));
 			writer.WriteEndElement();			writer.WriteEndElement();		}
 
         /// <summary>
@@ -168,9 +169,9 @@ namespace ESRI.ArcGIS.REST.MapServer
         {
             string requestNS = string.Format("{0}/{1}/{2}/export", handler.ServicesApplicationPath, handler.MapServiceName, "MapServer");
             // The bracketed tokens are placeholders that the viewer replaces with the view's
-            // bounds and pixel size. The query string is XML-escaped because it ends up inside an
-            // element's text.
-            string extraParams = string.Format(@"f=kmz&bboxSR=4326&imageSR=4326&transparent=true&bbox=[bboxWest],[bboxSouth],[bboxEast],[bboxNorth]&size=[horizPixels],[vertPixels]&{0}", XmlEscape(Context.Request.QueryString.ToString()));
+            // bounds and pixel size. The element writer XML-escapes the query string, since it
+            // ends up inside an element's text.
+            string extraParams = string.Format(@"f=kmz&bboxSR=4326&imageSR=4326&transparent=true&bbox=[bboxWest],[bboxSouth],[bboxEast],[bboxNorth]&size=[horizPixels],[vertPixels]&{0}", Context.Request.QueryString.ToString());
             EnvelopeN initialExtent = handler.MapInfo.GeogInitialExtent;
             EnvelopeN fullExtent = handler.MapInfo.GeogFullExtent;
 
@@ -178,18 +179,18 @@ namespace ESRI.ArcGIS.REST.MapServer
             writer.WriteElementString("open", "1");
             writer.WriteElementString("name", handler.MapServiceName);
             writer.WriteStartElement("LookAt");
-            writer.WriteElementString("longitude", ((initialExtent.XMin + initialExtent.XMax) / 2.0).ToString());
-            writer.WriteElementString("latitude", ((initialExtent.YMin + initialExtent.YMax) / 2.0).ToString());
+            writer.WriteElementString("longitude", ((initialExtent.XMin + initialExtent.XMax) / 2.0).ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("latitude", ((initialExtent.YMin + initialExtent.YMax) / 2.0).ToString(CultureInfo.InvariantCulture));
             // The camera range here is the initial extent's width times 65000, which differs from
             // the factor used in WriteLookAt.
-            writer.WriteElementString("range", ((initialExtent.XMax - initialExtent.XMin) * 65000.0).ToString());
+            writer.WriteElementString("range", ((initialExtent.XMax - initialExtent.XMin) * 65000.0).ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement();
             writer.WriteStartElement("Region");
             writer.WriteStartElement("LatLonAltBox");
-            writer.WriteElementString("north", fullExtent.YMax.ToString());
-            writer.WriteElementString("south", fullExtent.YMin.ToString());
-            writer.WriteElementString("east", fullExtent.XMax.ToString());
-            writer.WriteElementString("west", fullExtent.XMin.ToString());
+            writer.WriteElementString("north", fullExtent.YMax.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("south", fullExtent.YMin.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("east", fullExtent.XMax.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("west", fullExtent.XMin.ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement();
             writer.WriteStartElement("Lod");
             // Defaults: the view appears once it covers 128 pixels, and -1 means no upper limit.
