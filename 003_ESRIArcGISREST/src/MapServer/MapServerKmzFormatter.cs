@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Text;
+using System.Globalization;
 using ESRI.ArcGIS.ADF.ArcGISServer;
 
 namespace ESRI.ArcGIS.REST.MapServer
@@ -51,10 +52,10 @@ namespace ESRI.ArcGIS.REST.MapServer
                     double lng = (extent.XMin + extent.XMax) / 2;
                     double lat = (extent.YMin + extent.YMax) / 2;
                     writer.WriteStartElement("LookAt");
-                        // ToString uses the current culture, so a server culture with a comma
-                        // decimal separator writes a comma here.
-                        writer.WriteElementString("longitude", lng.ToString());
-                        writer.WriteElementString("latitude", lat.ToString());
+                        // ToString uses the invariant culture, so a period is always written as
+                        // the decimal separator.
+                        writer.WriteElementString("longitude", lng.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteElementString("latitude", lat.ToString(CultureInfo.InvariantCulture));
                         // A fixed camera range in metres is used no matter how large the extent
                         // is.
                         writer.WriteElementString("range", "2500000");
@@ -82,7 +83,7 @@ namespace ESRI.ArcGIS.REST.MapServer
             string footprintUrl = string.Format("{0}/{1}/{2}", handler.ServicesApplicationPath, handler.MapServiceName, "MapServer");
             // The bounding box order is xmin,ymin,xmax,ymax, which is the order the export URL
             // expects.
-            string bbox = string.Format("{0},{1},{2},{3}", ext.XMin, ext.YMin, ext.XMax, ext.YMax);
+            string bbox = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", ext.XMin, ext.YMin, ext.XMax, ext.YMax);
             // This gives a 150x150 thumbnail. It asks for output in spatial reference 4326, while
             // the bbox comes from MapInfo.Extent in the map's own units.
             string exportUrl = string.Format("{0}/{1}?bbox={2}&imageSR=4326&size=150,150&f={3}", footprintUrl, "export", bbox, "image");
@@ -120,7 +121,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                 sb.AppendLine(string.Format("<b>{0}</b>", GetString("Rest_ViewInLabel")));
                 AppendViewInOptions(sb);
             }
-            AppendPropertyLoc("Rest_ServiceDescription", sb, XmlEscape(handler.MapInfo.Description));
+            AppendPropertyLoc("Rest_ServiceDescription", sb, XmlEscape(handler.MapServiceInfo.ServiceDescription));
             AppendPropertyLoc("Rest_Description", sb, XmlEscape(handler.MapInfo.Description));
             AppendPropertyLoc("Rest_CopyrightText", sb, XmlEscape(handler.MapInfo.CopyrightText));
             AppendLayers(sb);
