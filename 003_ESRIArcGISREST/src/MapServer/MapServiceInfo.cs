@@ -30,95 +30,97 @@ namespace ESRI.ArcGIS.REST.MapServer
             capabilities = new List<string>();
             // Every step below that can fail swallows its exception, so a partly readable service
             // still yields an object with empty lists and default values instead of an error.
-            AGSServerConnection conn = new AGSServerConnection(host, identity, userInfo, true);
-            Server.IServerContext sc = conn.ServerObjectManager.CreateServerContext(serviceName, "MapServer");
-            using (MapServerDcomProxy msProxy = new MapServerDcomProxy(sc, true))
+            using (AGSServerConnection conn = new AGSServerConnection(host, identity, userInfo, true))
             {
-                try
+                Server.IServerContext sc = conn.ServerObjectManager.CreateServerContext(serviceName, "MapServer");
+                using (MapServerDcomProxy msProxy = new MapServerDcomProxy(sc, true))
                 {
-                    defaultMapName = msProxy.GetDefaultMapName();
-                }
-                catch { }
-                try
-                {
-                    documentInfo = msProxy.GetDocumentInfo();
-                }
-                catch { }
-                // Default to an empty property set and an empty array so callers can enumerate
-                // DocumentInfo without null checks.
-                if (documentInfo == null)
-                        documentInfo = new PropertySet();
-                if (documentInfo.PropertyArray == null)
-                        documentInfo.PropertyArray = new PropertySetProperty[0];
-                try
-                {
-                    StringCollection strColl = conn.GetExtensionsForServerObject(serviceName, "MapServer");
-                    foreach (string extension in strColl)
+                    try
                     {
-                        extensions.Add(extension);
+                        defaultMapName = msProxy.GetDefaultMapName();
                     }
-                }
-                catch { }
-                try 
-                {
-                    Server.IServerObjectAdmin2 soa = conn.ServerObjectAdmin as Server.IServerObjectAdmin2;
-                    Server.IServerObjectConfiguration3 config = soa.GetConfiguration(serviceName, "MapServer") as ESRI.ArcGIS.Server.IServerObjectConfiguration3;
-                    Server.IEnumServerObjectExtensionType enumSOET = soa.GetExtensionTypes("MapServer");
-                    Server.IServerObjectExtensionType3 soet;
-                    Object valObj;
-                    bool val;
-                    // Walks the extension types until Next returns null. Only types whose
-                    // "SupportsREST" value parses as a boolean are recorded; an error on one type
-                    // skips just that type.
-                    do
+                    catch { }
+                    try
                     {
-                        soet = enumSOET.Next() as Server.IServerObjectExtensionType3;
-                        if (soet != null)
+                        documentInfo = msProxy.GetDocumentInfo();
+                    }
+                    catch { }
+                    // Default to an empty property set and an empty array so callers can enumerate
+                    // DocumentInfo without null checks.
+                    if (documentInfo == null)
+                            documentInfo = new PropertySet();
+                    if (documentInfo.PropertyArray == null)
+                            documentInfo.PropertyArray = new PropertySetProperty[0];
+                    try
+                    {
+                        StringCollection strColl = conn.GetExtensionsForServerObject(serviceName, "MapServer");
+                        foreach (string extension in strColl)
                         {
-                            try
-                            {
-                                valObj = soet.Info.GetProperty("SupportsREST");
-                                if ((valObj != null) && (Boolean.TryParse(valObj.ToString(), out val)))
-                                {
-                                    // Add throws on a duplicate name; the inner catch then skips
-                                    // the rest of that type, so it is not listed as a custom
-                                    // extension.
-                                    customSOEAvailability.Add(soet.Name, val);
-                                    bool soeEnabled = config.get_ExtensionEnabled(soet.Name);
-                                    if (val == true)
-                                    {
-                                        // An extension is listed as custom only when it supports
-                                        // REST, is enabled for this service and the service is web
-                                        // enabled; reading WebEnabled may open a second
-                                        // connection.
-                                        if (soeEnabled && WebEnabled)
-                                            mapServerCustomExtensions.Add(soet.Name);
-                                    }
-                                }
-                            }
-                            catch{ }
+                            extensions.Add(extension);
                         }
                     }
-                    while (soet != null);
-                }
-                catch { }
-                try
-                {
-                    Server.IServerObjectConfigurationInfo2 config = (Server.IServerObjectConfigurationInfo2)conn.ServerObjectManager.GetConfigurationInfo(serviceName, "MapServer");
-                    description = config.Description;
-                    string strCapabilities = config.Info.GetProperty("WebCapabilities") as string;
-                    if (!String.IsNullOrEmpty(strCapabilities))
+                    catch { }
+                    try 
                     {
-                        // Capability names are split on commas without trimming, so "Map, Query"
-                        // gives " Query" and SupportsQueryCapability would return false.
-                        capabilities.AddRange(strCapabilities.Split(','));
-                        capabilitiesStr = strCapabilities;
+                        Server.IServerObjectAdmin2 soa = conn.ServerObjectAdmin as Server.IServerObjectAdmin2;
+                        Server.IServerObjectConfiguration3 config = soa.GetConfiguration(serviceName, "MapServer") as ESRI.ArcGIS.Server.IServerObjectConfiguration3;
+                        Server.IEnumServerObjectExtensionType enumSOET = soa.GetExtensionTypes("MapServer");
+                        Server.IServerObjectExtensionType3 soet;
+                        Object valObj;
+                        bool val;
+                        // Walks the extension types until Next returns null. Only types whose
+                        // "SupportsREST" value parses as a boolean are recorded; an error on one type
+                        // skips just that type.
+                        do
+                        {
+                            soet = enumSOET.Next() as Server.IServerObjectExtensionType3;
+                            if (soet != null)
+                            {
+                                try
+                                {
+                                    valObj = soet.Info.GetProperty("SupportsREST");
+                                    if ((valObj != null) && (Boolean.TryParse(valObj.ToString(), out val)))
+                                    {
+                                        // Add throws on a duplicate name; the inner catch then skips
+                                        // the rest of that type, so it is not listed as a custom
+                                        // extension.
+                                        customSOEAvailability.Add(soet.Name, val);
+                                        bool soeEnabled = config.get_ExtensionEnabled(soet.Name);
+                                        if (val == true)
+                                        {
+                                            // An extension is listed as custom only when it supports
+                                            // REST, is enabled for this service and the service is web
+                                            // enabled; reading WebEnabled may open a second
+                                            // connection.
+                                            if (soeEnabled && WebEnabled)
+                                                mapServerCustomExtensions.Add(soet.Name);
+                                        }
+                                    }
+                                }
+                                catch{ }
+                            }
+                        }
+                        while (soet != null);
                     }
-                }
-                catch { }
-                this.mapInfo = new MapInfo(msProxy, conn, serviceName, defaultMapName);
-                allowKml = RestUtils.IsAnonymousTokenAccessAllowed(conn);
-            } 
+                    catch { }
+                    try
+                    {
+                        Server.IServerObjectConfigurationInfo2 config = (Server.IServerObjectConfigurationInfo2)conn.ServerObjectManager.GetConfigurationInfo(serviceName, "MapServer");
+                        description = config.Description;
+                        string strCapabilities = config.Info.GetProperty("WebCapabilities") as string;
+                        if (!String.IsNullOrEmpty(strCapabilities))
+                        {
+                            // Capability names are split on commas without trimming, so "Map, Query"
+                            // gives " Query" and SupportsQueryCapability would return false.
+                            capabilities.AddRange(strCapabilities.Split(','));
+                            capabilitiesStr = strCapabilities;
+                        }
+                    }
+                    catch { }
+                    this.mapInfo = new MapInfo(msProxy, conn, serviceName, defaultMapName);
+                    allowKml = RestUtils.IsAnonymousTokenAccessAllowed(conn);
+                } 
+            }
         }
         public string ServiceDescription
         {
