@@ -107,9 +107,8 @@ namespace ESRI.ArcGIS.REST.MapServer
             foreach (Record record in rsResult.recordSet.Records)
             {
                 writer.WriteStartElement("Placemark");
-                // This indexes by nameIndex even when it is negative, which would throw for a
-                // layer with no display field.
-                writer.WriteElementString("name", record.Values[nameIndex].ToString());
+                // A layer with no display field gets an empty name element.
+                writer.WriteElementString("name", nameIndex >= 0 ? Convert.ToString(record.Values[nameIndex]) : null);
                 writer.WriteElementString("Snippet", null);
                 writer.WriteStartElement("description");
                 writer.WriteCData(GetCData(record, nameIndex));
@@ -138,7 +137,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                 w.WriteEncodedText(fieldAry[displayFieldIndex].Name);
                 w.RenderEndTag();
                 w.RenderBeginTag("td");
-                w.WriteEncodedText(record.Values[displayFieldIndex].ToString());
+                w.WriteEncodedText(Convert.ToString(record.Values[displayFieldIndex]));
                 w.RenderEndTag();
                 w.RenderEndTag();
             }
@@ -162,7 +161,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                 }
                 else
                 {
-                    w.WriteEncodedText(value.ToString());
+                    w.WriteEncodedText(Convert.ToString(value));
                 }
 
                 w.RenderEndTag();
