@@ -467,7 +467,7 @@ namespace ESRI.ArcGIS.REST.MapServer
             {
                 try
                 {
-                    processedParams.maxAllowableOffset = Double.Parse(rawParams.maxAllowableOffset);
+                    processedParams.maxAllowableOffset = Double.Parse(rawParams.maxAllowableOffset, NumberStyles.Float, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
