@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Web;
 using ESRI.ArcGIS.ADF;
@@ -227,7 +228,7 @@ namespace ESRI.ArcGIS.REST.MapServer
             }
             if (!string.IsNullOrEmpty(this.rawParams.maxAllowableOffset))
             {
-                if (!double.TryParse(this.rawParams.maxAllowableOffset, out this.processedParams.maxAllowableOffset))
+                if (!double.TryParse(this.rawParams.maxAllowableOffset, NumberStyles.Float, CultureInfo.InvariantCulture, out this.processedParams.maxAllowableOffset))
                 {
                     this.Errors.Add(string.Format(GetString("Rest_ParamInvalid"), "maxAllowableOffset"));
                 }
@@ -391,11 +392,11 @@ namespace ESRI.ArcGIS.REST.MapServer
                             }
                         }
                     }
-                    // A table id that is not a standalone table is used directly as an index into
+                    // A table id that is not a standalone table is looked up by layer id in
                     // LayerDescriptions.
                     if (!tableIsStandaloneTable)
                     {
-                        tableDefinitionExpression = this.LayerDescriptions[tableId].DefinitionExpression ?? "";
+                        tableDefinitionExpression = this.LayerDescriptions.Where(ld => ld.LayerID == tableId).Select(ld => ld.DefinitionExpression).FirstOrDefault() ?? "";
                     }
                     if (string.IsNullOrEmpty(tableDefinitionExpression))
                     {
