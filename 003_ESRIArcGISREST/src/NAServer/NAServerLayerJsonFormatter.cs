@@ -84,7 +84,7 @@ namespace ESRI.ArcGIS.REST.NAServer
             json.AppendPropertyIndented("preserveLastStop", naParams.PreserveLastStop);
             json.AppendPropertyIndented("outputLineType", Enum.GetName(typeof(esriNAOutputLineType), naParams.OutputLines));
             json.AppendPropertyIndented("directionsLanguage", naParams.DirectionsLanguage);
-            json.AppendArrayProperty("directionsStyleNames", handler.Description.NetworkDirections.AvailableStyleNames, false);
+            json.AppendArrayProperty("directionsStyleNames", handler.Description.NetworkDirections.AvailableStyleNames, true);
             json.AppendPropertyIndented("directionsLengthUnits", Enum.GetName(typeof(esriNetworkAttributeUnits), naParams.DirectionsLengthUnits));
             json.AppendPropertyIndented("directionsTimeAttribute", naParams.DirectionsTimeAttributeName);
         }
@@ -118,7 +118,7 @@ namespace ESRI.ArcGIS.REST.NAServer
             json.AppendPropertyIndented("travelDirection", Enum.GetName(typeof(esriNATravelDirection), naParams.TravelDirection));
             json.AppendPropertyIndented("outputLineType", Enum.GetName(typeof(esriNAOutputLineType), naParams.OutputLines));
             json.AppendPropertyIndented("directionsLanguage", naParams.DirectionsLanguage);
-            json.AppendArrayProperty("directionsStyleNames", handler.Description.NetworkDirections.AvailableStyleNames, false);
+            json.AppendArrayProperty("directionsStyleNames", handler.Description.NetworkDirections.AvailableStyleNames, true);
             json.AppendPropertyIndented("directionsLengthUnits", Enum.GetName(typeof(esriNetworkAttributeUnits), naParams.DirectionsLengthUnits));
             json.AppendPropertyIndented("directionsTimeAttribute", naParams.DirectionsTimeAttributeName);
         }
