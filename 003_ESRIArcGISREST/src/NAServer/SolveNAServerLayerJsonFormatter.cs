@@ -63,10 +63,11 @@ namespace ESRI.ArcGIS.REST.NAServer
                 if (geometryFieldIndex > -1)
                 {
                     json.WriteSpatialReferenceProperty("spatialReference", recordset.Fields.FieldArray[geometryFieldIndex].GeometryDef.SpatialReference);
+                    // The separator is written only after a spatial reference, so the object
+                    // never opens with a separator.
+                    if (recordset.Fields.FieldArray[geometryFieldIndex].GeometryDef.SpatialReference != null)
+                        json.AddSeparatorIndented();
                 }
-                // The separator is written even when no spatial reference came before it, so the
-                // object can open with a separator when there is no geometry field.
-                json.AddSeparatorIndented();
                 WriteRecordSet(json, recordset, geometryFieldIndex, attributeIndices);
                 json.EndObjectIndented();
             }
@@ -145,7 +146,7 @@ namespace ESRI.ArcGIS.REST.NAServer
             // clients can always iterate it.
             if (recordSet == null || recordSet.Records == null)
             {
-                json.StartAppendPropertyIndented("features");
+                json.StartPropertyIndented("features");
                 json.StartArray();
                 json.EndArray();
                 return;
