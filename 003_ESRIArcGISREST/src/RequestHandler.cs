@@ -491,7 +491,7 @@ namespace ESRI.ArcGIS.REST
                         return string.Format("{0}/{1}", SSLApplicationFullPath, "login");
                 }
                 else if (IsUsingSSL)
-                    return string.Format("{0}/{1}", ApplicationFullPath, "login");
+                    return string.Format("{0}/{1}", Context.Request.ApplicationPath, "login");
                 else
                     return string.Format("{0}/{1}", Context.Request.ApplicationPath, "login");
             }
