@@ -131,7 +131,7 @@ namespace ESRI.ArcGIS.REST
             }
             // A JSONP callback takes precedence: CallbackHtml is used only when Callback is empty.
             bool noHeader = !string.IsNullOrEmpty(Handler.Callback);
-            bool noHeaderHtml = (!noHeader && !string.IsNullOrEmpty(Handler.CallbackHtml));
+            bool noHeaderHtml = (!noHeader && IsSafeElementName(Handler.CallbackHtml));
             try
             {
                 if (noHeaderHtml == true)
@@ -218,7 +218,7 @@ namespace ESRI.ArcGIS.REST
             {
                 Context.Response.Write(RestUtils.EncodeHtml(Handler.Callback) + "(");
             }
-            else if (!string.IsNullOrEmpty(Handler.CallbackHtml))
+            else if (IsSafeElementName(Handler.CallbackHtml))
             {
                 Context.Response.Write(string.Format("<html><body><{0}>", RestUtils.EncodeHtml(Handler.CallbackHtml)));
             }
@@ -282,7 +282,7 @@ namespace ESRI.ArcGIS.REST
             {
                 Context.Response.Write(RestUtils.EncodeHtml(Handler.Callback) + "(");
             }
-            else if (!string.IsNullOrEmpty(Handler.CallbackHtml))
+            else if (IsSafeElementName(Handler.CallbackHtml))
             {
                 Context.Response.Write(string.Format("<html><body><{0}>", RestUtils.EncodeHtml(Handler.CallbackHtml)));
             }
@@ -299,6 +299,13 @@ namespace ESRI.ArcGIS.REST
                 JSON.EndObjectIndented();
                 JSON.EndObjectIndented();
             }
+        }
+
+        private static bool IsSafeElementName(string name)
+        {
+            return !string.IsNullOrEmpty(name)
+                && Regex.IsMatch(name, @"^[A-Za-z][A-Za-z0-9]*\z")
+                && !string.Equals(name, "script", StringComparison.OrdinalIgnoreCase);
         }
 
         protected JsonWriter GetJsonWriter()
