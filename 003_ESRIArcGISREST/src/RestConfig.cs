@@ -6,6 +6,7 @@ using System.Web.Caching;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 
 
 namespace ESRI.ArcGIS.REST
@@ -161,7 +162,7 @@ namespace ESRI.ArcGIS.REST
             if (config.JsApi.ArcGISCSS.Contains(config.JsApi.arcGISOnline))
             {
                 //Update ArcGIS Js API CSS Theme to V2.0
-                config.JsApi.ArcGISCSS = config.JsApi.ArcGISCSS.Replace("/2.0/", "/2.0/");
+                config.JsApi.ArcGISCSS = new Regex(@"/\d+\.\d+/").Replace(config.JsApi.ArcGISCSS, "/2.0/", 1);
             }
         }
 
