@@ -138,8 +138,9 @@ namespace ESRI.ArcGIS.REST
             {
                 if (!UrlAuthorizationModule.CheckUrlAccessForPrincipal(context.Request.Url.LocalPath, context.User, context.Request.HttpMethod))
                 {
-                    // Only sets 401 and lets the pipeline continue.
+                    // Sets 401 and ends the request so no handler runs.
                     context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                    app.CompleteRequest();
                 }
             }
         }
