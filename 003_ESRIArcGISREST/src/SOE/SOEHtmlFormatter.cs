@@ -143,7 +143,7 @@ namespace ESRI.ArcGIS.REST.SOE
         {
           WriteLine(@" <table class=""formTable""><tr><td><pre>");
           WriteLine(@"<i>Note: The server did not generate valid JSON. Here's the response generated:</i><br/>");
-          WriteLine(Encoding.UTF8.GetString(handler.Result));
+          WriteLine(HttpUtility.HtmlEncode(Encoding.UTF8.GetString(handler.Result)));
           WriteLine(@"</pre></td></tr></table>");
         }
         break;
