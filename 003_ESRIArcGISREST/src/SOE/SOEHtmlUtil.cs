@@ -66,6 +66,8 @@ namespace ESRI.ArcGIS.REST.SOE
                 // With a schema, i.e. at the top level of a resource, entries are spaced by a
                 // blank line; nested levels use a single break.
                 buf.Append(schema == null ? "<br/>" : "<br/><br/>");
+                // Moves past the closing brace, which IsEmpty left as the current token.
+                r.Read();
                 return;
             }
 
@@ -172,8 +174,9 @@ namespace ESRI.ArcGIS.REST.SOE
         {
             if (IsEmpty(r))
             {
-                // An empty object, when reached, leaves the reader on the closing brace.
+                // An empty object, when reached, leaves the reader on the closing brace; move past it.
                 buf.Append("N/A");
+                r.Read();
                 return;
             }
 
@@ -205,6 +208,8 @@ namespace ESRI.ArcGIS.REST.SOE
                         break;
                 }
             }
+            // Moves past the closing brace, where FindProperties stops.
+            r.Read();
 
             // Without an id no link URL can be built.
             if (string.IsNullOrEmpty(id))
