@@ -119,7 +119,7 @@ namespace ESRI.ArcGIS.REST.Security
                     {
                         string referrer = HttpContext.Current.Request.ServerVariables["HTTP_REFERER"];
                         isValid = (!string.IsNullOrEmpty(referrer) &&
-                            referrer.ToLower().Contains(clientID.Substring("ref.".Length).ToLower()));
+                            ReferrerMatches(referrer, clientID.Substring("ref.".Length)));
                         if (!(bool)isValid)
                         {
                             throw new RestException("Invalid referer", null, HttpStatusCode.BadRequest);
@@ -150,9 +150,12 @@ namespace ESRI.ArcGIS.REST.Security
                 }
                 RestAppConfig appConfig = RestUtils.GetRestAppConfig(HttpContext.Current);            
                 string serverName = appConfig.RestConfig.GISServer.ServerName;
-                AGSServerConnection conn = new AGSServerConnection(serverName, RestUtils.GetIdentity(), true, true);
-                IServerObjectAdmin7 serverObjectAdmin = (IServerObjectAdmin7)conn.ServerObjectAdmin;
-                bool isAdmin = serverObjectAdmin.IsAdminUser(name);
+                bool isAdmin;
+                using (AGSServerConnection conn = new AGSServerConnection(serverName, RestUtils.GetIdentity(), true, true))
+                {
+                    IServerObjectAdmin7 serverObjectAdmin = (IServerObjectAdmin7)conn.ServerObjectAdmin;
+                    isAdmin = serverObjectAdmin.IsAdminUser(name);
+                }
                 if (!isAdmin)
                     Logger.Append(username + " is not an Admin user.", LogPriority.WARN);
                 return isAdmin;
@@ -162,6 +165,20 @@ namespace ESRI.ArcGIS.REST.Security
                 Logger.Append("Unable to determine if the user is an admin", LogPriority.ERROR);
                 return false;
             }
+        }
+
+        private static bool ReferrerMatches(string referrer, string allowed)
+        {
+            Uri refUri;
+            if (!Uri.TryCreate(referrer, UriKind.Absolute, out refUri))
+                return false;
+            allowed = allowed.ToLower();
+            int scheme = allowed.IndexOf("://");
+            if (scheme >= 0)
+                allowed = allowed.Substring(scheme + 3);
+            allowed = allowed.TrimEnd('/');
+            string target = (refUri.Authority + refUri.AbsolutePath).ToLower();
+            return target == allowed || target.StartsWith(allowed + "/") || refUri.Host.ToLower() == allowed;
         }
 
         private static string GetDateString(string validTokenTime)
