@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using System.Web.Security;
+using System.Runtime.InteropServices;
 
 namespace ESRI.ArcGIS.REST.Security
 {
@@ -348,6 +349,10 @@ namespace ESRI.ArcGIS.REST.Security
                         acct, password, domain,
                         ESRI.ArcGIS.ADF.Impersonation.LogonSessionType.Interactive, out tokenHandle
                     );
+                    if (tokenHandle != IntPtr.Zero)
+                    {
+                        CloseHandle(tokenHandle);
+                    }
 
                     // Change the username to match the user token used by ESRI.ArcGIS.REST.Security.Token
                     if (success && slashIndex == -1)
@@ -365,6 +370,9 @@ namespace ESRI.ArcGIS.REST.Security
                 return false;
             }
         }
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
         /// A token's client ID is "ref." followed by the application path, so each token is bound
