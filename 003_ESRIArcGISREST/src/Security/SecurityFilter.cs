@@ -108,7 +108,7 @@ namespace ESRI.ArcGIS.REST.Security
                 RestUtils.ClearToken("a");
             }
 
-            if (format == "json" && string.Compare(adminResource, "clear", true) != 0)
+            if (format != "html" && string.Compare(adminResource, "clear", true) != 0)
             {
                 throw new HttpException(401, RestUtils.GetString("Rest_UnauthorizedAccess"));
             }
@@ -467,7 +467,7 @@ namespace ESRI.ArcGIS.REST.Security
             if (config.RequireToken)
             {
                 ESRI.ArcGIS.TokenService.Token token = new ESRI.ArcGIS.TokenService.Token(false);
-                userName = token.UserName;
+                userName = token.IsValid() ? token.UserName : "?";
             }
             else
             {
@@ -494,17 +494,18 @@ namespace ESRI.ArcGIS.REST.Security
 
             try
             {
-                ESRI.ArcGIS.ADF.Connection.AGS.AGSServerConnection agsConnection =
+                using (ESRI.ArcGIS.ADF.Connection.AGS.AGSServerConnection agsConnection =
                     new ESRI.ArcGIS.ADF.Connection.AGS.AGSServerConnection(
                     config.RestConfig.GISServer.ServerName,
                     RestUtils.GetIdentity(),   // UNC Windows user/password pair
-                    true);                     // Use a service connection rather than a user connection
-
-                ESRI.ArcGIS.Server.IPermissionsManager serverObjectManager = agsConnection.ServerObjectManager as ESRI.ArcGIS.Server.IPermissionsManager;
+                    true))                     // Use a service connection rather than a user connection
+                {
+                    ESRI.ArcGIS.Server.IPermissionsManager serverObjectManager = agsConnection.ServerObjectManager as ESRI.ArcGIS.Server.IPermissionsManager;
                 
-                string userInfo = ESRI.ArcGIS.TokenService.Utility.GetUserInfo(userName);
-                string[] namePart = userInfo.Split(";".ToCharArray(), 2);
-                allow = serverObjectManager.CheckPermission(namePart[1], rreq.Resource, "*");
+                    string userInfo = ESRI.ArcGIS.TokenService.Utility.GetUserInfo(userName);
+                    string[] namePart = userInfo.Split(";".ToCharArray(), 2);
+                    allow = serverObjectManager.CheckPermission(namePart[1], rreq.Resource, "*");
+                }
             }
             catch
             {
@@ -553,12 +554,15 @@ namespace ESRI.ArcGIS.REST.Security
             /// <param name="user"></param>
             public void Add(string user)
             {
-                userQueue.Enqueue(user);
-                if (userQueue.Count > maxNumAllowedUsers)
-                {                       
-                    userList.Remove(userQueue.Dequeue());  
+                lock (userQueue)
+                {
+                    userQueue.Enqueue(user);
+                    if (userQueue.Count > maxNumAllowedUsers)
+                    {                       
+                        userList.Remove(userQueue.Dequeue());  
+                    }
+                    userList[user] = null;
                 }
-                userList[user] = null;
             }
 
             /// <summary>
@@ -568,7 +572,10 @@ namespace ESRI.ArcGIS.REST.Security
             /// <returns></returns>
             public bool Contains(string user)
             {
-                return userList.ContainsKey(user);
+                lock (userQueue)
+                {
+                    return userList.ContainsKey(user);
+                }
             }
 
             private int maxNumAllowedUsers;
