@@ -1,4 +1,5 @@
 using System.Net;
+using System.Globalization;
 using ESRI.ArcGIS.GISClient.Config;
 using ESRI.ArcGIS.GISClient;
 
@@ -35,7 +36,7 @@ namespace ESRI.ArcGIS.REST.ServerInfo
                     w.StartObjectIndented();
                     // handle version number which is either x.x or x.x.service pack
                     try
-                    { w.WritePropertyIndented("currentVersion", double.Parse(handler.ServerVersion)); }  // won't work if it's a value with more than one decimal in it, like "9.3.1"
+                    { w.WritePropertyIndented("currentVersion", double.Parse(handler.ServerVersion, CultureInfo.InvariantCulture)); }  // won't work if it's a value with more than one decimal in it, like "9.3.1"
                     catch { w.WritePropertyIndented("currentVersion", handler.ServerVersion); }
 
                     w.AppendPropertyIndented("soapUrl", handler.RestConfig.GISServer.SoapUrl);
