@@ -139,6 +139,39 @@ public partial class Manager_Framework_Permissions : System.Web.UI.UserControl
                 return;
             }
 
+            // Roles needing confirmation are found before any setting is changed, so a cancelled
+            // confirmation leaves the site untouched.
+            if (!updateDescendants)
+            {
+                using (WindowsVistaImpersonation wi = new WindowsVistaImpersonation(servicesOnRemoteMachine))
+                {
+                    wi.Impersonate();
+                    foreach (string roleName in roleNames)
+                    {
+                        if (!m_isService && (roleName == Resources.ManagerResources.Everyone ||
+                                             roleName == Resources.ManagerResources.Authenticated))
+                        {
+                            continue;
+                        }
+
+                        if (PermissionStore.CheckForDescendantsWithDifferentPermissions(roleName, site, "*"))
+                        {
+                            m.CallbackResults.Add(ShowWarning());
+                            return;
+                        }
+                    }
+                    foreach (string principal in PermissionStore.GetPrincipalsWithPermissionOnResource(site, "*"))
+                    {
+                        if (!roleNames.Contains(principal) &&
+                            PermissionStore.CheckForDescendantsWithDifferentPermissions(principal, site, "*"))
+                        {
+                            m.CallbackResults.Add(ShowWarning());
+                            return;
+                        }
+                    }
+                }
+            }
+
             if (!m_isService)
             {
                 // Security settings are copied from the security web application first, and only
@@ -175,10 +208,7 @@ public partial class Manager_Framework_Permissions : System.Web.UI.UserControl
                         continue;
                     }
 
-                    // When descendants carry different permissions and the user has not yet
-                    // confirmed, the loop stops and asks for confirmation; roles already allowed
-                    // earlier in this loop stay allowed, and the client resubmits with
-                    // updateDescendants set.
+                    // Without updateDescendants the check above has already asked for confirmation.
                     if (updateDescendants || !PermissionStore.CheckForDescendantsWithDifferentPermissions(roleName, site, "*"))
                     {
                         PermissionStore.AllowPermission(roleName, site, "*");
@@ -220,8 +250,7 @@ public partial class Manager_Framework_Permissions : System.Web.UI.UserControl
                     {
                         // show dialog to confirm we want to update all children
                         m.CallbackResults.Add(ShowWarning());
-                        // Same confirmation rule as the allow pass; denies already applied before
-                        // this point are kept.
+                        // Without updateDescendants the check above has already asked for confirmation.
                         return;
                     }
                 }
@@ -517,8 +546,10 @@ public partial class Manager_Framework_Permissions : System.Web.UI.UserControl
     
         // Removing the domain name from the display text
         string role_name = "";
-        // GetAllRoles returns null when the role provider cannot be initialised, which this loop
-        // does not guard against.
+        // GetAllRoles returns null when the role provider cannot be initialised; the list is then
+        // shown empty.
+        if (roleNames == null)
+            roleNames = new string[0];
         foreach (string s in roleNames)
         {
             role_name = s.Substring(s.IndexOf("\\") + 1);
