@@ -553,7 +553,7 @@ public partial class GISServer_ViewLogFiles : ManagerWebPage, System.Web.Session
 
             // Get the qualifying nodes
             XmlNodeList qualifyingNodes = xmlRootNode.SelectNodes(xPath);
-            for (int j = 0 ; j < (qualifyingNodes.Count - 1); j++)
+            for (int j = qualifyingNodes.Count - 1 ; j >= 0; j--)
             {
                 if (!FilterMessagesOnTime(startTime, maxRecords, qualifyingNodes.Item(j)))
                 {
@@ -630,6 +630,8 @@ public partial class GISServer_ViewLogFiles : ManagerWebPage, System.Web.Session
     private List<string> GetLogFileNamesList(string path, DateTime startTime)
     {
         List<string> logFileNames = new List<string>();
+        string coveringFileName = null;
+        DateTime coveringFileTime = DateTime.MinValue;
         string[] FileNames = Directory.GetFiles(path);
         
         foreach (string fullFileName in FileNames)
@@ -646,7 +648,16 @@ public partial class GISServer_ViewLogFiles : ManagerWebPage, System.Web.Session
                 {
                     logFileNames.Add(fullFileName);    
                 }                
+                else if (coveringFileName == null || fileDateTime > coveringFileTime)
+                {
+                    coveringFileName = fullFileName;
+                    coveringFileTime = fileDateTime;
+                }
             }      
+        }
+        if (coveringFileName != null)
+        {
+            logFileNames.Add(coveringFileName);
         }
         logFileNames.Sort();        
         return logFileNames;
@@ -731,7 +742,7 @@ public partial class GISServer_ViewLogFiles : ManagerWebPage, System.Web.Session
             ServerLogFileSize = serverInfo.LogSize;
             ServerLogLevel = serverInfo.LogLevel;
             LogMaxFiles = serverInfo.LogMaxFiles;
-            txtLogFilePath.Text = ServerLogPath;
+            txtLogFilePath.Text = _ServerLogPath;
             txtLogFileSize.Text = ServerLogFileSize.ToString();
             Utility.SelectDropDownListItemByValue(ddlLogLevel, ServerLogLevel.ToString());
             string logLevel = ServerLogLevel.ToString();
