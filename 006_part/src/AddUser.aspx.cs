@@ -183,7 +183,7 @@ public partial class Security_AddUser : ESRI.ArcGIS.Manager.ServerManager.Manage
         if (m_userProvider.EnablePasswordRetrieval)
         {
             verifyPwd = txtVerifyPassword.Text.Trim();
-            if (Membership.RequiresQuestionAndAnswer)
+            if (m_userProvider.RequiresQuestionAndAnswer)
             {
                 question = txtSecurityQuestion.Text;
                 answer = txtSecurityAnswer.Text;
@@ -202,13 +202,13 @@ public partial class Security_AddUser : ESRI.ArcGIS.Manager.ServerManager.Manage
             // update roles
             UpdateRoleMembership(m_userName);
 
-            if ( (Membership.EnablePasswordRetrieval && Membership.RequiresQuestionAndAnswer) && (pwd != null && question != null) && answer != null )
+            if ( (m_userProvider.EnablePasswordRetrieval && m_userProvider.RequiresQuestionAndAnswer) && (pwd != null && question != null) && answer != null )
             {
                 curUser.ChangePasswordQuestionAndAnswer(pwd, question, answer);
             }
             // The retrieved current password is passed as the old password and the verify field's
             // text becomes the new one; an empty verify field leaves the password unchanged.
-            if (Membership.EnablePasswordRetrieval && !String.IsNullOrEmpty(pwd) && !String.IsNullOrEmpty(verifyPwd))
+            if (m_userProvider.EnablePasswordRetrieval && !String.IsNullOrEmpty(pwd) && !String.IsNullOrEmpty(verifyPwd))
             {
                 curUser.ChangePassword(pwd, verifyPwd);
             }
@@ -217,6 +217,7 @@ public partial class Security_AddUser : ESRI.ArcGIS.Manager.ServerManager.Manage
         }
         catch (Exception ex)
         {
+            bResult = false;
             resultMsg = Resources.ManagerResources.UserUpdatedFailedMsg + " " + ex.Message;
         }
         SetResultMessage(resultMsg);
