@@ -27,8 +27,8 @@ public partial class Modules_Security_UserControls_Permissionsl : System.Web.UI.
     }
 
     /// <summary>
-    /// Enabling security runs under impersonation. Any failure is swallowed, so the client is still
-    /// told security was enabled and the dialog is hidden.
+    /// Enabling security runs under impersonation. A failure is passed on to the caller, and the client is
+    /// told security was enabled and the dialog is hidden only when it succeeds.
     /// </summary>
     protected void EnableSecurity(object sender, EventArgs e)
     {
@@ -41,6 +41,7 @@ public partial class Modules_Security_UserControls_Permissionsl : System.Web.UI.
             SecurityHelper.EnableSecurity(true);
         }
         catch {
+            throw;
         } 
         finally
         {
