@@ -27,9 +27,9 @@ public partial class Modules_Security_UserControls_ProviderSettings1 : System.We
 
     protected void Page_PreRender(object sender, EventArgs e)
     {
-        // The click handler and the client IDs are set only on the first load. Later postbacks
+        // The click handler and the client IDs are set on every full load. Asynchronous postbacks
         // depend on the rendered attribute and script still being in place.
-        if (!Page.IsPostBack && !ScriptManager.GetCurrent(this.Page).IsInAsyncPostBack)
+        if (!ScriptManager.GetCurrent(this.Page).IsInAsyncPostBack)
         {
             btnCustomRoles.Attributes["onClick"] = string.Format("javascript:togglePanel('{0}', '{1}');javascript:updateRoleProviderControls();", pnlCustomRoles.ClientID, pnlCustomRolesState.ClientID);
 
