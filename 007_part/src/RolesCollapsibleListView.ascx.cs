@@ -102,7 +102,7 @@ public partial class Security_UserControls_RolesCollapsibleListView : System.Web
         }
         catch (Exception ex)
         {
-            downloadscript = string.Format("setResultMessage('{0}', '{1}');", lblErrMsg.ClientID, ex.Message);
+            downloadscript = string.Format("setResultMessage('{0}', '{1}');", lblErrMsg.ClientID, Utility.MakeStringJavascriptSafe(ex.Message));
         }
         finally
         {
