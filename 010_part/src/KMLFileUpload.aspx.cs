@@ -47,18 +47,18 @@ public partial class Modules_Services_ServiceInterfaces_KMLFileUpload : System.W
 							}
 							catch(System.UnauthorizedAccessException)
 							{
-								msg = String.Format(ManagerResources.InsufficientPrivilegeToAccess, strDestinationPath);
+								msg = Utility.MakeStringJavascriptSafe(String.Format(ManagerResources.InsufficientPrivilegeToAccess, strDestinationPath));
 								msgtempl = String.Format("UploadFailure('{0}');",msg);
 							}
 							catch(System.Security.SecurityException)
 							{
-								msg = String.Format(ManagerResources.InsufficientPrivilegeToAccess, strDestinationPath);
+								msg = Utility.MakeStringJavascriptSafe(String.Format(ManagerResources.InsufficientPrivilegeToAccess, strDestinationPath));
 								msgtempl = String.Format("UploadFailure('{0}');",msg);
 							}
 								#endregion
 							catch (Exception ex)
 							{
-								msg = ManagerResources.ErrUploadFailed + " " + ex.ToString();
+								msg = ManagerResources.ErrUploadFailed + " " + Utility.MakeStringJavascriptSafe(ex.Message);
 								msgtempl = String.Format("UploadFailure('{0}');", msg);
 							}
 						}
