@@ -127,7 +127,7 @@ public class Modules_Services_Wizard_PublishGISResource : System.Web.UI.UserCont
                                         PublishWizard.LblAlwaysEnabled = '{12}';
                                         ";
 
-            js = string.Format(js, drlFolders.ClientID, btnValidateGISResource.ClientID, btnFinishWizard.ClientID, btnNext1.ClientID, gdbBrowser.ClientID, browserModalDialogExtender.ClientID, AGSInstanceUtil.GetServicesRoot(), Resources.ManagerResources.PublishSummaryGISServicesString, Resources.ManagerResources.PublishSummaryWebServicesString, Resources.ManagerResources.AntiAliasingPrompt, Resources.ManagerResources.TextAntiAliasingPrompt, getPublishableFileExtensionsAsJavascriptArray(), Resources.ManagerResources.LblAlwaysEnabled);
+            js = string.Format(js, drlFolders.ClientID, btnValidateGISResource.ClientID, btnFinishWizard.ClientID, btnNext1.ClientID, gdbBrowser.ClientID, browserModalDialogExtender.ClientID, AGSInstanceUtil.GetServicesRoot(), ESRI.ArcGIS.Manager.Framework.Utility.MakeStringJavascriptSafe(Resources.ManagerResources.PublishSummaryGISServicesString), ESRI.ArcGIS.Manager.Framework.Utility.MakeStringJavascriptSafe(Resources.ManagerResources.PublishSummaryWebServicesString), ESRI.ArcGIS.Manager.Framework.Utility.MakeStringJavascriptSafe(Resources.ManagerResources.AntiAliasingPrompt), ESRI.ArcGIS.Manager.Framework.Utility.MakeStringJavascriptSafe(Resources.ManagerResources.TextAntiAliasingPrompt), getPublishableFileExtensionsAsJavascriptArray(), ESRI.ArcGIS.Manager.Framework.Utility.MakeStringJavascriptSafe(Resources.ManagerResources.LblAlwaysEnabled));
             Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "clientID", js, true);
         }
     }
