@@ -78,8 +78,8 @@ public partial class Services_UserControls_ServiceParameters : System.Web.UI.Use
             ManagerResources.ResamplingCubicConvolution, ",",
             ManagerResources.ResamplingMajority);
 
-        // Placeholder order must match scriptValues. Values are put inside single quotes without
-        // escaping.
+        // Placeholder order must match scriptValues. Values are escaped and put inside single
+        // quotes.
         string scriptFormat =
             "ServiceParameters.AllowedListModalPopupId = '{0}';\r\n" +
             "ServiceParameters.LblCompressionListHeader = '{1}';\r\n" +
@@ -114,8 +114,17 @@ public partial class Services_UserControls_ServiceParameters : System.Web.UI.Use
             defaultCompressionQuality
         };
 
+        for (int i = 0; i < scriptValues.Length; i++)
+            scriptValues[i] = EscapeScriptValue(scriptValues[i]);
+
         string script = string.Format(scriptFormat, scriptValues);
         Page.ClientScript.RegisterClientScriptBlock(GetType(), "clientID", script, true);
+    }
+
+    private static string EscapeScriptValue(object value)
+    {
+        string text = value == null ? string.Empty : value.ToString();
+        return text.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
     }
 
     /// <summary>
