@@ -128,22 +128,22 @@ namespace WebPostInstall
                     return false;
                 }
                 String soapRESTMachineName = WebServerName;
-                if (!String.IsNullOrEmpty(port) && port != "80")
+                if (!String.IsNullOrEmpty(Port) && Port != "80")
                 {
-                    soapRESTMachineName = String.Format("{0}:{1}", WebServerName, port);
+                    soapRESTMachineName = String.Format("{0}:{1}", WebServerName, Port);
                 }
 
                 Int32 httpPort = 80;
 
                 // Only the part before a colon is used, so "8080:x" gives 8080. A non-numeric port
                 // throws, and Configure returns false.
-                if (port.Contains(":"))
+                if (Port.Contains(":"))
                 {
-                    httpPort = Int32.Parse(port.Substring(0, port.IndexOf(":")));
+                    httpPort = Int32.Parse(Port.Substring(0, Port.IndexOf(":")));
                 }
                 else
                 {
-                    httpPort = Int32.Parse(port);
+                    httpPort = Int32.Parse(Port);
                 }
                 // Look up the default ssl port of the web server
                 Int32 sslPort = Util.GetDefaultSSLPort(String.Format("IIS://{0}/W3SVC", WebServerName));
