@@ -44,7 +44,7 @@ namespace WebPostInstall
                         // The UI culture changes only when the LCID parses and differs from the
                         // current one. This must happen before any form is created, so resources
                         // load in that culture.
-                        if ((int.TryParse(args[1], out lang)) && (System.Threading.Thread.CurrentThread.CurrentUICulture.LCID != lang))
+                        if (argCount >= 2 && (int.TryParse(args[1], out lang)) && (System.Threading.Thread.CurrentThread.CurrentUICulture.LCID != lang))
                         {
                             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(lang);
                         }
@@ -143,7 +143,10 @@ namespace WebPostInstall
                     }
                     if (arg0 == "/gui" || arg0 == "gui" || arg0 == "-gui")
                     {
-                        instanceName = args[1];
+                        if (args.Length >= 2)
+                        {
+                            instanceName = args[1];
+                        }
                         if (args.Length >= 3)
                         {
                             instancePort = args[2]; //default http port.
