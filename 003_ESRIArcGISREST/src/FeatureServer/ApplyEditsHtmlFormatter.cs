@@ -110,7 +110,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
 
             // Squash the last part off the RawUrl
             string rawUrl = handler.RawUrl;
-            rawUrl = rawUrl.Substring(0, rawUrl.LastIndexOf('/'));
+            rawUrl = System.Web.HttpUtility.HtmlEncode(rawUrl.Substring(0, rawUrl.LastIndexOf('/')));
 
             WriteLine(GetString("Rest_AddResultsLabel"));
             WriteBreakingLine();
