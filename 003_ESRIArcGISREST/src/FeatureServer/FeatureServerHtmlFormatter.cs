@@ -75,7 +75,7 @@ namespace ESRI.ArcGIS.REST.FeatureServer
             WriteLine("<ul>");
             string content;
 
-            foreach (DataObjectTable table in tables)
+            foreach (DataObjectTable table in tables ?? new DataObjectTable[0])
             {
                 content = string.Format("<li><a href=\"{0}/{1}/{2}\">{3}</a> ({2})</li>",
                     handler.ServicesPath,
