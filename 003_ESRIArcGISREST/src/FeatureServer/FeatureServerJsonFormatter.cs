@@ -65,8 +65,8 @@ namespace ESRI.ArcGIS.REST.FeatureServer
             json.StartAppendPropertyIndented(arrayPropertyName);
             bool firstTable = true;
             json.StartArray();
-            // An empty table array still produces an empty JSON array under the property name.
-            foreach (DataObjectTable t in tables)
+            // An empty or null table array still produces an empty JSON array under the property name.
+            foreach (DataObjectTable t in tables ?? new DataObjectTable[0])
             {
                 if (firstTable)
                 {
