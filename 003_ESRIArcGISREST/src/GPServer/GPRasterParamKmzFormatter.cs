@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net;
 using ESRI.ArcGIS.ADF;
 using ESRI.ArcGIS.ADF.ArcGISServer;
@@ -44,7 +45,7 @@ namespace ESRI.ArcGIS.REST.GPServer
     protected override void WriteKmlContent(XmlTextWriter writer)
     {
       String href = String.Format("{0}/{1}/{2}/{3}/{4}/{5}/{6}/{7}", handler.ServicesApplicationPath, handler.ResultMapServerName, "GPServer", RestUtils.UrlEncode(handler.TaskName), "jobs", handler.JobID, "results", RestUtils.UrlEncode(handler.ParamName));
-      String viewFormat = string.Format("f=kmz&bboxSR=4326&imageSR=4326&transparent=true&bbox=[bboxWest],[bboxSouth],[bboxEast],[bboxNorth]&size=[horizPixels],[vertPixels]&{0}", XmlEscape(base.Context.Request.QueryString.ToString()));
+      String viewFormat = string.Format("f=kmz&bboxSR=4326&imageSR=4326&transparent=true&bbox=[bboxWest],[bboxSouth],[bboxEast],[bboxNorth]&size=[horizPixels],[vertPixels]&{0}", base.Context.Request.QueryString.ToString());
       // Use map server extent
       MapServer.ExportMapRequestHandler exportHandler = new MapServer.ExportMapRequestHandler(handler);
       EnvelopeN initialExtent = exportHandler.MapInfo.GeogInitialExtent;
@@ -57,19 +58,19 @@ namespace ESRI.ArcGIS.REST.GPServer
 
       // LookAt
       writer.WriteStartElement("LookAt");
-      writer.WriteElementString("longitude", ((initialExtent.XMin + initialExtent.XMax) / 2).ToString());
-      writer.WriteElementString("latitude", ((initialExtent.YMin + initialExtent.YMax) / 2).ToString());
-      writer.WriteElementString("range", (((initialExtent.XMax - initialExtent.XMin) * 65000)).ToString());
+      writer.WriteElementString("longitude", ((initialExtent.XMin + initialExtent.XMax) / 2).ToString(CultureInfo.InvariantCulture));
+      writer.WriteElementString("latitude", ((initialExtent.YMin + initialExtent.YMax) / 2).ToString(CultureInfo.InvariantCulture));
+      writer.WriteElementString("range", (((initialExtent.XMax - initialExtent.XMin) * 65000)).ToString(CultureInfo.InvariantCulture));
       writer.WriteEndElement();
 
       // Region
       writer.WriteStartElement("Region");
       writer.WriteStartElement("LatLonAltBox");
       // bbox
-      writer.WriteElementString("north", fullExtent.YMax.ToString());
-      writer.WriteElementString("south", fullExtent.YMin.ToString());
-      writer.WriteElementString("east", fullExtent.XMax.ToString());
-      writer.WriteElementString("west", fullExtent.XMin.ToString());
+      writer.WriteElementString("north", fullExtent.YMax.ToString(CultureInfo.InvariantCulture));
+      writer.WriteElementString("south", fullExtent.YMin.ToString(CultureInfo.InvariantCulture));
+      writer.WriteElementString("east", fullExtent.XMax.ToString(CultureInfo.InvariantCulture));
+      writer.WriteElementString("west", fullExtent.XMin.ToString(CultureInfo.InvariantCulture));
       writer.WriteEndElement();
 
       // LOD
