@@ -64,12 +64,15 @@ namespace ESRI.ArcGIS.REST.GeoDataServer
                 WritePropertyLoc("Rest_ReplicaState", Enum.GetName(typeof(esriReplicaState), replica.ReplicaState));
                 WritePropertyLoc("Rest_SibConnectionString", replica.SibConnectionString);
                 
-                WritePropertyLoc("Rest_ModelType", Enum.GetName(typeof(esriReplicaModelType), replica.GPReplicaDescription.ModelType));
-                // Booleans are lower-cased so they read as "true"/"false", matching JSON style.
-                WritePropertyLoc("Rest_SingleGeneration", replica.GPReplicaDescription.SingleGeneration.ToString().ToLower());
-                WritePropertyLoc("Rest_SpatialRelationship", Enum.GetName(typeof(esriSpatialRelEnum), replica.GPReplicaDescription.SpatialRelation));
-                this.WriteQueryGeometry(replica);
-                WritePropertyLoc("Rest_TransferRelatedObjects", replica.GPReplicaDescription.TransferRelatedObjects.ToString().ToLower());
+                if (replica.GPReplicaDescription != null)
+                {
+                    WritePropertyLoc("Rest_ModelType", Enum.GetName(typeof(esriReplicaModelType), replica.GPReplicaDescription.ModelType));
+                    // Booleans are lower-cased so they read as "true"/"false", matching JSON style.
+                    WritePropertyLoc("Rest_SingleGeneration", replica.GPReplicaDescription.SingleGeneration.ToString().ToLower());
+                    WritePropertyLoc("Rest_SpatialRelationship", Enum.GetName(typeof(esriSpatialRelEnum), replica.GPReplicaDescription.SpatialRelation));
+                    this.WriteQueryGeometry(replica);
+                    WritePropertyLoc("Rest_TransferRelatedObjects", replica.GPReplicaDescription.TransferRelatedObjects.ToString().ToLower());
+                }
                 WritePropertyLoc("Rest_ReconcilePolicy", Enum.GetName(typeof(esriReplicaReconcilePolicyType), replica.ReconcilePolicy));
             }
             else
