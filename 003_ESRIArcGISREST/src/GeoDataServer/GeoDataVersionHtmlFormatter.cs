@@ -48,7 +48,7 @@ namespace ESRI.ArcGIS.REST.GeoDataServer
         WritePropertyLoc("Rest_Modified", versionInfo.Modified);
         WritePropertyLoc("Rest_Access", esriVersionAccess.GetName(typeof(esriVersionAccess), versionInfo.Access));
 
-        String hrefStart = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf("/"));
+        String hrefStart = System.Web.HttpUtility.HtmlEncode(handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf("/")));
         String parentVersion = "";
         // Generate link for parent version
         if (!string.IsNullOrEmpty(versionInfo.ParentName))
