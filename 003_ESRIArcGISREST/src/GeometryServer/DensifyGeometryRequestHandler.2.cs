@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Web;
 using ESRI.ArcGIS.ADF.ArcGISServer;
 
@@ -182,8 +183,8 @@ namespace ESRI.ArcGIS.REST.GeometryServer
       }
 
       double segLength;
-      // Parsed with the current culture, so the decimal separator depends on server settings.
-      if (!double.TryParse(value, out segLength))
+      // Parsed with the invariant culture, so "." is the decimal separator whatever the server locale.
+      if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out segLength))
       {
         Errors.Add(String.Format(GetString("Rest_ParamInvalid"), "maxSegmentLength"));
         return;
