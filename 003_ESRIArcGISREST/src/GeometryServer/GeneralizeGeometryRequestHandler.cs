@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Web;
 
 using ESRI.ArcGIS.ADF.ArcGISServer;
@@ -154,9 +155,9 @@ namespace ESRI.ArcGIS.REST.GeometryServer
             else
             {
                 double dvalue;
-                // TryParse uses the current culture, so the decimal separator it accepts depends
-                // on server settings.
-                if (!Double.TryParse(value, out dvalue))
+                // TryParse uses the invariant culture, so "." is the decimal separator whatever
+                // the server locale.
+                if (!Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dvalue))
                 {
                     Errors.Add(String.Format(GetString("Rest_ParamInvalid"), "maxDeviation"));
                 }
