@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Web;
 using ESRI.ArcGIS.ADF;
 using ESRI.ArcGIS.ADF.ArcGISServer;
@@ -248,7 +249,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
       }
 
       double distance;
-      if (!double.TryParse(value, out distance))
+      if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out distance))
       {
         Errors.Add(String.Format(GetString("Rest_ParamInvalid"), "offsetDistance"));
         return;
@@ -292,7 +293,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
         return;
       }
 
-      if (!double.TryParse(value, out ratio))
+      if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ratio))
       {
         Errors.Add(String.Format(GetString("Rest_ParamInvalid"), "bevelRatio"));
         return;
