@@ -66,7 +66,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
             WriteLine(@"<esri:ArcGISExplorerDocument xmlns:esri='http://www.esri.com/schemas/ArcGIS/9.2' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xs='http://www.w3.org/2001/XMLSchema'>");
             WriteLine(@"<E2Layers xsi:type=""esri:ArrayOfE2Layer"">");
             WriteLine(@" <E2Layer xsi:type=""esri:E2ServerLayer"">");
-            WriteLine(string.Format(@"  <DisplayName>{0}</DisplayName>", layerInfo.Name));
+            WriteLine(string.Format(@"  <DisplayName>{0}</DisplayName>", System.Web.HttpUtility.HtmlEncode(layerInfo.Name)));
             WriteLine(@"  <Visible>true</Visible>");
             WriteLine(@"  <LODTileFetch>true</LODTileFetch>");
             WriteLine(@"  <HideFromContents>false</HideFromContents>");
@@ -75,7 +75,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
             WriteLine(@"  <GlobeLayerType>0</GlobeLayerType>");
             WriteLine(string.Format(@"  <Url>{0}</Url>", handler.SoapUrl));
             WriteLine(string.Format(@"  <ServiceName>{0}</ServiceName>", serviceName));
-            WriteLine(string.Format(@"  <SubServiceName>{0}</SubServiceName>", layerInfo.Name));
+            WriteLine(string.Format(@"  <SubServiceName>{0}</SubServiceName>", System.Web.HttpUtility.HtmlEncode(layerInfo.Name)));
             WriteLine(@"  <E2GlobeLayerProperties xsi:type=""esri:E2ServerLayerProperties"">");
             WriteLine(string.Format(@"   <MinimumVisibleDistance>{0}</MinimumVisibleDistance>", layerInfo.MinDistance));
             WriteLine(string.Format(@"   <MaximumVisibleDistance>0</MaximumVisibleDistance>", layerInfo.MaxDistance));
@@ -85,7 +85,7 @@ namespace ESRI.ArcGIS.REST.GlobeServer
             {
                 // Layer name is cleaned the same way as the prefix, so the cache name holds no
                 // spaces or slashes.
-                WriteLine(string.Format(@"   <CacheName>{0}{1}</CacheName>", serviceAndFolderName, layerInfo.Name.Replace(' ','_').Replace('/','_')));
+                WriteLine(string.Format(@"   <CacheName>{0}{1}</CacheName>", System.Web.HttpUtility.HtmlEncode(serviceAndFolderName), System.Web.HttpUtility.HtmlEncode(layerInfo.Name.Replace(' ','_').Replace('/','_'))));
             }
             WriteLine(@"   <CacheType>0</CacheType>");
             WriteLine(@"   <CacheUpdateInterval>0</CacheUpdateInterval>");
