@@ -1,6 +1,7 @@
 namespace ESRI.ArcGIS.REST.ImageServer
 {
     using System;
+    using System.Globalization;
     using System.Text;
     using System.Xml;
     using ESRI.ArcGIS.ADF.ArcGISServer;
@@ -49,10 +50,9 @@ namespace ESRI.ArcGIS.REST.ImageServer
             double centerY = (ext.YMin + ext.YMax) / 2.0;
 
             writer.WriteStartElement("LookAt");
-            // ToString uses the current culture, so a locale with a decimal comma would produce
-            // non-standard KML coordinates.
-            writer.WriteElementString("longitude", centerX.ToString());
-            writer.WriteElementString("latitude", centerY.ToString());
+            // ToString uses the invariant culture, so a period is always written as the decimal separator.
+            writer.WriteElementString("longitude", centerX.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("latitude", centerY.ToString(CultureInfo.InvariantCulture));
             // Fixed camera range of 2,500,000 metres from the centre point.
             writer.WriteElementString("range", "2500000");
             writer.WriteEndElement(); // LookAt
@@ -78,7 +78,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
             // geographic one used for the LookAt, yet imageSR is 4326.
             EnvelopeN ext = handler.Extent;
             string appUrl = String.Format("{0}/{1}/{2}", handler.ServicesApplicationPath, handler.ServiceName, "ImageServer");
-            string bbox = String.Format("{0},{1},{2},{3}", ext.XMin, ext.YMin, ext.XMax, ext.YMax);
+            string bbox = String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", ext.XMin, ext.YMin, ext.XMax, ext.YMax);
             string imgUrl = String.Format("{0}/{1}?bbox={2}&imageSR=4326&size=150,150&f={3}", appUrl, "exportImage", bbox, "image");
 
             sb.AppendLine("<table>");
