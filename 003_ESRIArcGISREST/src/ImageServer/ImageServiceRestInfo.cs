@@ -75,7 +75,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
 
                 // These two calls are not guarded, so their failures reach the caller.
                 allowKml = RestUtils.IsAnonymousTokenAccessAllowed(conn);
-                this.version = Convert.ToDouble(proxy.GetVersion());
+                this.version = Convert.ToDouble(proxy.GetVersion(), System.Globalization.CultureInfo.InvariantCulture);
             }
         }
      
