@@ -75,13 +75,13 @@ namespace ESRI.ArcGIS.REST.MapServer
 
                 foreach (MapServerIdentifyResult result in results)
                 {
-                    WriteBreakingLine(String.Format("<i>{0}</i>", result.Name));
+                    WriteBreakingLine(String.Format("<i>{0}</i>", HttpUtility.HtmlEncode(result.Name)));
 
                     Write("&nbsp&nbsp&nbsp&nbsp;");
 
                     WriteBreakingLine(String.Format(GetString("Rest_IdentityValue"),
                         GetString("Rest_Layer"),
-                        RestUtils.GetLayerNameFromID(handler.MapLayerInfos, result.LayerID),
+                        HttpUtility.HtmlEncode(RestUtils.GetLayerNameFromID(handler.MapLayerInfos, result.LayerID)),
                         result.LayerID));
                     
                     // Either the property set or its array may be absent, so both are checked
@@ -91,7 +91,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                         foreach (PropertySetProperty prop in result.Properties.PropertyArray)
                         {
                             Write("&nbsp&nbsp&nbsp&nbsp;");
-                            WriteBreakingLine(String.Format(GetString("Rest_GenericValue"), prop.Key, prop.Value));
+                            WriteBreakingLine(String.Format(GetString("Rest_GenericValue"), HttpUtility.HtmlEncode(prop.Key), HttpUtility.HtmlEncode(Convert.ToString(prop.Value))));
                         }
                     }
 
