@@ -209,7 +209,7 @@ namespace ESRI.ArcGIS.REST.MapServer
             // Keeps everything up to and including the last '/', so ".../MapServer/5" becomes
             // ".../MapServer/" and the layer ID is appended to it; with no '/', the prefix is
             // empty.
-            string mapLayerUrlTrim = mapLayerUrl.Substring(0, mapLayerUrl.LastIndexOf('/') + 1);
+            string mapLayerUrlTrim = HttpUtility.HtmlEncode(mapLayerUrl.Substring(0, mapLayerUrl.LastIndexOf('/') + 1));
             foreach (MapLayerInfo mli in mlis)
             {
                 links.Add(String.Format("<a href=\"{0}{1}\">{2}</a>", mapLayerUrlTrim, mli.LayerID, mli.Name));
@@ -220,7 +220,7 @@ namespace ESRI.ArcGIS.REST.MapServer
         private string GetParentLayerLink(MapLayerInfo mli)
         {
             string mapLayerUrl = handler.RawUrl;
-            string mapLayerUrlTrim = mapLayerUrl.Substring(0, mapLayerUrl.LastIndexOf('/') + 1);
+            string mapLayerUrlTrim = HttpUtility.HtmlEncode(mapLayerUrl.Substring(0, mapLayerUrl.LastIndexOf('/') + 1));
             mapLayerUrlTrim = mapLayerUrlTrim + mli.LayerID;
             return string.Format("<a href=\"{0}\">{1}</a>", mapLayerUrlTrim, mli.Name);
         }
