@@ -89,7 +89,7 @@ namespace ESRI.ArcGIS.REST.MapServer
             {
                 Write("<ul>");
                 WriteBreakingLine(string.Format("<a href=\"{0}/{1}\">{2}</a>",
-                    handler.RawUrl, info.AttachmentID, HttpUtility.HtmlEncode(info.Name)));
+                    HttpUtility.HtmlEncode(handler.RawUrl), info.AttachmentID, HttpUtility.HtmlEncode(info.Name)));
                 WritePropertyLocNoBoldNoBr("Rest_ID", info.AttachmentID.ToString());
                 WritePropertyLocNoBoldNoBr("Rest_ContentType", info.ContentType);
                 WritePropertyLocNoBoldNoBr("Rest_Size", info.Size.ToString());
