@@ -82,7 +82,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                 return;
             }
 
-            string parentResourceUrl = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/'));
+            string parentResourceUrl = HttpUtility.HtmlEncode(handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/')));
             MapLayerHtmlFormatter.WriteRecords(this, parentResourceUrl, handler.result);
 
             Write("<br/><br/>");
@@ -98,7 +98,7 @@ namespace ESRI.ArcGIS.REST.MapServer
             {
                 WriteLine("<b>" + GetString("Rest_ChildResourcesLabel") + " </b>");
 
-                string parentRawUrl = handler.RawUrl;
+                string parentRawUrl = HttpUtility.HtmlEncode(handler.RawUrl);
                 if(!parentRawUrl.EndsWith("/")){ parentRawUrl+="/";}
                 if (handler.HasAttachments)
                 {
