@@ -403,7 +403,7 @@ namespace ESRI.ArcGIS.REST.MapServer
         {
             List<string> linkList = new List<string>();
             string rawUrl = handler.RawUrl;
-            string parentUrl = rawUrl.Substring(0, rawUrl.LastIndexOf('/') + 1);
+            string parentUrl = HttpUtility.HtmlEncode(rawUrl.Substring(0, rawUrl.LastIndexOf('/') + 1));
             foreach (MapLayerInfo sublayerInfo in handler.SubLayerInfos)
             {
                 linkList.Add(string.Format("<a href=\"{0}{1}\">{2}</a>", parentUrl, sublayerInfo.LayerID, sublayerInfo.Name));
@@ -414,7 +414,7 @@ namespace ESRI.ArcGIS.REST.MapServer
         private string GetParentLayerLink()
         {
             string rawUrl = handler.RawUrl;
-            string parentUrl = rawUrl.Substring(0, rawUrl.LastIndexOf('/') + 1);
+            string parentUrl = HttpUtility.HtmlEncode(rawUrl.Substring(0, rawUrl.LastIndexOf('/') + 1));
             parentUrl = parentUrl + handler.ParentLayerInfo.LayerID;
             return string.Format("<a href=\"{0}\">{1}</a>", parentUrl, handler.ParentLayerInfo.Name);
         }
