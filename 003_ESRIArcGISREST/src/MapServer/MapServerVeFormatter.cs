@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ESRI.ArcGIS.ADF.ArcGISServer;
 #pragma warning disable 1591
 #pragma warning disable 618
@@ -47,11 +48,11 @@ namespace ESRI.ArcGIS.REST.MapServer
 					
             // The center is the midpoint of the geographic initial extent. The latitude (Y) comes
             // first, so with Y from 10 to 20 and X from 30 to 50 this writes VELatLong(15, 40).
-            WriteLine(string.Format("  var centerat = new VELatLong({0}, {1});", ((extent.YMin + extent.YMax) / 2), ((extent.XMin + extent.XMax) / 2))); 
+            WriteLine(string.Format(CultureInfo.InvariantCulture, "  var centerat = new VELatLong({0}, {1});", ((extent.YMin + extent.YMax) / 2), ((extent.XMin + extent.XMax) / 2))); 
                     
             // The rectangle is built from the top-left corner (YMax, XMin) and the bottom-right
             // corner (YMin, XMax) of the full extent.
-            WriteLine(string.Format("  var bounds = [new VELatLongRectangle(new VELatLong({0},{1}),new VELatLong({2},{3}))];", fullExtent.YMax, fullExtent.XMin, fullExtent.YMin, fullExtent.XMax)); 
+            WriteLine(string.Format(CultureInfo.InvariantCulture, "  var bounds = [new VELatLongRectangle(new VELatLong({0},{1}),new VELatLong({2},{3}))];", fullExtent.YMax, fullExtent.XMin, fullExtent.YMin, fullExtent.XMax)); 
                 
             WriteLine("  map = new VEMap('map');");
 					
