@@ -262,7 +262,7 @@ namespace ESRI.ArcGIS.REST.MapServer
 
         private void WriteQueryResults()
         {
-            string sLayerURL = handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/'));
+            string sLayerURL = System.Web.HttpUtility.HtmlEncode(handler.RawUrl.Substring(0, handler.RawUrl.LastIndexOf('/')));
 
             if (handler.ReturnCountOnly)
             {
