@@ -112,9 +112,23 @@ namespace ESRI.ArcGIS.TokenService
             {
                 string referer = Referer ?? request.ServerVariables["HTTP_REFERER"];
                 return !string.IsNullOrEmpty(referer) &&
-                    referer.IndexOf(clientId.Substring(4), StringComparison.OrdinalIgnoreCase) >= 0;
+                    ReferrerMatches(referer, clientId.Substring(4));
             }
             return false;
+        }
+
+        private static bool ReferrerMatches(string referrer, string allowed)
+        {
+            Uri refUri;
+            if (!Uri.TryCreate(referrer, UriKind.Absolute, out refUri))
+                return false;
+            allowed = allowed.ToLower();
+            int scheme = allowed.IndexOf("://");
+            if (scheme >= 0)
+                allowed = allowed.Substring(scheme + 3);
+            allowed = allowed.TrimEnd('/');
+            string target = (refUri.Authority + refUri.AbsolutePath).ToLower();
+            return target == allowed || target.StartsWith(allowed + "/") || refUri.Host.ToLower() == allowed;
         }
 
         private static string Key
