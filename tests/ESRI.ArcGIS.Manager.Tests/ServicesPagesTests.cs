@@ -89,8 +89,8 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Contains("ServicesManager.GoToPage(0)", second);
         }
 
-        // Folder1's users are denied on Image.ImageServer inside it: the save asks first, and the
-        // confirmed save applies the roles to Folder1.
+        // Folder1's users are denied on Image.ImageServer inside it: the save asks first, changing
+        // nothing, and the confirmed save applies the roles to Folder1.
         [Fact]
         public void PermissionsDialogSavesAFolderAfterTheWarning()
         {
@@ -101,6 +101,8 @@ namespace ESRI.ArcGIS.Manager.Tests
             Assert.Matches("(?s)Permissions1_lstAllowedRoles.*users.*Permissions1_lstAvailableRoles", load);
             string first = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$btnSavePermissions", "listBox2=agsadmin&updateDescendants=false" + site).Body);
             Assert.Contains("showWarningModalDialog();", first);
+            // Until the user confirms, nothing is saved.
+            Assert.DoesNotContain("principal=\"agsadmin\" resource=\"Folder1\"", File.ReadAllText(Path.Combine(manager.SiteDir, "site.xml")));
             string confirmed = Regex.Unescape(manager.Callback(Organize, page, "Permissions1$btnSavePermissions", "listBox2=agsadmin&updateDescendants=true" + site).Body);
             Assert.Contains("updateFolderLockIcon('unlocked');refreshServices();", confirmed);
             Assert.Contains("Permissions_Saved('');", confirmed);
@@ -263,7 +265,8 @@ namespace ESRI.ArcGIS.Manager.Tests
             string answer = Callback(LoggedIn(), "Modules/Services/ServiceWizard.aspx", "btnLoadSaveConfigurator",
                 "serviceName=World&serviceType=MapServer&extensionTypeName=WCSServer&enabled=true&prevExt=WFSServer&prevExtEnabled=true&request=" + request + "&finish=false");
             Assert.Matches("(?s)\"ExtensionPropertyPage\".*WCSExtensionConfigurator_Property_Title", answer);
-            Assert.Contains("ExtensionConfigurator.IDsToMonitor = [\"WCSExtensionConfigurator_rbProperties\"", answer);
+            // The client sends back the fields listed, the custom capabilities file's path among them.
+            Assert.Matches("ExtensionConfigurator.IDsToMonitor = \\[\"WCSExtensionConfigurator_rbProperties\"[^\\]]*\"txtPathToCustomGetCapabilitiesFiles\"", answer);
             Assert.Matches("ExtensionConfigurator.SavePropertiesForExtension\\('WFSServer',\\{[^}]*\"Title\":\"World countries\"", answer);
             Assert.DoesNotContain("InitiateWizardFinish", answer);
         }

@@ -154,6 +154,9 @@ namespace ESRI.ArcGIS.REST.Tests
                 Post(F + "/1/updateFeatures", "f=json&features=" + HttpUtility.UrlEncode("[{\"attributes\":{\"OBJECTID\":" + id + ",\"POP\":1950000}}]")));
             Assert.Contains("\"NAME\":\"Vienna\",\"POP\":1950000", Get("services/Map1/MapServer/1/query?where=OBJECTID=" + id + "&outFields=NAME,POP&f=json"));
             string attachment = Regex.Match(Upload(F + "/1/" + id + "/addAttachment", "note.txt", "hello", "f=json").Body, "\"objectId\":(\\d+)").Groups[1].Value;
+            // A geometry that doesn't parse deletes nothing, not every row that the where clause selects.
+            Assert.Contains("Invalid value for the parameter geometry.", Post(F + "/1/deleteFeatures", "f=json&where=NAME='Vienna'&geometry=abc&geometryType=esriGeometryPoint"));
+            Assert.Contains("Vienna", File.ReadAllText(DataFile("Table1.xml")));
             Assert.Equal("{\"success\":true}", Post(F + "/1/deleteFeatures", "f=json&where=NAME='Vienna'"));
             // The deleted feature's attachments go with it.
             Assert.False(Directory.Exists(Path.Combine(DataFile("attachments"), "1", attachment)));
@@ -258,6 +261,7 @@ namespace ESRI.ArcGIS.REST.Tests
         {
             Response response = Upload(F + "/1/1/addAttachment", "big.txt", new string('x', 3000), "f=json");
             Assert.Contains("\"code\":413", response.Body.Replace(" ", ""));
+            Assert.Contains("\"code\":413", Upload(F + "/1/1/updateAttachment", "big.txt", new string('x', 3000), "attachmentId=1", "f=json").Body.Replace(" ", ""));
         }
 
         [Fact]

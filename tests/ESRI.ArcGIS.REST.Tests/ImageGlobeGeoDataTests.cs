@@ -185,6 +185,8 @@ namespace ESRI.ArcGIS.REST.Tests
         [InlineData("exportImage?f=json&size=0,10", "Invalid value for the parameter size.")]
         [InlineData("exportImage?f=json&size=a,10", "An invalid size was specified.")]
         [InlineData("exportImage?f=json&mosaicRule={\"mosaicMethod\":\"esriMosaicNone\"}", "Invalid value for the parameter mosaicRule.")]
+        // A rendering rule without arguments uses the function's defaults.
+        [InlineData("exportImage?f=json&renderingRule={\"rasterFunction\":\"Hillshade\"}", "\"width\":400")]
         // Identify: a point without its geometry type, outside the grid, a polygon's centroid, the mosaic rule.
         [InlineData("identify?f=json&geometry=11.5,41.5", "\"value\":\"135\"")]
         [InlineData("identify?f=json&geometry=20,41.5", "\"value\":\"NoData\"")]

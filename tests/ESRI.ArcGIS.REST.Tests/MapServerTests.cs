@@ -135,6 +135,7 @@ namespace ESRI.ArcGIS.REST.Tests
         [InlineData("where=POP>1000000&returnCountOnly=true&f=json", "{\"count\":5}")]
         [InlineData("objectIds=1&outSR=3857&f=json", "\"spatialReference\":{\"wkid\":3857},\"features\":[{\"attributes\":{\"NAME\":\"Paris\"},\"geometry\":{\"x\":261600.8033")]
         [InlineData("where=POP>1000000&f=kmz", "doc.kml")]
+        [InlineData("where=POP>1000000&outFields=POP&returnGeometry=false&f=kmz", "Cities.kml")]
         [InlineData("where=POP>1000000&f=amf", "displayFieldName")]
         [InlineData("where=POP>1000000&f=html", "Paris")]
         [InlineData("f=json", "The parameter where is not specified.")]
@@ -281,6 +282,8 @@ namespace ESRI.ArcGIS.REST.Tests
         [InlineData("/exts/Echo?f=html", "Gives back what it is sent")]
         // The operation is the path's last segment after MapServer/; its input is the decoded query.
         [InlineData("/exts/Echo/repeat?text=hello+there&f=json", "{\"text\":\"hello there\"}")]
+        // An empty object in the answer doesn't end the properties after it.
+        [InlineData("/exts/Echo/repeat?text=%7B%7D&n=1&f=html", "n: 1<br/>")]
         public void ExtensionAnswersItsResourcesAndOperations(string request, string expected)
         {
             Assert.Contains(expected, Get(M + request));

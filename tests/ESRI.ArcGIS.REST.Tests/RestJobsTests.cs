@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
@@ -96,6 +98,9 @@ namespace ESRI.ArcGIS.REST.Tests
         public void GeneratedTokenOpensTheAdminPages()
         {
             Assert.Equal(200, host.Send("GET", "admin?token=" + AdminToken("60"), null).Status);
+            // Without an expiration the token has the default lifetime, and says when it ends.
+            string body = host.Send("GET", "admin/generateToken?f=json&username=gisadmin&password=gisadmin&client=requestip", null).Body;
+            Assert.True(long.Parse(Regex.Match(body, "\"expires\":(\\d+)").Groups[1].Value) > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), body);
         }
 
         [Fact]
