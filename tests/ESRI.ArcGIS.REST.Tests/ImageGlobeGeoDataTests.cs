@@ -40,7 +40,6 @@ namespace ESRI.ArcGIS.REST.Tests
                 return reader.ReadToEnd();
         }
 
-        // Job 1
         [Fact]
         public void ImageServiceDescribesItselfInEachFormat()
         {
@@ -59,7 +58,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("Service Folder1/Nope (ImageServer) is not available.", Get("services/Folder1/Nope/ImageServer?f=json").Body);
         }
 
-        // Job 2
         [Fact]
         public void ExportImageGivesAnImageOfTheSizeAndItsExtent()
         {
@@ -90,7 +88,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("<img", page);
         }
 
-        // Job 3
         [Fact]
         public void KmlNetworkLinkAsksForExportImage()
         {
@@ -106,7 +103,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("<NetworkLink>", Kml(Get(Image + "/kml/image.kmz")));
         }
 
-        // Job 4
         [Fact]
         public void IdentifyGivesTheCellAndTheItemsHoldingIt()
         {
@@ -119,7 +115,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("The parameter geometry is not specified.", Get(Image + "/identify?f=json").Body);
         }
 
-        // Job 5
         [Fact]
         public void QuerySelectsCatalogItems()
         {
@@ -141,7 +136,6 @@ namespace ESRI.ArcGIS.REST.Tests
                 Assert.Contains("The parameter " + name + " is not specified.", json);
         }
 
-        // Job 6
         [Fact]
         public void CatalogItemGivesItsAttributesInfoThumbnailAndImage()
         {
@@ -156,7 +150,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains("<img", Get(Image + "/1/image?f=html").Body);
         }
 
-        // Job 7
         [Fact]
         public void DownloadListsTheItemsFiles()
         {
@@ -203,7 +196,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains(expected, Get(Image + "/" + request).Body);
         }
 
-        // Job 10
         [Theory]
         [InlineData("query?where=1=1&f=json", "Image Service does not support catalog capability")]
         [InlineData("1?f=json", "Image Service does not support catalog capability")]
@@ -226,7 +218,6 @@ namespace ESRI.ArcGIS.REST.Tests
             return web;
         }
 
-        // Job 8
         [Fact]
         public void GlobeListsItsLayersAndEachLayerItsParentAndSublayers()
         {
@@ -249,7 +240,6 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Equal(3, Get(Globe + "/0?f=lyr").Body.Split('\n').Count(l => l.StartsWith("Name=")));
         }
 
-        // Job 9
         [Fact]
         public void GeodataListsVersionsAndReplicas()
         {
