@@ -21,7 +21,7 @@ if [ "${1:-}" = "stop" ]; then
   exit 0
 fi
 
-dotnet build 003_ESRIArcGISREST/ESRI.ArcGIS.REST.csproj -nologo -v q
+dotnet build ESRI.ArcGIS.REST/ESRI.ArcGIS.REST.csproj -nologo -v q
 dotnet build ESRI.ArcGIS.Manager.Web/ESRI.ArcGIS.Manager.Web.csproj -nologo -v q
 stop
 # KEEP_RUN=1 keeps a run folder that is there already, e.g. one the post-install program configured.
@@ -33,12 +33,12 @@ if [ "${KEEP_RUN:-}" != "1" ] || [ ! -d "$RUN_DIR/site" ]; then
 fi
 mkdir -p "$RUN_DIR/logs"
 mkdir -p "$RUN_DIR/instance/rest/bin"
-cp 003_ESRIArcGISREST/bin/Debug/net48/*.dll "$RUN_DIR/instance/rest/bin/"
+cp ESRI.ArcGIS.REST/bin/Debug/net48/*.dll "$RUN_DIR/instance/rest/bin/"
 mkdir -p "$RUN_DIR/instance/Manager/bin"
 cp ESRI.ArcGIS.Manager.Web/bin/Debug/net48/*.dll "$RUN_DIR/instance/Manager/bin/"
 # The geometry packages (the GIS server stand-in's engine) where the Manager's web.config probes.
 mkdir -p "$RUN_DIR/instance/Manager/bin/geometry"
-cp 003_ESRIArcGISREST/bin/Debug/net48/{NetTopologySuite,ProjNET,System.*}.dll "$RUN_DIR/instance/Manager/bin/geometry/"
+cp ESRI.ArcGIS.REST/bin/Debug/net48/{NetTopologySuite,ProjNET,System.*}.dll "$RUN_DIR/instance/Manager/bin/geometry/"
 # The REST app builds its absolute URLs with the port that rest.config names.
 sed -i -e "/<Port>[0-9]*<\/Port>/d" -e "s#</Config>#  <Port>$PORT</Port>\n</Config>#" "$RUN_DIR/instance/rest/rest.config"
 # The Manager's token service URL takes its port from the security app's HttpPort.

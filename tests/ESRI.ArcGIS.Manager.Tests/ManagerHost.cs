@@ -35,7 +35,7 @@ namespace ESRI.ArcGIS.Manager.Tests
             ManagerHost manager = new ManagerHost { WebRoot = Path.Combine(instance, "Manager") };
             // The geometry packages of the REST app's build where the web.config probes, as start.sh lays them out.
             string geometry = Directory.CreateDirectory(Path.Combine(manager.WebRoot, "bin", "geometry")).FullName;
-            foreach (string dll in Directory.GetFiles(WebHost.CopyFromRepository("003_ESRIArcGISREST/bin/Debug/net48"), "*.dll")
+            foreach (string dll in Directory.GetFiles(WebHost.CopyFromRepository("ESRI.ArcGIS.REST/bin/Debug/net48"), "*.dll")
                 .Where(f => new[] { "NetTopologySuite", "ProjNET", "System." }.Any(Path.GetFileName(f).StartsWith)))
                 File.Copy(dll, Path.Combine(geometry, Path.GetFileName(dll)));
             if (change != null)

@@ -7,7 +7,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 RUN_DIR="${RUN_DIR:-/tmp/gisserverweb}"
-dotnet build 014_WebPostInstall/WebPostInstall.csproj -nologo -v q
+dotnet build WebPostInstall/WebPostInstall.csproj -nologo -v q
 if [ ! -d "$RUN_DIR/site" ]; then
   mkdir -p "$RUN_DIR"
   cp -r site "$RUN_DIR/site"
@@ -16,7 +16,7 @@ fi
 export GIS_SITE_DIR="$RUN_DIR/site"
 export MONO_IOMAP=all
 export MONO_EVENTLOG_TYPE="local:$RUN_DIR/eventlog"
-exe=014_WebPostInstall/bin/Debug/net48/WebPostInstall.exe
+exe=WebPostInstall/bin/Debug/net48/WebPostInstall.exe
 if [ -n "${DISPLAY:-}" ]; then
   mono "$exe" "$@"
 else
