@@ -448,10 +448,10 @@ namespace ESRI.ArcGIS.Manager.ServerManager
             tabHeader.Attributes["onclick"] = "ExtensionConfigurator.NAExtentionnConfigurator_SelectedTabChange(1);return false;";
             tabHeaderCell.Controls.Add(tabHeader);
 
-            HtmlGenericControl devider = new HtmlGenericControl("div");
-            devider.Attributes.Add("class", "hrDivBasic");
-            devider.Style.Add(HtmlTextWriterStyle.Width, "420px");
-            div.Controls.Add(devider);
+            HtmlGenericControl divider = new HtmlGenericControl("div");
+            divider.Attributes.Add("class", "hrDivBasic");
+            divider.Style.Add(HtmlTextWriterStyle.Width, "420px");
+            div.Controls.Add(divider);
            
             // NA General Tab
             HtmlGenericControl generalTab = new HtmlGenericControl("div");

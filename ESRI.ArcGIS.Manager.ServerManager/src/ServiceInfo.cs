@@ -28,7 +28,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 		private int _instanceInUseCount;
 		protected NameValueCollection _recycleProperties = new NameValueCollection();
 		private int _instancesPerContainer = 8; 
-		private int _serviceKeepAliveInternal;
+		private int _serviceKeepAliveInterval;
 		private List<IExtensionInfo> _extensions = new List<IExtensionInfo>();
 		protected NameValueCollection _properties = new NameValueCollection();
         protected NameValueCollection _info = new NameValueCollection();
@@ -320,11 +320,11 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 		{
 			get
 			{
-                return _serviceKeepAliveInternal;
+                return _serviceKeepAliveInterval;
 			}
 			set
 			{
-                _serviceKeepAliveInternal = value;
+                _serviceKeepAliveInterval = value;
 			}
 		}
 

@@ -300,8 +300,8 @@ namespace ESRI.ArcGIS.REST
         /// </summary>
         protected virtual void WriteHead()
         {
-            // allow the IE8 Compatability mode as IE8 doesn't work with the charts
-            AddIE8Compatability();
+            // allow the IE8 Compatibility mode as IE8 doesn't work with the charts
+            AddIE8Compatibility();
 
             // write the title element
             AddTitle();
@@ -1214,9 +1214,9 @@ namespace ESRI.ArcGIS.REST
 
         #region Stuff to help out within the writing of the html (all private methods)
         /// <summary>
-        /// Allow for IE8 Compatability Mode - you need to do this for the charts to show correctly in IE8 as already shipped.
+        /// Allow for IE8 Compatibility Mode - you need to do this for the charts to show correctly in IE8 as already shipped.
         /// </summary>
-        private void AddIE8Compatability()
+        private void AddIE8Compatibility()
         {
             WriteLine("<meta http-equiv=\"X-UA-Compatible\" content=\"IE=7\" />");
         }

@@ -2635,7 +2635,7 @@ namespace ESRI.ArcGIS.REST
 
 			if (symbol is PictureFillSymbol)
 			{
-				WritePictureFilllSymbol(name, (PictureFillSymbol)symbol);
+				WritePictureFillSymbol(name, (PictureFillSymbol)symbol);
 				return;
 			}
 
@@ -2724,7 +2724,7 @@ namespace ESRI.ArcGIS.REST
 			EndObjectIndented();
 		}
 
-		private void WritePictureFilllSymbol(string name, PictureFillSymbol pfs)
+		private void WritePictureFillSymbol(string name, PictureFillSymbol pfs)
 		{
 			if (pfs == null)
 			{

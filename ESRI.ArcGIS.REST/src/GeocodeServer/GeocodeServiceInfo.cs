@@ -10,7 +10,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
   {
     private Fields addressFields;
     private Fields candidateFields;
-    private Fields intersectionCandiateFields;
+    private Fields intersectionCandidateFields;
     private Field singleLineAddressField;
     private PropertySet properties;
     private List<string> capabilities = new List<string>();
@@ -41,7 +41,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
 
         // SOTerminalException as of 9.3.1
         if (AllowIntersectionCandidateFields)
-          this.intersectionCandiateFields = proxy.GetIntersectionCandidateFields(null);
+          this.intersectionCandidateFields = proxy.GetIntersectionCandidateFields(null);
 
         try
         {
@@ -67,7 +67,7 @@ namespace ESRI.ArcGIS.REST.GeocodeServer
     public Fields AddressFields { get { return this.addressFields; } }
     public Field SingleLineAddressField { get { return this.singleLineAddressField; } }
     public Fields CandidateFields { get { return this.candidateFields; } }
-    public Fields IntersectionCandidateFields { get { return this.intersectionCandiateFields; } }
+    public Fields IntersectionCandidateFields { get { return this.intersectionCandidateFields; } }
     public SpatialReference SpatialReference { get { return this.spatialReference; } }
     public PropertySet LocatorProperties { get { return this.properties; } }
     public string Description { get { return this.description; } }

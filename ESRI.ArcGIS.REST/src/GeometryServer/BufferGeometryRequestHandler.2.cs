@@ -369,9 +369,9 @@ namespace ESRI.ArcGIS.REST.GeometryServer
       distancesStr = value;
       // Distances are parsed with the invariant culture, like the point coordinates, so "." is
       // the decimal separator whatever the server locale.
-      string[] distangeStrs = value.Split(new char[]{','});
+      string[] distanceStrs = value.Split(new char[]{','});
       double x;
-      foreach (string distanceStr in distangeStrs)
+      foreach (string distanceStr in distanceStrs)
       {
         if (!double.TryParse(distanceStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x))
         {

@@ -21,7 +21,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
     private LinearUnit offsetUnit = null;
     private double bevelRatio = -1;
     private esriGeometryOffsetEnum? offsetHow = esriGeometryOffsetEnum.esriGeometryOffsetMitered;
-    private bool simplyResult;
+    private bool simplifyResult;
 
     public OffsetGeometryRequestHandler(HttpContext context, String folder, String geometryServiceName)
       : base(context, folder, geometryServiceName)
@@ -138,7 +138,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
     {
       get
       {
-        return simplyResult;
+        return simplifyResult;
       }
     }
 
@@ -360,7 +360,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
         return;
       }
 
-      this.simplyResult = flag;
+      this.simplifyResult = flag;
     }
 
     #endregion
@@ -377,7 +377,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
             using (GeometryServerProxy proxy = this.GetProxy())
             {
               results = proxy.Offset(sr, inGeometries, (double)offsetDistance, offsetUnit,
-                                    (esriGeometryOffsetEnum)offsetHow, bevelRatio, simplyResult);
+                                    (esriGeometryOffsetEnum)offsetHow, bevelRatio, simplifyResult);
             }
           }
           catch (MatchingETagException mEx)

@@ -560,19 +560,19 @@ public class Modules_Services_ServiceWizard : ManagerWebPage, System.Web.Session
         if (!string.IsNullOrEmpty(newExtName))
         {
             IExtensionInfo newExt = CurrentService.FindExtensionByName(newExtName);
-            ExtensionPropertiesMessage mesage = extMgr.GetExtensionPropertyPanelHTML(newExt, newExtEnabled,
+            ExtensionPropertiesMessage message = extMgr.GetExtensionPropertyPanelHTML(newExt, newExtEnabled,
                 servicesroot, serviceInfoName, serviceType);
-            string html = mesage.html;
+            string html = message.html;
 
             //Pass the control html and the cooresponding Javascript.
             btn.CallbackResults.Add(new CallbackResult("div",
                 "ExtensionPropertyPage", "innercontent", html));
 
             btn.CallbackResults.Add(new CallbackResult(null,
-                null, "javascript", mesage.javascript));
+                null, "javascript", message.javascript));
 
             // Store the ids to monitor for the suggested service name.
-            string idArrayToMonitorAsJSON = serializer.Serialize(mesage.ids);
+            string idArrayToMonitorAsJSON = serializer.Serialize(message.ids);
             idsToMonitorAsJSON = string.Format("ExtensionConfigurator.IDsToMonitor = {0};",
                             idArrayToMonitorAsJSON);
         }
