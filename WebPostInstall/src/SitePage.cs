@@ -85,7 +85,7 @@ namespace WebPostInstall
                         // Each entry must be a KeyValuePair<string, string> of instance name and
                         // port, or this cast throws.
                         KeyValuePair<string, string> pair = (KeyValuePair<string, string>)this.arcGISInstances[j];
-                        port = (string)pair.Value;
+                        port = pair.Value;
                         // A site whose port matches several instances gets one row per instance.
                         if (port.Equals(webSite.Port))
                         {

@@ -48,7 +48,7 @@ namespace ESRI.ArcGIS.REST.GeometryServer
       WriteLine("<tr>");
       WriteLine(string.Format("<td>{0}</td>", GetString("Rest_OffsetUnitLabel")));
       WriteLine(string.Format("<td><input type=\"text\" name=\"offsetUnit\" value=\"{0}\" /></td>",
-          (handler.OffsetUnit == null) ? "" : ((int)handler.OffsetUnit.WKID).ToString()));
+          (handler.OffsetUnit == null) ? "" : handler.OffsetUnit.WKID.ToString()));
       WriteLine("</tr>");
       // The same strings serve as both option values and labels.
       string[] offsetHows = { "esriGeometryOffsetMitered", "esriGeometryOffsetBevelled", "esriGeometryOffsetRounded" };

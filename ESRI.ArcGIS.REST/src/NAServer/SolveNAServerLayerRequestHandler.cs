@@ -265,7 +265,7 @@ namespace ESRI.ArcGIS.REST.NAServer
                 string ignoreInvalidLocations = GetParm(parameter);
                 if (!string.IsNullOrEmpty(ignoreInvalidLocations))
                 {
-                    solverParams.IgnoreInvalidLocations = bool.Parse((string)ignoreInvalidLocations);
+                    solverParams.IgnoreInvalidLocations = bool.Parse(ignoreInvalidLocations);
                 }
                 parameter = "accumulateAttributeNames";
                 string param = GetParm(parameter);
@@ -314,13 +314,13 @@ namespace ESRI.ArcGIS.REST.NAServer
                 param = GetParm(parameter);
                 if (!string.IsNullOrEmpty(param))
                 {
-                    solverParams.UseHierarchy = bool.Parse((string)param);
+                    solverParams.UseHierarchy = bool.Parse(param);
                 }
                 parameter = "outputGeometryPrecision";
                 param = GetParm(parameter);
                 if (!string.IsNullOrEmpty(param))
                 {
-                    solverParams.OutputGeometryPrecision = double.Parse((string)param);
+                    solverParams.OutputGeometryPrecision = double.Parse(param);
                     
                     parameter = "outputGeometryPrecisionUnits";
                     string units = GetParm(parameter);
@@ -704,11 +704,11 @@ namespace ESRI.ArcGIS.REST.NAServer
             PropertySetProperty[] retval = new PropertySetProperty[2];
             retval[0] = new PropertySetProperty();
             retval[0].Key = "X";
-            retval[0].Value = (double)Double.Parse(x);
+            retval[0].Value = Double.Parse(x);
 
             retval[1] = new PropertySetProperty();
             retval[1].Key = "Y";
-            retval[1].Value = (double)Double.Parse(y);
+            retval[1].Value = Double.Parse(y);
             
             return retval;
         }
