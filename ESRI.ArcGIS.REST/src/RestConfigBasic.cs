@@ -220,7 +220,7 @@ namespace ESRI.ArcGIS.REST
             }
         }
 
-        private int period = 60;
+        private int period = Constants.DefaultCachePeriod;
         [XmlElement]
         public int Period 
         {

@@ -157,8 +157,8 @@ namespace ESRI.ArcGIS.REST.ImageServer
       : base(context, folder, imageServiceName)
     {
       // Default 400x400; GetImageResult overwrites these from size or the default constants.
-      geoImageDesc.Width = 400;
-      geoImageDesc.Height = 400;
+      geoImageDesc.Width = defaultWidth;
+      geoImageDesc.Height = defaultHeight;
       pixelType = ImageServiceInfo.PixelType;
       imageFormats = new List<string>();
       imageFormats.AddRange(new string[] { "png", "png8", "png24", "jpg", "bmp", "gif", "tiff", "jpgpng" });

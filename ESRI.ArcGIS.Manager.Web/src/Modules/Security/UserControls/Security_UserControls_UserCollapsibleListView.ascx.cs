@@ -203,7 +203,7 @@ public partial class Security_UserControls_UserCollapsibleListView : System.Web.
         int totalCount = 0;               
         // A null list signals an error, so the add and search controls are disabled; an empty list
         // is still bound normally.
-        List<SecurityUser> users = GetPagedListOfUsers(10, 0, "*", ref totalCount);
+        List<SecurityUser> users = GetPagedListOfUsers(PageSize, 0, "*", ref totalCount);
         bool hasMorePages = (users != null);
         if (!hasMorePages) //error condition
         {
