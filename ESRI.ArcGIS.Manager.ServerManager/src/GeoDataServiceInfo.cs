@@ -80,7 +80,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 
             OutputDir = "::use_first";
 
-            //background processing never occurs on this server type[BUG-000059951]
+            //background processing never occurs on this server type
             ServiceKeepAliveInterval = -1;
 
         }

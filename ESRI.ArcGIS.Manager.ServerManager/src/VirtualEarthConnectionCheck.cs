@@ -14,8 +14,6 @@ namespace ESRI.ArcGIS.Manager.ServerManager
     /// Checks to see if the Virtual Earth connection exists in the arcgis connections file.
     /// This class is only use to try and fix the error in V2.2 where the VE data source was not being
     /// saved correctly.
-    /// 
-    /// Bug CR263170
     /// </summary>
     public class VirtualEarthConnectionCheck : IModuleLogInActions
     {

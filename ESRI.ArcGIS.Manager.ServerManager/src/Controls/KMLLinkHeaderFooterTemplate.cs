@@ -169,7 +169,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager.Controls
             int startEntries = (_PageNumber * _PageSize) + 1;
             int lastEntry = (startEntries + _PageSize) - 1;
 
-            // do not display an entry number larger than the number of total items - BUG:NIMS037175
+            // do not display an entry number larger than the number of total items
             lastEntry = (lastEntry > _TotalItems) ? _TotalItems : lastEntry;
 
             // The "of" text is argument 3 but sits between the two numbers, so the arguments are
