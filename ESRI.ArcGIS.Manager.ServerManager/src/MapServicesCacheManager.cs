@@ -164,7 +164,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 			IMapServerInit2 mapServerInit2 = null;
 			IMapServerObjects mapServerObjects = null;
 			IMapCookerX m_mapCooker = null;
-			IMapCooker m_pMapCooker2 = null;
+			IMapCooker mapCooker = null;
 			ITiledMapServer2 m_tiledMapServer2 = null;
 			ILODInfo pLODInfo = null;
 
@@ -219,13 +219,13 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 						//  Initialize the Map Cooker with the Map Name and the Map Cache Directory
 						m_mapCooker.ConnectX(m_sMapCacheDirectory, pMapName, m_mapServer);
 
-						m_pMapCooker2 = m_mapCooker as IMapCooker;
+						mapCooker = m_mapCooker as IMapCooker;
 
-						if (m_pMapCooker2 != null)
+						if (mapCooker != null)
 						{
 							// GetDomain returns xmin, xmax, ymin, ymax, so the out order here maps
 							// them to upper-left and lower-right corners.
-							m_pMapCooker2.TileCacheInfo.SpatialReference.GetDomain(
+							mapCooker.TileCacheInfo.SpatialReference.GetDomain(
 								out upperLeftX, out lowerRightX,
 								out lowerRightY, out upperLeftY);
 							// A NaN domain leaves the tile origin at the default of the new
@@ -295,12 +295,12 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 					}
 					
 					//  Get all the cache storage information
-					ITiledMapServer3 ttilmapserver3 = m_mapServer as ITiledMapServer3;
+					ITiledMapServer3 tiledMapServer3 = m_mapServer as ITiledMapServer3;
 					// Storage info is read through ITiledMapServer3, guarded by the
 					// ITiledMapServer2 check above.
 					if (m_tiledMapServer2 != null)
 					{
-						m_cacheStorageInfo = ttilmapserver3.GetCacheStorageInfo(pMapName);	
+						m_cacheStorageInfo = tiledMapServer3.GetCacheStorageInfo(pMapName);	
 						if (m_cacheStorageInfo != null)
 						{
 							ts.CacheStorageInfo = ConvertCacheStorageInfo(m_cacheStorageInfo);
@@ -330,7 +330,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 				ReleaseComObject(mapServerInit2);
 				ReleaseComObject(mapServerObjects);
 				ReleaseComObject(m_mapCooker);
-				ReleaseComObject(m_pMapCooker2);
+				ReleaseComObject(mapCooker);
 				ReleaseComObject(m_tiledMapServer2);
 				ReleaseComObject(pLODInfo);
 			}
@@ -887,7 +887,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 			ESRI.ArcGIS.Carto.ITileCacheInfo m_tileCacheInfo = null;
 			ILODInfos pLODInfos = null;
 			ILODInfo pLODInfo = null;
-			IMapCookerX m_pMapCookerX = null;
+			IMapCookerX mapCookerX = null;
 
 			try 
 			{
@@ -908,11 +908,11 @@ namespace ESRI.ArcGIS.Manager.ServerManager
 
 				if (m_mapServerObjects == null)
 				{
-					m_pMapCookerX = m_context.CreateObject("esriCartoX.MapCookerX") as IMapCookerX;
+					mapCookerX = m_context.CreateObject("esriCartoX.MapCookerX") as IMapCookerX;
 
-					m_pMapCookerX.ConnectX(m_cacheDir, mapName, m_mapServer);
+					mapCookerX.ConnectX(m_cacheDir, mapName, m_mapServer);
 
-					m_mapCooker = m_pMapCookerX as IMapCooker;
+					m_mapCooker = mapCookerX as IMapCooker;
 					
 					//  Calling IMapCooker::SetDefaultLODInfos will
 					//  set the specified number of levels in the TileCacheInfo,
@@ -986,7 +986,7 @@ namespace ESRI.ArcGIS.Manager.ServerManager
                 ReleaseComObject(pLODInfos);
                 ReleaseComObject(m_tileCacheInfo);
                 ReleaseComObject(m_mapCooker);
-                ReleaseComObject(m_pMapCookerX);
+                ReleaseComObject(mapCookerX);
                 ReleaseComObject(m_pMap);
                 ReleaseComObject(m_mapServerObjects);
                 ReleaseComObject(m_mapServer);

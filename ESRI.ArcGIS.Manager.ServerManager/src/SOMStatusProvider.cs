@@ -43,8 +43,8 @@ namespace ESRI.ArcGIS.Manager.ServerManager
             ESRI.ArcGIS.Manager.Framework.ServerLevel level = ESRI.ArcGIS.Manager.Framework.ServerLevel.Undefined;
             try
             {
-                IArcGISServerManager soapsrvr = ServerManagerFactory.GetArcGISServerManager();
-                string somlevel = soapsrvr.GetServerLevel();
+                IArcGISServerManager serverManager = ServerManagerFactory.GetArcGISServerManager();
+                string somlevel = serverManager.GetServerLevel();
                 // Enum.Parse throws on a name the enum does not define. That lands in the catch,
                 // so the result stays Undefined.
                 level = (ESRI.ArcGIS.Manager.Framework.ServerLevel)Enum.Parse(typeof(ESRI.ArcGIS.Manager.Framework.ServerLevel), somlevel);
@@ -64,8 +64,8 @@ namespace ESRI.ArcGIS.Manager.ServerManager
             ESRI.ArcGIS.Manager.Framework.ServerEdition somValue = ESRI.ArcGIS.Manager.Framework.ServerEdition.Undefined;
             try
             {
-                IArcGISServerManager soapsrvr = ServerManagerFactory.GetArcGISServerManager(); 
-                string somedition = soapsrvr.GetServerEdition();
+                IArcGISServerManager serverManager = ServerManagerFactory.GetArcGISServerManager(); 
+                string somedition = serverManager.GetServerEdition();
                 // An unknown or missing edition name also falls back to Undefined.
                 somValue = (ESRI.ArcGIS.Manager.Framework.ServerEdition)Enum.Parse(typeof(ESRI.ArcGIS.Manager.Framework.ServerEdition), somedition);
             }
@@ -80,18 +80,18 @@ namespace ESRI.ArcGIS.Manager.ServerManager
         /// <returns></returns>
         public string GetServerLogPath()
         {
-            string strretVal = string.Empty;
+            string logPath = string.Empty;
             try
             {
                 IArcGISServerManager mgr = ServerManagerFactory.GetArcGISServerManager();
                 // Any failure, including a null LogPath, yields an empty string instead of an
                 // exception.
-                strretVal = mgr.GetServerInfo().LogPath.ToString() ;
+                logPath = mgr.GetServerInfo().LogPath.ToString() ;
             }
             catch
             {
             }
-            return strretVal;
+            return logPath;
         }
         
         /// <summary>
@@ -100,15 +100,15 @@ namespace ESRI.ArcGIS.Manager.ServerManager
         /// <returns></returns>
         public string GetSOMStartUpTime()
         {
-            string strretVal = string.Empty;
+            string startTime = string.Empty;
             try
             {
-                strretVal = SOMStatusProviderFactory.GetSOMStatus().StartTime.ToString();
+                startTime = SOMStatusProviderFactory.GetSOMStatus().StartTime.ToString();
             }
             catch
             {
             }
-            return strretVal;
+            return startTime;
         }
 
         #endregion

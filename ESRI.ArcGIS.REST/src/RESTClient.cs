@@ -19,7 +19,7 @@ namespace ESRI.ArcGIS.REST
     internal class RecordSetInfo
     {
         internal Fields fields;
-        internal List<int> selectedAtrributeFieldIndices;
+        internal List<int> attributeFieldIndices;
         internal int geometryFieldIndex;
         internal int rasterFieldIndex;
         internal int objectIDFieldIndex;
@@ -37,7 +37,7 @@ namespace ESRI.ArcGIS.REST
             fields = recordSet.Fields;
             Field[] fieldArray = fields.FieldArray;
             fieldNames = new string[fieldArray.Length];
-            selectedAtrributeFieldIndices = new List<int>(fieldArray.Length);
+            attributeFieldIndices = new List<int>(fieldArray.Length);
             for (int i = 0; i < fieldArray.Length; i++)
             {
                 fieldNames[i] = fieldArray[i].Name;
@@ -52,7 +52,7 @@ namespace ESRI.ArcGIS.REST
                 {
                         // Every non-geometry field counts as an attribute, including the OID and
                         // raster fields.
-                        selectedAtrributeFieldIndices.Add(i);
+                        attributeFieldIndices.Add(i);
                         if (fieldArray[i].Type == esriFieldType.esriFieldTypeOID)
                         {
                             objectIDFieldIndex = i;

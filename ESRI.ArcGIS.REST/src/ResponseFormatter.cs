@@ -130,11 +130,11 @@ namespace ESRI.ArcGIS.REST
                 Context.Response.Filter = new GZipStream(Context.Response.Filter, CompressionMode.Compress);
             }
             // A JSONP callback takes precedence: CallbackHtml is used only when Callback is empty.
-            bool noHeader = !string.IsNullOrEmpty(Handler.Callback);
-            bool noHeaderHtml = (!noHeader && IsSafeElementName(Handler.CallbackHtml));
+            bool hasCallback = !string.IsNullOrEmpty(Handler.Callback);
+            bool hasCallbackHtml = (!hasCallback && IsSafeElementName(Handler.CallbackHtml));
             try
             {
-                if (noHeaderHtml == true)
+                if (hasCallbackHtml == true)
                 {
                     Context.Response.ContentType = "text/html;charset=utf-8";
                 }
@@ -142,11 +142,11 @@ namespace ESRI.ArcGIS.REST
                 {
                     Context.Response.ContentType = "text/plain;charset=utf-8";
                 }
-                if (noHeader == true)
+                if (hasCallback == true)
                 {
                     Context.Response.Write(RestUtils.EncodeHtml(Handler.Callback) + "(");
                 }
-                else if (noHeaderHtml == true)
+                else if (hasCallbackHtml == true)
                 {
                     Context.Response.Write(string.Format("<html><body><{0}>", RestUtils.EncodeHtml(Handler.CallbackHtml)));
                 }
@@ -182,11 +182,11 @@ namespace ESRI.ArcGIS.REST
             }
             // The closing wrapper is written on every path, including after WriteErrors or
             // WriteException cleared the response and wrote a new opening wrapper.
-            if (noHeader == true)
+            if (hasCallback == true)
             {
                 Context.Response.Write(");");
             }
-            else if (noHeaderHtml == true)
+            else if (hasCallbackHtml == true)
             {
                 Context.Response.Write(string.Format("</{0}></body></html>", RestUtils.EncodeHtml(Handler.CallbackHtml)));
             }

@@ -182,17 +182,17 @@ namespace ESRI.ArcGIS.REST
 
             // otherwise checking the url agains rest service types
             // like, MapServer, FeatureServer, LinearReferenceServer etc
-            bool flg = false;
+            bool isServiceUrl = false;
             // Dotted URLs count as REST only when they contain a known service type name.
             foreach (string serviceType in Constants.ServiceTypes)
             {
                 if (url.Contains(serviceType))
                 {
-                    flg = true;
+                    isServiceUrl = true;
                     break;
                 }
             }
-            return flg;
+            return isServiceUrl;
         }
 
         void IHttpModule.Dispose()

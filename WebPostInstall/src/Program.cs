@@ -121,15 +121,15 @@ namespace WebPostInstall
                                 return;
                             }
                         }
-                        WPISilentConfig wpiSIL = new WPISilentConfig();
-                        wpiSIL.Port = instancePort;
+                        WPISilentConfig silentConfig = new WPISilentConfig();
+                        silentConfig.Port = instancePort;
                         if (!String.IsNullOrEmpty(instanceVirtualDir))
                         {
                             // This is set only when a virtual directory was given, and always
                             // before Configure runs.
                             Util.RemoteWebSiteDirectory = instanceVirtualDir;
                         }
-                        if (wpiSIL.Configure(serverMachine, instanceName, computerName, userName, userPass, domainName, instancePort))
+                        if (silentConfig.Configure(serverMachine, instanceName, computerName, userName, userPass, domainName, instancePort))
                         {
                             // Log Success Message
                             WriteEventLog(String.Format(Resources.WebPostInstallCompletedSuccessfullyCreatingInstance, instanceName, computerName));
@@ -178,14 +178,14 @@ namespace WebPostInstall
         /// </summary>
         private static void WriteEventLog(String message)
         {
-            String sCaption = Resources.ArcGISServerWPI;
-            if (!EventLog.SourceExists(sCaption))
+            String eventSource = Resources.ArcGISServerWPI;
+            if (!EventLog.SourceExists(eventSource))
             {
-                EventLog.CreateEventSource(sCaption, Resources.Application);
+                EventLog.CreateEventSource(eventSource, Resources.Application);
             }
 
             EventLog wpiLog = new EventLog();
-            wpiLog.Source = sCaption;
+            wpiLog.Source = eventSource;
 
             wpiLog.WriteEntry(message);
         }

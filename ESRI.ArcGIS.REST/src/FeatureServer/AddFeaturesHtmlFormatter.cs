@@ -112,17 +112,15 @@ namespace ESRI.ArcGIS.REST.FeatureServer
       }
       else
       {
-        // Despite its name, this flag is true after the first item, so break lines go between
-        // results and never before the first.
-        bool first = false;
+        bool afterFirst = false;
         foreach (EditResult editResult in editResults)
         {
-          if (first)
+          if (afterFirst)
           {
             html.WriteBreakingLine();
             html.WriteBreakingLine();
           }
-          first = true;
+          afterFirst = true;
           WriteEditResult(html, editResult, parentURL);
         }
       }

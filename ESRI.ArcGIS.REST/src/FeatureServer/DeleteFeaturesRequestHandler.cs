@@ -144,20 +144,20 @@ namespace ESRI.ArcGIS.REST.FeatureServer
           return;
 
         SpatialReference layerSR = featLayer.SpatialReference;
-        SpatialReference meSR = (this.inSR != null) ? this.inSR : layerSR;
+        SpatialReference geometrySR = (this.inSR != null) ? this.inSR : layerSR;
         // An unknown input coordinate system falls back to the layer's spatial reference, as does
         // an omitted inSR.
-        if (meSR is UnknownCoordinateSystem)
-          meSR = layerSR;  // Treat unknown as featLayer spatial reference.
+        if (geometrySR is UnknownCoordinateSystem)
+          geometrySR = layerSR;  // Treat unknown as featLayer spatial reference.
 
         // Get the InGeometry
-        inGeometry = GetGeometry(inGeometryStr, inGeometryType, usingBbox, meSR);
+        inGeometry = GetGeometry(inGeometryStr, inGeometryType, usingBbox, geometrySR);
       }
       catch
       {
         // Any parse failure is recorded as an invalid geometry parameter instead of being thrown.
-        string s0 = string.Format(GetString("Rest_ParamInvalid"), "geometry");
-        this.Errors.Add(s0);
+        string message = string.Format(GetString("Rest_ParamInvalid"), "geometry");
+        this.Errors.Add(message);
         Errors.ErrorSummary = GetString("Rest_CanNotPerformDelete");
       }
     }

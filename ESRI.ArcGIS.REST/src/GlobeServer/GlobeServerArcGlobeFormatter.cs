@@ -185,24 +185,24 @@ namespace ESRI.ArcGIS.REST.GlobeServer
                         // or if requesting a Group Layer
 
                         GlobeLayerInfo[] infos = linfo == null ? GetRecursiveSubLayerInfos(-1) : GetRecursiveSubLayerInfos(linfo.LayerID);
-                        IGroupLayer glayer = (IGroupLayer)serverContext.CreateObject("esriCarto.GroupLayer.1");
+                        IGroupLayer groupLayer = (IGroupLayer)serverContext.CreateObject("esriCarto.GroupLayer.1");
                         foreach (GlobeLayerInfo info in infos)
                         {
                             if (!info.IsComposite)
                             {
-                                IGlobeServerLayer slay = (IGlobeServerLayer)serverContext.CreateObject("esriGlobeCore.GlobeServerLayer.1");
-                                slay.ServerConnect(serverObjectName, globeServer, info.Name, info.LayerID);
+                                IGlobeServerLayer serverLayer = (IGlobeServerLayer)serverContext.CreateObject("esriGlobeCore.GlobeServerLayer.1");
+                                serverLayer.ServerConnect(serverObjectName, globeServer, info.Name, info.LayerID);
 
-                                glayer.Add(slay as ILayer);
+                                groupLayer.Add(serverLayer as ILayer);
                             }
                         }
-                        layer = glayer;
+                        layer = groupLayer;
                     }
                     else
                     {
-                        IGlobeServerLayer slay = (IGlobeServerLayer)serverContext.CreateObject("esriGlobeCore.GlobeServerLayer.1");
-                        slay.ServerConnect(serverObjectName, globeServer, linfo.Name, linfo.LayerID);
-                        layer = slay as ILayer;
+                        IGlobeServerLayer serverLayer = (IGlobeServerLayer)serverContext.CreateObject("esriGlobeCore.GlobeServerLayer.1");
+                        serverLayer.ServerConnect(serverObjectName, globeServer, linfo.Name, linfo.LayerID);
+                        layer = serverLayer as ILayer;
                     }
                     if (layer != null)
                     {

@@ -100,7 +100,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
             RecordSetInfo r = new RecordSetInfo(records);
             String[] fieldNames = r.fieldNames;
             // Holds every field, so OBJECTID is removed below to avoid listing it twice.
-            List<int> attributeIndices = r.selectedAtrributeFieldIndices; // will have all fields
+            List<int> attributeIndices = r.attributeFieldIndices; // will have all fields
 
             int objectIDFieldIndex = r.objectIDFieldIndex;
             int geometryFieldIndex = r.geometryFieldIndex;

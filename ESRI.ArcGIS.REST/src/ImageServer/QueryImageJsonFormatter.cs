@@ -70,7 +70,7 @@ namespace ESRI.ArcGIS.REST.ImageServer
                         RecordSetInfo osInfo = new RecordSetInfo(recordSet);
                         records = recordSet.Records;
                         fieldNames = osInfo.fieldNames;
-                        fieldIndices = osInfo.selectedAtrributeFieldIndices;
+                        fieldIndices = osInfo.attributeFieldIndices;
 
                         using (JsonWriter json = GetJsonWriter())
                         {

@@ -69,8 +69,8 @@ namespace ESRI.ArcGIS.REST.SOE
                 form.submit();
             }";
 
-    string jScriptew = editableTable + submitForm + actionForm + submitForm2;
-    WriteLine(jScriptew);
+    string script = editableTable + submitForm + actionForm + submitForm2;
+    WriteLine(script);
     WriteLine(@"</script>");
     }
 

@@ -326,7 +326,7 @@ public class GISServer_Directories : ManagerWebPage
 
         return cb;
     }
-    private List<T> GetPagedListOfDirectories<T>(T[] dires, int pageSize, int pageNum)
+    private List<T> GetPagedListOfDirectories<T>(T[] directories, int pageSize, int pageNum)
     {
         List<T> pagedDirs = new List<T>();
         // pageNum is zero-based: page 0 covers indices 0 to 19 and page 2 covers 40 to 59. The
@@ -334,10 +334,10 @@ public class GISServer_Directories : ManagerWebPage
         // page returns an empty list.
         int startIndex = pageNum * pageSize;
         int endIndex = startIndex + pageSize;
-        int totalDirs = dires.Length;
+        int totalDirs = directories.Length;
         for (int i = startIndex; i < endIndex && i < totalDirs; i++)
         {
-            pagedDirs.Add(dires[i]);
+            pagedDirs.Add(directories[i]);
         }
         return pagedDirs;
     }

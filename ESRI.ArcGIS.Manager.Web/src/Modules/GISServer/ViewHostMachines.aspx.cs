@@ -50,11 +50,7 @@ public partial class GISServer_ViewHostMachines : ManagerWebPage
 
     protected void Page_PreRender(object sender, EventArgs e)
     {
-        // Despite its name this flag starts as IsPostBack and is later reused to hold whether a
-        // registered host was found.
-        bool isCallback = IsPostBack;
-
-        if (!isCallback)
+        if (!IsPostBack)
         {
             // These message strings go to the client only on the first request; callbacks rely on
             // the values already set in the browser.
@@ -77,8 +73,7 @@ public partial class GISServer_ViewHostMachines : ManagerWebPage
             IImageServerHost imageserver = imgServerManager.GetRegisteredImageServerHostDetails();
             // The ImageServer object and the registered flag are emitted only when a host is
             // registered, so the client must treat their absence as unregistered.
-            isCallback = imageserver != null;
-            if (isCallback)
+            if (imageserver != null)
             {
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 string strImageServer = serializer.Serialize(imageserver);
@@ -94,8 +89,7 @@ public partial class GISServer_ViewHostMachines : ManagerWebPage
             // whole into the page script, so every property of the returned object reaches the
             // client.
             IJPIPServerHost jpipserver = imgServerManager.GetRegisteredJPIPServerHostDetails();
-            isCallback = jpipserver != null;
-            if (isCallback)
+            if (jpipserver != null)
             {
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 string strJPIPServer = serializer.Serialize(jpipserver);

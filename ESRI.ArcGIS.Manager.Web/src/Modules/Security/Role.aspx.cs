@@ -397,9 +397,9 @@ public partial class Security_Role : ManagerWebPage
       {
         // Unlike UpdateRole, empty entries are kept here, so a trailing comma passes an empty user
         // name to the provider.
-        string[] lb2Values = listBox2Values.Value.Split(',');
+        string[] assignedUserNames = listBox2Values.Value.Split(',');
         List<string> lb2List = new List<string>();
-        foreach (string lb2Value in lb2Values)
+        foreach (string lb2Value in assignedUserNames)
         {
           lb2List.Add(lb2Value);
         }

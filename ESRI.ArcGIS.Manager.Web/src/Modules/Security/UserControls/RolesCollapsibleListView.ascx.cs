@@ -189,7 +189,7 @@ public partial class Security_UserControls_RolesCollapsibleListView : System.Web
         if (roles == null)
             return cbResult;
             
-        bool hasPreviousPage = TotalRecords == 0 ? false : true;
+        bool hasRoles = TotalRecords == 0 ? false : true;
         int upperbound = (int)TotalRecords;
         // Rounds the page count up. For example, 23 matches at 10 per page give 2 full pages plus
         // 1, so 3 pages; 20 matches give exactly 2.
@@ -201,8 +201,8 @@ public partial class Security_UserControls_RolesCollapsibleListView : System.Web
         Repeater RoleListRepeat = new Repeater();
         RoleListRepeat.DataSource = roles;
         RoleListRepeat.ItemTemplate = new RoleListItemTemplate(roles, m_domain);
-        RoleListRepeat.HeaderTemplate = new RolesListItemHeaderFooterTemplate(hasPreviousPage,pageNumber,maxpage,PageSize, TotalRecords, true);
-        RoleListRepeat.FooterTemplate = new RolesListItemHeaderFooterTemplate(hasPreviousPage, pageNumber, maxpage, PageSize, TotalRecords, false);
+        RoleListRepeat.HeaderTemplate = new RolesListItemHeaderFooterTemplate(hasRoles,pageNumber,maxpage,PageSize, TotalRecords, true);
+        RoleListRepeat.FooterTemplate = new RolesListItemHeaderFooterTemplate(hasRoles, pageNumber, maxpage, PageSize, TotalRecords, false);
         RoleListRepeat.DataBind();
 
         // get the HTML for the results
@@ -236,7 +236,7 @@ public partial class Security_UserControls_RolesCollapsibleListView : System.Web
         }
         cmdBar.Visible = true;
 
-        bool hasPreviousPage = TotalRecords == 0 ? false : true;
+        bool hasRoles = TotalRecords == 0 ? false : true;
         int upperbound = (int)TotalRecords;
         int maxpage = upperbound/PageSize;
         maxpage = (upperbound % PageSize) == 0 ? maxpage : maxpage + 1;
@@ -247,8 +247,8 @@ public partial class Security_UserControls_RolesCollapsibleListView : System.Web
 
         dtlRoles.DataSource = roles;
         dtlRoles.ItemTemplate = new RoleListItemTemplate(roles, m_domain);
-        dtlRoles.HeaderTemplate = new RolesListItemHeaderFooterTemplate(hasPreviousPage, 0, maxpage, PageSize, TotalRecords, true);
-        dtlRoles.FooterTemplate = new RolesListItemHeaderFooterTemplate(hasPreviousPage, 0, maxpage, PageSize, TotalRecords, false);
+        dtlRoles.HeaderTemplate = new RolesListItemHeaderFooterTemplate(hasRoles, 0, maxpage, PageSize, TotalRecords, true);
+        dtlRoles.FooterTemplate = new RolesListItemHeaderFooterTemplate(hasRoles, 0, maxpage, PageSize, TotalRecords, false);
         dtlRoles.DataBind();
         
     }

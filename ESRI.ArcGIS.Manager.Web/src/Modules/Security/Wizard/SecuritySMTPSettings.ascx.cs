@@ -23,9 +23,9 @@ public partial class Modules_Security_Wizard_SecuritySMTPSettings : System.Web.U
             {
                 // Uses the key "ClientIDs" like the other wizard controls; that works because the
                 // type passed in (this control's type) is different for each.
-                string arrCriteria3 = "SecurityWizard.btnTestClientID = '{0}';";
-                string script3 = string.Format(arrCriteria3, btnTestCB.ClientID);
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "ClientIDs", script3, true);
+                string clientIdsScriptFormat = "SecurityWizard.btnTestClientID = '{0}';";
+                string clientIdsScript = string.Format(clientIdsScriptFormat, btnTestCB.ClientID);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "ClientIDs", clientIdsScript, true);
             }
         }
 

@@ -22,8 +22,8 @@ public partial class Modules_Security_Wizard_SecuritySQLSettings : System.Web.UI
         {
             if (!Page.IsCallback && !ScriptManager.GetCurrent(Page).IsInAsyncPostBack)
             {
-                string arrCriteria = "SecurityWizard.btnConnectServerClientID = '{0}';";
-                string script = string.Format(arrCriteria, btnConnectServer.ClientID);
+                string clientIdsScriptFormat = "SecurityWizard.btnConnectServerClientID = '{0}';";
+                string script = string.Format(clientIdsScriptFormat, btnConnectServer.ClientID);
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "ClientIDs", script, true);
             }
         }

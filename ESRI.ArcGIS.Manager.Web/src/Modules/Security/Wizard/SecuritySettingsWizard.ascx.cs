@@ -48,7 +48,7 @@ public partial class Modules_Security_Wizard_SecuritySettingsWizard : System.Web
                // literal.
                string securityinfo = settings.ToJSON();
 
-               string arrCriteria = @"SecurityWizard.btnLaunchSecuritySettingsWizardClientID = '{0}';
+               string clientIdsScriptFormat = @"SecurityWizard.btnLaunchSecuritySettingsWizardClientID = '{0}';
                                          SecurityWizard.btnPreviousClientID = '{1}';
                                          SecurityWizard.btnNextClientID = '{2}';
                                          SecurityWizard.btnFinishClientID = '{3}';
@@ -57,14 +57,14 @@ public partial class Modules_Security_Wizard_SecuritySettingsWizard : System.Web
                                          SecurityWizard.btnLaunchUnAuthorizedDialogClientID = '{6}';
                                          SecurityWizard.SecurityInfo = {7};";
                object[] args = new object[8] { btnLaunchSecuritySettingsWizard.ClientID, btnPrevious.ClientID, btnNext.ClientID, btnFinish.ClientID, btnCancel.ClientID, btnFinishWizard.ClientID, btnLaunchUnAuthorizedDialog.ClientID, securityinfo };
-               string script = string.Format(arrCriteria, args);
+               string script = string.Format(clientIdsScriptFormat, args);
 
                // Each startup script uses its own key ("ClientIDs", "HeaderTitles", "ErrorMsgs");
                // registering a second script under the same type and key would be ignored.
                ScriptManager.RegisterStartupScript(this, this.GetType(), "ClientIDs", script, true);
 
 
-               string arrCriteria2 = @"SecurityWizard.Page0Header = '{0}';
+               string headerTitlesScriptFormat = @"SecurityWizard.Page0Header = '{0}';
                                          SecurityWizard.Page1Header = '{1}';
                                          SecurityWizard.Page2Header = '{2}';
                                          SecurityWizard.Page3Header = '{3}';
@@ -72,10 +72,10 @@ public partial class Modules_Security_Wizard_SecuritySettingsWizard : System.Web
                                          SecurityWizard.Page5Header = '{5}';
                                          SecurityWizard.PageHeader = '{6}';";
 
-               // The order must match Page0Header to PageHeader in arrCriteria2. These resource
-               // strings go inside single quotes without MakeStringJavascriptSafe, so a quote in a
-               // translation would break the script.
-               object[] args2 = new object[7] { ManagerResources.SecuritySettingsUserStoreHeader, 
+               // The order must match Page0Header to PageHeader in headerTitlesScriptFormat. These
+               // resource strings go inside single quotes without MakeStringJavascriptSafe, so a
+               // quote in a translation would break the script.
+               object[] headerTitles = new object[7] { ManagerResources.SecuritySettingsUserStoreHeader, 
                                                 ManagerResources.SecurityStoreSQLUsersLabel, 
                                                 ManagerResources.SecuritySettingsRoleStoreHeading, 
                                                 ManagerResources.SecurityAuthenticationSettingsHeader, 
@@ -83,14 +83,14 @@ public partial class Modules_Security_Wizard_SecuritySettingsWizard : System.Web
                                                 ManagerResources.SecurityStoreSQLRolesLabel, 
                                                 ManagerResources.SecuritySettingsHeader };
 
-               string script2 = string.Format(arrCriteria2, args2);
+               string headerTitlesScript = string.Format(headerTitlesScriptFormat, headerTitles);
 
-               ScriptManager.RegisterStartupScript(this, this.GetType(), "HeaderTitles", script2, true);
+               ScriptManager.RegisterStartupScript(this, this.GetType(), "HeaderTitles", headerTitlesScript, true);
 
-               string arrCriteria3 = "SecurityWizard.InvalidUser = '{0}';";
-               string script3 = string.Format(arrCriteria3, ManagerResources.InvalidUser);
+               string errorMessagesScriptFormat = "SecurityWizard.InvalidUser = '{0}';";
+               string errorMessagesScript = string.Format(errorMessagesScriptFormat, ManagerResources.InvalidUser);
 
-               ScriptManager.RegisterStartupScript(this, this.GetType(), "ErrorMsgs", script3, true);
+               ScriptManager.RegisterStartupScript(this, this.GetType(), "ErrorMsgs", errorMessagesScript, true);
            }
         }
 

@@ -65,7 +65,7 @@ public partial class Applications_CreateKML_ExtendedOptions : System.Web.UI.User
             // Each placeholder becomes a global script variable holding the rendered client id of
             // one control, so the client script can find these controls whatever naming container
             // prefixes them.
-            string kmlOptionsxIds = @"var txtTimeHourID = '{0}';
+            string clientIdsScriptFormat = @"var txtTimeHourID = '{0}';
                                   var txtTimeMinsID = '{1}';
                                   var txtTimeSecsID = '{2}';
                                   var txtViewHourID = '{3}';
@@ -81,7 +81,7 @@ public partial class Applications_CreateKML_ExtendedOptions : System.Web.UI.User
 
             // The argument order must match the placeholder numbers above; swapping two arguments
             // silently points a script variable at the wrong control.
-            string clientids = String.Format(kmlOptionsxIds, this.txtTimeHour.ClientID,
+            string clientids = String.Format(clientIdsScriptFormat, this.txtTimeHour.ClientID,
                                                             this.txtTimeMins.ClientID,
                                                             this.txtTimeSecs.ClientID,
                                                              this.txtViewHour.ClientID,
