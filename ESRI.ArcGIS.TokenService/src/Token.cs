@@ -117,7 +117,11 @@ namespace ESRI.ArcGIS.TokenService
             return false;
         }
 
-        private static bool ReferrerMatches(string referrer, string allowed)
+        /// <summary>
+        /// A referrer matches a token's allowed referrer when it is that URL (scheme left out), a
+        /// path below it, or its bare host. Admin tokens bound to a referrer use the same rule.
+        /// </summary>
+        public static bool ReferrerMatches(string referrer, string allowed)
         {
             Uri refUri;
             if (!Uri.TryCreate(referrer, UriKind.Absolute, out refUri))

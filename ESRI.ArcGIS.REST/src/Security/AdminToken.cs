@@ -119,7 +119,7 @@ namespace ESRI.ArcGIS.REST.Security
                     {
                         string referrer = HttpContext.Current.Request.ServerVariables["HTTP_REFERER"];
                         isValid = (!string.IsNullOrEmpty(referrer) &&
-                            ReferrerMatches(referrer, clientID.Substring("ref.".Length)));
+                            Token.ReferrerMatches(referrer, clientID.Substring("ref.".Length)));
                         if (!(bool)isValid)
                         {
                             throw new RestException("Invalid referer", null, HttpStatusCode.BadRequest);
@@ -165,20 +165,6 @@ namespace ESRI.ArcGIS.REST.Security
                 Logger.Append("Unable to determine if the user is an admin", LogPriority.ERROR);
                 return false;
             }
-        }
-
-        private static bool ReferrerMatches(string referrer, string allowed)
-        {
-            Uri refUri;
-            if (!Uri.TryCreate(referrer, UriKind.Absolute, out refUri))
-                return false;
-            allowed = allowed.ToLower();
-            int scheme = allowed.IndexOf("://");
-            if (scheme >= 0)
-                allowed = allowed.Substring(scheme + 3);
-            allowed = allowed.TrimEnd('/');
-            string target = (refUri.Authority + refUri.AbsolutePath).ToLower();
-            return target == allowed || target.StartsWith(allowed + "/") || refUri.Host.ToLower() == allowed;
         }
 
         private static string GetDateString(string validTokenTime)
