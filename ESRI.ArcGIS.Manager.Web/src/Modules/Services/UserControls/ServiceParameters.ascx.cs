@@ -115,16 +115,10 @@ public partial class Services_UserControls_ServiceParameters : System.Web.UI.Use
         };
 
         for (int i = 0; i < scriptValues.Length; i++)
-            scriptValues[i] = EscapeScriptValue(scriptValues[i]);
+            scriptValues[i] = ESRI.ArcGIS.Manager.Framework.Utility.MakeStringJavascriptSafe(Convert.ToString(scriptValues[i]));
 
         string script = string.Format(scriptFormat, scriptValues);
         Page.ClientScript.RegisterClientScriptBlock(GetType(), "clientID", script, true);
-    }
-
-    private static string EscapeScriptValue(object value)
-    {
-        string text = value == null ? string.Empty : value.ToString();
-        return text.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
     }
 
     /// <summary>
