@@ -209,16 +209,7 @@ public partial class Manager_Framework_Permissions : System.Web.UI.UserControl
                     }
 
                     // Without updateDescendants the check above has already asked for confirmation.
-                    if (updateDescendants || !PermissionStore.CheckForDescendantsWithDifferentPermissions(roleName, site, "*"))
-                    {
-                        PermissionStore.AllowPermission(roleName, site, "*");
-                    }
-                    else
-                    {
-                        // show dialog to confirm we want to update all children
-                        m.CallbackResults.Add(ShowWarning());
-                        return;
-                    }
+                    PermissionStore.AllowPermission(roleName, site, "*");
                 }
 
                 // loop thru the remaining users on the site that do not appear on the assigned role list.
@@ -241,18 +232,9 @@ public partial class Manager_Framework_Permissions : System.Web.UI.UserControl
                     if (roleNames.Contains(roleName))
                         continue; // we already set this user above
 
-                    // deny the user 
-                    if (updateDescendants || !PermissionStore.CheckForDescendantsWithDifferentPermissions(allowedName, site, "*"))
-                    {
-                        PermissionStore.DenyPermission(roleName, site, "*");
-                    }
-                    else
-                    {
-                        // show dialog to confirm we want to update all children
-                        m.CallbackResults.Add(ShowWarning());
-                        // Without updateDescendants the check above has already asked for confirmation.
-                        return;
-                    }
+                    // deny the user; without updateDescendants the check above has already asked
+                    // for confirmation.
+                    PermissionStore.DenyPermission(roleName, site, "*");
                 }
             }
 
