@@ -51,14 +51,14 @@ namespace ESRI.ArcGIS.ADF.ArcGISServer
         }
 
         /// <summary>
-        /// A task by its name or its display name.
+        /// A task by its name.
         /// </summary>
         private XElement Task(string toolName)
         {
             foreach (XElement task in data.Elements("Task"))
             {
                 GPToolInfo info = FromXml<GPToolInfo>(task.Element("GPToolInfo"));
-                if (info.Name == toolName || info.DisplayName == toolName)
+                if (info.Name == toolName)
                     return task;
             }
             throw new ArgumentException("The task " + toolName + " is not in the service " + context.Name + ".");

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
@@ -22,8 +24,10 @@ namespace ESRI.ArcGIS.REST.Tests
         private const string Buffer = "services/GP/Buffer/GPServer/BufferPoints/";
         private const string BufferJob = "services/GP/BufferJob/GPServer/BufferPoints/";
 
-        private static readonly string Points = "Input_Points=" + Uri.EscapeDataString(
-            "{\"features\":[{\"geometry\":{\"x\":10,\"y\":50},\"attributes\":{\"Name\":\"A\"}},{\"geometry\":{\"x\":11,\"y\":51},\"attributes\":{\"Name\":\"B\"}}]}");
+        private const string PointsJson =
+            "{\"features\":[{\"geometry\":{\"x\":10,\"y\":50},\"attributes\":{\"Name\":\"A\"}},{\"geometry\":{\"x\":11,\"y\":51},\"attributes\":{\"Name\":\"B\"}}]}";
+
+        private static readonly string Points = "Input_Points=" + Uri.EscapeDataString(PointsJson);
 
         private static readonly string Km = Distance("1", "esriKilometers");
 
@@ -90,6 +94,37 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Equal("A B", features[0]["attributes"]["Name"] + " " + features[1]["attributes"]["Name"]);
             Assert.Equal(TwoBuffers, (double)result["results"][1]["value"], 0);
             Assert.Equal("Buffered 2 points by 1 Kilometers.", result["messages"][0]["description"]);
+        }
+
+        [Fact]
+        public void ExecuteReadsNoRecordSetFromAnotherServerOnThisMachine()
+        {
+            // The points served on another local port than this web server's.
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/points/";
+            free.Stop();
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                listener.BeginGetContext(result =>
+                {
+                    try
+                    {
+                        HttpListenerContext context = listener.EndGetContext(result);
+                        byte[] data = Encoding.UTF8.GetBytes(PointsJson);
+                        context.Response.OutputStream.Write(data, 0, data.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+                    {
+                    }
+                }, null);
+                string body = host.Send("GET", Buffer + "execute?f=json&Input_Points=" + Uri.EscapeDataString("{\"url\":\"" + url + "\"}") + "&" + Km, null).Body;
+                Assert.Contains("\"error\"", body);
+                Assert.DoesNotContain("Buffered", body);
+            }
         }
 
         [Fact]

@@ -206,16 +206,23 @@ namespace ESRI.ArcGIS.REST.Tests
             Assert.Contains(error, withoutCapabilities.Send("GET", Image + "/" + operation, null).Body);
         }
 
-        private static readonly WebHost withoutCapabilities = WithoutCapabilities();
+        private static readonly WebHost withoutCapabilities = WithImageInfo(info => info.Element("WebCapabilities").Value = "Map");
 
-        private static WebHost WithoutCapabilities()
+        private static WebHost WithImageInfo(Action<XElement> edit)
         {
             WebHost web = RestHost.Create();
             string siteXml = Path.Combine(web.SiteDir, "site.xml");
             XDocument site = XDocument.Load(siteXml);
-            site.Root.Elements("Service").First(s => (string)s.Attribute("name") == "Image").Element("Info").Element("WebCapabilities").Value = "Map";
+            edit(site.Root.Elements("Service").First(s => (string)s.Attribute("name") == "Image").Element("Info"));
             site.Save(siteXml);
             return web;
+        }
+
+        [Fact]
+        public void ImageWithoutTheCapabilitiesPropertyStillDescribesItself()
+        {
+            WebHost web = WithImageInfo(info => info.Element("WebCapabilities").Remove());
+            Assert.Contains("\"pixelType\":\"U8\"", web.Send("GET", Image + "?f=json", null).Body);
         }
 
         [Fact]
@@ -266,6 +273,7 @@ namespace ESRI.ArcGIS.REST.Tests
             Response response = Get(Geodata + "/" + path + "?f=html");
             Assert.Equal(404, response.Status);
             Assert.Contains(error, response.Body);
+            Assert.Contains(error, Get(Geodata + "/" + path + "?f=json").Body);
         }
     }
 }

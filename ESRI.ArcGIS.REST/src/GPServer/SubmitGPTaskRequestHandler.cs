@@ -303,8 +303,7 @@ namespace ESRI.ArcGIS.REST.GPServer
 
       using (GPServerProxy proxy = GetProxy())
       {
-        // Execute is called with the display name, whereas SubmitJob uses ToolInfo.Name.
-        executeResult = proxy.Execute(ToolInfo.DisplayName, valArray, options, envProps);
+        executeResult = proxy.Execute(ToolInfo.Name, valArray, options, envProps);
       }
     }
 

@@ -47,6 +47,8 @@ namespace ESRI.ArcGIS.REST.GeoDataServer
                   writer.AppendPropertyIndented("reconcilePolicy", Enum.GetName(typeof(esriReplicaReconcilePolicyType), replica.ReconcilePolicy));
 
               }
+              else
+                  throw new RestException(String.Format(GetString("Rest_ReplicaNotFound"), handler.ReplicaName), null, System.Net.HttpStatusCode.NotFound);
 
               writer.EndObjectIndented();
           }           

@@ -33,6 +33,8 @@ namespace ESRI.ArcGIS.REST.GeoDataServer
           jsonWriter.AppendArrayProperty<string>("childVersions", versionInfo.ChildrenNames, true);
           jsonWriter.AppendArrayProperty<string>("ancestorVersions", versionInfo.AncestorNames, true);
         }
+        else
+          throw new RestException(string.Format(GetString("Rest_VersionNotFound"), handler.VersionName), null, System.Net.HttpStatusCode.NotFound);
 
         jsonWriter.EndObjectIndented();
       }

@@ -32,24 +32,24 @@ namespace ESRI.ArcGIS.REST.ImageServer
         {
 
             AGSServerConnection conn = new AGSServerConnection(host, identity, userInfo, true);
-            IServerContext ctx = conn.ServerObjectManager.CreateServerContext(serviceName, "ImageServer");
             IServerObjectConfigurationInfo2 info2 = conn.ServerObjectManager.GetConfigurationInfo(serviceName, "ImageServer") as IServerObjectConfigurationInfo2;
 
             IServerObjectAdmin admin = conn.ServerObjectAdmin;
             IServerObjectConfiguration config = admin.GetConfiguration(serviceName, "ImageServer");
 
             //init  extensions and serviceinfo, but don't overide
+            IServerContext ctx = conn.ServerObjectManager.CreateServerContext(serviceName, "ImageServer");
             ImageServerDcomProxy proxy = null;
             using (proxy = new ImageServerDcomProxy(ctx, true))
             {
                 try
                 {
-                    // Failure here stops the rest of this block, so capabilities, output
-                    // directory, service info and fields can stay unset or null.
-                    capabilities = info2.Info.GetProperty("WebCapabilities").ToString();
-                    outputDir = config.Properties.GetProperty("OutputDir") as string;
+                    // Failure here stops the rest of this block; the service info and fields come
+                    // first, so a missing property leaves only capabilities or output directory unset.
                     this.info = proxy.GetServiceInfo();
                     this.fields= proxy.GetFields();
+                    capabilities = info2.Info.GetProperty("WebCapabilities").ToString();
+                    outputDir = config.Properties.GetProperty("OutputDir") as string;
 
                 }
                 catch
