@@ -402,16 +402,22 @@ namespace ESRI.ArcGIS.REST
                 IPAddress.TryParse(request.ServerVariables["LOCAL_ADDR"], out local) &&
                 addresses.All(a => a.Equals(local) || (IPAddress.IsLoopback(a) && IPAddress.IsLoopback(local))))
                 return true;
-            foreach (IPAddress address in addresses)
-            {
-                IPAddress a = address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
-                byte[] b = a.GetAddressBytes();
-                if (IPAddress.IsLoopback(a) || (a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork
-                    ? b[0] == 0 || b[0] == 10 || (b[0] == 172 && (b[1] & 0xF0) == 16) || (b[0] == 192 && b[1] == 168) || (b[0] == 169 && b[1] == 254) || (b[0] == 100 && (b[1] & 0xC0) == 64)
-                    : a.Equals(IPAddress.IPv6Any) || a.IsIPv6LinkLocal || a.IsIPv6SiteLocal || (b[0] & 0xFE) == 0xFC))
-                    return false;
-            }
-            return true;
+            return !addresses.Any(IsInternal);
+        }
+
+        /// <summary>
+        /// Whether the address is loopback, unspecified, private (shared included) or link-local.
+        /// </summary>
+        private static bool IsInternal(IPAddress address)
+        {
+            IPAddress a = address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
+            byte[] b = a.GetAddressBytes();
+            if (IPAddress.IsLoopback(a))
+                return true;
+            if (a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                return b[0] == 0 || b[0] == 10 || (b[0] == 172 && (b[1] & 0xF0) == 16) || (b[0] == 192 && b[1] == 168)
+                    || (b[0] == 169 && b[1] == 254) || (b[0] == 100 && (b[1] & 0xC0) == 64);
+            return a.Equals(IPAddress.IPv6Any) || a.IsIPv6LinkLocal || a.IsIPv6SiteLocal || (b[0] & 0xFE) == 0xFC;
         }
 
         /// <summary>

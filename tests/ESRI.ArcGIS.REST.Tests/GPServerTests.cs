@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
@@ -99,32 +97,15 @@ namespace ESRI.ArcGIS.REST.Tests
         [Fact]
         public void ExecuteReadsNoRecordSetFromAnotherServerOnThisMachine()
         {
-            // The points served on another local port than this web server's.
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/points/";
-            free.Stop();
-            using (HttpListener listener = new HttpListener())
-            {
-                listener.Prefixes.Add(url);
-                listener.Start();
-                listener.BeginGetContext(result =>
-                {
-                    try
-                    {
-                        HttpListenerContext context = listener.EndGetContext(result);
-                        byte[] data = Encoding.UTF8.GetBytes(PointsJson);
-                        context.Response.OutputStream.Write(data, 0, data.Length);
-                        context.Response.Close();
-                    }
-                    catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
-                    {
-                    }
-                }, null);
-                string body = host.Send("GET", Buffer + "execute?f=json&Input_Points=" + Uri.EscapeDataString("{\"url\":\"" + url + "\"}") + "&" + Km, null).Body;
-                Assert.Contains("\"error\"", body);
-                Assert.DoesNotContain("Buffered", body);
-            }
+            // The points served from the site's output directory, on another local port than this web server's.
+            WebHost web = OutputHost.Create(config => config);
+            Directory.CreateDirectory(Path.Combine(web.SiteDir, "output"));
+            File.WriteAllText(Path.Combine(web.SiteDir, "output", "points.json"), PointsJson);
+            string url = (string)XElement.Load(Path.Combine(web.SiteDir, "site.xml")).Elements("ServerDirectory")
+                .Single(d => (string)d.Attribute("type") == "esriSDTOutput").Attribute("url") + "/points.json";
+            string body = web.Send("GET", Buffer + "execute?f=json&Input_Points=" + Uri.EscapeDataString("{\"url\":\"" + url + "\"}") + "&" + Km, null).Body;
+            Assert.Contains("\"error\"", body);
+            Assert.DoesNotContain("Buffered", body);
         }
 
         [Fact]
