@@ -124,8 +124,7 @@ namespace ESRI.ArcGIS.REST.MapServer
                     else
                     {
                         // All attachments of the layer are fetched and scanned by ID. If nothing
-                        // matches, attData keeps the full list. The octet formatter then returns
-                        // 404 unless the list has exactly one entry.
+                        // matches, attData is empty, and the octet formatter returns 404.
                         attData = proxy.QueryAttachments(proxy.ActiveViewDefinition, this.layerID, null, null);
                         //we have to iterate through them to find the one we need
                         foreach (AttachmentData data in this.attData)
@@ -137,6 +136,8 @@ namespace ESRI.ArcGIS.REST.MapServer
                             this.attData = new AttachmentData[1];
                             this.attData[0] = data;
                         }
+                        if (this.attData.Length != 1 || this.attData[0].AttachmentInfo.ID != this.attachmentId)
+                            this.attData = new AttachmentData[0];
                     }
                 }
             }
