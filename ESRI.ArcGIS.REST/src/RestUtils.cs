@@ -1433,18 +1433,61 @@ namespace ESRI.ArcGIS.REST
     }
 
     /// <summary>
+    /// Reads the text at an http or https URL that IsAllowedUrl allows. Redirects are not
+    /// followed: a redirect could lead to an address that IsAllowedUrl refuses.
+    /// </summary>
+    internal static string ReadAllowedUrl(string url)
+    {
+      Uri uri;
+      if (!Uri.TryCreate(url, UriKind.Absolute, out uri) ||
+          (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) || !IsAllowedUrl(uri))
+        throw new ArgumentException(url);
+      HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
+      request.AllowAutoRedirect = false;
+      using (WebResponse response = request.GetResponse())
+      using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+        return reader.ReadToEnd();
+    }
+
+    /// <summary>
+    /// Whether JSON input may be read from the URL: from this web server itself (its local
+    /// address and port), or from a host none of whose addresses is loopback, private or link-local.
+    /// </summary>
+    private static bool IsAllowedUrl(Uri uri)
+    {
+      HttpRequest request = HttpContext.Current.Request;
+      IPAddress[] addresses = Dns.GetHostAddresses(uri.DnsSafeHost);
+      IPAddress local;
+      if (uri.Port.ToString(CultureInfo.InvariantCulture) == request.ServerVariables["SERVER_PORT"] &&
+          IPAddress.TryParse(request.ServerVariables["LOCAL_ADDR"], out local) &&
+          addresses.All(a => a.Equals(local) || (IPAddress.IsLoopback(a) && IPAddress.IsLoopback(local))))
+        return true;
+      return !addresses.Any(IsInternal);
+    }
+
+    /// <summary>
+    /// Whether the address is loopback, unspecified, private (shared included) or link-local.
+    /// </summary>
+    private static bool IsInternal(IPAddress address)
+    {
+      IPAddress a = address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
+      byte[] b = a.GetAddressBytes();
+      if (IPAddress.IsLoopback(a))
+        return true;
+      if (a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+        return b[0] == 0 || b[0] == 10 || (b[0] == 172 && (b[1] & 0xF0) == 16) || (b[0] == 192 && b[1] == 168)
+          || (b[0] == 169 && b[1] == 254) || (b[0] == 100 && (b[1] & 0xC0) == 64);
+      return a.Equals(IPAddress.IPv6Any) || a.IsIPv6LinkLocal || a.IsIPv6SiteLocal || (b[0] & 0xFE) == 0xFC;
+    }
+
+    /// <summary>
     /// Downloads JSON from the given url and deserializes it.
     /// </summary>
     private static object DeserializeFromUrl(JavaScriptSerializer serializer, string url)
     {
       try
       {
-        Uri uri;
-        if (!Uri.TryCreate(url, UriKind.Absolute, out uri) ||
-            (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
-          throw new ArgumentException(url);
-        WebClient client = new WebClient();
-        string content = client.DownloadString(uri);
+        string content = ReadAllowedUrl(url);
         return serializer.DeserializeObject(content);
       }
       catch (Exception ex)

@@ -99,10 +99,7 @@ namespace ESRI.ArcGIS.REST.Tests
         {
             // The points served from the site's output directory, on another local port than this web server's.
             WebHost web = OutputHost.Create(config => config);
-            Directory.CreateDirectory(Path.Combine(web.SiteDir, "output"));
-            File.WriteAllText(Path.Combine(web.SiteDir, "output", "points.json"), PointsJson);
-            string url = (string)XElement.Load(Path.Combine(web.SiteDir, "site.xml")).Elements("ServerDirectory")
-                .Single(d => (string)d.Attribute("type") == "esriSDTOutput").Attribute("url") + "/points.json";
+            string url = OutputHost.Serve(web, "points.json", PointsJson);
             string body = web.Send("GET", Buffer + "execute?f=json&Input_Points=" + Uri.EscapeDataString("{\"url\":\"" + url + "\"}") + "&" + Km, null).Body;
             Assert.Contains("\"error\"", body);
             Assert.DoesNotContain("Buffered", body);

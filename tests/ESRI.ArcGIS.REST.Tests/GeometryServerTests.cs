@@ -118,6 +118,18 @@ namespace ESRI.ArcGIS.REST.Tests
         }
 
         [Fact]
+        public void ProjectReadsNoGeometriesFromAnotherServerOnThisMachine()
+        {
+            // The point served from the site's output directory, on another local port than this web server's.
+            WebHost web = OutputHost.Create(config => config);
+            string url = OutputHost.Serve(web, "point.json", Points("esriGeometryPoint", "{\"x\":10,\"y\":50}"));
+            string body = web.Send("GET", "services/Geometry/GeometryServer/project?f=json&inSR=4326&outSR=3857&geometries="
+                + Uri.EscapeDataString("{\"url\":\"" + url + "\"}"), null).Body;
+            Assert.Contains("\"error\"", body);
+            Assert.DoesNotContain("\"x\"", body);
+        }
+
+        [Fact]
         public void SimplifySplitsABowTie()
         {
             var polygon = Geometry(Json("simplify", "geometries=" + Points("esriGeometryPolygon", "{\"rings\":[[[0,0],[10,10],[10,0],[0,10],[0,0]]]}")));

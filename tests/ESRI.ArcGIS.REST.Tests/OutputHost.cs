@@ -53,5 +53,16 @@ namespace ESRI.ArcGIS.REST.Tests
             root.Save(siteXml);
             return WebHost.Create("/rest", webRoot, site);
         }
+
+        /// <summary>
+        /// Puts the text in the output directory and gives the url that serves it.
+        /// </summary>
+        public static string Serve(WebHost web, string fileName, string text)
+        {
+            Directory.CreateDirectory(Path.Combine(web.SiteDir, "output"));
+            File.WriteAllText(Path.Combine(web.SiteDir, "output", fileName), text);
+            return (string)XElement.Load(Path.Combine(web.SiteDir, "site.xml")).Elements("ServerDirectory")
+                .Single(d => (string)d.Attribute("type") == "esriSDTOutput").Attribute("url") + "/" + fileName;
+        }
     }
 }
